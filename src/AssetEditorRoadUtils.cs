@@ -1093,7 +1093,7 @@ public static class AssetEditorRoadUtils
                 netInfos.Add(tunnelInfo);
                 ReleaseModel(tunnelInfo);
             }
-            PrefabCollection<NetInfo>.DestroyPrefabs("Custom assets", netInfos.ToArray(), null);
+            PrefabCollection<NetInfo>.DestroyPrefabs("Custom Assets", netInfos.ToArray(), null);
             PrefabCollection<NetInfo>.BindPrefabs();
             UnityEngine.Object.Destroy(info.gameObject);
             if (elevatedInfo != null)

@@ -1507,13 +1507,12 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
             }
             if (s.version >= 114001u)
             {
-                // A count followed by pairs of building ID and shared string. Each ID is cast to
-                // ushort and used as an index into the vehicle selection array.
+                // A count followed by pairs of building ID and shared string, keyed by building ID.
                 int selectionCount = (int)s.ReadInt16();
                 for (int i = 0; i < selectionCount; i++)
                 {
                     ushort buildingID = (ushort)s.ReadInt16();
-                    instance.m_serviceBuildingVehicleSelection[(int)buildingID] = s.ReadSharedString();
+                    instance.m_serviceBuildingVehicleSelection[buildingID] = s.ReadSharedString();
                 }
             }
             // These runtime links are rebuilt after loading and are never taken from the save, so

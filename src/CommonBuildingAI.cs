@@ -1,7 +1,7 @@
 using ColossalFramework;
 using UnityEngine;
 
-public class CommonBuildingAI : BuildingAI
+public partial class CommonBuildingAI : BuildingAI
 {
     public bool m_hideGarbageBins;
 

@@ -41,7 +41,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	{
 		UndergroundOverlay(cameraInfo);
 	}
-	public class Data : IDataContainer
+	public partial class Data : IDataContainer
 	{
 		private Dictionary<int, string> m_TempStyleMap;
 
@@ -367,11 +367,11 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 					s.WriteUInt16(Park[j].m_condition);
 					s.WriteUInt16(Park[j].m_tempEntertainmentAccumulation);
 					s.WriteUInt16(Park[j].m_finalEntertainmentAccumulation);
+					s.WriteUInt32(Park[j].m_lastVisitorCount);
 					s.WriteUInt32(Park[j].m_tempHappinessAccumulation);
 					s.WriteUInt32(Park[j].m_finalHappinessAccumulation);
 					s.WriteUInt32(Park[j].m_tempMaxHappinessAccumulation);
 					s.WriteUInt32(Park[j].m_finalMaxHappinessAccumulation);
-					s.WriteUInt32(Park[j].m_lastVisitorCount);
 					s.WriteUInt32(Park[j].m_totalVisitorCount);
 					s.WriteUInt32(Park[j].m_tempTicketIncome);
 					s.WriteUInt32(Park[j].m_finalTicketIncome);

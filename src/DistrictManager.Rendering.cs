@@ -162,7 +162,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
             }
 			for (int j = 1; j < MAX_DISTRICT_COUNT; j++)
 			{
-				if (m_parks.m_buffer[j].m_flags != District.Flags.None)
+				if (m_parks.m_buffer[j].m_flags != DistrictPark.Flags.None)
 				{
 					string text = string.Empty;
 					// Level stars appear only for areas that have a main gate and are not
@@ -440,10 +440,10 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 				// cells use before district colours are added.
 				Color32 b = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
 				Color32 b2 = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-				DistrictManager.AddDistrictColor1((byte)Mathf.Max(0, m_highlightDistrict), 255, ref b);
+				AddDistrictColor1((byte)Mathf.Max(0, m_highlightDistrict), 255, ref b);
 				// A negative highlight index is clamped to 0, and w above is set to 0 in that case
 				// as well.
-				DistrictManager.AddDistrictColor2((byte)Mathf.Max(0, m_highlightDistrict), DistrictPolicies.Policies.None, 255, true, ref b2);
+				AddDistrictColor2((byte)Mathf.Max(0, m_highlightDistrict), DistrictPolicies.Policies.None, 255, true, ref b2);
 				m_areaMaterial.SetColor(ID_Highlight1, b);
 				m_areaMaterial.SetColor(ID_Highlight2, b2);
 				if (m_highlightPolicy != DistrictPolicies.Policies.None)
@@ -485,8 +485,8 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 				m_areaMaterial.SetVector(ID_DistrictMapping, value);
 				Color32 b = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
 				Color32 b2 = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-				DistrictManager.AddDistrictColor1((byte)Mathf.Max(0, m_highlightPark), 255, ref b);
-				DistrictManager.AddDistrictColor2((byte)Mathf.Max(0, m_highlightPark), DistrictPolicies.Policies.None, 255, true, ref b2);
+				AddDistrictColor1((byte)Mathf.Max(0, m_highlightPark), 255, ref b);
+				AddDistrictColor2((byte)Mathf.Max(0, m_highlightPark), DistrictPolicies.Policies.None, 255, true, ref b2);
 				m_areaMaterial.SetColor(ID_Highlight1, b);
 				m_areaMaterial.SetColor(ID_Highlight2, b2);
 				// Policy highlighting is always switched off for the park layer, matching the None
@@ -632,10 +632,10 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 						int num3 = i * DISTRICTGRID_RESOLUTION + j;
 						DistrictManager.Cell cell = cells[num3];
 						Color32 white = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-						DistrictManager.AddDistrictColor1(cell.m_district1, cell.m_alpha1, ref white);
-						DistrictManager.AddDistrictColor1(cell.m_district2, cell.m_alpha2, ref white);
-						DistrictManager.AddDistrictColor1(cell.m_district3, cell.m_alpha3, ref white);
-						DistrictManager.AddDistrictColor1(cell.m_district4, cell.m_alpha4, ref white);
+						AddDistrictColor1(cell.m_district1, cell.m_alpha1, ref white);
+						AddDistrictColor1(cell.m_district2, cell.m_alpha2, ref white);
+						AddDistrictColor1(cell.m_district3, cell.m_alpha3, ref white);
+						AddDistrictColor1(cell.m_district4, cell.m_alpha4, ref white);
 						m_colorBuffer[num3] = white;
 					}
 				}
@@ -658,10 +658,10 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 						flag = (areaGrid[num5 * 5 + num4] != 0);
 					}
 					Color32 white = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-					DistrictManager.AddDistrictColor2(cell.m_district1, highlightPolicy, cell.m_alpha1, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district2, highlightPolicy, cell.m_alpha2, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district3, highlightPolicy, cell.m_alpha3, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district4, highlightPolicy, cell.m_alpha4, flag, ref white);
+					AddDistrictColor2(cell.m_district1, highlightPolicy, cell.m_alpha1, flag, ref white);
+					AddDistrictColor2(cell.m_district2, highlightPolicy, cell.m_alpha2, flag, ref white);
+					AddDistrictColor2(cell.m_district3, highlightPolicy, cell.m_alpha3, flag, ref white);
+					AddDistrictColor2(cell.m_district4, highlightPolicy, cell.m_alpha4, flag, ref white);
 					m_colorBuffer[num3] = white;
 				}
 			}
@@ -684,10 +684,10 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 					if (fullUpdate)
 					{
 						Color32 white1 = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-						DistrictManager.AddDistrictColor1(cell.m_district1, cell.m_alpha1, ref white1);
-						DistrictManager.AddDistrictColor1(cell.m_district2, cell.m_alpha2, ref white1);
-						DistrictManager.AddDistrictColor1(cell.m_district3, cell.m_alpha3, ref white1);
-						DistrictManager.AddDistrictColor1(cell.m_district4, cell.m_alpha4, ref white1);
+						AddDistrictColor1(cell.m_district1, cell.m_alpha1, ref white1);
+						AddDistrictColor1(cell.m_district2, cell.m_alpha2, ref white1);
+						AddDistrictColor1(cell.m_district3, cell.m_alpha3, ref white1);
+						AddDistrictColor1(cell.m_district4, cell.m_alpha4, ref white1);
 						texture1.SetPixel(j, i, white1);
 					}
 					bool flag = false;
@@ -698,10 +698,10 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 						flag = (areaGrid[num5 * 5 + num4] != 0);
 					}
 					Color32 white = new Color32((byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT, (byte)MAX_DISTRICT_COUNT);
-					DistrictManager.AddDistrictColor2(cell.m_district1, highlightPolicy, cell.m_alpha1, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district2, highlightPolicy, cell.m_alpha2, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district3, highlightPolicy, cell.m_alpha3, flag, ref white);
-					DistrictManager.AddDistrictColor2(cell.m_district4, highlightPolicy, cell.m_alpha4, flag, ref white);
+					AddDistrictColor2(cell.m_district1, highlightPolicy, cell.m_alpha1, flag, ref white);
+					AddDistrictColor2(cell.m_district2, highlightPolicy, cell.m_alpha2, flag, ref white);
+					AddDistrictColor2(cell.m_district3, highlightPolicy, cell.m_alpha3, flag, ref white);
+					AddDistrictColor2(cell.m_district4, highlightPolicy, cell.m_alpha4, flag, ref white);
 					texture2.SetPixel(j, i, white);
 				}
 			}

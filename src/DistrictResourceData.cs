@@ -74,8 +74,8 @@ public struct DistrictResourceData
 		m_averageForestry = (m_averageForestry * 18 + m_finalForestry + m_tempForestry + 18) / 20;
 		m_averageAgricultural = (m_averageAgricultural * 18 + m_finalAgricultural + m_tempAgricultural + 18) / 20;
 		m_averageGoods = (m_averageGoods * 18 + m_finalGoods + m_tempGoods + 18) / 20;
-		m_averageMail = (m_averageMail * 18 + m_finalMail + m_finalMail + 18) / 20;
-		m_averageFish = (m_averageFish * 18 + m_finalFish + m_finalFish + 18) / 20;
+		m_averageMail = (m_averageMail * 18 + m_finalMail + m_tempMail + 18) / 20;
+		m_averageFish = (m_averageFish * 18 + m_finalFish + m_tempFish + 18) / 20;
 		m_finalOre = m_tempOre;
 		m_finalOil = m_tempOil;
 		m_finalForestry = m_tempForestry;

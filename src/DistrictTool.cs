@@ -1425,12 +1425,12 @@ public class DistrictTool : ToolBase
 		// refresh even though the grid used above was the district grid.
 		if (layer == Layer.Districts)
 		{
-			Singleton<DistrictManager>.instance.AreaModified(areaMinX, areaMinZ, areaMaxX, areaMaxZ, popUnitDataChanged: true);
+			Singleton<DistrictManager>.instance.AreaModified(areaMinX, areaMinZ, areaMaxX, areaMaxZ, fullUpdate: true);
 			Singleton<DistrictManager>.instance.m_districtsNotUsed.Disable();
 		}
 		else
 		{
-			Singleton<DistrictManager>.instance.ParksAreaModified(areaMinX, areaMinZ, areaMaxX, areaMaxZ, popUnitDataChanged: true);
+			Singleton<DistrictManager>.instance.ParksAreaModified(areaMinX, areaMinZ, areaMaxX, areaMaxZ, fullUpdate: true);
 		}
 	}
 

@@ -200,8 +200,9 @@ public class GameMainToolbar : MainToolbar
                     advisorName,
                     defaultSpriteName,
                     spriteName,
-                    persistent: false,
-                    autoClose: true
+                    0f,
+                    false,
+                    true
                 );
                 // The flag is cleared after the first show, so later focus changes call Refresh
                 // instead of Show.
@@ -443,8 +444,9 @@ public class GameMainToolbar : MainToolbar
                 ToolsModifierControl.advisorPanel.Show("Default",
                     "ToolbarIconZoomOutGlobe",
                     string.Empty,
-                    persistent: true,
-                    autoClose: false
+                    0f,
+                    false,
+                    false
                 );
             }
             else if (button.activeStateIndex == 0)

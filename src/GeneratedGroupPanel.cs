@@ -437,7 +437,7 @@ public abstract class GeneratedGroupPanel : ToolsModifierControl
 	{
 		if (GameMainToolbar.instance != null)
 		{
-			GameMainToolbar.instance.SetAdvisorSubFocus();
+			GameMainToolbar.instance.SetAdvisorSubFocus(component, value);
 		}
 	}
 

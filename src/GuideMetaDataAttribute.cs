@@ -1,11 +1,11 @@
 using System;
 
 /// <summary>
-/// Method-level metadata, repeatable on the same method. Every constructor sets all five properties
+/// Field-level metadata, repeatable on the same field. Every constructor sets all five properties
 /// except sprite, which stays null unless a constructor takes it; unspecified dlc, categories and
 /// service default to None.
 /// </summary>
-[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 public class GuideMetaDataAttribute : Attribute
 {
     /// <summary>

@@ -794,11 +794,11 @@ public class ImmaterialResourceManager : SimulationManagerBase<ImmaterialResourc
 		}
 		if (direction == AreaQueueItemDirection.Up)
 		{
-			location.m_z = (byte)(item.m_location.m_z - 1);
+			location.m_z = (byte)(item.m_location.m_z + 1);
 		}
 		else if (direction == AreaQueueItemDirection.Down)
 		{
-			location.m_z = (byte)(item.m_location.m_z + 1);
+			location.m_z = (byte)(item.m_location.m_z - 1);
 		}
 		else
 		{

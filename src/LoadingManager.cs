@@ -408,7 +408,8 @@ public class LoadingManager : Singleton<LoadingManager> {
     }
 
     /// <summary>
-    /// Unloads the level, but keeps the current environment and theme.
+    /// Unloads the level; the loaded environment and theme are forgotten too, so the next load
+    /// loads them again.
     /// </summary>
     public Coroutine UnloadLevel() {
         if(!m_currentlyLoading && !m_applicationQuitting) {

@@ -966,7 +966,7 @@ public class MessageManager : SimulationManagerBase<MessageManager, MessageContr
 				for (var i = 0; i < 255; i += 1)
 				{
 					var id2 = (i + offset) % 254 + 1;
-					if ((investments[id2].m_flags & Investment.Flags.Available) != Investment.Flags.None)
+					if ((investments[id2].m_flags & Investment.Flags.Created) != Investment.Flags.None)
 					{
 						if (investments[id2].Info.m_investmentAI.IsAvailable((byte)id2, ref investments[id2], out int funds))
 						{

@@ -167,7 +167,7 @@ public partial struct NetNode
                 directionC = directionB;
                 directionD = directionA;
                 // Control distance is the end radius times 4/3 (the usual cubic Bezier arc factor)
-                // plus 10% margin; for example a radius of 6 gives 10.56.
+                // plus 10% margin; for example a radius of 6 gives 8.8.
                 float radius = info.m_netAI.GetEndRadius() * 4f / 3f * 1.1f;
                 Vector3 controlA = cornerA - directionA * radius;
                 Vector3 controlC = cornerC - directionC * radius;

@@ -170,7 +170,7 @@ public partial struct NetNode
 													// colour location, so the piece has no colour seam.
 													// Otherwise each end takes its own segment's colour
 													// location.
-													if (this.BlendJunction(nodeID))
+													if (NetNode.BlendJunction(nodeID))
 													{
 														colorStart = RenderManager.GetColorLocation(86016U + nodeID);
 														colorEnd = colorStart;
@@ -303,7 +303,7 @@ public partial struct NetNode
 												Vector4 meshScale = new Vector4(0.5f / otherInfo.m_halfWidth, 1f / otherInfo.m_segmentLength, 1f, 1f);
 												Vector4 colorStart;
 												Vector4 colorEnd;
-												if (this.BlendJunction(nodeID))
+												if (NetNode.BlendJunction(nodeID))
 												{
 													colorStart = RenderManager.GetColorLocation(86016U + nodeID);
 													colorEnd = colorStart;
@@ -601,7 +601,7 @@ public partial struct NetNode
 							}
 							Vector4 colorStart;
 							Vector4 colorEnd;
-							if (this.BlendJunction(nodeID))
+							if (NetNode.BlendJunction(nodeID))
 							{
 								colorStart = RenderManager.GetColorLocation(86016U + nodeID);
 								colorEnd = colorStart;

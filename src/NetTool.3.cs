@@ -234,13 +234,13 @@ public partial class NetTool : ToolBase
 					if (this.m_controlPointCount == 1)
 					{
 						NetTool.ControlPoint c = this.m_controlPoints[this.m_controlPointCount - 1];
-						this.RefreshHelperLines(NetTool.m_helperLines, c, controlPoint4, 1 << netInfo.m_prefabDataLayer, outside, out zero, out zero2);
+						NetTool.RefreshHelperLines(NetTool.m_helperLines, c, controlPoint4, 1 << netInfo.m_prefabDataLayer, outside, out zero, out zero2);
 					}
 					else
 					{
 						NetTool.ControlPoint c2 = default(NetTool.ControlPoint);
 						c2.m_position = controlPoint4.m_position;
-						this.RefreshHelperLines(NetTool.m_helperLines, c2, controlPoint4, 1 << netInfo.m_prefabDataLayer, outside, out zero, out zero2);
+						NetTool.RefreshHelperLines(NetTool.m_helperLines, c2, controlPoint4, 1 << netInfo.m_prefabDataLayer, outside, out zero, out zero2);
 					}
 				}
 				else
@@ -433,7 +433,7 @@ public partial class NetTool : ToolBase
 						NetTool.ControlPoint controlPoint6;
 						if ((this.m_snap & NetTool.Snapping.Angle) != NetTool.Snapping.None)
 						{
-							controlPoint6 = this.SnapDirection(controlPoint4, controlPoint5, netInfo, out flag6, out minNodeDistance);
+							controlPoint6 = NetTool.SnapDirection(controlPoint4, controlPoint5, netInfo, out flag6, out minNodeDistance);
 							controlPoint4 = controlPoint6;
 						}
 						else

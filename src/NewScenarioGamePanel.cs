@@ -475,7 +475,7 @@ public class NewScenarioGamePanel : LoadSavePanelBase<ScenarioMetaData>
 
 							SteamHelper.DLC requiredDLC = GetRequiredDLC(mapAssetName);
 
-							if (metaData.environment == "winter") // As noone assigned a DLC to the snow map we need to override it here
+							if (metaData.environment == "Winter") // As noone assigned a DLC to the snow map we need to override it here
 							{
 								requiredDLC = SteamHelper.DLC.SnowFallDLC;
 							}

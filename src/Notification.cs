@@ -55,8 +55,8 @@ public struct Notification
 			// num is nonzero here, so the modulo cannot divide by zero.
 			num = (int)Time.realtimeSinceStartup % num;
 			// Walk all 68 problem positions in bit order, counting set bits down until the chosen
-			// one is reached. The Major and Fatal bits occupy positions 62 and 63 of the first
-			// word and so take part in the count and can be picked as well.
+			// one is reached. Positions 62 to 67 are bits 0 to 5 of the second word; the Major and
+			// Fatal flags are neither counted nor picked.
 			for (int i = 0; i < 68; i++)
 			{
 				if (problems[i].IsNotNone)

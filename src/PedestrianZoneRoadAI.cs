@@ -142,18 +142,18 @@ public class PedestrianZoneRoadAI : RoadAI
 			NetManager instance = Singleton<NetManager>.instance;
 			if ((instance.m_nodes.m_buffer[data.m_startNode].m_flags & (NetNode.Flags.Junction | NetNode.Flags.Transition)) != 0)
 			{
-				PedestrianZoneRoadHelper.CountRoads(ref instance.m_nodes.m_buffer[data.m_startNode], segmentID, segmentID, out var leftCount, out var rightCount);
-				// The pavement edge on that side is dropped when no road lies to the left, or two
-				// or more lie to the right, of this segment at the junction.
-				if (leftCount == 0 || rightCount >= 2)
+				PedestrianZoneRoadHelper.CountRoads(ref instance.m_nodes.m_buffer[data.m_startNode], segmentID, segmentID, out var pedestrianCount, out var otherCount);
+				// The pavement edge at that end is dropped when no other pedestrian-zone road, or
+				// two or more other roads, meet this segment at the junction.
+				if (pedestrianCount == 0 || otherCount >= 2)
 				{
 					edges &= ~TerrainModify.Edges.DA;
 				}
 			}
 			if ((instance.m_nodes.m_buffer[data.m_endNode].m_flags & (NetNode.Flags.Junction | NetNode.Flags.Transition)) != 0)
 			{
-				PedestrianZoneRoadHelper.CountRoads(ref instance.m_nodes.m_buffer[data.m_endNode], segmentID, segmentID, out var leftCount2, out var rightCount2);
-				if (leftCount2 == 0 || rightCount2 >= 2)
+				PedestrianZoneRoadHelper.CountRoads(ref instance.m_nodes.m_buffer[data.m_endNode], segmentID, segmentID, out var pedestrianCount2, out var otherCount2);
+				if (pedestrianCount2 == 0 || otherCount2 >= 2)
 				{
 					edges &= ~TerrainModify.Edges.BC;
 				}
@@ -368,11 +368,11 @@ public class PedestrianZoneRoadAI : RoadAI
 					}
 					break;
 				}
-				RoadBaseAI.SetBollardState(nodeID, ref instance.m_segments.m_buffer[segment], currentFrameIndex, enterState, exitState, update: false, noTransition: false);
+				RoadBaseAI.SetBollardState(nodeID, ref instance.m_segments.m_buffer[segment], currentFrameIndex, enterState, exitState, enter: false, exit: false);
 			}
 			else
 			{
-				RoadBaseAI.SetBollardState(nodeID, ref instance.m_segments.m_buffer[segment], currentFrameIndex, RoadBaseAI.TrafficLightState.Green, RoadBaseAI.TrafficLightState.Green, update: false, noTransition: false);
+				RoadBaseAI.SetBollardState(nodeID, ref instance.m_segments.m_buffer[segment], currentFrameIndex, RoadBaseAI.TrafficLightState.Green, RoadBaseAI.TrafficLightState.Green, enter: false, exit: false);
 			}
 		}
 	}

@@ -950,7 +950,7 @@ public class PlayerBuildingAI : CommonBuildingAI
                     }
                     if (eventIndex2 == 0)
                     {
-                        Singleton<BuildingManager>.instance.UpdateBuildingRenderer(buildingID, ref buildingData, true);
+                        Singleton<BuildingManager>.instance.UpdateBuildingRenderer(buildingID, true);
                     }
                 }
             }

@@ -121,7 +121,7 @@ public abstract class RandomRiskInvestmentAI : InvestmentAI
 			int num2 = SimulationManager.instance.m_randomizer.Int32((uint)num);
 			for (int num3 = stateProbabilities.Length - 1; num3 >= 0; num3--)
 			{
-				if (num2 <= num)
+				if (num2 < num)
 				{
 					state = stateProbabilities[num3].m_state;
 					num -= stateProbabilities[num3].m_probability;

@@ -1421,14 +1421,14 @@ public class RoadBaseAI : PlayerNetAI
         if (segmentData.m_startNode == nodeID)
         {
             num = (num >> 8) & 15;
-            enter = (segmentData.m_flags2 & NetSegment.Flags2.YieldStart) != 0;
-            exit = (segmentData.m_flags2 & NetSegment.Flags2.CrossingStart) != 0;
+            enter = (segmentData.m_flags2 & NetSegment.Flags2.BollardEnterStart) != 0;
+            exit = (segmentData.m_flags2 & NetSegment.Flags2.BollardExitStart) != 0;
         }
         else
         {
             num = (num >> 12) & 15;
-            enter = (segmentData.m_flags2 & NetSegment.Flags2.YieldEnd) != 0;
-            exit = (segmentData.m_flags2 & NetSegment.Flags2.CrossingEnd) != 0;
+            enter = (segmentData.m_flags2 & NetSegment.Flags2.BollardEnterEnd) != 0;
+            exit = (segmentData.m_flags2 & NetSegment.Flags2.BollardExitEnd) != 0;
         }
         enterState = (TrafficLightState)(num & 3);
         exitState = (TrafficLightState)(num >> 2);
@@ -1516,19 +1516,19 @@ public class RoadBaseAI : PlayerNetAI
             }
             if (enter)
             {
-                segmentData.m_flags2 |= NetSegment.Flags2.YieldStart;
+                segmentData.m_flags2 |= NetSegment.Flags2.BollardEnterStart;
             }
             else
             {
-                segmentData.m_flags2 &= ~NetSegment.Flags2.YieldStart;
+                segmentData.m_flags2 &= ~NetSegment.Flags2.BollardEnterStart;
             }
             if (exit)
             {
-                segmentData.m_flags2 |= NetSegment.Flags2.CrossingStart;
+                segmentData.m_flags2 |= NetSegment.Flags2.BollardExitStart;
             }
             else
             {
-                segmentData.m_flags2 &= ~NetSegment.Flags2.CrossingStart;
+                segmentData.m_flags2 &= ~NetSegment.Flags2.BollardExitStart;
             }
         }
         else
@@ -1543,19 +1543,19 @@ public class RoadBaseAI : PlayerNetAI
             }
             if (enter)
             {
-                segmentData.m_flags2 |= NetSegment.Flags2.YieldEnd;
+                segmentData.m_flags2 |= NetSegment.Flags2.BollardEnterEnd;
             }
             else
             {
-                segmentData.m_flags2 &= ~NetSegment.Flags2.YieldEnd;
+                segmentData.m_flags2 &= ~NetSegment.Flags2.BollardEnterEnd;
             }
             if (exit)
             {
-                segmentData.m_flags2 |= NetSegment.Flags2.CrossingEnd;
+                segmentData.m_flags2 |= NetSegment.Flags2.BollardExitEnd;
             }
             else
             {
-                segmentData.m_flags2 &= ~NetSegment.Flags2.CrossingEnd;
+                segmentData.m_flags2 &= ~NetSegment.Flags2.BollardExitEnd;
             }
         }
     }
@@ -1888,7 +1888,7 @@ public class RoadBaseAI : PlayerNetAI
             GuideController properties = Singleton<GuideManager>.instance.m_properties;
             if (properties != null)
             {
-                Singleton<NetManager>.instance.m_shortRoadTraffic.Activate(properties.m_shortRoadTraffic, segmentID);
+                Singleton<NetManager>.instance.m_shortRoadTraffic.Activate(properties.m_shortRoadTraffic, segmentID, false);
             }
         }
         if ((data.m_flags & NetSegment.Flags.Collapsed) != 0)
@@ -1896,7 +1896,7 @@ public class RoadBaseAI : PlayerNetAI
             GuideController properties2 = Singleton<GuideManager>.instance.m_properties;
             if (properties2 != null)
             {
-                Singleton<NetManager>.instance.m_roadDestroyed.Activate(properties2.m_roadDestroyed, segmentID);
+                Singleton<NetManager>.instance.m_roadDestroyed.Activate(properties2.m_roadDestroyed, segmentID, false);
                 Singleton<NetManager>.instance.m_roadDestroyed2.Activate(properties2.m_roadDestroyed2, m_info.m_class.m_service);
             }
             // Each segment is counted in only one of every sixteen 256-frame windows, picked by
@@ -2045,7 +2045,7 @@ public class RoadBaseAI : PlayerNetAI
             GuideController properties = Singleton<GuideManager>.instance.m_properties;
             if (properties != null)
             {
-                instance.m_outsideNodeNotConnected.Activate(properties.m_outsideNotConnected, nodeID, Notification.Problem1.RoadNotConnected);
+                instance.m_outsideNodeNotConnected.Activate(properties.m_outsideNotConnected, nodeID, Notification.Problem1.RoadNotConnected, false);
             }
         }
     }
@@ -2690,7 +2690,7 @@ public class RoadBaseAI : PlayerNetAI
                 {
                     // Lanes used only by public transport, service vehicles or bicycles may turn
                     // any way and get every direction flag without a target range.
-                    if ((lane.vehicleCategory & VehicleInfo.VehicleCategory.CanTurnAnyWay) != VehicleInfo.VehicleCategory.None && (lane.vehicleCategory & ~(VehicleInfo.VehicleCategory.PublicTransport | VehicleInfo.VehicleCategory.ServiceVehicles | VehicleInfo.VehicleCategory.HumanPowered | VehicleInfo.VehicleCategory.Bicycle)) == 0)
+                    if ((lane.vehicleCategory & VehicleInfo.VehicleCategory.CanTurnAnyWay) != VehicleInfo.VehicleCategory.None && (lane.vehicleCategory & ~(VehicleInfo.VehicleCategory.PublicTransport | VehicleInfo.VehicleCategory.CityServices | VehicleInfo.VehicleCategory.Bicycle)) == 0)
                     {
                         if (num8 > 0)
                         {

@@ -322,9 +322,9 @@ public class RunwayAI : PlayerNetAI
 						node = data.m_endNode;
 				}
 				if ((Singleton<NetManager>.instance.m_nodes.m_buffer [(int)node].m_flags & NetNode.Flags.End) != (NetNode.Flags)0) {
-						data.m_flags2 |= NetSegment.Flags2.End;
+						data.m_flags |= NetSegment.Flags.End;
 				} else {
-						data.m_flags2 &= ~NetSegment.Flags2.End;
+						data.m_flags &= ~NetSegment.Flags.End;
 				}
 		}
 

@@ -362,11 +362,11 @@ public class VehicleInfo : VehicleInfoBase
 		{
 			m_mesh = component.sharedMesh;
 			m_material = GetComponent<Renderer>().sharedMaterial;
-			string tag = m_material.GetTag("RenderType", false);
 			if (m_material == null)
 			{
 				throw new PrefabException(this, "Material missing");
 			}
+			string tag = m_material.GetTag("RenderType", false);
 			if (m_generatedInfo.m_size == Vector3.zero)
 			{
 				throw new PrefabException(this, "Generated info has zero size");

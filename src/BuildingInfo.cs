@@ -1,0 +1,6 @@
+/// <summary>
+/// Prefab of a building.
+/// </summary>
+public class BuildingInfo : PrefabInfo
+{
+}

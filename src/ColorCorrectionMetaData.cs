@@ -1,0 +1,6 @@
+/// <summary>
+/// A colour correction (LUT) package.
+/// </summary>
+public class ColorCorrectionMetaData : MetaData
+{
+}

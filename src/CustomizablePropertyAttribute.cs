@@ -1,0 +1,23 @@
+using System;
+
+/// <summary>
+/// Marks a prefab field the asset editor lets the player change, under a display name and group.
+/// </summary>
+[AttributeUsage(AttributeTargets.Field)]
+public class CustomizablePropertyAttribute : Attribute
+{
+	public string name;
+
+	public string group;
+
+	public CustomizablePropertyAttribute(string name)
+	{
+		this.name = name;
+	}
+
+	public CustomizablePropertyAttribute(string name, string group)
+	{
+		this.name = name;
+		this.group = group;
+	}
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// A public transport depot: it sends the vehicles of m_transportInfo, or of the override class
+/// when one is set.
+/// </summary>
+public class DepotAI : PlayerBuildingAI
+{
+	public TransportInfo m_transportInfo;
+
+	public ItemClass m_overrideVehicleClass;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Prefab of a disaster kind.
+/// </summary>
+public class DisasterInfo : PrefabInfo
+{
+}

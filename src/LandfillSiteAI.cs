@@ -1,0 +1,10 @@
+/// <summary>
+/// A landfill: it takes garbage in; a landfill no truck serves is worth a hint.
+/// </summary>
+public class LandfillSiteAI : BuildingAI
+{
+	public override bool EnableNotUsedGuide()
+	{
+		return true;
+	}
+}

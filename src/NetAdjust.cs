@@ -1,0 +1,7 @@
+/// <summary>
+/// The junction adjusting view: whether the lane paths are shown.
+/// </summary>
+public class NetAdjust
+{
+	public bool PathVisible;
+}

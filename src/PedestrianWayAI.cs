@@ -1,0 +1,6 @@
+/// <summary>
+/// The AI of footpaths.
+/// </summary>
+public class PedestrianWayAI : PlayerNetAI
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Info panel of a tourist.
+/// </summary>
+public class TouristWorldInfoPanel : LivingCreatureWorldInfoPanel
+{
+}

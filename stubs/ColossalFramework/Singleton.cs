@@ -1,0 +1,48 @@
+// Stand-in for the framework's MonoBehaviour singleton (finds or creates the live component).
+using UnityEngine;
+
+namespace ColossalFramework
+{
+	public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+	{
+		private static T sInstance;
+
+		public static T instance
+		{
+			get
+			{
+				if (sInstance == null)
+				{
+					sInstance = Object.FindObjectOfType<T>();
+					if (sInstance == null)
+					{
+						GameObject go = new GameObject(typeof(T).Name);
+						sInstance = go.AddComponent<T>();
+					}
+				}
+				return sInstance;
+			}
+		}
+
+		public static bool exists
+		{
+			get
+			{
+				if (sInstance == null)
+				{
+					sInstance = Object.FindObjectOfType<T>();
+				}
+				return sInstance != null;
+			}
+		}
+
+		public static void Ensure()
+		{
+			T ensured = instance;
+			if (ensured != null)
+			{
+				Object.DontDestroyOnLoad(ensured.gameObject);
+			}
+		}
+	}
+}

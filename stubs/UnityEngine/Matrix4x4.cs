@@ -1,0 +1,309 @@
+// Stand-in for the engine's Matrix4x4 (real maths; column vectors, mRC = row R, column C).
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public float this[int row, int column]
+		{
+			get => this[row + column * 4];
+			set => this[row + column * 4] = value;
+		}
+
+		// Column-major index, as the engine stores it.
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+				case 0: return m00;
+				case 1: return m10;
+				case 2: return m20;
+				case 3: return m30;
+				case 4: return m01;
+				case 5: return m11;
+				case 6: return m21;
+				case 7: return m31;
+				case 8: return m02;
+				case 9: return m12;
+				case 10: return m22;
+				case 11: return m32;
+				case 12: return m03;
+				case 13: return m13;
+				case 14: return m23;
+				case 15: return m33;
+				default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+				case 0: m00 = value; break;
+				case 1: m10 = value; break;
+				case 2: m20 = value; break;
+				case 3: m30 = value; break;
+				case 4: m01 = value; break;
+				case 5: m11 = value; break;
+				case 6: m21 = value; break;
+				case 7: m31 = value; break;
+				case 8: m02 = value; break;
+				case 9: m12 = value; break;
+				case 10: m22 = value; break;
+				case 11: m32 = value; break;
+				case 12: m03 = value; break;
+				case 13: m13 = value; break;
+				case 14: m23 = value; break;
+				case 15: m33 = value; break;
+				default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 zero => default(Matrix4x4);
+
+		public static Matrix4x4 identity
+		{
+			get
+			{
+				Matrix4x4 m = default(Matrix4x4);
+				m.m00 = 1f;
+				m.m11 = 1f;
+				m.m22 = 1f;
+				m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
+		internal Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+
+		public void SetRow(int index, Vector4 row)
+		{
+			this[index, 0] = row.x;
+			this[index, 1] = row.y;
+			this[index, 2] = row.z;
+			this[index, 3] = row.w;
+		}
+
+		public void SetColumn(int index, Vector4 column)
+		{
+			this[0, index] = column.x;
+			this[1, index] = column.y;
+			this[2, index] = column.z;
+			this[3, index] = column.w;
+		}
+
+		public Vector3 MultiplyPoint(Vector3 point)
+		{
+			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+			float w = 1f / (m30 * point.x + m31 * point.y + m32 * point.z + m33);
+			return new Vector3(x * w, y * w, z * w);
+		}
+
+		internal Vector3 MultiplyPoint3x4(Vector3 point)
+		{
+			return new Vector3(
+				m00 * point.x + m01 * point.y + m02 * point.z + m03,
+				m10 * point.x + m11 * point.y + m12 * point.z + m13,
+				m20 * point.x + m21 * point.y + m22 * point.z + m23);
+		}
+
+		public Vector3 MultiplyVector(Vector3 vector)
+		{
+			return new Vector3(
+				m00 * vector.x + m01 * vector.y + m02 * vector.z,
+				m10 * vector.x + m11 * vector.y + m12 * vector.z,
+				m20 * vector.x + m21 * vector.y + m22 * vector.z);
+		}
+
+		public static Matrix4x4 Scale(Vector3 vector)
+		{
+			Matrix4x4 m = default(Matrix4x4);
+			m.m00 = vector.x;
+			m.m11 = vector.y;
+			m.m22 = vector.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public static Matrix4x4 Rotate(Quaternion q)
+		{
+			float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
+			float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
+			float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
+			float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
+			Matrix4x4 m = default(Matrix4x4);
+			m.m00 = 1f - (yy + zz);
+			m.m10 = xy + wz;
+			m.m20 = xz - wy;
+			m.m01 = xy - wz;
+			m.m11 = 1f - (xx + zz);
+			m.m21 = yz + wx;
+			m.m02 = xz + wy;
+			m.m12 = yz - wx;
+			m.m22 = 1f - (xx + yy);
+			m.m33 = 1f;
+			return m;
+		}
+
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Matrix4x4 m = Rotate(q);
+			m.m00 *= s.x;
+			m.m10 *= s.x;
+			m.m20 *= s.x;
+			m.m01 *= s.y;
+			m.m11 *= s.y;
+			m.m21 *= s.y;
+			m.m02 *= s.z;
+			m.m12 *= s.z;
+			m.m22 *= s.z;
+			m.m03 = pos.x;
+			m.m13 = pos.y;
+			m.m23 = pos.z;
+			return m;
+		}
+
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			this = TRS(pos, q, s);
+		}
+
+		public Matrix4x4 transpose
+		{
+			get
+			{
+				Matrix4x4 r = default(Matrix4x4);
+				for (int i = 0; i < 4; i++)
+				{
+					for (int j = 0; j < 4; j++)
+					{
+						r[i, j] = this[j, i];
+					}
+				}
+				return r;
+			}
+		}
+
+		// General inverse by Gauss-Jordan elimination; a singular matrix gives zero, as the engine does.
+		public Matrix4x4 inverse
+		{
+			get
+			{
+				double[,] a = new double[4, 8];
+				for (int i = 0; i < 4; i++)
+				{
+					for (int j = 0; j < 4; j++)
+					{
+						a[i, j] = this[i, j];
+					}
+					a[i, i + 4] = 1.0;
+				}
+				for (int col = 0; col < 4; col++)
+				{
+					int pivot = col;
+					for (int r = col + 1; r < 4; r++)
+					{
+						if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
+						{
+							pivot = r;
+						}
+					}
+					if (Math.Abs(a[pivot, col]) < 1e-12)
+					{
+						return zero;
+					}
+					if (pivot != col)
+					{
+						for (int k = 0; k < 8; k++)
+						{
+							double t = a[col, k];
+							a[col, k] = a[pivot, k];
+							a[pivot, k] = t;
+						}
+					}
+					double p = a[col, col];
+					for (int k = 0; k < 8; k++)
+					{
+						a[col, k] /= p;
+					}
+					for (int r = 0; r < 4; r++)
+					{
+						if (r == col)
+						{
+							continue;
+						}
+						double f = a[r, col];
+						if (f != 0.0)
+						{
+							for (int k = 0; k < 8; k++)
+							{
+								a[r, k] -= f * a[col, k];
+							}
+						}
+					}
+				}
+				Matrix4x4 res = default(Matrix4x4);
+				for (int i = 0; i < 4; i++)
+				{
+					for (int j = 0; j < 4; j++)
+					{
+						res[i, j] = (float)a[i, j + 4];
+					}
+				}
+				return res;
+			}
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
+		{
+			Matrix4x4 r = default(Matrix4x4);
+			for (int i = 0; i < 4; i++)
+			{
+				for (int j = 0; j < 4; j++)
+				{
+					r[i, j] = lhs[i, 0] * rhs[0, j] + lhs[i, 1] * rhs[1, j] + lhs[i, 2] * rhs[2, j] + lhs[i, 3] * rhs[3, j];
+				}
+			}
+			return r;
+		}
+
+		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
+		{
+			return new Vector4(
+				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
+				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
+				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
+				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
+		}
+
+		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
+		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !lhs.Equals(rhs);
+
+		public bool Equals(Matrix4x4 other)
+		{
+			for (int i = 0; i < 16; i++)
+			{
+				if (!this[i].Equals(other[i]))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
+		public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+	}
+}
