@@ -9,11 +9,11 @@ using UnityEngine;
 /// </summary>
 public class CoverageManager : SimulationManagerBase<CoverageManager, CoverageProperties>, ISimulationManager
 {
-	public const int COVERAGEGRID_RESOLUTION = 256;
+	private const int COVERAGEGRID_RESOLUTION = 256;
 
-	public const float COVERAGEGRID_CELL_SIZE = 38.4f;
+	private const float COVERAGEGRID_CELL_SIZE = 38.4f;
 
-	public byte[] m_coverage;
+	private byte[] m_coverage;
 
 	private ItemClass.Service m_service;
 

@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class DisasterManager : SimulationManagerBase<DisasterManager, MonoBehaviour>, ISimulationManager
 {
-	public const int MAX_DISASTER_COUNT = 256;
+	private const int MAX_DISASTER_COUNT = 256;
 
 	// Reach of a disaster of intensity 0; each point of intensity adds 4 units.
 	private const float BASE_RADIUS = 200f;
@@ -30,7 +30,7 @@ public class DisasterManager : SimulationManagerBase<DisasterManager, MonoBehavi
 
 	// The disaster the camera is asked to follow, 0 for none.
 	[NonSerialized]
-	public ushort m_followDisaster;
+	private ushort m_followDisaster;
 
 	private bool m_hazardMapVisible;
 

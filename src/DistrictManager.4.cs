@@ -5,6 +5,7 @@ using ColossalFramework.Globalization;
 using ColossalFramework.IO;
 using ColossalFramework.Plugins;
 using ColossalFramework.Threading;
+using ICities;
 
 public partial class DistrictManager : SimulationManagerBase<DistrictManager, DistrictProperties>, ISimulationManager, IRenderableManager {
 

@@ -163,7 +163,7 @@ public class DistrictTool : ToolBase
 		base.Awake();
 	}
 
-	protected override void OnToolGUI(global::Event e)
+	protected override void OnToolGUI(Event e)
 	{
 		if (!m_toolController.IsInsideUI && e.type == EventType.MouseDown)
 		{

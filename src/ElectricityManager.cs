@@ -9,11 +9,11 @@ using UnityEngine;
 /// </summary>
 public class ElectricityManager : SimulationManagerBase<ElectricityManager, MonoBehaviour>, ISimulationManager
 {
-	public const int ELECTRICITYGRID_RESOLUTION = 256;
+	private const int ELECTRICITYGRID_RESOLUTION = 256;
 
-	public const float ELECTRICITYGRID_CELL_SIZE = 38.4f;
+	private const float ELECTRICITYGRID_CELL_SIZE = 38.4f;
 
-	public int[] m_charge;
+	private int[] m_charge;
 
 	private bool m_electricityMapVisible;
 

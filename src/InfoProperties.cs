@@ -29,6 +29,10 @@ public class InfoProperties : MonoBehaviour
 
 	public ModeProperties[] m_modeProperties;
 
+	// Traffic route colours: pedestrians, cyclists, private vehicles, public transport, trucks,
+	// city services.
+	public Color[] m_routeColors = new Color[6];
+
 	private void Awake()
 	{
 		if (Application.isPlaying)

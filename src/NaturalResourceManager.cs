@@ -10,9 +10,9 @@ using UnityEngine;
 /// </summary>
 public class NaturalResourceManager : SimulationManagerBase<NaturalResourceManager, NaturalResourceProperties>, ISimulationManager
 {
-	public const int RESOURCEGRID_RESOLUTION = 512;
+	private const int RESOURCEGRID_RESOLUTION = 512;
 
-	public const float RESOURCEGRID_CELL_SIZE = 19.2f;
+	private const float RESOURCEGRID_CELL_SIZE = 19.2f;
 
 	/// <summary>
 	/// The values index NaturalResourceProperties.m_resourceColors.
@@ -26,7 +26,7 @@ public class NaturalResourceManager : SimulationManagerBase<NaturalResourceManag
 		Pollution = 5
 	}
 
-	public struct ResourceCell
+	private struct ResourceCell
 	{
 		public byte m_ore;
 
@@ -42,7 +42,7 @@ public class NaturalResourceManager : SimulationManagerBase<NaturalResourceManag
 		public byte m_water;
 	}
 
-	public ResourceCell[] m_naturalResources;
+	private ResourceCell[] m_naturalResources;
 
 	public class Data : IDataContainer
 	{

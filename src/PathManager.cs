@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class PathManager : SimulationManagerBase<PathManager, MonoBehaviour>, ISimulationManager
 {
-	public const int MAX_PATHUNIT_COUNT = 262144;
+	private const int MAX_PATHUNIT_COUNT = 262144;
 
 	[NonSerialized]
 	public Array32<PathUnit> m_pathUnits;

@@ -4,10 +4,6 @@
 /// </summary>
 public struct PathUnit
 {
-	public const int MAX_POSITIONS = 12;
-
-	public const byte FLAG_CREATED = 1;
-
 	public struct Position
 	{
 		public ushort m_segment;
@@ -17,6 +13,7 @@ public struct PathUnit
 		public byte m_lane;
 	}
 
+	// Non-zero while the unit is in use.
 	public byte m_simulationFlags;
 
 	public byte m_positionCount;

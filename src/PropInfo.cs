@@ -23,6 +23,17 @@ public class PropInfo : PrefabInfo
 		public int m_probability = 100;
 	}
 
+	/// <summary>
+	/// What a building's door marker lets people do there.
+	/// </summary>
+	[Flags]
+	public enum DoorType
+	{
+		None = 0,
+		// People stand about at the door.
+		HangAround = 1
+	}
+
 	public ItemClass m_class;
 
 	public ItemClass.Availability m_availableIn = ItemClass.Availability.All;
@@ -44,6 +55,9 @@ public class PropInfo : PrefabInfo
 	public Variation[] m_variations;
 
 	public float m_maxRenderDistance = 1000f;
+
+	// The low detail model shown far away; a custom asset loads with it hidden.
+	public GameObject m_lodObject;
 
 	// Drawn following the ground's height map (decals), or the water's.
 	public bool m_requireHeightMap;

@@ -13,11 +13,11 @@ using UnityEngine;
 /// </summary>
 public class PropManager : SimulationManagerBase<PropManager, MonoBehaviour>, ISimulationManager
 {
-	public const int MAX_PROP_COUNT = 65536;
+	private const int MAX_PROP_COUNT = 65536;
 
-	public const int PROPGRID_RESOLUTION = 270;
+	private const int PROPGRID_RESOLUTION = 270;
 
-	public const float PROPGRID_CELL_SIZE = 64f;
+	private const float PROPGRID_CELL_SIZE = 64f;
 
 	[NonSerialized]
 	public Array16<PropInstance> m_props;

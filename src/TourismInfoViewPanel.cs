@@ -70,7 +70,7 @@ public class TourismInfoViewPanel : InfoViewPanel
     if (Singleton<InfoManager>.exists)
       this.m_Tabstrip.selectedIndex = (int) Singleton<InfoManager>.instance.NextSubMode;
     // District 0 holds the city-wide tourist averages for the three wealth levels.
-    Array16<District> districts1 = Singleton<DistrictManager>.instance.m_districts;
+    Array8<District> districts1 = Singleton<DistrictManager>.instance.m_districts;
     int averageCount1 = (int) districts1.m_buffer[0].m_tourist1Data.m_averageCount;
     int averageCount2 = (int) districts1.m_buffer[0].m_tourist2Data.m_averageCount;
     int averageCount3 = (int) districts1.m_buffer[0].m_tourist3Data.m_averageCount;

@@ -62,6 +62,9 @@ public struct TransportLine
 	// First vehicle.
 	public ushort m_vehicles;
 
+	// The building the line belongs to (an evacuation route of a shelter), 0 for none.
+	public ushort m_building;
+
 	// Percent of the normal vehicle count.
 	public ushort m_budget;
 

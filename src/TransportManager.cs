@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class TransportManager : SimulationManagerBase<TransportManager, TransportProperties>, ISimulationManager
 {
-	public const int MAX_LINE_COUNT = 256;
+	private const int MAX_LINE_COUNT = 256;
 
 	public const int TRANSPORT_TYPE_COUNT = 17;
 
@@ -82,6 +82,7 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 					s.WriteUInt16(lines[i].m_lineNumber);
 					s.WriteUInt16(lines[i].m_stops);
 					s.WriteUInt16(lines[i].m_vehicles);
+					s.WriteUInt16(lines[i].m_building);
 					s.WriteUInt16(lines[i].m_budget);
 					s.WriteUInt16(lines[i].m_ticketPrice);
 					s.WriteFloat(lines[i].m_totalLength);
@@ -112,6 +113,7 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 					lines[i].m_lineNumber = (ushort)s.ReadUInt16();
 					lines[i].m_stops = (ushort)s.ReadUInt16();
 					lines[i].m_vehicles = (ushort)s.ReadUInt16();
+					lines[i].m_building = (ushort)s.ReadUInt16();
 					lines[i].m_budget = (ushort)s.ReadUInt16();
 					lines[i].m_ticketPrice = (ushort)s.ReadUInt16();
 					lines[i].m_totalLength = s.ReadFloat();

@@ -20,7 +20,7 @@ public class TreeManager : SimulationManagerBase<TreeManager, TreeProperties>, I
 	// Headroom kept below the buffer size, so that one brush stroke never runs the buffer dry.
 	private const int LIMIT_MARGIN = 1000;
 
-	public const int MAX_GROW_STATE = 15;
+	private const int MAX_GROW_STATE = 15;
 
 	[NonSerialized]
 	public Array32<TreeInstance> m_trees;
@@ -34,7 +34,7 @@ public class TreeManager : SimulationManagerBase<TreeManager, TreeProperties>, I
 	[NonSerialized]
 	public int m_treeLayer;
 
-	public int m_treeCount;
+	private int m_treeCount;
 
 	public class Data : IDataContainer
 	{

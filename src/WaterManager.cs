@@ -10,11 +10,11 @@ using UnityEngine;
 /// </summary>
 public class WaterManager : SimulationManagerBase<WaterManager, MonoBehaviour>, ISimulationManager
 {
-	public const int WATERGRID_RESOLUTION = 256;
+	private const int WATERGRID_RESOLUTION = 256;
 
-	public const float WATERGRID_CELL_SIZE = 38.4f;
+	private const float WATERGRID_CELL_SIZE = 38.4f;
 
-	public struct Cell
+	private struct Cell
 	{
 		public int m_water;
 
@@ -29,7 +29,7 @@ public class WaterManager : SimulationManagerBase<WaterManager, MonoBehaviour>, 
 		public bool m_hasHeating;
 	}
 
-	public Cell[] m_cells;
+	private Cell[] m_cells;
 
 	private bool m_waterMapVisible;
 

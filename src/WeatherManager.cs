@@ -10,12 +10,12 @@ using UnityEngine;
 /// </summary>
 public class WeatherManager : SimulationManagerBase<WeatherManager, MonoBehaviour>, ISimulationManager
 {
-	public const int WINDGRID_RESOLUTION = 128;
+	private const int WINDGRID_RESOLUTION = 128;
 
-	public const float WINDGRID_CELL_SIZE = 76.8f;
+	private const float WINDGRID_CELL_SIZE = 76.8f;
 
 	// Rain below this intensity wets nothing unless the caller asks for any rain at all.
-	public const float RAIN_THRESHOLD = 0.1f;
+	private const float RAIN_THRESHOLD = 0.1f;
 
 	// Intensity change per simulation step.
 	private const float CHANGE_SPEED = 0.0005f;
@@ -41,10 +41,10 @@ public class WeatherManager : SimulationManagerBase<WeatherManager, MonoBehaviou
 
 	public float m_targetNorthernLights;
 
-	public float m_currentTemperature = BASE_TEMPERATURE;
+	private float m_currentTemperature = BASE_TEMPERATURE;
 
 	// Wind speed of each cell, 0 (calm) to 1.
-	public float[] m_windGrid;
+	private float[] m_windGrid;
 
 	private Randomizer m_randomizer = new Randomizer(0x5eed);
 
