@@ -458,7 +458,7 @@ public class AirportWorldInfoPanel : WorldInfoPanel
             // above is set before this, so it leaves out the bonus.
             if ((instance.m_parks.m_buffer[(int)m_InstanceID.Park].m_parkPolicies & DistrictPolicies.Park.CarRentals) != 0)
             {
-                uint more = instance.m_parks.m_buffer[(int)m_InstanceID.Park].m_finalTouristCount * 2;
+                uint more = instance.m_parks.m_buffer[(int)m_InstanceID.Park].m_finalTouristCount * 2u;
                 income += more;
             }
             this.m_incomeNumber.text = income.ToString(Settings.moneyFormatNoCents, LocaleManager.cultureInfo);

@@ -13,4 +13,9 @@ public class BuildingInfoGen : ScriptableObject
 	public Vector3 m_max;
 
 	public float[] m_heights;
+
+	/// <summary>
+	/// Surface of the mesh's triangles; effects spread over the mesh are thinned by it.
+	/// </summary>
+	public float m_triangleArea;
 }

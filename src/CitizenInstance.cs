@@ -18,13 +18,19 @@ public struct CitizenInstance
 	public uint m_citizen;
 
 	/// <summary>
-	/// Next instance that left the same building (chain from Building.m_sourceCitizens).
+	/// The building the instance left, and the next instance that left the same building
+	/// (chain from Building.m_sourceCitizens).
 	/// </summary>
+	public ushort m_sourceBuilding;
+
 	public ushort m_nextSourceInstance;
 
 	/// <summary>
-	/// Next instance heading for the same building (chain from Building.m_targetCitizens).
+	/// The building the instance heads for, and the next instance heading for the same building
+	/// (chain from Building.m_targetCitizens).
 	/// </summary>
+	public ushort m_targetBuilding;
+
 	public ushort m_nextTargetInstance;
 
 	public ushort m_infoIndex;

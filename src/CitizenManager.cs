@@ -1,19 +1,248 @@
+using System;
 using ColossalFramework;
+using ColossalFramework.Math;
+using UnityEngine;
 
 /// <summary>
-/// The people and animals of the city that are out and about.
+/// The people of the city (m_citizens), the units of five places that tie them to homes, jobs,
+/// visits and vehicles (m_units, chained per building), and the people and animals that are out
+/// and about (m_instances). Index 0 of each buffer stands for "none".
 /// </summary>
-public class CitizenManager : Singleton<CitizenManager>
+public class CitizenManager : SimulationManagerBase<CitizenManager, MonoBehaviour>, ISimulationManager
 {
+	public const int MAX_CITIZEN_COUNT = 1048576;
+
+	public const int MAX_UNIT_COUNT = 524288;
+
 	public const int MAX_INSTANCE_COUNT = 65536;
+
+	public Array32<Citizen> m_citizens;
+
+	public Array32<CitizenUnit> m_units;
 
 	public Array16<CitizenInstance> m_instances;
 
-	private void Awake()
+	protected override void Awake()
 	{
+		base.Awake();
+		m_citizens = new Array32<Citizen>(MAX_CITIZEN_COUNT);
+		m_units = new Array32<CitizenUnit>(MAX_UNIT_COUNT);
 		m_instances = new Array16<CitizenInstance>(MAX_INSTANCE_COUNT);
-		// Index 0 stands for "none", so it is taken before anything else can be.
+		m_citizens.CreateItem(out uint _);
+		m_units.CreateItem(out uint _);
 		m_instances.CreateItem(out ushort _);
+	}
+
+	/// <summary>
+	/// Makes the units for a building (or a vehicle's passengers) in one chain: enough units of
+	/// five places for each count, homes first, then jobs, visits, passengers and students.
+	/// On failure nothing is kept and firstUnit is 0.
+	/// </summary>
+	public bool CreateUnits(out uint firstUnit, ref Randomizer randomizer, int building, ushort vehicle, int homeCount, int workCount, int visitCount, int passengerCount, int studentCount)
+	{
+		firstUnit = 0u;
+		uint last = 0u;
+		CitizenUnit.Flags[] kinds = { CitizenUnit.Flags.Home, CitizenUnit.Flags.Work, CitizenUnit.Flags.Visit, CitizenUnit.Flags.Vehicle, CitizenUnit.Flags.Student };
+		int[] counts = { homeCount, workCount, visitCount, passengerCount, studentCount };
+		for (int k = 0; k < kinds.Length; k++)
+		{
+			int unitCount = (Mathf.Max(0, counts[k]) + 4) / 5;
+			for (int i = 0; i < unitCount; i++)
+			{
+				if (!m_units.CreateItem(out uint unit, ref randomizer))
+				{
+					ReleaseUnits(firstUnit);
+					firstUnit = 0u;
+					return false;
+				}
+				m_units.m_buffer[unit] = default(CitizenUnit);
+				m_units.m_buffer[unit].m_flags = CitizenUnit.Flags.Created | kinds[k];
+				m_units.m_buffer[unit].m_building = (ushort)building;
+				m_units.m_buffer[unit].m_vehicle = vehicle;
+				if (last == 0)
+				{
+					firstUnit = unit;
+				}
+				else
+				{
+					m_units.m_buffer[last].m_nextUnit = unit;
+				}
+				last = unit;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Releases a chain of units: the households of a home unit leave the city, and the others
+	/// lose their job, visit or ride there.
+	/// </summary>
+	public void ReleaseUnits(uint firstUnit)
+	{
+		uint unit = firstUnit;
+		int guard = 0;
+		while (unit != 0)
+		{
+			uint next = m_units.m_buffer[unit].m_nextUnit;
+			CitizenUnit.Flags flags = m_units.m_buffer[unit].m_flags;
+			ushort building = m_units.m_buffer[unit].m_building;
+			for (int i = 0; i < 5; i++)
+			{
+				uint citizen = m_units.m_buffer[unit].GetCitizen(i);
+				if (citizen == 0)
+				{
+					continue;
+				}
+				if ((flags & CitizenUnit.Flags.Home) != 0)
+				{
+					if (m_citizens.m_buffer[citizen].m_homeBuilding == building)
+					{
+						m_citizens.m_buffer[citizen].m_homeBuilding = 0;
+						ReleaseCitizen(citizen);
+					}
+				}
+				else if ((flags & (CitizenUnit.Flags.Work | CitizenUnit.Flags.Student)) != 0)
+				{
+					if (m_citizens.m_buffer[citizen].m_workBuilding == building)
+					{
+						m_citizens.m_buffer[citizen].m_workBuilding = 0;
+					}
+				}
+				else if ((flags & CitizenUnit.Flags.Visit) != 0)
+				{
+					if (m_citizens.m_buffer[citizen].m_visitBuilding == building)
+					{
+						m_citizens.m_buffer[citizen].m_visitBuilding = 0;
+					}
+				}
+				else if ((flags & CitizenUnit.Flags.Vehicle) != 0)
+				{
+					m_citizens.m_buffer[citizen].m_vehicle = 0;
+				}
+			}
+			m_units.m_buffer[unit] = default(CitizenUnit);
+			m_units.ReleaseItem(unit);
+			unit = next;
+			if (++guard > MAX_UNIT_COUNT)
+			{
+				CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
+				break;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A person leaves the city: out of the units of their buildings, their walking instance
+	/// released, their slot freed.
+	/// </summary>
+	public void ReleaseCitizen(uint citizen)
+	{
+		if (citizen == 0 || (m_citizens.m_buffer[citizen].m_flags & Citizen.Flags.Created) == 0)
+		{
+			return;
+		}
+		Building[] buildings = Singleton<BuildingManager>.instance.m_buildings.m_buffer;
+		ref Citizen data = ref m_citizens.m_buffer[citizen];
+		if (data.m_homeBuilding != 0)
+		{
+			data.RemoveFromUnits(citizen, buildings[data.m_homeBuilding].m_citizenUnits, CitizenUnit.Flags.Home);
+		}
+		if (data.m_workBuilding != 0)
+		{
+			data.RemoveFromUnits(citizen, buildings[data.m_workBuilding].m_citizenUnits, CitizenUnit.Flags.Work | CitizenUnit.Flags.Student);
+		}
+		if (data.m_visitBuilding != 0)
+		{
+			data.RemoveFromUnits(citizen, buildings[data.m_visitBuilding].m_citizenUnits, CitizenUnit.Flags.Visit);
+		}
+		if (data.m_instance != 0)
+		{
+			ushort instance = data.m_instance;
+			data.m_instance = 0;
+			ReleaseCitizenInstance(instance);
+		}
+		m_citizens.m_buffer[citizen] = default(Citizen);
+		m_citizens.ReleaseItem(citizen);
+	}
+
+	/// <summary>
+	/// Sends a person (citizen 0: a person of no household) or animal out as an instance of a kind.
+	/// </summary>
+	public bool CreateCitizenInstance(out ushort instance, ref Randomizer randomizer, CitizenInfo info, uint citizen)
+	{
+		if ((object)info == null || !m_instances.CreateItem(out instance, ref randomizer))
+		{
+			instance = 0;
+			return false;
+		}
+		m_instances.m_buffer[instance] = default(CitizenInstance);
+		m_instances.m_buffer[instance].m_flags = CitizenInstance.Flags.Created;
+		m_instances.m_buffer[instance].Info = info;
+		m_instances.m_buffer[instance].m_citizen = citizen;
+		if (citizen != 0)
+		{
+			m_citizens.m_buffer[citizen].m_instance = instance;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Takes an instance off the streets: out of its buildings' chains, off its person.
+	/// </summary>
+	public void ReleaseCitizenInstance(ushort instance)
+	{
+		if (instance == 0 || (m_instances.m_buffer[instance].m_flags & CitizenInstance.Flags.Created) == 0)
+		{
+			return;
+		}
+		ref CitizenInstance data = ref m_instances.m_buffer[instance];
+		CitizenAI.LinkSource(instance, ref data, 0);
+		CitizenAI.LinkTarget(instance, ref data, 0);
+		uint citizen = data.m_citizen;
+		if (citizen != 0 && m_citizens.m_buffer[citizen].m_instance == instance)
+		{
+			m_citizens.m_buffer[citizen].m_instance = 0;
+		}
+		InstanceID id = default(InstanceID);
+		id.CitizenInstance = instance;
+		Singleton<InstanceManager>.instance.ReleaseInstance(id);
+		m_instances.m_buffer[instance] = default(CitizenInstance);
+		m_instances.ReleaseItem(instance);
+	}
+
+	/// <summary>
+	/// A random kind of person of a service who looks as asked (a group's member), or null when
+	/// no loaded kind fits.
+	/// </summary>
+	public CitizenInfo GetGroupCitizenInfo(ref Randomizer r, ItemClass.Service service, Citizen.Gender gender, Citizen.SubCulture subCulture, Citizen.AgePhase agePhase)
+	{
+		int count = PrefabCollection<CitizenInfo>.LoadedCount();
+		int matches = 0;
+		for (int pass = 0; pass < 2; pass++)
+		{
+			int pick = (pass == 1) ? r.Int32((uint)matches) : 0;
+			for (int i = 0; i < count; i++)
+			{
+				CitizenInfo info = PrefabCollection<CitizenInfo>.GetLoaded((uint)i);
+				if ((object)info == null || info.m_class == null || info.m_class.m_service != service || info.m_gender != gender || info.m_subCulture != subCulture || info.m_agePhase != agePhase)
+				{
+					continue;
+				}
+				if (pass == 0)
+				{
+					matches++;
+				}
+				else if (pick-- == 0)
+				{
+					return info;
+				}
+			}
+			if (matches == 0)
+			{
+				return null;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

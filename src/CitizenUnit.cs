@@ -16,12 +16,21 @@ public struct CitizenUnit
 		Created = 1,
 		Home = 2,
 		Work = 4,
+		Vehicle = 8,
+		Student = 16,
 		Visit = 64
 	}
 
 	public Flags m_flags;
 
 	public uint m_nextUnit;
+
+	/// <summary>
+	/// The building (or vehicle, for passenger units) the unit belongs to.
+	/// </summary>
+	public ushort m_building;
+
+	public ushort m_vehicle;
 
 	public uint m_citizen0;
 

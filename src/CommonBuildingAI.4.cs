@@ -6,6 +6,18 @@ using UnityEngine;
 public partial class CommonBuildingAI
 {
 	/// <summary>
+	/// Job titles GetTitle picks from, by gender and education.
+	/// </summary>
+	public string[] m_uneducatedMaleJobs;
+	public string[] m_educatedMaleJobs;
+	public string[] m_wellEducatedMaleJobs;
+	public string[] m_highlyEducatedMaleJobs;
+	public string[] m_uneducatedFemaleJobs;
+	public string[] m_educatedFemaleJobs;
+	public string[] m_wellEducatedFemaleJobs;
+	public string[] m_highlyEducatedFemaleJobs;
+
+	/// <summary>
 	/// Seconds-like steps a building takes to rise; 0 finishes it when placed.
 	/// </summary>
 	protected virtual int GetConstructionTime()
@@ -552,6 +564,50 @@ public partial class CommonBuildingAI
 		offer.Amount = 1;
 		offer.Active = false;
 		Singleton<TransferManager>.instance.AddOutgoingOffer(reason, offer);
+	}
+
+	/// <summary>
+	/// The player may pick a look when the prefab offers more than one variation.
+	/// </summary>
+	public bool CanChangeVariation()
+	{
+		uint variationCount;
+		GetVariations(out variationCount);
+		return variationCount > 1;
+	}
+
+	public Building.Flags2 GetSelectedVariation(ushort buildingID)
+	{
+		uint variationCount;
+		return Singleton<BuildingManager>.instance.m_buildings.m_buffer[buildingID].m_flags2 & GetVariations(out variationCount);
+	}
+
+	public FastList<VariationSelector.Item> GetVariationsList()
+	{
+		uint variationCount;
+		Building.Flags2 variations = GetVariations(out variationCount);
+		FastList<VariationSelector.Item> list = new FastList<VariationSelector.Item>();
+		for (int bit = 0; bit < 5; bit++)
+		{
+			Building.Flags2 flag = (Building.Flags2)(4u << bit);
+			if ((variations & flag) != Building.Flags2.None)
+			{
+				list.Add(new VariationSelector.Item { m_variation = flag, m_selectable = true });
+			}
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// Swaps the building's variation bit for the chosen one.
+	/// </summary>
+	public void ReplaceVariation(ushort buildingID, Building.Flags2 variation)
+	{
+		uint variationCount;
+		Building.Flags2 variations = GetVariations(out variationCount);
+		ref Building data = ref Singleton<BuildingManager>.instance.m_buildings.m_buffer[buildingID];
+		data.m_flags2 = (data.m_flags2 & ~variations) | (variation & variations);
+		Singleton<BuildingManager>.instance.UpdateBuildingRenderer(buildingID, true);
 	}
 
 	/// <summary>

@@ -216,7 +216,7 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
         if (!ToolsModifierControl.IsUnlocked(UnlockManager.Feature.Economy))
             return;
         ToolsModifierControl.mainToolbar.ShowEconomyPanel(1);
-        WorldInfoPanel.Hide<WarehouseWorldInfoPanel>();
+        this.Hide();
     }
 
     public bool CanRebuild()
@@ -268,6 +268,11 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
         this.movingPanel.Hide();
         this.ShowPanel(worldPosition, instanceID);
         ValueAnimator.Animate("Relocating", (Action<float>)(val => this.component.opacity = val), new AnimatedFloat(0.0f, 1f, 0.33f));
+    }
+
+    protected virtual void ShowPanel(Vector3 worldPosition, InstanceID instanceID)
+    {
+        WorldInfoPanel.Show<CustomServiceBuildingWorldInfoPanel>(worldPosition, instanceID);
     }
 
     protected virtual void Update()

@@ -10,6 +10,11 @@ public class CustomizablePropertyAttribute : Attribute
 
 	public string group;
 
+	/// <summary>
+	/// Place of the field among the others of its group.
+	/// </summary>
+	public int order;
+
 	public CustomizablePropertyAttribute(string name)
 	{
 		this.name = name;
@@ -19,5 +24,12 @@ public class CustomizablePropertyAttribute : Attribute
 	{
 		this.name = name;
 		this.group = group;
+	}
+
+	public CustomizablePropertyAttribute(string name, string group, int order)
+	{
+		this.name = name;
+		this.group = group;
+		this.order = order;
 	}
 }

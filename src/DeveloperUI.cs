@@ -1135,7 +1135,7 @@ public partial class DeveloperUI : MonoBehaviour
 					Building.Flags flags2 = instance.m_buildings.m_buffer[num].m_flags;
 					Notification.ProblemStruct problems2 = instance.m_buildings.m_buffer[num].m_problems;
 					BuildingManager.instance.UpdateNotifications(num, problems, problems2);
-					BuildingManager.instance.UpdateBuildingRenderer(num, update: true);
+					BuildingManager.instance.UpdateBuildingRenderer(num, updateGroup: true);
 					instance.UpdateFlags(num, flags2 ^ flags);
 					break;
 				}

@@ -32,9 +32,10 @@ public class DisasterManager : SimulationManagerBase<DisasterManager, MonoBehavi
 	[NonSerialized]
 	private ushort m_followDisaster;
 
-	private bool m_hazardMapVisible;
+	// One bit per hazard sub-view shown.
+	private int m_hazardMapVisible;
 
-	public bool HazardMapVisible
+	public int HazardMapVisible
 	{
 		get
 		{

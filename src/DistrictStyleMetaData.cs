@@ -12,4 +12,12 @@ public class DistrictStyleMetaData : MetaData
 	public string[] assets;
 
 	public Package.Asset assetRef;
+
+	public override bool getBuiltin
+	{
+		get
+		{
+			return builtin;
+		}
+	}
 }

@@ -213,7 +213,7 @@ public static class HelperExtensions
             // compared with label.width.
             var pixelsToUnits = label.GetUIView().PixelsToUnits();
             var charWidths = fontRenderer.GetCharacterWidths(label.text);
-            var width = label.padding.left + label.padding.right;
+            float width = label.padding.left + label.padding.right;
             for (int i = 0; i < charWidths.Length; i++)
             {
                 width += charWidths[i] / pixelsToUnits;

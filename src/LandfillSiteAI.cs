@@ -1,7 +1,7 @@
 /// <summary>
 /// A landfill: it takes garbage in; a landfill no truck serves is worth a hint.
 /// </summary>
-public class LandfillSiteAI : BuildingAI
+public class LandfillSiteAI : PlayerBuildingAI
 {
 	public override bool EnableNotUsedGuide()
 	{

@@ -7,5 +7,9 @@ using System;
 public enum LogChannel
 {
 	None = 0,
-	Core = 1
+	Core = 1,
+	Serialization = 2,
+	Modding = 4,
+	HTTP = 8,
+	CommandLine = 16
 }

@@ -70,6 +70,16 @@ public class MilestoneInfo : PrefabInfo
 	/// </summary>
 	public bool m_canRelock;
 
+	/// <summary>
+	/// Passing it opens the unlock panel (and is reported as a milestone reached).
+	/// </summary>
+	public bool m_openUnlockPanel;
+
+	/// <summary>
+	/// Shared by every city: a prefab that is already unlocked keeps it passed on a new game.
+	/// </summary>
+	public bool m_isGlobal;
+
 	[NonSerialized]
 	public Data m_data;
 
@@ -78,6 +88,17 @@ public class MilestoneInfo : PrefabInfo
 	/// </summary>
 	[NonSerialized]
 	public bool m_written;
+
+	/// <summary>
+	/// The milestone's name, as saves and the area panels know it.
+	/// </summary>
+	public string m_name
+	{
+		get
+		{
+			return base.name;
+		}
+	}
 
 	public virtual Data GetData()
 	{
@@ -130,6 +151,27 @@ public class MilestoneInfo : PrefabInfo
 		return data;
 	}
 
+	public bool IsPassed()
+	{
+		Data data = m_data;
+		return data != null && data.m_passedCount != 0;
+	}
+
+	public int GetPassCount()
+	{
+		Data data = m_data;
+		return (data != null) ? data.m_passedCount : 0;
+	}
+
+	/// <summary>
+	/// Clears the milestone for a new start; with pass set, what a save restored is kept and only
+	/// the milestones the save did not write are cleared.
+	/// </summary>
+	public void Reset(bool pass)
+	{
+		ResetImpl(1, true, pass);
+	}
+
 	public virtual void ResetWrittenStatus()
 	{
 		m_written = false;
@@ -178,6 +220,44 @@ public class MilestoneInfo : PrefabInfo
 	/// </summary>
 	public virtual void GetLocalizedProgressImpl(int targetCount, ref ProgressInfo totalProgress, FastList<ProgressInfo> subProgress)
 	{
+	}
+
+	/// <summary>
+	/// The progress line the unlock panels show; kinds that give no description of their own get
+	/// the milestone's description.
+	/// </summary>
+	public ProgressInfo GetLocalizedProgress()
+	{
+		Data data = m_data;
+		ProgressInfo info = default(ProgressInfo);
+		info.m_min = 0f;
+		info.m_max = 1f;
+		info.m_passed = data != null && data.m_passedCount != 0;
+		info.m_current = (data != null) ? data.m_progress : 0f;
+		GetLocalizedProgressImpl(1, ref info, new FastList<ProgressInfo>());
+		if (info.m_description == null)
+		{
+			info.m_description = GetLocalizedLongDescription();
+		}
+		if (info.m_progress == null)
+		{
+			info.m_progress = string.Empty;
+		}
+		return info;
+	}
+
+	public string GetLocalizedName()
+	{
+		return GetLocalizedTitle();
+	}
+
+	/// <summary>
+	/// What passes the milestone, in the current language.
+	/// </summary>
+	public string GetLocalizedLongDescription()
+	{
+		GeneratedString description = GetDescriptionImpl(1);
+		return (description != null) ? description.ToString() : string.Empty;
 	}
 
 	public virtual GeneratedString GetDescriptionImpl(int targetCount)

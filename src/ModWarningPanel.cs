@@ -47,8 +47,9 @@ public class ModWarningPanel : MenuPanel
         m_Binding = GetComponent<BindPropertyByKey>();
     }
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         m_dontShowAgain = Find<UICheckBox>("StopBotheringMe");
         m_dontShowAgain.isChecked = (latestSeenModWarningVersion >= PluginManager.PluginInfo.gameVersion);
     }

@@ -10,6 +10,21 @@ public class MonoTutorialTag : MonoBehaviour, IUITag
 
 	public string m_Tag;
 
+	/// <summary>
+	/// The name the tag is found by.
+	/// </summary>
+	public string tutorialTag
+	{
+		get
+		{
+			return m_Tag;
+		}
+		set
+		{
+			m_Tag = value;
+		}
+	}
+
 	public virtual bool isRelative
 	{
 		get

@@ -80,6 +80,11 @@ public class NetInfo : PrefabInfo
 
 	public bool m_lowerTerrain;
 
+	/// <summary>
+	/// A node of this net is disabled while the building that owns it is inactive.
+	/// </summary>
+	public bool m_canDisable;
+
 	public bool m_flattenTerrain = true;
 
 	public bool m_createPavement = true;

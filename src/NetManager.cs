@@ -93,7 +93,7 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 	public ushort m_visibleRoadNameSegment;
 
 	[NonSerialized]
-	public FastList<ushort> m_nameInstanceBuffer;
+	public FastList<uint> m_nameInstanceBuffer;
 
 	[NonSerialized]
 	public HashSet<ushort> m_updateNameVisibility;
@@ -235,7 +235,7 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 		m_updatedSegments = new ulong[MAX_SEGMENT_COUNT / 64];
 		m_adjustedSegments = new ulong[MAX_SEGMENT_COUNT / 64];
 		m_angleBuffer = new float[16];
-		m_nameInstanceBuffer = new FastList<ushort>();
+		m_nameInstanceBuffer = new FastList<uint>();
 		m_updateNameVisibility = new HashSet<ushort>();
 		m_serviceSegments = new Dictionary<int, FastList<ushort>>();
 		m_tileNodeCount = new Dictionary<long, int>();
@@ -811,6 +811,14 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 			{
 				Singleton<RenderManager>.instance.UpdateGroup(x, z, layer);
 			}
+		}
+	}
+
+	public void UpdateSegmentColors()
+	{
+		for (int i = 1; i < MAX_SEGMENT_COUNT; i++)
+		{
+			UpdateSegmentColors((ushort)i);
 		}
 	}
 

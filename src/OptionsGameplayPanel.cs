@@ -253,8 +253,8 @@ public class OptionsGameplayPanel : UICustomControl {
                 Singleton<DisasterManager>.instance.m_randomDisastersProbability = (value ? this.m_RandomDisastersProbability.value : 0f);
             }
             if (Singleton<PopsManager>.exists) {
-                // The enable toggle passes true and the probability slider passes false, so the
-                // receiver can tell which of the two changed.
+                // true sends the event at once; the probability slider passes false, so its
+                // changes are sent once, a second after the last one.
                 Singleton<PopsManager>.instance.DisasterProbabilityManaged(true);
             }
         }

@@ -1,10 +1,10 @@
 using System;
-using ColossalFramework.Globalization;
+using ColossalFramework.UI;
 using UnityEngine;
 
 /// <summary>
-/// Base of every prefab the game loads (vehicles, events, radio content, milestones...). The
-/// collection it is loaded into gives it a data index that saves refer to.
+/// Base of every prefab the game loads (buildings, nets, vehicles, events, radio content,
+/// milestones...). The collection it is loaded into gives it a data index that saves refer to.
 /// </summary>
 public class PrefabInfo : MonoBehaviour
 {
@@ -17,11 +17,63 @@ public class PrefabInfo : MonoBehaviour
 	[NonSerialized]
 	public bool m_prefabInitialized;
 
+	/// <summary>
+	/// Set on prefabs loaded from a player's asset package rather than from the game's own scenes.
+	/// </summary>
+	[NonSerialized]
+	public bool m_isCustomContent;
+
+	/// <summary>
+	/// Render layer the prefab's meshes draw in (a bit of the camera's layer mask).
+	/// </summary>
+	public int m_prefabDataLayer;
+
+	/// <summary>
+	/// Sprite of the build button in m_Atlas; "Hovered", "Pressed", "Focused" and "Disabled"
+	/// variants carry the same name with that suffix.
+	/// </summary>
+	public string m_Thumbnail;
+
+	public UITextureAtlas m_Atlas;
+
+	public string m_InfoTooltipThumbnail;
+
+	public UITextureAtlas m_InfoTooltipAtlas;
+
+	/// <summary>
+	/// Badge sprite on the build button (empty for none); state suffixes as for m_Thumbnail.
+	/// </summary>
+	public string m_Badge;
+
+	public UITextureAtlas m_BadgeAtlas;
+
+	/// <summary>
+	/// Order of the build buttons within a panel; lower first.
+	/// </summary>
+	public int m_UIPriority;
+
+	public SteamHelper.ExpansionBitMask m_requiredExpansion;
+
+	public SteamHelper.ModderPackBitMask m_requiredModderPack;
+
+	/// <summary>
+	/// Name of the build-panel group the prefab is listed under; empty for the panel's default.
+	/// </summary>
+	public string category { get; set; }
+
 	public virtual void InitializePrefab()
 	{
 	}
 
 	public virtual void DestroyPrefab()
+	{
+	}
+
+	/// <summary>
+	/// Resolves what the prefab refers to once every collection is loaded; the base refers to
+	/// nothing.
+	/// </summary>
+	public virtual void CheckReferences()
 	{
 	}
 
@@ -42,7 +94,7 @@ public class PrefabInfo : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Without a localized entry the object name is the title.
+	/// Without a localized entry the object name is the title; kinds with a locale id override.
 	/// </summary>
 	public virtual string GetUncheckedLocalizedTitle()
 	{
@@ -52,6 +104,48 @@ public class PrefabInfo : MonoBehaviour
 	public virtual GeneratedString GetGeneratedTitle()
 	{
 		return new GeneratedString.Literal(GetLocalizedTitle());
+	}
+
+	/// <summary>
+	/// Tooltip pairs of the build button: the AI's, or none without one.
+	/// </summary>
+	public virtual string GetLocalizedTooltip()
+	{
+		PrefabAI ai = GetAI();
+		return (ai != null) ? ai.GetLocalizedTooltip() : string.Empty;
+	}
+
+	public virtual MilestoneInfo GetUnlockMilestone()
+	{
+		PrefabAI ai = GetAI();
+		return (ai != null) ? ai.GetUnlockMilestone() : null;
+	}
+
+	public virtual bool CanBeBuilt()
+	{
+		PrefabAI ai = GetAI();
+		return ai == null || ai.CanBeBuilt();
+	}
+
+	/// <summary>
+	/// Cost of placing one, in cents; prefabs that cost something override this.
+	/// </summary>
+	public virtual int GetConstructionCost()
+	{
+		return 0;
+	}
+
+	/// <summary>
+	/// Footprint in cells (8 units each); the base has none.
+	/// </summary>
+	public virtual int GetWidth()
+	{
+		return 0;
+	}
+
+	public virtual int GetLength()
+	{
+		return 0;
 	}
 
 	public virtual ItemClass.Service GetService()

@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Batches the static geometry of one map cell; MeshData is one mesh's geometry kept on the CPU.
+/// Batches the static geometry of one map cell (of 45 x 45); MeshData is one mesh's geometry kept
+/// on the CPU. m_layersDirty holds the layers whose batch must be built again.
 /// </summary>
 public class RenderGroup
 {
@@ -18,7 +19,32 @@ public class RenderGroup
 		Tangents = 4,
 		Uvs = 8,
 		Colors = 16,
-		Triangles = 32
+		Triangles = 32,
+		Uvs2 = 64,
+		Uvs3 = 128,
+		Uvs4 = 256
+	}
+
+	public int m_x;
+
+	public int m_z;
+
+	/// <summary>
+	/// Layers drawn from this group in the current frame.
+	/// </summary>
+	public int m_layersRendered;
+
+	/// <summary>
+	/// Layers whose objects are drawn one by one (near the camera) rather than batched.
+	/// </summary>
+	public int m_instanceMask;
+
+	internal int m_layersDirty;
+
+	internal RenderGroup(int x, int z)
+	{
+		m_x = x;
+		m_z = z;
 	}
 
 	public class MeshData
@@ -31,7 +57,13 @@ public class RenderGroup
 
 		public Vector2[] m_uvs;
 
-		public Color[] m_colors;
+		public Vector2[] m_uvs2;
+
+		public Vector2[] m_uvs3;
+
+		public Vector2[] m_uvs4;
+
+		public Color32[] m_colors;
 
 		public int[] m_triangles;
 
@@ -43,8 +75,31 @@ public class RenderGroup
 			m_normals = mesh.normals;
 			m_tangents = mesh.tangents;
 			m_uvs = mesh.uv;
-			m_colors = mesh.colors;
+			m_colors = mesh.colors32;
 			m_triangles = mesh.triangles;
+		}
+
+		/// <summary>
+		/// The vertex arrays this mesh has (non-empty).
+		/// </summary>
+		public VertexArrays VertexArrayMask()
+		{
+			VertexArrays mask = VertexArrays.None;
+			mask |= Has(m_vertices) ? VertexArrays.Vertices : VertexArrays.None;
+			mask |= Has(m_normals) ? VertexArrays.Normals : VertexArrays.None;
+			mask |= Has(m_tangents) ? VertexArrays.Tangents : VertexArrays.None;
+			mask |= Has(m_uvs) ? VertexArrays.Uvs : VertexArrays.None;
+			mask |= Has(m_colors) ? VertexArrays.Colors : VertexArrays.None;
+			mask |= Has(m_triangles) ? VertexArrays.Triangles : VertexArrays.None;
+			mask |= Has(m_uvs2) ? VertexArrays.Uvs2 : VertexArrays.None;
+			mask |= Has(m_uvs3) ? VertexArrays.Uvs3 : VertexArrays.None;
+			mask |= Has(m_uvs4) ? VertexArrays.Uvs4 : VertexArrays.None;
+			return mask;
+		}
+
+		private static bool Has(Array array)
+		{
+			return array != null && array.Length != 0;
 		}
 
 		/// <summary>

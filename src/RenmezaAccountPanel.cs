@@ -155,7 +155,7 @@ public class RenmezaAccountPanel : UICustomControl
 	{
 		m_RememberMeBox.eventCheckChanged -= OnRememberMeCheckChanged;
 		PopsManager.instance.EventLoginChanged -= OnLoginChanged;
-		ValueAnimator.Cancel(GetType().ToString());
+		ValueAnimator.Cancel("PdxLogin");
 	}
 
 	private void OnLoginChanged()

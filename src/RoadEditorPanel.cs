@@ -663,7 +663,7 @@ public class RoadEditorPanel : UICustomControl {
 		comp.size = new Vector2(thisComp.size.x, thisComp.size.y);
 		Vector3 offset = new Vector3(comp.size.x + 8.0f, 0f, 0f);
 		
-		// If the panel is located at the right of the screen, place it at the right side instead of left
+		// When there is room left of the panel, place it at the left side instead of the right
 		if (thisComp.absolutePosition.x > offset.x) {
 			offset = -offset;
 		}

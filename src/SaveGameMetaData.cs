@@ -45,4 +45,20 @@ public class SaveGameMetaData : MetaData
 	public ModInfo[] mods;
 
 	public AssetInfo[] assets;
+
+	public override DateTime getTimeStamp
+	{
+		get
+		{
+			return timeStamp;
+		}
+	}
+
+	public override string[] getTags
+	{
+		get
+		{
+			return Tags(environment);
+		}
+	}
 }

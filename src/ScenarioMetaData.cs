@@ -59,4 +59,20 @@ public class ScenarioMetaData : MetaData
 	public Package.Asset assetRef;
 
 	public Package.Asset imageRef;
+
+	public override string[] getTags
+	{
+		get
+		{
+			return Tags(environment);
+		}
+	}
+
+	public override bool getBuiltin
+	{
+		get
+		{
+			return builtin;
+		}
+	}
 }

@@ -50,14 +50,14 @@ public class Starter : MonoBehaviour
 		{
 			Screen.SetResolution(Screen.width, Screen.height, fullscreen: true);
 		}
-		int num = QualitySettings.names.Length;
+		int num = QualitySettings.names.Length - 1;
 		QualitySettings.SetQualityLevel(num);
 		PlayerPrefs.SetInt("UnityGraphicsQuality", num);
 		// autoUpdate is set here, unlike the resolution settings, so later changes to the vsync
 		// setting are passed back to the saved file.
 		SavedInt savedInt3 = new SavedInt(Settings.vsync, Settings.gameSettingsFile, DefaultSettings.vsync, autoUpdate: true);
 		CODebugBase<LogChannel>.Log(LogChannel.Core, "Setting vsync to " + savedInt3.value);
-		QualitySettings.vSyncCount = savedInt3;
+		QualitySettings.vSyncCount = Application.targetFrameRate > 0 ? 0 : savedInt3;
 	}
 
 	private string ReportSystemInfo()
@@ -386,8 +386,7 @@ public class Starter : MonoBehaviour
 				EpicSDK.instance.LoginToAuth();
 				Application.runInBackground = runInBackground;
 				// A cap forces vSyncCount to 0 because Unity ignores targetFrameRate while vsync
-				// is on. SetStartupResolution later sets vSyncCount again from the saved setting,
-				// so the 0 holds only while that setting is 0.
+				// is on. SetStartupResolution later keeps vSyncCount at 0 while a cap is set.
 				if (targetfps > 0)
 				{
 					QualitySettings.vSyncCount = 0;

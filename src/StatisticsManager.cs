@@ -23,4 +23,15 @@ public class StatisticsManager : Singleton<StatisticsManager>
 			return m_statistics[(int)type];
 		}
 	}
+
+	/// <summary>
+	/// Forgets every statistic; each starts anew on its next Acquire.
+	/// </summary>
+	public void ResetAll()
+	{
+		lock (m_statistics)
+		{
+			System.Array.Clear(m_statistics, 0, m_statistics.Length);
+		}
+	}
 }

@@ -26,6 +26,10 @@ public static class SteamHelper
 		FinancialDistrictsDLC,
 		Football,
 		Football2345,
+		Football2,
+		Football3,
+		Football4,
+		Football5,
 		MusicFestival,
 		OrientalBuildings,
 		Christmas,
@@ -185,7 +189,90 @@ public static class SteamHelper
 		DLC.FinancialDistrictsDLC
 	};
 
+	private static readonly DLC[] s_stadiums = new DLC[]
+	{
+		DLC.Football,
+		DLC.Football2345,
+		DLC.Football2,
+		DLC.Football3,
+		DLC.Football4,
+		DLC.Football5
+	};
+
 	private static readonly HashSet<DLC> s_owned = new HashSet<DLC>();
+
+	private static readonly HashSet<uint> s_ownedApps = new HashSet<uint>();
+
+	/// <summary>
+	/// Achievements unlocked in this run (kept in memory; no platform is asked).
+	/// </summary>
+	private static readonly HashSet<string> s_achieved = new HashSet<string>();
+
+	/// <summary>
+	/// Every add-on the list names is in the catalogue; None and NotAllowed are not add-ons.
+	/// </summary>
+	public static bool IsDLCAvailable(DLC dlc)
+	{
+		return dlc != DLC.None && dlc != DLC.NotAllowed && Enum.IsDefined(typeof(DLC), dlc);
+	}
+
+	public static bool IsSomeStadiumDLCOwned()
+	{
+		for (int i = 0; i < s_stadiums.Length; i++)
+		{
+			if (IsDLCOwned(s_stadiums[i]))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public static bool IsAppOwned(uint appID)
+	{
+		lock (s_ownedApps)
+		{
+			return s_ownedApps.Contains(appID);
+		}
+	}
+
+	/// <summary>
+	/// For tests only: nothing in the game or its start calls this.
+	/// </summary>
+	public static void SetAppOwned(uint appID, bool owned)
+	{
+		lock (s_ownedApps)
+		{
+			if (owned)
+			{
+				s_ownedApps.Add(appID);
+			}
+			else
+			{
+				s_ownedApps.Remove(appID);
+			}
+		}
+	}
+
+	public static bool IsAchieved(string achievement)
+	{
+		lock (s_achieved)
+		{
+			return s_achieved.Contains(achievement);
+		}
+	}
+
+	public static void UnlockAchievement(string achievement)
+	{
+		if (string.IsNullOrEmpty(achievement))
+		{
+			return;
+		}
+		lock (s_achieved)
+		{
+			s_achieved.Add(achievement);
+		}
+	}
 
 	public static bool IsDLCOwned(DLC dlc)
 	{
@@ -221,6 +308,32 @@ public static class SteamHelper
 			if (IsDLCOwned(s_expansions[i]))
 			{
 				mask |= (ExpansionBitMask)(1 << i);
+			}
+		}
+		return mask;
+	}
+
+	public static ModderPackBitMask GetOwnedModderPackMask()
+	{
+		ModderPackBitMask mask = ModderPackBitMask.None;
+		for (int i = 0; i < 15; i++)
+		{
+			if (IsDLCOwned(DLC.ModderPack1 + i))
+			{
+				mask |= (ModderPackBitMask)(1 << i);
+			}
+		}
+		return mask;
+	}
+
+	public static RadioBitMask GetOwnedRadioMask()
+	{
+		RadioBitMask mask = RadioBitMask.None;
+		for (int i = 0; i < 18; i++)
+		{
+			if (IsDLCOwned(DLC.RadioStation1 + i))
+			{
+				mask |= (RadioBitMask)(1 << i);
 			}
 		}
 		return mask;

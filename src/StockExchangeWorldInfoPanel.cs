@@ -106,7 +106,7 @@ public class StockExchangeWorldInfoPanel : CustomServiceBuildingWorldInfoPanel
         Building building = instance.m_buildings.m_buffer[buildingID];
         BuildingInfo info = building.Info;
         StockExchangeAI ai = (StockExchangeAI)info.m_buildingAI;
-        int level = ai.m_level;
+        int level = (int)ai.m_level;
 
         m_Upkeep.text = LocaleFormatter.FormatUpkeep(ai.GetResourceRate(buildingID, ref instance.m_buildings.m_buffer[buildingID], EconomyManager.Resource.Maintenance), false);
         m_labelStatus.text = ai.GetLocalizedStatus(buildingID, ref instance.m_buildings.m_buffer[m_InstanceID.Building]);

@@ -123,6 +123,19 @@ public static class TerrainModify
 		}
 	}
 
+	/// <summary>
+	/// Marks a rectangle of height grid vertices (1081 per row, 16 units apart, centred) whose raw
+	/// heights a tool edited; what stands on them refits in the next update pass.
+	/// </summary>
+	public static void UpdateArea(int minX, int minZ, int maxX, int maxZ, bool corner, bool heights, bool zero)
+	{
+		minX = Mathf.Clamp(minX, 0, 1080);
+		minZ = Mathf.Clamp(minZ, 0, 1080);
+		maxX = Mathf.Clamp(maxX, 0, 1080);
+		maxZ = Mathf.Clamp(maxZ, 0, 1080);
+		UpdateArea((minX - 540) * 16f, (minZ - 540) * 16f, (maxX - 540) * 16f, (maxZ - 540) * 16f, corner || heights || zero, false, false);
+	}
+
 	private static void Grow(ref TerrainArea area, float minX, float minZ, float maxX, float maxZ)
 	{
 		if (area == null)

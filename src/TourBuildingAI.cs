@@ -298,9 +298,7 @@ public class TourBuildingAI : PlayerBuildingAI
         int counter = 0;
         while (unitID != 0u)
         {
-            // Only units flagged Home are counted as riders, even though the units are created as
-            // visit units.
-            if ((citizenManager.m_units.m_buffer[unitID].m_flags & CitizenUnit.Flags.Home) != CitizenUnit.Flags.None)
+            if ((citizenManager.m_units.m_buffer[unitID].m_flags & CitizenUnit.Flags.Visit) != CitizenUnit.Flags.None)
             {
                 this.CountUsers(ref citizenManager.m_units.m_buffer[unitID], ref passengers);
             }

@@ -106,6 +106,18 @@ public class TransferManager : SimulationManagerBase<TransferManager, TransferPr
 			}
 		}
 
+		public ushort NetSegment
+		{
+			get
+			{
+				return m_object.NetSegment;
+			}
+			set
+			{
+				m_object.NetSegment = value;
+			}
+		}
+
 		public byte Park
 		{
 			get

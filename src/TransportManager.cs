@@ -20,6 +20,9 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 
 	public TransportPassengerData[] m_passengers;
 
+	// The vehicle model the player chose for a line (a VehicleInfo prefab index), by line.
+	private readonly Dictionary<ushort, int> m_lineVehicleSelectionIndices = new Dictionary<ushort, int>();
+
 	public event Action<ushort> eventLineNameChanged;
 
 	public event Action<ushort> eventLineColorChanged;
@@ -96,6 +99,15 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 			{
 				instance.m_passengers[j].Serialize(s);
 			}
+			lock (instance.m_lineVehicleSelectionIndices)
+			{
+				s.WriteUInt16((uint)instance.m_lineVehicleSelectionIndices.Count);
+				foreach (KeyValuePair<ushort, int> selection in instance.m_lineVehicleSelectionIndices)
+				{
+					s.WriteUInt16(selection.Key);
+					s.WriteInt32(selection.Value);
+				}
+			}
 		}
 
 		public void Deserialize(DataSerializer s)
@@ -131,6 +143,16 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 			for (int j = 0; j < instance.m_passengers.Length; j++)
 			{
 				instance.m_passengers[j].Deserialize(s);
+			}
+			lock (instance.m_lineVehicleSelectionIndices)
+			{
+				instance.m_lineVehicleSelectionIndices.Clear();
+				int count = (int)s.ReadUInt16();
+				for (int k = 0; k < count; k++)
+				{
+					ushort lineID = (ushort)s.ReadUInt16();
+					instance.m_lineVehicleSelectionIndices[lineID] = s.ReadInt32();
+				}
 			}
 		}
 
@@ -258,8 +280,43 @@ public class TransportManager : SimulationManagerBase<TransportManager, Transpor
 		InstanceID id = InstanceID.Empty;
 		id.TransportLine = lineID;
 		Singleton<InstanceManager>.instance.ReleaseInstance(id);
+		AssignSelectedLineVehicle(lineID, -1);
 		m_lines.m_buffer[lineID] = default(TransportLine);
 		m_lines.ReleaseItem(lineID);
+	}
+
+	/// <summary>
+	/// The vehicle model chosen for the line; false with -1 when its vehicles are picked at random.
+	/// </summary>
+	public bool TryGetSelectedLineVehicle(ushort lineID, out int prefabIndex)
+	{
+		lock (m_lineVehicleSelectionIndices)
+		{
+			if (m_lineVehicleSelectionIndices.TryGetValue(lineID, out prefabIndex))
+			{
+				return true;
+			}
+		}
+		prefabIndex = -1;
+		return false;
+	}
+
+	/// <summary>
+	/// Chooses the line's vehicle model; a negative prefabIndex goes back to picking at random.
+	/// </summary>
+	public void AssignSelectedLineVehicle(ushort lineID, int prefabIndex)
+	{
+		lock (m_lineVehicleSelectionIndices)
+		{
+			if (prefabIndex < 0)
+			{
+				m_lineVehicleSelectionIndices.Remove(lineID);
+			}
+			else
+			{
+				m_lineVehicleSelectionIndices[lineID] = prefabIndex;
+			}
+		}
 	}
 
 	/// <summary>

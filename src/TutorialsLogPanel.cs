@@ -323,7 +323,7 @@ public class TutorialsLogPanel : UICustomControl
 	}
 
 	/// <summary>
-	/// Reads every public static GuideInfo field of GuideController that has GuideMetaDataAttribute
+	/// Reads every public GuideInfo field of GuideController that has GuideMetaDataAttribute
 	/// and stores it at the attribute's index. The value itself comes from GuideManager's
 	/// properties. Guides that need an unowned DLC are skipped.
 	/// </summary>
@@ -333,7 +333,7 @@ public class TutorialsLogPanel : UICustomControl
 		{
 			this.m_guideInfoEntries = new TutorialsLogPanel.GuideInfoEntry[153];
 		}
-		const BindingFlags bindingAttr = BindingFlags.Static | BindingFlags.Public;
+		const BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public;
 		foreach (FieldInfo fieldInfo in typeof(GuideController).GetFields(bindingAttr))
 		{
 			object[] customAttributes = fieldInfo.GetCustomAttributes(typeof(GuideMetaDataAttribute), false);
@@ -404,7 +404,7 @@ public class TutorialsLogPanel : UICustomControl
 		{
 			this.m_guideTriggerEntries = new GuideTriggerBase[153];
 		}
-		const BindingFlags bindingAttr = BindingFlags.Static | BindingFlags.Public;
+		const BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public;
 		foreach (FieldInfo fieldInfo in obj.GetType().GetFields(bindingAttr))
 		{
 			object[] customAttributes = fieldInfo.GetCustomAttributes(typeof(GuideMetaDataAttribute), false);

@@ -12,4 +12,19 @@ public class UnlockingPanel : UICustomControl
 	public void RefreshAchievements()
 	{
 	}
+
+	/// <summary>
+	/// Opens the panel, or closes it when it is open.
+	/// </summary>
+	public void Toggle()
+	{
+		if (base.component.isVisible)
+		{
+			base.component.Hide();
+		}
+		else
+		{
+			base.component.Show(true);
+		}
+	}
 }

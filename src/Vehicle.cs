@@ -12,14 +12,89 @@ public struct Vehicle
 	{
 		None = 0,
 		Created = 1,
-		Spawned = 2
+		Spawned = 2,
+		// Set by CreateVehicle: the transfer's material goes to the source or to the target.
+		TransferToSource = 4,
+		TransferToTarget = 8,
+		Stopped = 16,
+		GoingBack = 32,
+		Importing = 64,
+		Exporting = 128,
+		Underground = 256,
+		OnGravel = 512
+	}
+
+	[Flags]
+	public enum Flags2
+	{
+		None = 0,
+		Floating = 1
+	}
+
+	/// <summary>
+	/// Where the vehicle is in one of the four frames kept for smooth movement between steps.
+	/// </summary>
+	public struct Frame
+	{
+		public Vector3 m_position;
+
+		public Quaternion m_rotation;
+
+		public Frame(Vector3 position, Quaternion rotation)
+		{
+			m_position = position;
+			m_rotation = rotation;
+		}
 	}
 
 	public Flags m_flags;
 
+	public Flags2 m_flags2;
+
 	public ushort m_infoIndex;
 
 	public ushort m_leadingVehicle;
+
+	public Frame m_frame0;
+
+	public Frame m_frame1;
+
+	public Frame m_frame2;
+
+	public Frame m_frame3;
+
+	/// <summary>
+	/// Which of the four frames was written last.
+	/// </summary>
+	public byte m_lastFrame;
+
+	/// <summary>
+	/// The TransferManager.TransferReason the vehicle carries, and how much of it.
+	/// </summary>
+	public byte m_transferType;
+
+	public ushort m_transferSize;
+
+	public ushort m_sourceBuilding;
+
+	public ushort m_targetBuilding;
+
+	/// <summary>
+	/// Next in the source building's list of own vehicles (Building.m_ownVehicles).
+	/// </summary>
+	public ushort m_nextOwnVehicle;
+
+	/// <summary>
+	/// Next in the target building's list of visiting vehicles (Building.m_guestVehicles).
+	/// </summary>
+	public ushort m_nextGuestVehicle;
+
+	public ushort m_transportLine;
+
+	/// <summary>
+	/// Next in the line's list of vehicles (TransportLine.m_vehicles).
+	/// </summary>
+	public ushort m_nextLineVehicle;
 
 	public VehicleInfo Info
 	{
@@ -30,6 +105,21 @@ public struct Vehicle
 		set
 		{
 			m_infoIndex = (ushort)Math.Max(0, value.m_prefabDataIndex);
+		}
+	}
+
+	public Vector3 GetLastFramePosition()
+	{
+		switch (m_lastFrame & 3)
+		{
+		case 0:
+			return m_frame0.m_position;
+		case 1:
+			return m_frame1.m_position;
+		case 2:
+			return m_frame2.m_position;
+		default:
+			return m_frame3.m_position;
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 /// <summary>
 /// A parked car in VehicleManager.m_parkedVehicles.
@@ -17,6 +18,15 @@ public struct VehicleParked
 	public ushort m_infoIndex;
 
 	public uint m_ownerCitizen;
+
+	public Vector3 m_position;
+
+	public Quaternion m_rotation;
+
+	/// <summary>
+	/// Next parked car in the same cell of VehicleManager.m_parkedGrid.
+	/// </summary>
+	public ushort m_nextGridParked;
 
 	public VehicleInfo Info
 	{

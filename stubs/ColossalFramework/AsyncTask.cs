@@ -60,7 +60,7 @@ namespace ColossalFramework
 		{
 		}
 
-		public T result => m_result;
+		public T returnValue => m_result;
 
 		protected override void OnStep(object current)
 		{

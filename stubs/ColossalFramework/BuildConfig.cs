@@ -25,13 +25,13 @@ namespace ColossalFramework
 
 		public const uint APPLICATION_VERSION_A = 1u;
 
-		public const uint APPLICATION_VERSION_B = 17u;
+		public const uint APPLICATION_VERSION_B = 0u;
 
-		public const uint APPLICATION_VERSION_C = 1u;
+		public const uint APPLICATION_VERSION_C = 0u;
 
 		public const ReleaseType APPLICATION_RELEASE_TYPE = ReleaseType.Final;
 
-		public const uint APPLICATION_VERSION_D = 2u;
+		public const uint APPLICATION_VERSION_D = 1u;
 
 		public const BuildType APPLICATION_BUILD_TYPE = BuildType.Release;
 

@@ -24,7 +24,7 @@ namespace UnityEngine
 			m_Enabled = value;
 		}
 
-		internal bool isActiveAndEnabled => m_Enabled && !m_Destroyed && (object)gameObject != null && gameObject.activeInHierarchy;
+		public bool isActiveAndEnabled => m_Enabled && !m_Destroyed && (object)gameObject != null && gameObject.activeInHierarchy;
 
 		internal virtual void OnEnabledChanged()
 		{

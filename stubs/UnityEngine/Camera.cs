@@ -22,7 +22,7 @@ namespace UnityEngine
 			}
 		}
 
-		internal float fieldOfView { get; set; } = 60f;
+		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }

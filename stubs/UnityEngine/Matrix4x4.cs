@@ -84,7 +84,7 @@ namespace UnityEngine
 		}
 
 		public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-		internal Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+		public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 
 		public void SetRow(int index, Vector4 row)
 		{
@@ -111,7 +111,7 @@ namespace UnityEngine
 			return new Vector3(x * w, y * w, z * w);
 		}
 
-		internal Vector3 MultiplyPoint3x4(Vector3 point)
+		public Vector3 MultiplyPoint3x4(Vector3 point)
 		{
 			return new Vector3(
 				m00 * point.x + m01 * point.y + m02 * point.z + m03,

@@ -1,0 +1,6 @@
+/// <summary>
+/// The power house building of a dam.
+/// </summary>
+public class DamPowerHouseAI : PlayerBuildingAI
+{
+}

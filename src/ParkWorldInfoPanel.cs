@@ -1,0 +1,6 @@
+/// <summary>
+/// Info panel of a park area.
+/// </summary>
+public class ParkWorldInfoPanel : WorldInfoPanel
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A power pole: the building a power line stands on at its nodes.
+/// </summary>
+public class PowerPoleAI : PlayerBuildingAI
+{
+}

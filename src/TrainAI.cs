@@ -1,0 +1,6 @@
+/// <summary>
+/// A rail vehicle: an engine or a car of a train.
+/// </summary>
+public class TrainAI : VehicleAI
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Info panel of a warehouse.
+/// </summary>
+public class WarehouseWorldInfoPanel : BuildingWorldInfoPanel
+{
+}
