@@ -54,30 +54,42 @@ public class NetInfo : PrefabInfo
 
 	public ItemClass.Availability m_availableIn = ItemClass.Availability.All;
 
+	[CustomizableProperty("Half Width", "Properties")]
 	public float m_halfWidth = 8f;
 
+	[CustomizableProperty("Pavement Width", "Properties")]
 	public float m_pavementWidth = 3f;
 
+	[CustomizableProperty("Segment Length", "Properties")]
 	public float m_segmentLength = 64f;
 
+	[CustomizableProperty("Min Height", "Properties")]
 	public float m_minHeight;
 
+	[CustomizableProperty("Max Height", "Properties")]
 	public float m_maxHeight = 5f;
 
+	[CustomizableProperty("Max Slope", "Properties")]
 	public float m_maxSlope = 0.25f;
 
+	[CustomizableProperty("Max Build Angle", "Properties")]
 	public float m_maxBuildAngle = 180f;
 
+	[CustomizableProperty("Max Turn Angle", "Properties")]
 	public float m_maxTurnAngle = 180f;
 
+	[CustomizableProperty("Min Corner Offset", "Properties")]
 	public float m_minCornerOffset;
 
+	[CustomizableProperty("Terrain Start Offset", "Properties")]
 	public float m_terrainStartOffset;
 
+	[CustomizableProperty("Terrain End Offset", "Properties")]
 	public float m_terrainEndOffset;
 
 	public float m_buildHeight;
 
+	[CustomizableProperty("Lower Terrain", "Properties")]
 	public bool m_lowerTerrain;
 
 	/// <summary>
@@ -85,20 +97,27 @@ public class NetInfo : PrefabInfo
 	/// </summary>
 	public bool m_canDisable;
 
+	[CustomizableProperty("Flatten Terrain", "Properties")]
 	public bool m_flattenTerrain = true;
 
+	[CustomizableProperty("Create Pavement", "Properties")]
 	public bool m_createPavement = true;
 
+	[CustomizableProperty("Create Gravel", "Properties")]
 	public bool m_createGravel;
 
+	[CustomizableProperty("Create Ruining", "Properties")]
 	public bool m_createRuining;
 
+	[CustomizableProperty("Clip Terrain", "Properties")]
 	public bool m_clipTerrain = true;
 
+	[CustomizableProperty("Follow Terrain", "Properties")]
 	public bool m_followTerrain = true;
 
 	public bool m_blockWater;
 
+	[CustomizableProperty("Clip Segment Ends", "Properties")]
 	public bool m_clipSegmentEnds;
 
 	public bool m_useFixedHeight;
@@ -107,10 +126,12 @@ public class NetInfo : PrefabInfo
 
 	public bool m_canCollide = true;
 
+	[CustomizableProperty("Flat Junctions", "Properties")]
 	public bool m_flatJunctions;
 
 	public bool m_enableMiddleNodes;
 
+	[CustomizableProperty("Enable Bending Segments", "Properties")]
 	public bool m_enableBendingSegments;
 
 	public bool m_straightSegmentEnds;
@@ -123,20 +144,25 @@ public class NetInfo : PrefabInfo
 
 	public bool m_requireSurfaceMaps;
 
+	[CustomizableProperty("Can Cross Lanes", "Properties")]
 	public bool m_canCrossLanes = true;
 
 	public Color m_color = new Color(0.5f, 0.5f, 0.5f);
 
+	[BitMask, CustomizableProperty("Connect Group", "Properties")]
 	public ConnectGroup m_connectGroup;
 
 	public ConnectGroup m_nodeConnectGroups;
 
 	public Vehicle.Flags m_setVehicleFlags;
 
+	[CustomizableProperty("Lanes")]
 	public Lane[] m_lanes;
 
+	[CustomizableProperty("Segments")]
 	public Segment[] m_segments;
 
+	[CustomizableProperty("Nodes")]
 	public Node[] m_nodes;
 
 	public NetAI m_netAI;
@@ -471,34 +497,48 @@ public class NetInfo : PrefabInfo
 	[Serializable]
 	public class Lane
 	{
+		[CustomizableProperty("Position", "Properties")]
 		public float m_position;
 
+		[CustomizableProperty("Width", "Properties")]
 		public float m_width = 3f;
 
+		[CustomizableProperty("Vertical Offset", "Properties")]
 		public float m_verticalOffset;
 
+		[CustomizableProperty("Stop Offset", "Properties")]
 		public float m_stopOffset;
 
+		[CustomizableProperty("Speed Limit", "Properties")]
 		public float m_speedLimit = 1f;
 
+		[CustomizableProperty("Direction", "Properties")]
 		public Direction m_direction = Direction.Forward;
 
+		[BitMask, CustomizableProperty("Lane Type", "Properties")]
 		public LaneType m_laneType;
 
+		[BitMask, CustomizableProperty("Vehicle Type", "Properties")]
 		public VehicleInfo.VehicleType m_vehicleType;
 
+		[BitMask, CustomizableProperty("Stop Type", "Properties")]
 		public VehicleInfo.VehicleType m_stopType;
 
+		[BitMask, CustomizableProperty("Vehicle Categories", "Properties")]
 		public VehicleInfo.VehicleCategory m_vehicleCategories = VehicleInfo.VehicleCategory.All;
 
 		public NetLaneProps m_laneProps;
 
+		[CustomizableProperty("Allow Connect", "Properties")]
 		public bool m_allowConnect = true;
 
+		[CustomizableProperty("Use Terrain Height", "Properties")]
 		public bool m_useTerrainHeight;
 
+		[CustomizableProperty("Center Platform", "Properties")]
 		public bool m_centerPlatform;
 
+		[CustomizableProperty("Elevated", "Properties")]
 		public bool m_elevated;
 
 		[NonSerialized]
@@ -695,20 +735,28 @@ public class NetInfo : PrefabInfo
 
 		public Material m_lodMaterial;
 
+		[BitMask, CustomizableProperty("Forward Required", "Properties")]
 		public NetSegment.Flags m_forwardRequired;
 
+		[BitMask, CustomizableProperty("Forward Forbidden", "Properties")]
 		public NetSegment.Flags m_forwardForbidden;
 
+		[BitMask, CustomizableProperty("Backward Required", "Properties")]
 		public NetSegment.Flags m_backwardRequired;
 
+		[BitMask, CustomizableProperty("Backward Forbidden", "Properties")]
 		public NetSegment.Flags m_backwardForbidden;
 
+		[CustomizableProperty("Empty Transparent", "Properties")]
 		public bool m_emptyTransparent;
 
+		[CustomizableProperty("Disable Bend Nodes", "Properties")]
 		public bool m_disableBendNodes;
 
+		[CustomizableProperty("Require Wind Speed", "Properties")]
 		public bool m_requireWindSpeed;
 
+		[CustomizableProperty("Require Surface Maps", "Properties")]
 		public bool m_requireSurfaceMaps;
 
 		[NonSerialized]
@@ -757,27 +805,37 @@ public class NetInfo : PrefabInfo
 
 		public Material m_lodMaterial;
 
+		[BitMask, CustomizableProperty("Flags Required", "Properties")]
 		public NetNode.Flags m_flagsRequired;
 
+		[BitMask, CustomizableProperty("Flags Required 2", "Properties")]
 		public NetNode.Flags2 m_flagsRequired2;
 
+		[BitMask, CustomizableProperty("Flags Forbidden", "Properties")]
 		public NetNode.Flags m_flagsForbidden;
 
+		[BitMask, CustomizableProperty("Flags Forbidden 2", "Properties")]
 		public NetNode.Flags2 m_flagsForbidden2;
 
+		[BitMask, CustomizableProperty("Connect Group", "Properties")]
 		public ConnectGroup m_connectGroup;
 
+		[CustomizableProperty("Direct Connect", "Properties")]
 		public bool m_directConnect;
 
+		[CustomizableProperty("Empty Transparent", "Properties")]
 		public bool m_emptyTransparent;
 
+		[CustomizableProperty("Require Wind Speed", "Properties")]
 		public bool m_requireWindSpeed;
 
+		[CustomizableProperty("Require Surface Maps", "Properties")]
 		public bool m_requireSurfaceMaps;
 
 		/// <summary>
 		/// Names of nets this mesh is drawn beside; empty means any.
 		/// </summary>
+		[CustomizableProperty("Tags", "Properties")]
 		public string[] m_tags;
 
 		[NonSerialized]

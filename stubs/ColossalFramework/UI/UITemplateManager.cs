@@ -1,5 +1,6 @@
 // Stand-in for the UI toolkit's template manager: templates are the child GameObjects of a live manager,
-// registered by their names; Get and GetAsGameObject hand out fresh copies and remember them per template.
+// registered by their names; Get and GetAsGameObject hand out fresh copies and remember them per template
+// (null for a name no manager holds).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -35,18 +36,24 @@ namespace ColossalFramework.UI
 					return t.gameObject;
 				}
 			}
-			throw new KeyNotFoundException("No UI template named " + name);
+			return null;
 		}
 
 		// The template itself, not a copy.
 		public static UIComponent Peek(string name)
 		{
-			return FindTemplate(name).GetComponent<UIComponent>();
+			GameObject template = FindTemplate(name);
+			return template != null ? template.GetComponent<UIComponent>() : null;
 		}
 
 		public static GameObject GetAsGameObject(string name)
 		{
-			GameObject copy = UnityEngine.Object.Instantiate(FindTemplate(name));
+			GameObject template = FindTemplate(name);
+			if (template == null)
+			{
+				return null;
+			}
+			GameObject copy = UnityEngine.Object.Instantiate(template);
 			copy.name = name;
 			copy.SetActive(true);
 			List<GameObject> list;
@@ -61,7 +68,8 @@ namespace ColossalFramework.UI
 
 		public static T Get<T>(string name) where T : MonoBehaviour
 		{
-			return GetAsGameObject(name).GetComponent<T>();
+			GameObject copy = GetAsGameObject(name);
+			return copy != null ? copy.GetComponent<T>() : null;
 		}
 
 		public static void ClearInstances(string name)
