@@ -107,6 +107,32 @@ public class RoadEditorTests : IDisposable
 		return rows;
 	}
 
+	// The wizard's template picker step with the children and templates it looks up.
+	private AssetImporterAssetTemplate MakePicker(UIPanel wizard)
+	{
+		wizard.gameObject.AddComponent<AssetImporterWizard>();
+		UIPanel panel = Make<UIPanel>("AssetImporterAssetTemplate", wizard.transform);
+		Make<UISprite>("ProgressSprite", panel.transform);
+		Make<UIButton>("Continue", panel.transform);
+		UITabstrip groups = Make<UITabstrip>("Groups", panel.transform);
+		groups.tabPages = Make<UITabContainer>("GroupPages", panel.transform);
+		UIPanel bar = Make<UIPanel>("TabstripBar", panel.transform);
+		Make<UIScrollbar>("TabstripScrollbar", bar.transform).width = 600f;
+
+		Transform manager = UnityEngine.Object.FindObjectOfType<UITemplateManager>().transform;
+		UIButton item = Make<UIButton>("ImporterItemTemplate", manager);
+		Make<UILabel>("Name", item.transform);
+		Make<UILabel>("Level", item.transform);
+		Make<UISprite>("Thumbnail", item.transform).atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
+		Make<UISprite>("DLCSprite", item.transform);
+		Make<UISprite>("DLCSprite2", item.transform);
+		UIPanel page = Make<UIPanel>("ImporterTabPanelTemplate", manager);
+		Make<UIScrollablePanel>("Container", page.transform);
+		Make<UIButton>("ImporterGroupTemplate", manager);
+		Make<UIButton>("ImporterGroupSeparatorTemplate", manager);
+		return panel.gameObject.AddComponent<AssetImporterAssetTemplate>();
+	}
+
 	[Fact]
 	public void PickedRoadIsClonedListedEditedAndRefreshed()
 	{
@@ -115,18 +141,26 @@ public class RoadEditorTests : IDisposable
 		ToolController tools = Make<ToolController>("Tools");
 		UIScrollablePanel rows = MakeRoadEditor();
 
-		// The importer wizard with its template picker step; the item is one of the picker's list.
 		UIPanel wizard = Make<UIPanel>("AssetImporter");
-		wizard.gameObject.AddComponent<AssetImporterWizard>();
-		UIPanel pickerPanel = Make<UIPanel>("AssetImporterAssetTemplate", wizard.transform);
-		Make<UISprite>("ProgressSprite", pickerPanel.transform);
-		UIButton continueButton = Make<UIButton>("Continue", pickerPanel.transform);
-		AssetImporterAssetTemplate picker = pickerPanel.gameObject.AddComponent<AssetImporterAssetTemplate>();
-		UIButton item = Make<UIButton>("Basic Road", pickerPanel.transform);
-		item.objectUserData = template;
+		AssetImporterAssetTemplate picker = MakePicker(wizard);
+		PrefabCollection<NetInfo>.InitializePrefabs("Test", template, null);
+		NetInfo placed = MakeRoadTemplate();
+		placed.gameObject.name = "Placed Road";
+		placed.m_placementStyle = ItemClass.Placement.Procedural;
+		PrefabCollection<NetInfo>.InitializePrefabs("Test", placed, null);
 
-		picker.OnClick(item, new UIMouseEventParameter(item));
-		continueButton.SimulateClick();
+		// The picker lists the manually placed roads; picking one and going on clones it.
+		picker.RefreshWithFilter(AssetImporterAssetTemplate.Filter.Roads);
+		for (int i = 0; i < 10; i++)
+		{
+			EngineLoop.RunFrame(0.02f);
+		}
+		List<UIButton> items = Rows<UIButton>(picker.component).FindAll(b => b.objectUserData is NetInfo);
+		PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { template, placed }, null);
+		Assert.Single(items);
+		Assert.Same(template, items[0].objectUserData);
+		picker.OnClick(items[0], new UIMouseEventParameter(items[0]));
+		picker.Find<UIButton>("Continue").SimulateClick();
 
 		NetInfo road = tools.m_editPrefabInfo as NetInfo;
 		Assert.NotNull(road);
