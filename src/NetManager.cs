@@ -1557,9 +1557,31 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 				lanes[i].m_nextLane = s.ReadUInt24();
 				lanes[i].m_nodes = (ushort)s.ReadUInt16();
 			}
+			// Every slot the save left empty is free again; slot 0 stays taken as "none".
 			instance.m_nodes.ClearUnused();
 			instance.m_segments.ClearUnused();
 			instance.m_lanes.ClearUnused();
+			for (int i = 1; i < nodes.Length; i++)
+			{
+				if (nodes[i].m_flags == NetNode.Flags.None)
+				{
+					instance.m_nodes.ReleaseItem((ushort)i);
+				}
+			}
+			for (int i = 1; i < segments.Length; i++)
+			{
+				if (segments[i].m_flags == NetSegment.Flags.None)
+				{
+					instance.m_segments.ReleaseItem((ushort)i);
+				}
+			}
+			for (int i = 1; i < lanes.Length; i++)
+			{
+				if (lanes[i].m_flags == 0)
+				{
+					instance.m_lanes.ReleaseItem((uint)i);
+				}
+			}
 		}
 
 		public void AfterDeserialize(DataSerializer s)

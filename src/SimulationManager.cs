@@ -439,7 +439,7 @@ public class SimulationManager : Singleton<SimulationManager>
 	/// <summary>
 	/// The registered managers (still alive) that implement T, in registration order.
 	/// </summary>
-	internal static List<T> GetManagers<T>() where T : class
+	public static List<T> GetManagers<T>() where T : class
 	{
 		List<T> result = new List<T>();
 		lock (sManagers)

@@ -1,4 +1,4 @@
-// Stand-in for the framework's MonoBehaviour singleton (finds or creates the live component).
+// Stand-in for the framework's MonoBehaviour singleton (finds or creates the live component; one it creates outlives scene loads).
 using UnityEngine;
 
 namespace ColossalFramework
@@ -17,6 +17,7 @@ namespace ColossalFramework
 					if (sInstance == null)
 					{
 						GameObject go = new GameObject(typeof(T).Name);
+						Object.DontDestroyOnLoad(go);
 						sInstance = go.AddComponent<T>();
 					}
 				}

@@ -28,6 +28,7 @@ namespace UnityEngine
 		public static string graphicsDeviceName => "Null Device";
 		public static string graphicsDeviceVersion => "NULL 1.0 [emulated]";
 		public static int graphicsMemorySize => 0;
-		public static int graphicsShaderLevel => 0;
+		// The stand-in renderer takes every shader the game sets (it draws nothing), as a shader model 5.0 device would.
+		public static int graphicsShaderLevel => 50;
 	}
 }
