@@ -82,6 +82,13 @@ public class RoadEditorTests : IDisposable
 		return info;
 	}
 
+	// The tool controller the editor reads: the running game's when there is one.
+	private ToolController Tools()
+	{
+		ToolController tools = ToolsModifierControl.toolController;
+		return tools != null ? tools : Make<ToolController>("Tools");
+	}
+
 	private static List<T> Rows<T>(UIComponent root) where T : Component
 	{
 		return new List<T>(root.GetComponentsInChildren<T>(true));
@@ -138,7 +145,7 @@ public class RoadEditorTests : IDisposable
 	{
 		MakeTemplates();
 		NetInfo template = MakeRoadTemplate();
-		ToolController tools = Make<ToolController>("Tools");
+		ToolController tools = Tools();
 		UIScrollablePanel rows = MakeRoadEditor();
 
 		UIPanel wizard = Make<UIPanel>("AssetImporter");
@@ -204,7 +211,7 @@ public class RoadEditorTests : IDisposable
 		UIPanel side = Make<UIPanel>(RoadEditorPanel.kSidePanel, UnityEngine.Object.FindObjectOfType<UITemplateManager>().transform);
 		UIScrollablePanel sideRows = Make<UIScrollablePanel>("Container", side.transform);
 		side.gameObject.AddComponent<RoadEditorPanel>().m_Container = sideRows;
-		ToolController tools = Make<ToolController>("Tools");
+		ToolController tools = Tools();
 		UIScrollablePanel rows = MakeRoadEditor();
 		NetInfo road = AssetEditorRoadUtils.InstantiatePrefab(MakeRoadTemplate());
 		tools.m_editPrefabInfo = road;
