@@ -241,4 +241,76 @@ public class InfoViewTests : IDisposable
 			UnityEngine.Object.DestroyImmediate(atlas);
 		}
 	}
+
+	[Fact]
+	public void MapEditorInfoViewButtonsSwitchTheModeAndASecondClickClearsIt()
+	{
+		GameObject templates = Make("ButtonTemplates");
+		templates.AddComponent<UITemplateManager>();
+		GameObject template = new GameObject("InfoViewButtonTemplate");
+		template.transform.SetParent(templates.transform);
+		template.AddComponent<UIButton>();
+		Panel<WindInfoViewPanel>("WindInfoViewPanel", "T:Gradient T:StrengthGradient");
+		GameObject go = Make("MapEditorInfoViewsPanel");
+		go.transform.SetParent(m_view.transform);
+		go.AddComponent<UIPanel>();
+		UIPanel container = new GameObject("Container").AddComponent<UIPanel>();
+		container.transform.SetParent(go.transform);
+		MapEditorInfoViewsPanel panel = go.AddComponent<MapEditorInfoViewsPanel>();
+		panel.m_ChildContainer = container;
+		panel.RefreshPanel();
+		// The scene binds the panel's click handler to its buttons.
+		MouseEventHandler onClick = (MouseEventHandler)Delegate.CreateDelegate(typeof(MouseEventHandler), panel, typeof(InfoViewsPanel).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance));
+		foreach (UIComponent button in container.components)
+		{
+			button.eventClick += onClick;
+		}
+		UIButton wind = container.Find<UIButton>("WindSpeed");
+		wind.SimulateClick();
+		Assert.Equal(InfoManager.InfoMode.Wind, Singleton<InfoManager>.instance.NextMode);
+		Assert.True(UIView.Find("WindInfoViewPanel").isVisible);
+		Frames(1);
+		Assert.Equal(UIButton.ButtonState.Focused, wind.state);
+		wind.SimulateClick();
+		Assert.Equal(InfoManager.InfoMode.None, Singleton<InfoManager>.instance.NextMode);
+		Assert.False(UIView.Find("WindInfoViewPanel").isVisible);
+		UITemplateManager.ClearInstances("InfoViewButtonTemplate", true);
+	}
+
+	[Fact]
+	public void GuidesWaitTheirOccurrencesAndAnUsedInfoViewDisablesItsHint()
+	{
+		LoadingManager loading = Singleton<LoadingManager>.instance;
+		GuideManager guideManager = Singleton<GuideManager>.instance;
+		bool loaded = loading.m_simulationDataLoaded;
+		GenericGuide infoview = guideManager.m_infoviewNotUsed;
+		loading.m_simulationDataLoaded = true;
+		GenericGuide guide = new GenericGuide();
+		try
+		{
+			Frames(1);
+			GuideInfo info = new GuideInfo { m_name = "Waiting", m_delayType = GuideInfo.Delay.OccurrenceCount, m_displayDelay = 2 };
+			guide.Activate(info);
+			guide.Activate(info);
+			Assert.Equal(0, guide.m_displayCount);
+			guide.Activate(info);
+			Assert.Equal(1, guide.m_displayCount);
+			Assert.Equal(0, guide.m_activationCount);
+
+			guideManager.m_infoviewNotUsed = new GenericGuide();
+			guideManager.InfoViewUsed();
+			for (int i = 0; i < 200 && !guideManager.m_infoviewNotUsed.m_disabled; i++)
+			{
+				Thread.Sleep(5);
+			}
+			Assert.True(guideManager.m_infoviewNotUsed.m_disabled);
+		}
+		finally
+		{
+			guide.Deactivate();
+			Frames(1);
+			guideManager.m_infoviewNotUsed = infoview;
+			loading.m_simulationDataLoaded = loaded;
+		}
+	}
 }
