@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ColossalFramework;
+using ColossalFramework.DataBinding;
 using ColossalFramework.UI;
 using UnityEngine;
 using Xunit;
@@ -310,6 +311,43 @@ public class InfoViewTests : IDisposable
 			guide.Deactivate();
 			Frames(1);
 			guideManager.m_infoviewNotUsed = infoview;
+			loading.m_simulationDataLoaded = loaded;
+		}
+	}
+
+	[Fact]
+	public void AnActivatedHintShowsTheTutorialPanelAtItsTaggedButton()
+	{
+		m_view.gameObject.AddComponent<Camera>();
+		UIButton zoom = Make("ZoomButton").AddComponent<UIButton>();
+		zoom.transform.SetParent(m_view.transform);
+		zoom.gameObject.AddComponent<TutorialUITag>().tutorialTag = "Zoom";
+		Panel<TutorialPanel>("TutorialPanel", "Sl:HighLight Sl:BackgroundSprite L:Label");
+		BindPropertyByKey binding = UIView.Find("TutorialPanel").gameObject.AddComponent<BindPropertyByKey>();
+		binding.m_Bindings.Add(new BindPropertyByKey.BindingInfo { key = "title", target = UIView.Find("Label"), member = "text" });
+		Make("Guides").AddComponent<GuideController>();
+		LoadingManager loading = Singleton<LoadingManager>.instance;
+		bool loaded = loading.m_simulationDataLoaded;
+		loading.m_simulationDataLoaded = true;
+		GenericGuide guide = new GenericGuide();
+		try
+		{
+			Frames(1);
+			guide.Activate(new GuideInfo { m_name = "Zoom", m_tag = "Zoom", m_delayType = GuideInfo.Delay.OccurrenceCount });
+			Frames(1);
+			Assert.True(UIView.Find("TutorialPanel").isVisible);
+			Assert.Equal(ColossalFramework.Globalization.Locale.Get("TUTORIAL_TITLE", "Zoom"), UIView.Find<UILabel>("Label").text);
+		}
+		finally
+		{
+			guide.Deactivate();
+			UIView.Find("TutorialPanel").Hide();
+			Frames(1);
+			// The guide manager waits out its pause between hints before the next test.
+			for (float waited = 0f; waited <= Singleton<GuideManager>.instance.m_properties.m_tutorialNextTimeout + 1f; waited += 0.3f)
+			{
+				EngineLoop.RunFrame(0.3f);
+			}
 			loading.m_simulationDataLoaded = loaded;
 		}
 	}
