@@ -426,6 +426,7 @@ public abstract class GeneratedGroupPanel : ToolsModifierControl
 	{
 		this.m_Strip = this.Find<UITabstrip>("GroupToolstrip");
 		this.m_Strip.eventSelectedIndexChanged += new PropertyChangedEventHandler<int>(this.OnTabIndexChanged);
+		this.component.eventVisibilityChanged += this.OnVisibilityChanged;
 	}
 
 	private void OnTabIndexChanged(UIComponent component, int value)

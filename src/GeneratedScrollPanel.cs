@@ -123,8 +123,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   }
 
   /// <summary>
-  /// Each Hide method below calls Hide on its cached field with no null check. The caller must make
-  /// sure every panel field has been filled before this runs.
+  /// Each Hide method below hides its cached panel when it has been shown once.
   /// </summary>
   protected void HideAllOptionPanels()
   {
@@ -183,7 +182,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HidePathsOptionPanel()
   {
-    m_PathsOptionPanel.Hide();
+    if (m_PathsOptionPanel != null)
+      m_PathsOptionPanel.Hide();
   }
 
   OptionPanelBase m_RoadsOptionPanel;
@@ -220,7 +220,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideRoadsOptionPanel()
   {
-    m_RoadsOptionPanel.Hide();
+    if (m_RoadsOptionPanel != null)
+      m_RoadsOptionPanel.Hide();
   }
 
   OptionPanelBase m_TracksOptionPanel;
@@ -257,7 +258,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideTracksOptionPanel()
   {
-    m_TracksOptionPanel.Hide();
+    if (m_TracksOptionPanel != null)
+      m_TracksOptionPanel.Hide();
   }
 
   OptionPanelBase m_TunnelsOptionPanel;
@@ -293,7 +295,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   }
   protected void HideTunnelsOptionPanel()
   {
-    m_TunnelsOptionPanel.Hide();
+    if (m_TunnelsOptionPanel != null)
+      m_TunnelsOptionPanel.Hide();
   }
 
   OptionPanelBase m_CanalsOptionPanel;
@@ -330,7 +333,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideCanalsOptionPanel()
   {
-    m_CanalsOptionPanel.Hide();
+    if (m_CanalsOptionPanel != null)
+      m_CanalsOptionPanel.Hide();
   }
 
   OptionPanelBase m_FloodWallsOptionPanel;
@@ -367,7 +371,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideFloodwallsOptionPanel()
   {
-    m_FloodWallsOptionPanel.Hide();
+    if (m_FloodWallsOptionPanel != null)
+      m_FloodWallsOptionPanel.Hide();
   }
 
   OptionPanelBase m_QuaysOptionPanel;
@@ -404,7 +409,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideQuaysOptionPanel()
   {
-    m_QuaysOptionPanel.Hide();
+    if (m_QuaysOptionPanel != null)
+      m_QuaysOptionPanel.Hide();
   }
 
   OptionPanelBase m_PipesOptionPanel;
@@ -441,7 +447,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HidePipesOptionPanel()
   {
-    m_PipesOptionPanel.Hide();
+    if (m_PipesOptionPanel != null)
+      m_PipesOptionPanel.Hide();
   }
 
   OptionPanelBase m_ZoningOptionPanel;
@@ -478,7 +485,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideZoningOptionPanel()
   {
-    m_ZoningOptionPanel.Hide();
+    if (m_ZoningOptionPanel != null)
+      m_ZoningOptionPanel.Hide();
   }
 
   OptionPanelBase m_DistrictOptionPanel;
@@ -515,7 +523,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideDistrictOptionPanel()
   {
-    m_DistrictOptionPanel.Hide();
+    if (m_DistrictOptionPanel != null)
+      m_DistrictOptionPanel.Hide();
   }
 
   OptionPanelBase m_LandscapingOptionPanel;
@@ -552,7 +561,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideLandscapingOptionPanel()
   {
-    m_LandscapingOptionPanel.Hide();
+    if (m_LandscapingOptionPanel != null)
+      m_LandscapingOptionPanel.Hide();
   }
 
   OptionPanelBase m_DisastersOptionPanel;
@@ -589,7 +599,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideDisastersOptionPanel()
   {
-    m_DisastersOptionPanel.Hide();
+    if (m_DisastersOptionPanel != null)
+      m_DisastersOptionPanel.Hide();
   }
 
   OptionPanelBase m_CurvedPropsOptionPanel;
@@ -627,7 +638,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideCurvedPropsOptionPanel()
   {
-    m_CurvedPropsOptionPanel.Hide();
+    if (m_CurvedPropsOptionPanel != null)
+      m_CurvedPropsOptionPanel.Hide();
   }
 
   OptionPanelBase m_PowerLinesOptionPanel;
@@ -665,7 +677,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HidePowerLinesOptionPanel()
   {
-    m_PowerLinesOptionPanel.Hide();
+    if (m_PowerLinesOptionPanel != null)
+      m_PowerLinesOptionPanel.Hide();
   }
 
   OptionPanelBase m_AirportAreaOptionPanel;
@@ -703,7 +716,8 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected void HideAirportAreaOptionPanel()
   {
-    m_AirportAreaOptionPanel.Hide();
+    if (m_AirportAreaOptionPanel != null)
+      m_AirportAreaOptionPanel.Hide();
   }
 
   /// <summary>
@@ -842,6 +856,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
           base.Awake();
           base.component.Hide();
+          base.component.eventVisibilityChanged += this.OnVisibilityChanged;
           this.m_ScrollablePanel = base.GetComponentInChildren<UIScrollablePanel>();
           // The wheel step equals the horizontal scrollbar's increment below, so the wheel and the
           // scrollbar arrows move the same amount.
@@ -1979,6 +1994,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
         {
             GameObject buttonObject = UITemplateManager.GetAsGameObject(kPlaceableItemTemplate);
             uiButton = this.m_ScrollablePanel.AttachUIComponent(buttonObject) as UIButton;
+            uiButton.eventClick += this.OnClick;
         }
 
         uiButton.gameObject.GetComponent<TutorialUITag>().tutorialTag = name;

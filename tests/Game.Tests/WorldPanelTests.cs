@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using ColossalFramework;
+using ColossalFramework.DataBinding;
+using ColossalFramework.UI;
+using UnityEngine;
+using Xunit;
+
+using Object = UnityEngine.Object;
+
+// What an engine scene of a loaded game holds for the build menus, the world info panels and the
+// selectors: a UI view with the named children the panels look up, the templates, the tool
+// controller with its tools, and the prefabs a level loads. Dispose destroys all of it.
+public sealed class PanelScene : IDisposable
+{
+	private readonly List<Object> m_made = new List<Object>();
+	private readonly List<Action> m_cleanups = new List<Action>();
+
+	public readonly UIView view;
+	public readonly GameObject templates;
+	public readonly ToolController tools;
+
+	public PanelScene()
+	{
+		view = Make("UIView").AddComponent<UIView>();
+		templates = Make("Templates");
+		templates.AddComponent<UITemplateManager>();
+		GameObject toolObject = Make("Tool Controller");
+		tools = toolObject.AddComponent<ToolController>();
+		toolObject.AddComponent<DefaultTool>();
+		toolObject.AddComponent<BuildingTool>();
+		toolObject.AddComponent<NetTool>();
+		toolObject.AddComponent<BulldozeTool>();
+		ToolManager toolManager = Singleton<ToolManager>.instance;
+		toolManager.InitializeProperties(tools);
+		OnDispose(() => toolManager.DestroyProperties(tools));
+		Child<UIMultiStateButton>(view.transform, "BulldozerButton");
+		string[] tooltips = { "InfoTooltip", "InfoTooltipAirportBuilding", "InfoRoadTooltip", "InfoLandscapingTooltip", "InfoAdvancedTooltip", "InfoAdvancedTooltipDetail", "InfoParkTooltipDetail", "InfoIndustryBuildingTooltipDetail", "InfoIndustryMainBuildingTooltipDetail", "InfoUniqueFactoryTooltipDetail" };
+		foreach (string name in tooltips)
+		{
+			UIPanel box = Child<UIPanel>(view.transform, name);
+			box.gameObject.AddComponent<BindPropertyByKey>().m_Bindings.Add(new BindPropertyByKey.BindingInfo { key = name, target = box, member = "tooltip" });
+		}
+		Template<UIButton>("PlaceableItemTemplate").gameObject.AddComponent<TutorialUITag>();
+		Template<UIButton>("SubbarButtonTemplate").gameObject.AddComponent<TutorialUITag>();
+		UITextureAtlas atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
+		m_made.Add(atlas);
+		Child<UIScrollablePanel>(Template<UIPanel>("SubbarPanelTemplate").transform, "ScrollablePanel").atlas = atlas;
+	}
+
+	public GameObject Make(string name)
+	{
+		GameObject go = new GameObject(name);
+		m_made.Add(go);
+		return go;
+	}
+
+	public void OnDispose(Action cleanup)
+	{
+		m_cleanups.Add(cleanup);
+	}
+
+	public static T Child<T>(Transform parent, string name) where T : UIComponent
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent);
+		return go.AddComponent<T>();
+	}
+
+	public T Template<T>(string name) where T : UIComponent
+	{
+		return Child<T>(templates.transform, name);
+	}
+
+	public ItemClass Class(ItemClass.Service service)
+	{
+		ItemClass itemClass = ScriptableObject.CreateInstance<ItemClass>();
+		itemClass.m_service = service;
+		m_made.Add(itemClass);
+		return itemClass;
+	}
+
+	public BuildingInfo Building(string name, ItemClass.Service service)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<PlayerBuildingAI>();
+		BuildingInfo prefab = go.AddComponent<BuildingInfo>();
+		prefab.m_class = Class(service);
+		prefab.m_placementStyle = ItemClass.Placement.Manual;
+		return prefab;
+	}
+
+	public NetInfo Net(string name, ItemClass.Service service)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<PowerLineAI>();
+		NetInfo prefab = go.AddComponent<NetInfo>();
+		prefab.m_class = Class(service);
+		prefab.m_placementStyle = ItemClass.Placement.Manual;
+		return prefab;
+	}
+
+	public void Dispose()
+	{
+		for (int i = m_cleanups.Count - 1; i >= 0; i--)
+		{
+			m_cleanups[i]();
+		}
+		for (int i = m_made.Count - 1; i >= 0; i--)
+		{
+			Object.DestroyImmediate(m_made[i]);
+		}
+		ToolsModifierControl.keepThisWorldInfoPanel = false;
+	}
+}
+
+[Collection("Leaves")]
+public class BuildMenuTests
+{
+	[Fact]
+	public void ChoosingAnItemOfAGroupPanelSetsTheToolsPrefab()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			BuildingInfo plant = scene.Building("Coal Power Plant", ItemClass.Service.Electricity);
+			NetInfo line = scene.Net("Power Line", ItemClass.Service.Electricity);
+			PrefabCollection<BuildingInfo>.InitializePrefabs("Test", plant, null);
+			PrefabCollection<NetInfo>.InitializePrefabs("Test", line, null);
+			scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { plant }, null));
+			scene.OnDispose(() => PrefabCollection<NetInfo>.DestroyPrefabs("Test", new[] { line }, null));
+
+			UIPanel groupPanel = PanelScene.Child<UIPanel>(scene.view.transform, "ElectricityGroupPanel");
+			UITabstrip strip = PanelScene.Child<UITabstrip>(groupPanel.transform, "GroupToolstrip");
+			strip.tabPages = PanelScene.Child<UITabContainer>(groupPanel.transform, "GTSContainer");
+			ElectricityGroupPanel group = groupPanel.gameObject.AddComponent<ElectricityGroupPanel>();
+			group.RefreshPanel();
+			ElectricityPanel menu = groupPanel.GetComponentInChildren<ElectricityPanel>();
+			Assert.NotNull(menu);
+			UIScrollablePanel items = menu.GetComponentInChildren<UIScrollablePanel>();
+			Assert.Equal(2, items.childCount);
+
+			items.Find<UIButton>("Coal Power Plant").SimulateClick();
+			Assert.Same(plant, scene.tools.GetComponent<BuildingTool>().m_prefab);
+			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
+			items.Find<UIButton>("Power Line").SimulateClick();
+			Assert.Same(line, scene.tools.GetComponent<NetTool>().Prefab);
+			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class WorldInfoPanelTests
+{
+	internal static T Manager<T>(PanelScene scene) where T : MonoBehaviour
+	{
+		return scene.Make(typeof(T).Name).AddComponent<T>();
+	}
+
+	internal static ushort PlaceBuilding(PanelScene scene, BuildingInfo info)
+	{
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", info, null);
+		scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { info }, null));
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		const ushort id = 7;
+		buildings.m_buildings.m_buffer[id].m_flags = Building.Flags.Created | Building.Flags.Completed;
+		buildings.m_buildings.m_buffer[id].Info = info;
+		buildings.m_buildings.m_buffer[id].m_productionRate = 100;
+		buildings.m_buildings.m_buffer[id].m_position = new Vector3(10f, 0f, 20f);
+		return id;
+	}
+
+	internal static void Wait(AsyncTask task)
+	{
+		for (int i = 0; i < 500 && !task.completedOrFailed; i++)
+		{
+			System.Threading.Thread.Sleep(2);
+		}
+		Assert.True(task.completedOrFailed);
+	}
+
+	[Fact]
+	public void ServiceBuildingPanelShowsTheBuildingAndItsButtonsChangeTheGame()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			Manager<SimulationManager>(scene);
+			Manager<BuildingManager>(scene);
+			Manager<InstanceManager>(scene);
+			UIPanel moving = PanelScene.Child<UIPanel>(scene.view.transform, "MovingPanel");
+			PanelScene.Child<UIButton>(moving.transform, "Close");
+			PanelScene.Child<UILabel>(moving.transform, "MovingLabel");
+			scene.Template<UISprite>("ProblemIconTemplate");
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "CustomServiceBuildingWorldInfoPanel");
+			UITextField name = PanelScene.Child<UITextField>(root.transform, "BuildingName");
+			PanelScene.Child<UILabel>(root.transform, "AllGood");
+			PanelScene.Child<UIPanel>(root.transform, "ProblemsPanel");
+			PanelScene.Child<UIPanel>(root.transform, "ActionPanel");
+			PanelScene.Child<UIButton>(root.transform, "RebuildButton");
+			UICheckBox onOff = PanelScene.Child<UICheckBox>(root.transform, "On/Off");
+			CustomServiceBuildingWorldInfoPanel panel = root.gameObject.AddComponent<CustomServiceBuildingWorldInfoPanel>();
+			root.Hide();
+			EngineLoop.RunFrame(0.02f);
+
+			ushort id = PlaceBuilding(scene, scene.Building("Museum", ItemClass.Service.Monument));
+			InstanceID target = default(InstanceID);
+			target.Building = id;
+			WorldInfoPanel.Show<CustomServiceBuildingWorldInfoPanel>(Vector3.zero, target);
+			Assert.True(root.isVisible);
+			Assert.Equal(Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty), name.text);
+			EngineLoop.RunFrame(0.02f);
+			Assert.True(onOff.isChecked);
+
+			onOff.isChecked = false;
+			Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.Equal(0, Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_productionRate);
+
+			name.text = "Old Town Museum";
+			name.Focus();
+			name.Unfocus();
+			for (int i = 0; i < 100 && Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty) != "Old Town Museum"; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.Equal("Old Town Museum", Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty));
+
+			scene.Make("Main Camera").AddComponent<CameraController>();
+			panel.OnRelocateBuilding();
+			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
+			Assert.Equal(id, scene.tools.GetComponent<BuildingTool>().m_relocate);
+		}
+	}
+}
