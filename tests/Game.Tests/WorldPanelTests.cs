@@ -19,6 +19,7 @@ public sealed class PanelScene : IDisposable
 	public readonly UIView view;
 	public readonly GameObject templates;
 	public readonly ToolController tools;
+	public readonly UITextureAtlas atlas;
 
 	public PanelScene()
 	{
@@ -43,7 +44,7 @@ public sealed class PanelScene : IDisposable
 		}
 		Template<UIButton>("PlaceableItemTemplate").gameObject.AddComponent<TutorialUITag>();
 		Template<UIButton>("SubbarButtonTemplate").gameObject.AddComponent<TutorialUITag>();
-		UITextureAtlas atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
+		atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
 		m_made.Add(atlas);
 		Child<UIScrollablePanel>(Template<UIPanel>("SubbarPanelTemplate").transform, "ScrollablePanel").atlas = atlas;
 	}
@@ -229,6 +230,55 @@ public class WorldInfoPanelTests
 			panel.OnRelocateBuilding();
 			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
 			Assert.Equal(id, scene.tools.GetComponent<BuildingTool>().m_relocate);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class SelectorTests
+{
+	[Fact]
+	public void VariationSelectorChangesTheBuildingsVariationThroughTheSimulation()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<BuildingManager>(scene);
+			UIButton item = scene.Template<UIButton>("VehicleTemplate");
+			PanelScene.Child<UIButton>(item.transform, "SpriteButton");
+			PanelScene.Child<UILabel>(item.transform, "NameLabel");
+			BuildingInfo info = scene.Building("Fountain", ItemClass.Service.Beautification);
+			info.m_subMeshes = new[]
+			{
+				new BuildingInfo.MeshInfo { m_flagsRequired2 = Building.Flags2.SubmeshVariation1, m_subInfo = scene.Make("Basin").AddComponent<BuildingInfoSub>() },
+				new BuildingInfo.MeshInfo { m_flagsRequired2 = Building.Flags2.SubmeshVariation2, m_subInfo = scene.Make("Jet").AddComponent<BuildingInfoSub>() },
+			};
+			ushort id = WorldInfoPanelTests.PlaceBuilding(scene, info);
+			Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_flags2 = Building.Flags2.SubmeshVariation1;
+
+			// As a scene holds it: the selector's children and its root are set before it wakes.
+			GameObject holder = scene.Make("Holder");
+			holder.SetActive(false);
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "Root");
+			root.atlas = scene.atlas;
+			holder.transform.SetParent(root.transform);
+			UIPanel selectorPanel = holder.AddComponent<UIPanel>();
+			PanelScene.Child<UIButton>(holder.transform, "VariationSprite");
+			UIButton open = PanelScene.Child<UIButton>(holder.transform, "VariationSelector");
+			UIPanel popup = PanelScene.Child<UIPanel>(holder.transform, "VariationSelectorPanel");
+			UIScrollablePanel list = PanelScene.Child<UIScrollablePanel>(popup.transform, "VariationSelectorScrollablePanel");
+			VariationSelector selector = holder.AddComponent<VariationSelector>();
+			selector.m_Root = root;
+			holder.SetActive(true);
+			selector.buildingId = id;
+
+			open.SimulateClick();
+			Assert.True(popup.isVisible);
+			Assert.Equal(2, list.childCount);
+			list.components[1].SimulateClick();
+			Assert.False(popup.isVisible);
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.Equal(Building.Flags2.SubmeshVariation2, Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_flags2);
 		}
 	}
 }

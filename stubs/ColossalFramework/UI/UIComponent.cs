@@ -350,6 +350,15 @@ namespace ColossalFramework.UI
 			zOrder = int.MaxValue;
 		}
 
+		// Puts a child at that place among the children (clamped); callers reach it by reflection.
+		private void SetComponentIndex(UIComponent child, int index)
+		{
+			if (child != null && child.transform.parent == transform)
+			{
+				child.zOrder = index;
+			}
+		}
+
 		public void Focus()
 		{
 			if (!isEnabled || !isVisible)
