@@ -282,3 +282,121 @@ public class SelectorTests
 		}
 	}
 }
+
+[Collection("Leaves")]
+public class ParkRowTests
+{
+	[Fact]
+	public void OverviewRowShowsTheParksLevelAndProgress()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			DistrictManager districts = WorldInfoPanelTests.Manager<DistrictManager>(scene);
+			WorldInfoPanelTests.Manager<InstanceManager>(scene);
+			GameObject propertiesObject = scene.Make("District Properties");
+			DistrictProperties properties = propertiesObject.AddComponent<DistrictProperties>();
+			properties.m_parkProperties = propertiesObject.AddComponent<DistrictParkProperties>();
+			properties.m_parkProperties.m_parkLevelInfo = new DistrictParkProperties.ParkLevelInfo[6 * 20];
+			int row = (int)DistrictPark.ParkType.AmusementPark * 6 + 2;
+			properties.m_parkProperties.m_parkLevelInfo[row].m_visitorLevelupRequirement = 1000;
+			properties.m_parkProperties.m_parkLevelInfo[row].m_entertainmentLevelupRequirement = 100;
+			districts.m_properties = properties;
+			const int park = 3;
+			districts.m_parks.m_buffer[park].m_flags = DistrictPark.Flags.Created;
+			districts.m_parks.m_buffer[park].m_parkType = DistrictPark.ParkType.AmusementPark;
+			districts.m_parks.m_buffer[park].m_parkLevel = DistrictPark.ParkLevel.Level2;
+			districts.m_parks.m_buffer[park].m_mainGate = 12;
+			districts.m_parks.m_buffer[park].m_totalVisitorCount = 600;
+			districts.m_parks.m_buffer[park].m_finalEntertainmentAccumulation = 40;
+
+			UIPanel item = PanelScene.Child<UIPanel>(scene.view.transform, "ParksOverviewListItem");
+			PanelScene.Child<UISprite>(item.transform, "TypeSprite");
+			PanelScene.Child<UILabel>(item.transform, "ParkName");
+			UILabel visitors = PanelScene.Child<UILabel>(item.transform, "Visitors");
+			PanelScene.Child<UIButton>(item.transform, "ViewPark");
+			UIPanel progress = PanelScene.Child<UIPanel>(item.transform, "LevelProgress");
+			UIProgressBar[] bars = new UIProgressBar[5];
+			for (int i = 0; i < 5; i++)
+			{
+				bars[i] = PanelScene.Child<UIProgressBar>(progress.transform, "Level" + (i + 1) + "Bar");
+			}
+			PanelScene.Child<UILabel>(item.transform, "NoLevelProgress");
+			PanelScene.Child<UIPanel>(item.transform, "Background");
+			ParksOverviewListItem listItem = item.gameObject.AddComponent<ParksOverviewListItem>();
+
+			listItem.Refresh(park);
+			Assert.Equal("600", visitors.text);
+			Assert.True(progress.isVisible);
+			Assert.Equal(new[] { 1f, 1f, 0.4f, 0f, 0f }, Array.ConvertAll(bars, b => b.value));
+			Assert.Equal(2, listItem.parkLevel);
+			Assert.Equal(0.4f, listItem.progressToNextLevel, 3);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class TemplateListTests
+{
+	[Fact]
+	public void TemplateListMakesItemsFromTheTemplateAndSortsThemOnScreen()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			scene.Template<UILabel>("RowTemplate");
+			UIPanel container = PanelScene.Child<UIPanel>(scene.view.transform, "Rows");
+			UIComponentTemplateList<UILabel> list = new UIComponentTemplateList<UILabel>(container, "RowTemplate");
+			UILabel[] rows = list.SetItemCount(3);
+			rows[0].text = "b";
+			rows[1].text = "c";
+			rows[2].text = "a";
+			list.Sort(Comparer<UILabel>.Create((x, y) => string.CompareOrdinal(x.text, y.text)));
+			Assert.Equal(new[] { "a", "b", "c" }, Array.ConvertAll(new List<UIComponent>(container.components).ToArray(), c => ((UILabel)c).text));
+			list.SetItemCount(1);
+			Assert.Equal(1, container.childCount);
+			Assert.Single(list.items);
+		}
+	}
+
+	[Fact]
+	public void NotificationAnimatorPulsesItsSpriteWhileVisible()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			GameObject holder = scene.Make("Notification");
+			holder.SetActive(false);
+			holder.transform.SetParent(scene.view.transform);
+			UIPanel panel = holder.AddComponent<UIPanel>();
+			UISprite sprite = PanelScene.Child<UISprite>(holder.transform, "Icon");
+			sprite.size = new Vector2(40f, 40f);
+			NotificationAnimator animator = holder.AddComponent<NotificationAnimator>();
+			animator.m_sprite = sprite;
+			holder.SetActive(true);
+
+			float smallest = 40f;
+			for (int i = 0; i < 60; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				smallest = Mathf.Min(smallest, sprite.size.x);
+				Assert.Equal(sprite.size.x, sprite.size.y);
+			}
+			Assert.InRange(smallest, 28f, 29f);
+			float largest = 0f;
+			for (int i = 0; i < 50; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				largest = Mathf.Max(largest, sprite.size.x);
+			}
+			Assert.InRange(largest, 39.5f, 40f);
+
+			// Hidden, the pulse stops at the end of its half.
+			panel.Hide();
+			for (int i = 0; i < 60; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+			}
+			float stopped = sprite.size.x;
+			EngineLoop.RunFrame(0.2f);
+			Assert.Equal(stopped, sprite.size.x);
+		}
+	}
+}
