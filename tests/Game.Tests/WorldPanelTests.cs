@@ -146,6 +146,12 @@ public class BuildMenuTests
 			items.Find<UIButton>("Power Line").SimulateClick();
 			Assert.Same(line, scene.tools.GetComponent<NetTool>().Prefab);
 			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
+
+			// Showing the menu again replays the chosen item.
+			menu.component.Hide();
+			ToolsModifierControl.SetTool<DefaultTool>();
+			menu.component.Show();
+			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
 		}
 	}
 }
