@@ -1,0 +1,408 @@
+using System;
+using System.Collections.Generic;
+using ColossalFramework;
+using ColossalFramework.DataBinding;
+using ColossalFramework.UI;
+using UnityEngine;
+using Xunit;
+
+using Object = UnityEngine.Object;
+
+// What an engine scene of a loaded game holds for the build menus, the world info panels and the
+// selectors: a UI view with the named children the panels look up, the templates, the tool
+// controller with its tools, and the prefabs a level loads. Dispose destroys all of it.
+public sealed class PanelScene : IDisposable
+{
+	private readonly List<Object> m_made = new List<Object>();
+	private readonly List<Action> m_cleanups = new List<Action>();
+
+	public readonly UIView view;
+	public readonly GameObject templates;
+	public readonly ToolController tools;
+	public readonly UITextureAtlas atlas;
+
+	public PanelScene()
+	{
+		view = Make("UIView").AddComponent<UIView>();
+		templates = Make("Templates");
+		templates.AddComponent<UITemplateManager>();
+		GameObject toolObject = Make("Tool Controller");
+		tools = toolObject.AddComponent<ToolController>();
+		toolObject.AddComponent<DefaultTool>();
+		toolObject.AddComponent<BuildingTool>();
+		toolObject.AddComponent<NetTool>();
+		toolObject.AddComponent<BulldozeTool>();
+		ToolManager toolManager = Singleton<ToolManager>.instance;
+		toolManager.InitializeProperties(tools);
+		OnDispose(() => toolManager.DestroyProperties(tools));
+		Child<UIMultiStateButton>(view.transform, "BulldozerButton");
+		string[] tooltips = { "InfoTooltip", "InfoTooltipAirportBuilding", "InfoRoadTooltip", "InfoLandscapingTooltip", "InfoAdvancedTooltip", "InfoAdvancedTooltipDetail", "InfoParkTooltipDetail", "InfoIndustryBuildingTooltipDetail", "InfoIndustryMainBuildingTooltipDetail", "InfoUniqueFactoryTooltipDetail" };
+		foreach (string name in tooltips)
+		{
+			UIPanel box = Child<UIPanel>(view.transform, name);
+			box.gameObject.AddComponent<BindPropertyByKey>().m_Bindings.Add(new BindPropertyByKey.BindingInfo { key = name, target = box, member = "tooltip" });
+		}
+		Template<UIButton>("PlaceableItemTemplate").gameObject.AddComponent<TutorialUITag>();
+		Template<UIButton>("SubbarButtonTemplate").gameObject.AddComponent<TutorialUITag>();
+		atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
+		m_made.Add(atlas);
+		Child<UIScrollablePanel>(Template<UIPanel>("SubbarPanelTemplate").transform, "ScrollablePanel").atlas = atlas;
+	}
+
+	public GameObject Make(string name)
+	{
+		GameObject go = new GameObject(name);
+		m_made.Add(go);
+		return go;
+	}
+
+	public void OnDispose(Action cleanup)
+	{
+		m_cleanups.Add(cleanup);
+	}
+
+	public static T Child<T>(Transform parent, string name) where T : UIComponent
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent);
+		return go.AddComponent<T>();
+	}
+
+	public T Template<T>(string name) where T : UIComponent
+	{
+		return Child<T>(templates.transform, name);
+	}
+
+	public ItemClass Class(ItemClass.Service service)
+	{
+		ItemClass itemClass = ScriptableObject.CreateInstance<ItemClass>();
+		itemClass.m_service = service;
+		m_made.Add(itemClass);
+		return itemClass;
+	}
+
+	public BuildingInfo Building(string name, ItemClass.Service service)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<PlayerBuildingAI>();
+		BuildingInfo prefab = go.AddComponent<BuildingInfo>();
+		prefab.m_class = Class(service);
+		prefab.m_placementStyle = ItemClass.Placement.Manual;
+		return prefab;
+	}
+
+	public NetInfo Net(string name, ItemClass.Service service)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<PowerLineAI>();
+		NetInfo prefab = go.AddComponent<NetInfo>();
+		prefab.m_class = Class(service);
+		prefab.m_placementStyle = ItemClass.Placement.Manual;
+		return prefab;
+	}
+
+	public void Dispose()
+	{
+		for (int i = m_cleanups.Count - 1; i >= 0; i--)
+		{
+			m_cleanups[i]();
+		}
+		for (int i = m_made.Count - 1; i >= 0; i--)
+		{
+			Object.DestroyImmediate(m_made[i]);
+		}
+		ToolsModifierControl.keepThisWorldInfoPanel = false;
+	}
+}
+
+[Collection("Leaves")]
+public class BuildMenuTests
+{
+	[Fact]
+	public void ChoosingAnItemOfAGroupPanelSetsTheToolsPrefab()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			BuildingInfo plant = scene.Building("Coal Power Plant", ItemClass.Service.Electricity);
+			NetInfo line = scene.Net("Power Line", ItemClass.Service.Electricity);
+			PrefabCollection<BuildingInfo>.InitializePrefabs("Test", plant, null);
+			PrefabCollection<NetInfo>.InitializePrefabs("Test", line, null);
+			scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { plant }, null));
+			scene.OnDispose(() => PrefabCollection<NetInfo>.DestroyPrefabs("Test", new[] { line }, null));
+
+			UIPanel groupPanel = PanelScene.Child<UIPanel>(scene.view.transform, "ElectricityGroupPanel");
+			UITabstrip strip = PanelScene.Child<UITabstrip>(groupPanel.transform, "GroupToolstrip");
+			strip.tabPages = PanelScene.Child<UITabContainer>(groupPanel.transform, "GTSContainer");
+			ElectricityGroupPanel group = groupPanel.gameObject.AddComponent<ElectricityGroupPanel>();
+			group.RefreshPanel();
+			ElectricityPanel menu = groupPanel.GetComponentInChildren<ElectricityPanel>();
+			Assert.NotNull(menu);
+			UIScrollablePanel items = menu.GetComponentInChildren<UIScrollablePanel>();
+			Assert.Equal(2, items.childCount);
+
+			items.Find<UIButton>("Coal Power Plant").SimulateClick();
+			Assert.Same(plant, scene.tools.GetComponent<BuildingTool>().m_prefab);
+			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
+			items.Find<UIButton>("Power Line").SimulateClick();
+			Assert.Same(line, scene.tools.GetComponent<NetTool>().Prefab);
+			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
+
+			// Showing the menu again replays the chosen item.
+			menu.component.Hide();
+			ToolsModifierControl.SetTool<DefaultTool>();
+			menu.component.Show();
+			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class WorldInfoPanelTests
+{
+	internal static T Manager<T>(PanelScene scene) where T : MonoBehaviour
+	{
+		return scene.Make(typeof(T).Name).AddComponent<T>();
+	}
+
+	internal static ushort PlaceBuilding(PanelScene scene, BuildingInfo info)
+	{
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", info, null);
+		scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { info }, null));
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		const ushort id = 7;
+		buildings.m_buildings.m_buffer[id].m_flags = Building.Flags.Created | Building.Flags.Completed;
+		buildings.m_buildings.m_buffer[id].Info = info;
+		buildings.m_buildings.m_buffer[id].m_productionRate = 100;
+		buildings.m_buildings.m_buffer[id].m_position = new Vector3(10f, 0f, 20f);
+		return id;
+	}
+
+	internal static void Wait(AsyncTask task)
+	{
+		for (int i = 0; i < 500 && !task.completedOrFailed; i++)
+		{
+			System.Threading.Thread.Sleep(2);
+		}
+		Assert.True(task.completedOrFailed);
+	}
+
+	[Fact]
+	public void ServiceBuildingPanelShowsTheBuildingAndItsButtonsChangeTheGame()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			Manager<SimulationManager>(scene);
+			Manager<BuildingManager>(scene);
+			Manager<InstanceManager>(scene);
+			UIPanel moving = PanelScene.Child<UIPanel>(scene.view.transform, "MovingPanel");
+			PanelScene.Child<UIButton>(moving.transform, "Close");
+			PanelScene.Child<UILabel>(moving.transform, "MovingLabel");
+			scene.Template<UISprite>("ProblemIconTemplate");
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "CustomServiceBuildingWorldInfoPanel");
+			UITextField name = PanelScene.Child<UITextField>(root.transform, "BuildingName");
+			PanelScene.Child<UILabel>(root.transform, "AllGood");
+			PanelScene.Child<UIPanel>(root.transform, "ProblemsPanel");
+			PanelScene.Child<UIPanel>(root.transform, "ActionPanel");
+			PanelScene.Child<UIButton>(root.transform, "RebuildButton");
+			UICheckBox onOff = PanelScene.Child<UICheckBox>(root.transform, "On/Off");
+			CustomServiceBuildingWorldInfoPanel panel = root.gameObject.AddComponent<CustomServiceBuildingWorldInfoPanel>();
+			root.Hide();
+			EngineLoop.RunFrame(0.02f);
+
+			ushort id = PlaceBuilding(scene, scene.Building("Museum", ItemClass.Service.Monument));
+			InstanceID target = default(InstanceID);
+			target.Building = id;
+			WorldInfoPanel.Show<CustomServiceBuildingWorldInfoPanel>(Vector3.zero, target);
+			Assert.True(root.isVisible);
+			Assert.Equal(Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty), name.text);
+			EngineLoop.RunFrame(0.02f);
+			Assert.True(onOff.isChecked);
+
+			onOff.isChecked = false;
+			Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.Equal(0, Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_productionRate);
+
+			name.text = "Old Town Museum";
+			name.Focus();
+			name.Unfocus();
+			for (int i = 0; i < 100 && Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty) != "Old Town Museum"; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.Equal("Old Town Museum", Singleton<BuildingManager>.instance.GetBuildingName(id, InstanceID.Empty));
+
+			scene.Make("Main Camera").AddComponent<CameraController>();
+			panel.OnRelocateBuilding();
+			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
+			Assert.Equal(id, scene.tools.GetComponent<BuildingTool>().m_relocate);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class SelectorTests
+{
+	[Fact]
+	public void VariationSelectorChangesTheBuildingsVariationThroughTheSimulation()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<BuildingManager>(scene);
+			UIButton item = scene.Template<UIButton>("VehicleTemplate");
+			PanelScene.Child<UIButton>(item.transform, "SpriteButton");
+			PanelScene.Child<UILabel>(item.transform, "NameLabel");
+			BuildingInfo info = scene.Building("Fountain", ItemClass.Service.Beautification);
+			info.m_subMeshes = new[]
+			{
+				new BuildingInfo.MeshInfo { m_flagsRequired2 = Building.Flags2.SubmeshVariation1, m_subInfo = scene.Make("Basin").AddComponent<BuildingInfoSub>() },
+				new BuildingInfo.MeshInfo { m_flagsRequired2 = Building.Flags2.SubmeshVariation2, m_subInfo = scene.Make("Jet").AddComponent<BuildingInfoSub>() },
+			};
+			ushort id = WorldInfoPanelTests.PlaceBuilding(scene, info);
+			Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_flags2 = Building.Flags2.SubmeshVariation1;
+
+			// As a scene holds it: the selector's children and its root are set before it wakes.
+			GameObject holder = scene.Make("Holder");
+			holder.SetActive(false);
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "Root");
+			root.atlas = scene.atlas;
+			holder.transform.SetParent(root.transform);
+			UIPanel selectorPanel = holder.AddComponent<UIPanel>();
+			PanelScene.Child<UIButton>(holder.transform, "VariationSprite");
+			UIButton open = PanelScene.Child<UIButton>(holder.transform, "VariationSelector");
+			UIPanel popup = PanelScene.Child<UIPanel>(holder.transform, "VariationSelectorPanel");
+			UIScrollablePanel list = PanelScene.Child<UIScrollablePanel>(popup.transform, "VariationSelectorScrollablePanel");
+			VariationSelector selector = holder.AddComponent<VariationSelector>();
+			selector.m_Root = root;
+			holder.SetActive(true);
+			selector.buildingId = id;
+
+			open.SimulateClick();
+			Assert.True(popup.isVisible);
+			Assert.Equal(2, list.childCount);
+			list.components[1].SimulateClick();
+			Assert.False(popup.isVisible);
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.Equal(Building.Flags2.SubmeshVariation2, Singleton<BuildingManager>.instance.m_buildings.m_buffer[id].m_flags2);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class ParkRowTests
+{
+	[Fact]
+	public void OverviewRowShowsTheParksLevelAndProgress()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			DistrictManager districts = WorldInfoPanelTests.Manager<DistrictManager>(scene);
+			WorldInfoPanelTests.Manager<InstanceManager>(scene);
+			GameObject propertiesObject = scene.Make("District Properties");
+			DistrictProperties properties = propertiesObject.AddComponent<DistrictProperties>();
+			properties.m_parkProperties = propertiesObject.AddComponent<DistrictParkProperties>();
+			properties.m_parkProperties.m_parkLevelInfo = new DistrictParkProperties.ParkLevelInfo[6 * 20];
+			int row = (int)DistrictPark.ParkType.AmusementPark * 6 + 2;
+			properties.m_parkProperties.m_parkLevelInfo[row].m_visitorLevelupRequirement = 1000;
+			properties.m_parkProperties.m_parkLevelInfo[row].m_entertainmentLevelupRequirement = 100;
+			districts.m_properties = properties;
+			const int park = 3;
+			districts.m_parks.m_buffer[park].m_flags = DistrictPark.Flags.Created;
+			districts.m_parks.m_buffer[park].m_parkType = DistrictPark.ParkType.AmusementPark;
+			districts.m_parks.m_buffer[park].m_parkLevel = DistrictPark.ParkLevel.Level2;
+			districts.m_parks.m_buffer[park].m_mainGate = 12;
+			districts.m_parks.m_buffer[park].m_totalVisitorCount = 600;
+			districts.m_parks.m_buffer[park].m_finalEntertainmentAccumulation = 40;
+
+			UIPanel item = PanelScene.Child<UIPanel>(scene.view.transform, "ParksOverviewListItem");
+			PanelScene.Child<UISprite>(item.transform, "TypeSprite");
+			PanelScene.Child<UILabel>(item.transform, "ParkName");
+			UILabel visitors = PanelScene.Child<UILabel>(item.transform, "Visitors");
+			PanelScene.Child<UIButton>(item.transform, "ViewPark");
+			UIPanel progress = PanelScene.Child<UIPanel>(item.transform, "LevelProgress");
+			UIProgressBar[] bars = new UIProgressBar[5];
+			for (int i = 0; i < 5; i++)
+			{
+				bars[i] = PanelScene.Child<UIProgressBar>(progress.transform, "Level" + (i + 1) + "Bar");
+			}
+			PanelScene.Child<UILabel>(item.transform, "NoLevelProgress");
+			PanelScene.Child<UIPanel>(item.transform, "Background");
+			ParksOverviewListItem listItem = item.gameObject.AddComponent<ParksOverviewListItem>();
+
+			listItem.Refresh(park);
+			Assert.Equal("600", visitors.text);
+			Assert.True(progress.isVisible);
+			Assert.Equal(new[] { 1f, 1f, 0.4f, 0f, 0f }, Array.ConvertAll(bars, b => b.value));
+			Assert.Equal(2, listItem.parkLevel);
+			Assert.Equal(0.4f, listItem.progressToNextLevel, 3);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class TemplateListTests
+{
+	[Fact]
+	public void TemplateListMakesItemsFromTheTemplateAndSortsThemOnScreen()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			scene.Template<UILabel>("RowTemplate");
+			UIPanel container = PanelScene.Child<UIPanel>(scene.view.transform, "Rows");
+			UIComponentTemplateList<UILabel> list = new UIComponentTemplateList<UILabel>(container, "RowTemplate");
+			UILabel[] rows = list.SetItemCount(3);
+			rows[0].text = "b";
+			rows[1].text = "c";
+			rows[2].text = "a";
+			list.Sort(Comparer<UILabel>.Create((x, y) => string.CompareOrdinal(x.text, y.text)));
+			Assert.Equal(new[] { "a", "b", "c" }, Array.ConvertAll(new List<UIComponent>(container.components).ToArray(), c => ((UILabel)c).text));
+			list.SetItemCount(1);
+			Assert.Equal(1, container.childCount);
+			Assert.Single(list.items);
+		}
+	}
+
+	[Fact]
+	public void NotificationAnimatorPulsesItsSpriteWhileVisible()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			GameObject holder = scene.Make("Notification");
+			holder.SetActive(false);
+			holder.transform.SetParent(scene.view.transform);
+			UIPanel panel = holder.AddComponent<UIPanel>();
+			UISprite sprite = PanelScene.Child<UISprite>(holder.transform, "Icon");
+			sprite.size = new Vector2(40f, 40f);
+			NotificationAnimator animator = holder.AddComponent<NotificationAnimator>();
+			animator.m_sprite = sprite;
+			holder.SetActive(true);
+
+			float smallest = 40f;
+			for (int i = 0; i < 60; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				smallest = Mathf.Min(smallest, sprite.size.x);
+				Assert.Equal(sprite.size.x, sprite.size.y);
+			}
+			Assert.InRange(smallest, 28f, 29f);
+			float largest = 0f;
+			for (int i = 0; i < 50; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				largest = Mathf.Max(largest, sprite.size.x);
+			}
+			Assert.InRange(largest, 39.5f, 40f);
+
+			// Hidden, the pulse stops at the end of its half.
+			panel.Hide();
+			for (int i = 0; i < 60; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+			}
+			float stopped = sprite.size.x;
+			EngineLoop.RunFrame(0.2f);
+			Assert.Equal(stopped, sprite.size.x);
+		}
+	}
+}
