@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using ColossalFramework;
 using ColossalFramework.Math;
@@ -76,6 +77,86 @@ public partial class NetTool
 		{
 			m_prefab = value;
 		}
+	}
+
+	/// <summary>
+	/// A left click places the point that follows the mouse, or builds when it is the last one;
+	/// a right click takes the last point back. In upgrade mode a press starts upgrading the
+	/// hovered segments and the release ends it.
+	/// </summary>
+	protected override void OnToolGUI(Event e)
+	{
+		if (m_toolController.IsInsideUI)
+		{
+			return;
+		}
+		if (e.type == EventType.MouseDown)
+		{
+			if (e.button == 0)
+			{
+				Singleton<SimulationManager>.instance.AddAction(CreateNode());
+			}
+			else if (e.button == 1)
+			{
+				Singleton<SimulationManager>.instance.AddAction(CancelNode());
+			}
+		}
+		else if (e.type == EventType.MouseUp && e.button == 0 && m_mode == Mode.Upgrade)
+		{
+			Singleton<SimulationManager>.instance.AddAction(StopUpgrading());
+		}
+	}
+
+	protected override void OnToolLateUpdate()
+	{
+		Camera camera = Camera.main;
+		if (camera == null)
+		{
+			m_mouseRayValid = false;
+			return;
+		}
+		m_mouseRay = camera.ScreenPointToRay(Input.mousePosition);
+		m_mouseRayLength = camera.farClipPlane;
+		m_mouseRayValid = !m_toolController.IsInsideUI && Cursor.visible;
+	}
+
+	private IEnumerator CreateNode()
+	{
+		if (m_mode == Mode.Upgrade)
+		{
+			m_upgradedSegments.Clear();
+			m_upgrading = true;
+		}
+		else if (m_controlPointCount < ((m_mode == Mode.Curved || m_mode == Mode.Freeform) ? 2 : 1))
+		{
+			if ((m_buildErrors & ToolErrors.RaycastFailed) == 0)
+			{
+				m_controlPointCount++;
+				m_controlPoints[m_controlPointCount] = m_controlPoints[m_controlPointCount - 1];
+			}
+		}
+		else
+		{
+			CreateNodeImpl(m_switchingDir);
+		}
+		yield return 0;
+	}
+
+	private IEnumerator CancelNode()
+	{
+		if (m_controlPointCount > 0)
+		{
+			m_controlPointCount--;
+		}
+		m_lengthChanging = false;
+		yield return 0;
+	}
+
+	private IEnumerator StopUpgrading()
+	{
+		m_upgrading = false;
+		m_upgradedSegments.Clear();
+		yield return 0;
 	}
 
 	/// <summary>

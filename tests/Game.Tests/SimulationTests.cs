@@ -1,0 +1,266 @@
+using System;
+using ColossalFramework;
+using ColossalFramework.Math;
+using ICities;
+using UnityEngine;
+using Xunit;
+
+// The managers are process-wide singletons: each test makes the prefabs it needs, drives the real
+// managers and releases what it made.
+[Collection("Leaves")]
+public class SimulationTests
+{
+	private static ItemClass MakeClass(ItemClass.Service service, ItemClass.SubService subService, ItemClass.Level level, ItemClass.Layer layer = ItemClass.Layer.Default)
+	{
+		ItemClass itemClass = ScriptableObject.CreateInstance<ItemClass>();
+		itemClass.m_service = service;
+		itemClass.m_subService = subService;
+		itemClass.m_level = level;
+		itemClass.m_layer = layer;
+		return itemClass;
+	}
+
+	private static BuildingInfo MakeShop(string name)
+	{
+		GameObject go = new GameObject(name);
+		BuildingInfo info = go.AddComponent<BuildingInfo>();
+		info.m_class = MakeClass(ItemClass.Service.Commercial, ItemClass.SubService.CommercialLow, ItemClass.Level.Level1);
+		info.m_cellWidth = 2;
+		info.m_cellLength = 2;
+		go.AddComponent<CommercialBuildingAI>();
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", info, null);
+		return info;
+	}
+
+	private static void Unload(BuildingInfo info)
+	{
+		PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new BuildingInfo[] { info }, null);
+		UnityEngine.Object.DestroyImmediate(info.gameObject);
+	}
+
+	// Steps the managers' slice of the building buffer that holds the building, as the simulation
+	// thread does one frame at a time.
+	private static void StepBuildingSlice(ushort building)
+	{
+		SimulationManager sim = Singleton<SimulationManager>.instance;
+		sim.m_currentFrameIndex = (uint)(building * 256 / 49152);
+		Singleton<BuildingManager>.instance.SimulationStep(1);
+	}
+
+	[Fact]
+	public void BuildingIsCreatedSimulatedAndReleased()
+	{
+		BuildingInfo info = MakeShop("Test Shop");
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		try
+		{
+			Randomizer r = new Randomizer(1);
+			Assert.True(buildings.CreateBuilding(out ushort id, ref r, info, new Vector3(100f, 0f, 100f), 0f, 0, 1u));
+			ref Building b = ref buildings.m_buildings.m_buffer[id];
+			Assert.Equal(info, b.Info);
+			Assert.NotEqual(0u, b.m_citizenUnits);
+			uint units = b.m_citizenUnits;
+			for (int i = 0; i < 64 && (b.m_flags & Building.Flags.Completed) == Building.Flags.None; i++)
+			{
+				StepBuildingSlice(id);
+			}
+			Assert.NotEqual(Building.Flags.None, b.m_flags & Building.Flags.Completed);
+			// An empty stock raises "no goods"; a delivery clears it.
+			b.m_customBuffer1 = 0;
+			StepBuildingSlice(id);
+			Assert.True((b.m_problems & Notification.Problem1.NoGoods).IsNotNone);
+			int amount = 8000;
+			info.m_buildingAI.ModifyMaterialBuffer(id, ref b, TransferManager.TransferReason.Goods, ref amount);
+			StepBuildingSlice(id);
+			Assert.True((b.m_problems & Notification.Problem1.NoGoods).IsNone);
+			buildings.ReleaseBuilding(id);
+			Assert.Equal(Building.Flags.None, buildings.m_buildings.m_buffer[id].m_flags);
+			Assert.Equal(CitizenUnit.Flags.None, Singleton<CitizenManager>.instance.m_units.m_buffer[units].m_flags);
+		}
+		finally
+		{
+			Unload(info);
+		}
+	}
+
+	[Fact]
+	public void ImmaterialResourceIsAddedAndReadBack()
+	{
+		ImmaterialResourceManager resources = Singleton<ImmaterialResourceManager>.instance;
+		Vector3 position = new Vector3(200f, 0f, -300f);
+		Assert.Equal(80, resources.AddResource(ImmaterialResourceManager.Resource.Entertainment, 80, position, 100f));
+		// The grid row under the position is worked out on its own frame.
+		Singleton<SimulationManager>.instance.m_currentFrameIndex = (uint)(int)(position.z / 38.4f + 128f);
+		resources.SimulationStep(1);
+		resources.CheckResource(ImmaterialResourceManager.Resource.Entertainment, position, out int local, out int total);
+		Assert.True(local > 0);
+		resources.CheckLocalResource(ImmaterialResourceManager.Resource.Entertainment, position + new Vector3(1000f, 0f, 0f), out int far);
+		Assert.Equal(0, far);
+		// The temporary values were read: the next pass starts from nothing.
+		resources.SimulationStep(1);
+		resources.CheckLocalResource(ImmaterialResourceManager.Resource.Entertainment, position, out int after);
+		Assert.Equal(0, after);
+	}
+
+	[Fact]
+	public void ChirperMessageIsCreatedAndShown()
+	{
+		GameObject controller = new GameObject("Message Controller", typeof(MessageController));
+		MessageManager messages = Singleton<MessageManager>.instance;
+		IChirperMessage shown = null;
+		MessageManager.NewMessageHandler handler = m => shown = m;
+		messages.m_newMessages += handler;
+		try
+		{
+			Singleton<SimulationManager>.instance.m_currentFrameIndex = 100000u;
+			messages.TryCreateMessage("chirpTestID", "key1", 0u);
+			EngineLoop.RunFrame(0.1f);
+			messages.SimulationStep(1);
+			EngineLoop.RunFrame(0.1f);
+			MessageBase[] recent = messages.GetRecentMessages();
+			Assert.Equal("chirpTestID", ((CitizenMessage)recent[recent.Length - 1]).m_messageID);
+			Assert.Same(recent[recent.Length - 1], shown);
+			// The same id within 4096 frames is not created again.
+			messages.TryCreateMessage("chirpTestID", "key1", 0u);
+			EngineLoop.RunFrame(10f);
+			EngineLoop.RunFrame(0.1f);
+			messages.SimulationStep(1);
+			Assert.Equal(recent.Length, messages.GetRecentMessages().Length);
+			messages.DeleteMessage(recent[recent.Length - 1]);
+		}
+		finally
+		{
+			messages.m_newMessages -= handler;
+			UnityEngine.Object.DestroyImmediate(controller);
+		}
+	}
+
+	// The engine's part of a tool: the mouse over a world point (a main camera looking straight
+	// down at it, the pointer in the screen's corner), a frame, and a click handed to OnToolGUI.
+	private static GameObject MakeCamera()
+	{
+		GameObject go = new GameObject("Main Camera");
+		go.tag = "MainCamera";
+		Camera camera = go.AddComponent<Camera>();
+		camera.orthographic = true;
+		camera.orthographicSize = 0.0001f;
+		camera.farClipPlane = 2000f;
+		go.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+		return go;
+	}
+
+	private static void PointAt(GameObject camera, ToolBase tool, Vector3 point)
+	{
+		camera.transform.position = point + new Vector3(0f, 500f, 0f);
+		EngineLoop.RunFrame(0.02f);
+		Singleton<ToolManager>.instance.SimulationStep(1);
+	}
+
+	private static void Click(ToolBase tool, EventType type = EventType.MouseDown, int button = 0)
+	{
+		typeof(ToolBase).GetMethod("OnToolGUI", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tool, new object[] { new Event { type = type, button = button } });
+		WaitForActions();
+	}
+
+	// Waits until the simulation thread has run the actions queued so far.
+	private static void WaitForActions()
+	{
+		AsyncTask done = Singleton<SimulationManager>.instance.AddAction(() => { });
+		for (int i = 0; i < 500 && !done.completedOrFailed; i++)
+		{
+			System.Threading.Thread.Sleep(10);
+		}
+		Assert.True(done.completed);
+	}
+
+	private static T MakeTool<T>(out ToolController controller) where T : ToolBase
+	{
+		GameObject go = new GameObject("Tool Controller");
+		controller = go.AddComponent<ToolController>();
+		controller.m_mode = ItemClass.Availability.Game;
+		T tool = go.AddComponent<T>();
+		Singleton<ToolManager>.instance.InitializeProperties(controller);
+		Singleton<TerrainManager>.Ensure();
+		return tool;
+	}
+
+	private static NetInfo MakeRoad(string name)
+	{
+		GameObject go = new GameObject(name);
+		NetInfo info = go.AddComponent<NetInfo>();
+		info.m_class = MakeClass(ItemClass.Service.Road, ItemClass.SubService.None, ItemClass.Level.Level1);
+		info.m_halfWidth = 8f;
+		info.m_lanes = new NetInfo.Lane[]
+		{
+			new NetInfo.Lane { m_position = -2f, m_direction = NetInfo.Direction.Backward, m_laneType = NetInfo.LaneType.Vehicle, m_vehicleType = VehicleInfo.VehicleType.Car },
+			new NetInfo.Lane { m_position = 2f, m_direction = NetInfo.Direction.Forward, m_laneType = NetInfo.LaneType.Vehicle, m_vehicleType = VehicleInfo.VehicleType.Car }
+		};
+		RoadAI ai = go.AddComponent<RoadAI>();
+		ai.m_enableZoning = true;
+		ai.m_constructionCost = 2000;
+		PrefabCollection<NetInfo>.InitializePrefabs("Test", info, null);
+		return info;
+	}
+
+	private static void ReleaseNets()
+	{
+		NetManager nets = Singleton<NetManager>.instance;
+		for (ushort i = 1; i < nets.m_segments.m_buffer.Length; i++)
+		{
+			if (nets.m_segments.m_buffer[i].m_flags != NetSegment.Flags.None)
+			{
+				nets.ReleaseSegment(i, false);
+			}
+		}
+		for (ushort i = 1; i < nets.m_nodes.m_buffer.Length; i++)
+		{
+			if (nets.m_nodes.m_buffer[i].m_flags != NetNode.Flags.None)
+			{
+				nets.ReleaseNode(i);
+			}
+		}
+	}
+
+	[Fact]
+	public void NetToolBuildsARoadAndPaysForIt()
+	{
+		NetInfo road = MakeRoad("Test Road");
+		NetTool tool = MakeTool<NetTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		NetManager nets = Singleton<NetManager>.instance;
+		EconomyManager economy = Singleton<EconomyManager>.instance;
+		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
+		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
+		try
+		{
+			economy.AddResource(EconomyManager.Resource.RewardAmount, 10000000, ItemClass.Service.None, ItemClass.SubService.None);
+			long money = EconomyManager.playerMoney;
+			int nodes = nets.m_nodeCount;
+			int segments = nets.m_segmentCount;
+			int blocks = Singleton<ZoneManager>.instance.m_blockCount;
+			tool.m_prefab = road;
+			tool.m_mode = NetTool.Mode.Straight;
+			controller.CurrentTool = tool;
+			PointAt(camera, tool, new Vector3(0f, 0f, 0f));
+			Click(tool);
+			PointAt(camera, tool, new Vector3(96f, 0f, 0f));
+			Assert.Equal(ToolBase.ToolErrors.None, tool.GetErrors());
+			Click(tool);
+			Assert.Equal(nodes + 2, nets.m_nodeCount);
+			Assert.Equal(segments + 1, nets.m_segmentCount);
+			Assert.True(Singleton<ZoneManager>.instance.m_blockCount > blocks);
+			// 96 units are 12 distance units at 20.00 each.
+			Assert.Equal(money - 12 * 20, EconomyManager.playerMoney);
+		}
+		finally
+		{
+			controller.CurrentTool = null;
+			ReleaseNets();
+			Singleton<SimulationManager>.instance.m_metaData = metaData;
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
+			UnityEngine.Object.DestroyImmediate(road.gameObject);
+		}
+	}
+}
