@@ -263,4 +263,105 @@ public class SimulationTests
 			UnityEngine.Object.DestroyImmediate(road.gameObject);
 		}
 	}
+
+	// One stroke of the district tool at the point: press, a simulation step that paints, release.
+	private static void Stroke(GameObject camera, DistrictTool tool, Vector3 point, int button = 0)
+	{
+		PointAt(camera, tool, point);
+		Click(tool, EventType.MouseDown, button);
+		PointAt(camera, tool, point);
+		Click(tool, EventType.MouseUp, button);
+	}
+
+	[Fact]
+	public void DistrictToolPaintsADistrictAndAPark()
+	{
+		DistrictTool tool = MakeTool<DistrictTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		DistrictManager districts = Singleton<DistrictManager>.instance;
+		Vector3 point = new Vector3(-400f, 0f, 400f);
+		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
+		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
+		byte district = 0;
+		byte park = 0;
+		// A new game's data update gives the manager its guides.
+		districts.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
+		try
+		{
+			tool.m_mode = DistrictTool.Mode.Paint;
+			tool.m_layer = DistrictTool.Layer.Districts;
+			controller.CurrentTool = tool;
+			WaitForActions();
+			Stroke(camera, tool, point);
+			district = districts.GetDistrict(point);
+			Assert.NotEqual(0, district);
+			Assert.NotEqual(District.Flags.None, districts.m_districts.m_buffer[district].m_flags & District.Flags.Created);
+			Assert.Equal(0, districts.GetDistrict(point + new Vector3(1000f, 0f, 0f)));
+
+			districts.SetDistrictPolicy(DistrictPolicies.Policies.SmokeDetectors, district);
+			Assert.True(districts.IsDistrictPolicySet(DistrictPolicies.Policies.SmokeDetectors, district));
+			Assert.False(districts.IsDistrictPolicySet(DistrictPolicies.Policies.SmokeDetectors, 0));
+
+			controller.CurrentTool = null;
+			tool.m_layer = DistrictTool.Layer.Parks;
+			tool.m_parkType = DistrictPark.ParkType.Generic;
+			controller.CurrentTool = tool;
+			WaitForActions();
+			Stroke(camera, tool, point);
+			park = districts.GetPark(point);
+			Assert.NotEqual(0, park);
+			Assert.Equal(district, districts.GetDistrict(point));
+
+			// The areas step in their slice of the frame: what the buildings gathered is published.
+			districts.m_districts.m_buffer[district].m_populationData.m_tempCount = 7u;
+			Singleton<SimulationManager>.instance.m_currentFrameIndex = (uint)((district * 256 + 255) / DistrictManager.MAX_DISTRICT_COUNT);
+			districts.SimulationStep(1);
+			Assert.Equal(7u, districts.m_districts.m_buffer[district].m_populationData.m_finalCount);
+		}
+		finally
+		{
+			controller.CurrentTool = null;
+			districts.ReleaseDistrict(district);
+			districts.ReleasePark(park);
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+			Singleton<SimulationManager>.instance.m_metaData = metaData;
+		}
+	}
+
+	[Fact]
+	public void ErasingADistrictsCellsGivesThemBackAndReleasesIt()
+	{
+		DistrictTool tool = MakeTool<DistrictTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		DistrictManager districts = Singleton<DistrictManager>.instance;
+		Vector3 point = new Vector3(600f, 0f, -600f);
+		districts.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
+		byte district = 0;
+		try
+		{
+			tool.m_mode = DistrictTool.Mode.Paint;
+			tool.m_layer = DistrictTool.Layer.Districts;
+			controller.CurrentTool = tool;
+			WaitForActions();
+			Stroke(camera, tool, point);
+			district = districts.GetDistrict(point);
+			Assert.NotEqual(0, district);
+			// A second stroke over the district's own cells continues it: no new district.
+			int count = districts.m_districtCount;
+			Stroke(camera, tool, point + new Vector3(20f, 0f, 0f));
+			Assert.Equal(count, districts.m_districtCount);
+			// The right button erases under the brush; erasing all of it frees the district.
+			Stroke(camera, tool, point + new Vector3(10f, 0f, 0f), 1);
+			Assert.Equal(0, districts.GetDistrict(point));
+			Assert.Equal(District.Flags.None, districts.m_districts.m_buffer[district].m_flags);
+		}
+		finally
+		{
+			controller.CurrentTool = null;
+			districts.ReleaseDistrict(district);
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+		}
+	}
 }
