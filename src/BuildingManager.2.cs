@@ -38,6 +38,9 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				}
 			}
 		}
+		// Every prefab and style is loaded now: the lists zoned lots spawn from are made.
+		RefreshAreaBuildings();
+		RefreshStyleBuildings();
 		Singleton<LoadingManager>.instance.m_loadingProfilerMain.EndLoading();
 		yield return 0;
 	}

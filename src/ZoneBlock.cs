@@ -1101,9 +1101,9 @@ public struct ZoneBlock
 				{
 					continue;
 				}
-				// Column 0 of another block never marks depth 0. That keeps its road-facing edge
-				// from counting as this block's front row.
-				if (columnIndex != 0 || xIndex != 0)
+				// Only a front cell (column 0, on a road) marks depth 0, so that a lot always faces
+				// a road; a deeper cell of another block lying there does not.
+				if (columnIndex == 0 || xIndex != 0)
 				{
 					xBuffer[zIndex + 6] |= 1 << xIndex;
 				}

@@ -20,13 +20,14 @@ public class SimulationTests
 		return itemClass;
 	}
 
-	private static BuildingInfo MakeShop(string name)
+	private static BuildingInfo MakeShop(string name, int width = 2, int length = 2)
 	{
 		GameObject go = new GameObject(name);
 		BuildingInfo info = go.AddComponent<BuildingInfo>();
 		info.m_class = MakeClass(ItemClass.Service.Commercial, ItemClass.SubService.CommercialLow, ItemClass.Level.Level1);
-		info.m_cellWidth = 2;
-		info.m_cellLength = 2;
+		info.m_cellWidth = width;
+		info.m_cellLength = length;
+		info.m_placementStyle = ItemClass.Placement.Automatic;
 		go.AddComponent<CommercialBuildingAI>();
 		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", info, null);
 		return info;
@@ -363,5 +364,113 @@ public class SimulationTests
 			UnityEngine.Object.DestroyImmediate(camera);
 			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 		}
+	}
+
+	[Fact]
+	public void ZonedCellsSpawnABuildingWhenThereIsDemand()
+	{
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		ZoneManager zones = Singleton<ZoneManager>.instance;
+		SimulationManager sim = Singleton<SimulationManager>.instance;
+		// Shops of every lot size a zone may offer, loaded as a level loads them.
+		BuildingInfo[] shops = new BuildingInfo[16];
+		for (int i = 0; i < shops.Length; i++)
+		{
+			shops[i] = MakeShop("Test Zoned Shop " + i, 1 + i % 4, 1 + i / 4);
+		}
+		Singleton<DistrictManager>.instance.m_Styles = new DistrictStyle[0];
+		buildings.InitializeStyleArray(0);
+		buildings.CheckReferences();
+		EngineLoop.RunFrame(0.02f);
+		NetInfo road = MakeRoad("Test Zoning Road");
+		NetTool tool = MakeTool<NetTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		SimulationMetaData metaData = sim.m_metaData;
+		sim.m_metaData = new SimulationMetaData();
+		ushort spawned = 0;
+		try
+		{
+			Singleton<EconomyManager>.instance.AddResource(EconomyManager.Resource.RewardAmount, 1000000, ItemClass.Service.None, ItemClass.SubService.None);
+			tool.m_prefab = road;
+			controller.CurrentTool = tool;
+			PointAt(camera, tool, new Vector3(-800f, 0f, -800f));
+			Click(tool);
+			PointAt(camera, tool, new Vector3(-704f, 0f, -800f));
+			Click(tool);
+			controller.CurrentTool = null;
+			zones.SimulationStep(0);
+			// The zone tool's work: every cell of the road's blocks becomes low-density commercial.
+			int zoned = 0;
+			for (ushort b = 1; b < zones.m_blocks.m_buffer.Length; b++)
+			{
+				ref ZoneBlock block = ref zones.m_blocks.m_buffer[b];
+				if ((block.m_flags & ZoneBlock.FLAG_CREATED) == 0)
+				{
+					continue;
+				}
+				for (int z = 0; z < block.RowCount; z++)
+				{
+					for (int x = 0; x < 4; x++)
+					{
+						if (block.SetZone(x, z, ItemClass.Zone.CommercialLow))
+						{
+							zoned++;
+						}
+					}
+				}
+				block.RefreshZoning(b);
+				Assert.Equal(ItemClass.Zone.CommercialLow, block.GetZone(0, 0));
+			}
+			Assert.True(zoned > 0);
+			// No demand: nothing spawns however long the zones step.
+			zones.m_actualCommercialDemand = 0;
+			spawned = StepZonesUntilSpawn(300);
+			Assert.Equal(0, spawned);
+			zones.m_actualCommercialDemand = 100;
+			spawned = StepZonesUntilSpawn(2000);
+			Assert.NotEqual(0, spawned);
+			Assert.Equal(ItemClass.Zone.CommercialLow, buildings.m_buildings.m_buffer[spawned].Info.m_class.GetZone());
+		}
+		finally
+		{
+			if (spawned != 0)
+			{
+				buildings.ReleaseBuilding(spawned);
+			}
+			ReleaseNets();
+			sim.m_metaData = metaData;
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
+			UnityEngine.Object.DestroyImmediate(road.gameObject);
+			foreach (BuildingInfo shop in shops)
+			{
+				Unload(shop);
+			}
+		}
+	}
+
+	// Steps the zones frame by frame (never frame 0, where the demand is worked out again) until
+	// a zoned building is created; its id, or 0.
+	private static ushort StepZonesUntilSpawn(int frames)
+	{
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		uint created = buildings.m_buildings.ItemCount();
+		for (int i = 0; i < frames; i++)
+		{
+			Singleton<SimulationManager>.instance.m_currentFrameIndex = (uint)(1 + i % 255);
+			Singleton<ZoneManager>.instance.SimulationStep(1);
+			if (buildings.m_buildings.ItemCount() != created)
+			{
+				for (ushort b = 1; b < buildings.m_buildings.m_buffer.Length; b++)
+				{
+					if (buildings.m_buildings.m_buffer[b].m_flags != Building.Flags.None && buildings.m_buildings.m_buffer[b].Info.name.StartsWith("Test Zoned Shop"))
+					{
+						return b;
+					}
+				}
+			}
+		}
+		return 0;
 	}
 }
