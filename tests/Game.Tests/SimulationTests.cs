@@ -473,4 +473,100 @@ public class SimulationTests
 		}
 		return 0;
 	}
+
+	[Fact]
+	public void AGuideTriggersOnceItsTimeComes()
+	{
+		GameObject go = new GameObject("Guide Controller");
+		go.SetActive(false);
+		GuideController properties = go.AddComponent<GuideController>();
+		properties.m_cameraNotZoomed = new GuideInfo { m_name = "CameraNotZoomed", m_delayType = GuideInfo.Delay.OccurrenceCount, m_displayDelay = 1, m_maxDisplayCount = 1 };
+		go.SetActive(true);
+		GuideManager guides = Singleton<GuideManager>.instance;
+		LoadingManager loading = Singleton<LoadingManager>.instance;
+		SimulationManager sim = Singleton<SimulationManager>.instance;
+		guides.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
+		GenericGuide trigger = guides.m_cameraNotZoomed;
+		try
+		{
+			EngineLoop.RunFrame(0.02f);
+			loading.m_simulationDataLoaded = true;
+			// The camera hint is checked on tick 10 of every 256; its delay is two occurrences.
+			sim.m_currentTickIndex = 10u;
+			guides.SimulationStep(1);
+			Assert.Equal(0, trigger.m_displayCount);
+			sim.m_currentTickIndex = 266u;
+			guides.SimulationStep(1);
+			Assert.Equal(1, trigger.m_displayCount);
+			// Shown as often as allowed: no more.
+			loading.m_simulationDataLoaded = false;
+			EngineLoop.RunFrame(0.02f);
+			guides.SimulationStep(1);
+			loading.m_simulationDataLoaded = true;
+			sim.m_currentTickIndex = 522u;
+			guides.SimulationStep(1);
+			sim.m_currentTickIndex = 778u;
+			guides.SimulationStep(1);
+			Assert.Equal(1, trigger.m_displayCount);
+		}
+		finally
+		{
+			loading.m_simulationDataLoaded = false;
+			EngineLoop.RunFrame(0.02f);
+			guides.SimulationStep(0);
+			UnityEngine.Object.DestroyImmediate(go);
+		}
+	}
+
+	[Fact]
+	public void TreeToolPlacesATree()
+	{
+		GameObject treeObject = new GameObject("Test Tree");
+		TreeInfo tree = treeObject.AddComponent<TreeInfo>();
+		tree.m_class = MakeClass(ItemClass.Service.Beautification, ItemClass.SubService.None, ItemClass.Level.Level1);
+		// The size the asset build worked out from the tree's mesh.
+		tree.m_generatedInfo = ScriptableObject.CreateInstance<TreeInfoGen>();
+		tree.m_generatedInfo.m_size = new Vector3(6f, 12f, 6f);
+		PrefabCollection<TreeInfo>.InitializePrefabs("Test", tree, null);
+		TreeTool tool = MakeTool<TreeTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		TreeManager trees = Singleton<TreeManager>.instance;
+		Vector3 point = new Vector3(300f, 0f, 300f);
+		uint placed = 0;
+		try
+		{
+			Singleton<EconomyManager>.instance.AddResource(EconomyManager.Resource.RewardAmount, 100000, ItemClass.Service.None, ItemClass.SubService.None);
+			tool.m_prefab = tree;
+			tool.m_mode = TreeTool.Mode.Single;
+			controller.CurrentTool = tool;
+			PointAt(camera, tool, point);
+			PointAt(camera, tool, point);
+			Assert.Equal(ToolBase.ToolErrors.None, tool.GetErrors());
+			uint count = trees.m_trees.ItemCount();
+			Click(tool);
+			Click(tool, EventType.MouseUp);
+			Assert.Equal(count + 1, trees.m_trees.ItemCount());
+			for (uint t = 1; t < trees.m_trees.m_buffer.Length && placed == 0; t++)
+			{
+				if (trees.m_trees.m_buffer[t].m_flags != 0 && trees.m_trees.m_buffer[t].Info == tree)
+				{
+					placed = t;
+				}
+			}
+			Assert.NotEqual(0u, placed);
+			Assert.True(VectorUtils.LengthXZ(trees.m_trees.m_buffer[placed].Position - point) < 1f);
+		}
+		finally
+		{
+			controller.CurrentTool = null;
+			if (placed != 0)
+			{
+				trees.ReleaseTree(placed);
+			}
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+			PrefabCollection<TreeInfo>.DestroyPrefabs("Test", new TreeInfo[] { tree }, null);
+			UnityEngine.Object.DestroyImmediate(treeObject);
+		}
+	}
 }
