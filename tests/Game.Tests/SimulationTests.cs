@@ -569,4 +569,50 @@ public class SimulationTests
 			UnityEngine.Object.DestroyImmediate(treeObject);
 		}
 	}
+
+	[Fact]
+	public void NetToolRefusesATooShortOrUnpaidRoad()
+	{
+		NetInfo road = MakeRoad("Test Road");
+		NetTool tool = MakeTool<NetTool>(out ToolController controller);
+		GameObject camera = MakeCamera();
+		NetManager nets = Singleton<NetManager>.instance;
+		EconomyManager economy = Singleton<EconomyManager>.instance;
+		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
+		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
+		int drained = 0;
+		try
+		{
+			economy.AddResource(EconomyManager.Resource.RewardAmount, 1000000, ItemClass.Service.None, ItemClass.SubService.None);
+			int segments = nets.m_segmentCount;
+			tool.m_prefab = road;
+			// Snapping off, so the end stays where the mouse is.
+			tool.m_snap = NetTool.Snapping.None;
+			controller.CurrentTool = tool;
+			PointAt(camera, tool, new Vector3(0f, 0f, -500f));
+			Click(tool);
+			PointAt(camera, tool, new Vector3(3f, 0f, -500f));
+			Assert.NotEqual(ToolBase.ToolErrors.None, tool.GetErrors() & ToolBase.ToolErrors.TooShort);
+			Click(tool);
+			Assert.Equal(segments, nets.m_segmentCount);
+			// With no money the road is planned but not built.
+			drained = economy.PeekResource(EconomyManager.Resource.Construction, int.MaxValue);
+			economy.FetchResource(EconomyManager.Resource.Construction, drained, ItemClass.Service.None, ItemClass.SubService.None);
+			PointAt(camera, tool, new Vector3(96f, 0f, -500f));
+			Assert.Equal(ToolBase.ToolErrors.NotEnoughMoney, tool.GetErrors());
+			Click(tool);
+			Assert.Equal(segments, nets.m_segmentCount);
+		}
+		finally
+		{
+			economy.AddResource(EconomyManager.Resource.RewardAmount, drained, ItemClass.Service.None, ItemClass.SubService.None);
+			controller.CurrentTool = null;
+			ReleaseNets();
+			Singleton<SimulationManager>.instance.m_metaData = metaData;
+			UnityEngine.Object.DestroyImmediate(camera);
+			UnityEngine.Object.DestroyImmediate(controller.gameObject);
+			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
+			UnityEngine.Object.DestroyImmediate(road.gameObject);
+		}
+	}
 }
