@@ -136,25 +136,51 @@ public class SimulationTests
 		}
 	}
 
-	// The engine's part of a tool: the mouse over a world point (a main camera looking straight
-	// down at it, the pointer in the screen's corner), a frame, and a click handed to OnToolGUI.
-	private static GameObject MakeCamera()
+	// A loaded game's tool controller with one tool, and the engine's part of a tool: the mouse
+	// over a world point (a main camera looking straight down at it, the pointer in the screen's
+	// corner), a frame, and a click handed to OnToolGUI.
+	private sealed class ToolScene<T> : IDisposable where T : ToolBase
 	{
-		GameObject go = new GameObject("Main Camera");
-		go.tag = "MainCamera";
-		Camera camera = go.AddComponent<Camera>();
-		camera.orthographic = true;
-		camera.orthographicSize = 0.0001f;
-		camera.farClipPlane = 2000f;
-		go.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-		return go;
-	}
+		public readonly ToolController controller;
+		public readonly T tool;
+		private readonly GameObject m_camera;
+		private readonly SimulationMetaData m_metaData = Singleton<SimulationManager>.instance.m_metaData;
 
-	private static void PointAt(GameObject camera, ToolBase tool, Vector3 point)
-	{
-		camera.transform.position = point + new Vector3(0f, 500f, 0f);
-		EngineLoop.RunFrame(0.02f);
-		Singleton<ToolManager>.instance.SimulationStep(1);
+		public ToolScene()
+		{
+			Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
+			controller = new GameObject("Tool Controller").AddComponent<ToolController>();
+			controller.m_mode = ItemClass.Availability.Game;
+			tool = controller.gameObject.AddComponent<T>();
+			Singleton<ToolManager>.instance.InitializeProperties(controller);
+			Singleton<TerrainManager>.Ensure();
+			m_camera = new GameObject("Main Camera");
+			m_camera.tag = "MainCamera";
+			Camera camera = m_camera.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = 0.0001f;
+			camera.farClipPlane = 2000f;
+			m_camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+		}
+
+		public void PointAt(Vector3 point)
+		{
+			m_camera.transform.position = point + new Vector3(0f, 500f, 0f);
+			EngineLoop.RunFrame(0.02f);
+			Singleton<ToolManager>.instance.SimulationStep(1);
+		}
+
+		public void Click(EventType type = EventType.MouseDown, int button = 0)
+		{
+			SimulationTests.Click(tool, type, button);
+		}
+
+		public void Dispose()
+		{
+			controller.CurrentTool = null;
+			Singleton<SimulationManager>.instance.m_metaData = m_metaData;
+			UnityEngine.Object.DestroyImmediate(m_camera);
+		}
 	}
 
 	private static void Click(ToolBase tool, EventType type = EventType.MouseDown, int button = 0)
@@ -172,17 +198,6 @@ public class SimulationTests
 			System.Threading.Thread.Sleep(10);
 		}
 		Assert.True(done.completed);
-	}
-
-	private static T MakeTool<T>(out ToolController controller) where T : ToolBase
-	{
-		GameObject go = new GameObject("Tool Controller");
-		controller = go.AddComponent<ToolController>();
-		controller.m_mode = ItemClass.Availability.Game;
-		T tool = go.AddComponent<T>();
-		Singleton<ToolManager>.instance.InitializeProperties(controller);
-		Singleton<TerrainManager>.Ensure();
-		return tool;
 	}
 
 	private static NetInfo MakeRoad(string name)
@@ -226,12 +241,11 @@ public class SimulationTests
 	public void NetToolBuildsARoadAndPaysForIt()
 	{
 		NetInfo road = MakeRoad("Test Road");
-		NetTool tool = MakeTool<NetTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
+		using ToolScene<NetTool> scene = new ToolScene<NetTool>();
+		NetTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		NetManager nets = Singleton<NetManager>.instance;
 		EconomyManager economy = Singleton<EconomyManager>.instance;
-		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
-		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
 		try
 		{
 			economy.AddResource(EconomyManager.Resource.RewardAmount, 10000000, ItemClass.Service.None, ItemClass.SubService.None);
@@ -242,9 +256,9 @@ public class SimulationTests
 			tool.m_prefab = road;
 			tool.m_mode = NetTool.Mode.Straight;
 			controller.CurrentTool = tool;
-			PointAt(camera, tool, new Vector3(0f, 0f, 0f));
+			scene.PointAt(new Vector3(0f, 0f, 0f));
 			Click(tool);
-			PointAt(camera, tool, new Vector3(96f, 0f, 0f));
+			scene.PointAt(new Vector3(96f, 0f, 0f));
 			Assert.Equal(ToolBase.ToolErrors.None, tool.GetErrors());
 			Click(tool);
 			Assert.Equal(nodes + 2, nets.m_nodeCount);
@@ -255,34 +269,29 @@ public class SimulationTests
 		}
 		finally
 		{
-			controller.CurrentTool = null;
 			ReleaseNets();
-			Singleton<SimulationManager>.instance.m_metaData = metaData;
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
 			UnityEngine.Object.DestroyImmediate(road.gameObject);
 		}
 	}
 
 	// One stroke of the district tool at the point: press, a simulation step that paints, release.
-	private static void Stroke(GameObject camera, DistrictTool tool, Vector3 point, int button = 0)
+	private static void Stroke(ToolScene<DistrictTool> scene, Vector3 point, int button = 0)
 	{
-		PointAt(camera, tool, point);
-		Click(tool, EventType.MouseDown, button);
-		PointAt(camera, tool, point);
-		Click(tool, EventType.MouseUp, button);
+		scene.PointAt(point);
+		scene.Click(EventType.MouseDown, button);
+		scene.PointAt(point);
+		scene.Click(EventType.MouseUp, button);
 	}
 
 	[Fact]
 	public void DistrictToolPaintsADistrictAndAPark()
 	{
-		DistrictTool tool = MakeTool<DistrictTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
+		using ToolScene<DistrictTool> scene = new ToolScene<DistrictTool>();
+		DistrictTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		DistrictManager districts = Singleton<DistrictManager>.instance;
 		Vector3 point = new Vector3(-400f, 0f, 400f);
-		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
-		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
 		byte district = 0;
 		byte park = 0;
 		// A new game's data update gives the manager its guides.
@@ -293,7 +302,7 @@ public class SimulationTests
 			tool.m_layer = DistrictTool.Layer.Districts;
 			controller.CurrentTool = tool;
 			WaitForActions();
-			Stroke(camera, tool, point);
+			Stroke(scene, point);
 			district = districts.GetDistrict(point);
 			Assert.NotEqual(0, district);
 			Assert.NotEqual(District.Flags.None, districts.m_districts.m_buffer[district].m_flags & District.Flags.Created);
@@ -308,7 +317,7 @@ public class SimulationTests
 			tool.m_parkType = DistrictPark.ParkType.Generic;
 			controller.CurrentTool = tool;
 			WaitForActions();
-			Stroke(camera, tool, point);
+			Stroke(scene, point);
 			park = districts.GetPark(point);
 			Assert.NotEqual(0, park);
 			Assert.Equal(district, districts.GetDistrict(point));
@@ -321,20 +330,17 @@ public class SimulationTests
 		}
 		finally
 		{
-			controller.CurrentTool = null;
 			districts.ReleaseDistrict(district);
 			districts.ReleasePark(park);
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
-			Singleton<SimulationManager>.instance.m_metaData = metaData;
 		}
 	}
 
 	[Fact]
 	public void ErasingADistrictsCellsGivesThemBackAndReleasesIt()
 	{
-		DistrictTool tool = MakeTool<DistrictTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
+		using ToolScene<DistrictTool> scene = new ToolScene<DistrictTool>();
+		DistrictTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		DistrictManager districts = Singleton<DistrictManager>.instance;
 		Vector3 point = new Vector3(600f, 0f, -600f);
 		districts.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
@@ -345,24 +351,21 @@ public class SimulationTests
 			tool.m_layer = DistrictTool.Layer.Districts;
 			controller.CurrentTool = tool;
 			WaitForActions();
-			Stroke(camera, tool, point);
+			Stroke(scene, point);
 			district = districts.GetDistrict(point);
 			Assert.NotEqual(0, district);
 			// A second stroke over the district's own cells continues it: no new district.
 			int count = districts.m_districtCount;
-			Stroke(camera, tool, point + new Vector3(20f, 0f, 0f));
+			Stroke(scene, point + new Vector3(20f, 0f, 0f));
 			Assert.Equal(count, districts.m_districtCount);
 			// The right button erases under the brush; erasing all of it frees the district.
-			Stroke(camera, tool, point + new Vector3(10f, 0f, 0f), 1);
+			Stroke(scene, point + new Vector3(10f, 0f, 0f), 1);
 			Assert.Equal(0, districts.GetDistrict(point));
 			Assert.Equal(District.Flags.None, districts.m_districts.m_buffer[district].m_flags);
 		}
 		finally
 		{
-			controller.CurrentTool = null;
 			districts.ReleaseDistrict(district);
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 		}
 	}
 
@@ -383,19 +386,18 @@ public class SimulationTests
 		buildings.CheckReferences();
 		EngineLoop.RunFrame(0.02f);
 		NetInfo road = MakeRoad("Test Zoning Road");
-		NetTool tool = MakeTool<NetTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
-		SimulationMetaData metaData = sim.m_metaData;
-		sim.m_metaData = new SimulationMetaData();
+		using ToolScene<NetTool> scene = new ToolScene<NetTool>();
+		NetTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		ushort spawned = 0;
 		try
 		{
 			Singleton<EconomyManager>.instance.AddResource(EconomyManager.Resource.RewardAmount, 1000000, ItemClass.Service.None, ItemClass.SubService.None);
 			tool.m_prefab = road;
 			controller.CurrentTool = tool;
-			PointAt(camera, tool, new Vector3(-800f, 0f, -800f));
+			scene.PointAt(new Vector3(-800f, 0f, -800f));
 			Click(tool);
-			PointAt(camera, tool, new Vector3(-704f, 0f, -800f));
+			scene.PointAt(new Vector3(-704f, 0f, -800f));
 			Click(tool);
 			controller.CurrentTool = null;
 			zones.SimulationStep(0);
@@ -438,9 +440,6 @@ public class SimulationTests
 				buildings.ReleaseBuilding(spawned);
 			}
 			ReleaseNets();
-			sim.m_metaData = metaData;
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
 			UnityEngine.Object.DestroyImmediate(road.gameObject);
 			foreach (BuildingInfo shop in shops)
@@ -528,8 +527,9 @@ public class SimulationTests
 		tree.m_generatedInfo = ScriptableObject.CreateInstance<TreeInfoGen>();
 		tree.m_generatedInfo.m_size = new Vector3(6f, 12f, 6f);
 		PrefabCollection<TreeInfo>.InitializePrefabs("Test", tree, null);
-		TreeTool tool = MakeTool<TreeTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
+		using ToolScene<TreeTool> scene = new ToolScene<TreeTool>();
+		TreeTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		TreeManager trees = Singleton<TreeManager>.instance;
 		Vector3 point = new Vector3(300f, 0f, 300f);
 		uint placed = 0;
@@ -539,8 +539,8 @@ public class SimulationTests
 			tool.m_prefab = tree;
 			tool.m_mode = TreeTool.Mode.Single;
 			controller.CurrentTool = tool;
-			PointAt(camera, tool, point);
-			PointAt(camera, tool, point);
+			scene.PointAt(point);
+			scene.PointAt(point);
 			Assert.Equal(ToolBase.ToolErrors.None, tool.GetErrors());
 			uint count = trees.m_trees.ItemCount();
 			Click(tool);
@@ -558,13 +558,10 @@ public class SimulationTests
 		}
 		finally
 		{
-			controller.CurrentTool = null;
 			if (placed != 0)
 			{
 				trees.ReleaseTree(placed);
 			}
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 			PrefabCollection<TreeInfo>.DestroyPrefabs("Test", new TreeInfo[] { tree }, null);
 			UnityEngine.Object.DestroyImmediate(treeObject);
 		}
@@ -574,12 +571,11 @@ public class SimulationTests
 	public void NetToolRefusesATooShortOrUnpaidRoad()
 	{
 		NetInfo road = MakeRoad("Test Road");
-		NetTool tool = MakeTool<NetTool>(out ToolController controller);
-		GameObject camera = MakeCamera();
+		using ToolScene<NetTool> scene = new ToolScene<NetTool>();
+		NetTool tool = scene.tool;
+		ToolController controller = scene.controller;
 		NetManager nets = Singleton<NetManager>.instance;
 		EconomyManager economy = Singleton<EconomyManager>.instance;
-		SimulationMetaData metaData = Singleton<SimulationManager>.instance.m_metaData;
-		Singleton<SimulationManager>.instance.m_metaData = new SimulationMetaData();
 		int drained = 0;
 		try
 		{
@@ -589,16 +585,16 @@ public class SimulationTests
 			// Snapping off, so the end stays where the mouse is.
 			tool.m_snap = NetTool.Snapping.None;
 			controller.CurrentTool = tool;
-			PointAt(camera, tool, new Vector3(0f, 0f, -500f));
+			scene.PointAt(new Vector3(0f, 0f, -500f));
 			Click(tool);
-			PointAt(camera, tool, new Vector3(3f, 0f, -500f));
+			scene.PointAt(new Vector3(3f, 0f, -500f));
 			Assert.NotEqual(ToolBase.ToolErrors.None, tool.GetErrors() & ToolBase.ToolErrors.TooShort);
 			Click(tool);
 			Assert.Equal(segments, nets.m_segmentCount);
 			// With no money the road is planned but not built.
 			drained = economy.PeekResource(EconomyManager.Resource.Construction, int.MaxValue);
 			economy.FetchResource(EconomyManager.Resource.Construction, drained, ItemClass.Service.None, ItemClass.SubService.None);
-			PointAt(camera, tool, new Vector3(96f, 0f, -500f));
+			scene.PointAt(new Vector3(96f, 0f, -500f));
 			Assert.Equal(ToolBase.ToolErrors.NotEnoughMoney, tool.GetErrors());
 			Click(tool);
 			Assert.Equal(segments, nets.m_segmentCount);
@@ -608,9 +604,6 @@ public class SimulationTests
 			economy.AddResource(EconomyManager.Resource.RewardAmount, drained, ItemClass.Service.None, ItemClass.SubService.None);
 			controller.CurrentTool = null;
 			ReleaseNets();
-			Singleton<SimulationManager>.instance.m_metaData = metaData;
-			UnityEngine.Object.DestroyImmediate(camera);
-			UnityEngine.Object.DestroyImmediate(controller.gameObject);
 			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { road }, null);
 			UnityEngine.Object.DestroyImmediate(road.gameObject);
 		}
