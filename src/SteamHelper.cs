@@ -274,11 +274,12 @@ public static class SteamHelper
 		}
 	}
 
+	// None is what content that needs no add-on asks for, so it is always met.
 	public static bool IsDLCOwned(DLC dlc)
 	{
 		lock (s_owned)
 		{
-			return s_owned.Contains(dlc);
+			return dlc == DLC.None || s_owned.Contains(dlc);
 		}
 	}
 

@@ -399,7 +399,13 @@ namespace ColossalFramework.UI
 				return;
 			}
 			eventMouseDown?.Invoke(this, new UIMouseEventParameter(this));
-			OnClick(new UIMouseEventParameter(this));
+			UIMouseEventParameter p = new UIMouseEventParameter(this);
+			OnClick(p);
+			// The click goes up to the parents' click handlers, with this component as its source.
+			for (UIComponent c = parent; c != null && !p.used; c = c.parent)
+			{
+				c.eventClick?.Invoke(c, p);
+			}
 		}
 
 		public T AddUIComponent<T>() where T : UIComponent

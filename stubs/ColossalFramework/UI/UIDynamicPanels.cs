@@ -25,9 +25,14 @@ namespace ColossalFramework.UI
 			return Show(name, true, false);
 		}
 
+		// A panel not (yet) in the views gives null, as the callers test.
 		public UIComponent Show(string name, bool bringToFront, bool focus)
 		{
-			UIComponent panel = Require(name);
+			UIComponent panel = Get(name);
+			if (panel == null)
+			{
+				return null;
+			}
 			panel.Show(bringToFront);
 			if (focus)
 			{
@@ -38,12 +43,13 @@ namespace ColossalFramework.UI
 
 		public T Show<T>(string name) where T : MonoBehaviour
 		{
-			return Show(name).GetComponent<T>();
+			return Show<T>(name, true, false);
 		}
 
 		public T Show<T>(string name, bool bringToFront, bool focus) where T : MonoBehaviour
 		{
-			return Show(name, bringToFront, focus).GetComponent<T>();
+			UIComponent panel = Show(name, bringToFront, focus);
+			return panel != null ? panel.GetComponent<T>() : null;
 		}
 
 		public UIComponent ShowModal(string name)

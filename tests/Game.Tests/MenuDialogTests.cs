@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using ColossalFramework;
+using ColossalFramework.Packaging;
+using ColossalFramework.Plugins;
+using ColossalFramework.UI;
+using UnityEngine;
+using Xunit;
+
+using Object = UnityEngine.Object;
+
+// Menus, dialogs, options, store and account panels and the developer tools, driven as the program drives them.
+[Collection("Leaves")]
+public class MenuDialogTests : IDisposable
+{
+	private readonly List<GameObject> m_made = new List<GameObject>();
+
+	private UIView m_view;
+
+	public MenuDialogTests()
+	{
+		m_view = Made(new GameObject("UIView")).AddComponent<UIView>();
+	}
+
+	public void Dispose()
+	{
+		while (UIView.HasModalInput())
+		{
+			UIView.PopModal();
+		}
+		for (int i = m_made.Count - 1; i >= 0; i--)
+		{
+			Object.DestroyImmediate(m_made[i]);
+		}
+	}
+
+	private static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			EngineLoop.RunFrame(0.02f);
+		}
+	}
+
+	private GameObject Made(GameObject go)
+	{
+		m_made.Add(go);
+		return go;
+	}
+
+	// A singleton the program would create; destroyed afterwards when this test made it.
+	private T Manager<T>() where T : MonoBehaviour
+	{
+		if (!Singleton<T>.exists)
+		{
+			Made(Singleton<T>.instance.gameObject);
+		}
+		return Singleton<T>.instance;
+	}
+
+	private static UIComponent Child(UIComponent parent, Type type, string name)
+	{
+		UIComponent child = parent.AddUIComponent(type);
+		child.name = name;
+		child.gameObject.name = name;
+		return child;
+	}
+
+	// Children from "Type:Name" entries; "Parent>Type:Name" puts one under an earlier child.
+	private static void Build(UIComponent root, string spec)
+	{
+		foreach (string entry in spec.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+		{
+			string[] at = entry.Split('>');
+			string[] typeName = at[at.Length - 1].Split(':');
+			UIComponent parent = at.Length > 1 ? root.Find(at[0]) : root;
+			Child(parent, typeof(UIComponent).Assembly.GetType("ColossalFramework.UI." + typeName[0]), typeName[1]);
+		}
+	}
+
+	// A library panel under the view with the named children its script looks up (as the scene holds them), then the script.
+	private T Panel<T>(string name, params object[] children) where T : MonoBehaviour
+	{
+		UIPanel panel = Plain(name);
+		GameObject go = panel.gameObject;
+		for (int i = 0; i < children.Length; i += 2)
+		{
+			Child(panel, (Type)children[i], (string)children[i + 1]);
+		}
+		return go.AddComponent<T>();
+	}
+
+	private UIPanel Plain(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(m_view.transform);
+		return go.AddComponent<UIPanel>();
+	}
+
+	// A panel whose script is added inactive, so its scene-set fields can be given before Awake.
+	private GameObject InactivePanel(string name, string spec)
+	{
+		GameObject go = Made(new GameObject(name));
+		go.SetActive(false);
+		go.transform.SetParent(m_view.transform);
+		Build(go.AddComponent<UIPanel>(), spec);
+		return go;
+	}
+
+	private GameObject Templates(string name, Type type)
+	{
+		GameObject templates = Made(new GameObject("Templates"));
+		templates.AddComponent<UITemplateManager>();
+		GameObject template = new GameObject(name);
+		template.transform.SetParent(templates.transform);
+		template.AddComponent(type);
+		return template;
+	}
+
+	[Fact]
+	public void CollectionsRegisterWhenTheLoadingRunsTheirStep()
+	{
+		LoadingManager loading = Manager<LoadingManager>();
+		RadioChannelInfo channel = Made(new GameObject("Test Channel")).AddComponent<RadioChannelInfo>();
+		GameObject holder = Made(new GameObject("Test Radio Channels"));
+		holder.SetActive(false);
+		holder.AddComponent<RadioChannelCollection>().m_prefabs = new[] { channel };
+		AudioProperties audio = holder.AddComponent<AudioProperties>();
+		holder.SetActive(true);
+		Assert.Null(PrefabCollection<RadioChannelInfo>.FindLoaded("Test Channel"));
+		// The loading runs its queued steps for about 10 ms a frame.
+		Frames(5);
+		Assert.Same(channel, PrefabCollection<RadioChannelInfo>.FindLoaded("Test Channel"));
+		Assert.Same(audio, Manager<AudioManager>().m_properties);
+		Object.DestroyImmediate(holder);
+		Assert.Null(PrefabCollection<RadioChannelInfo>.FindLoaded("Test Channel"));
+		Assert.Null(Singleton<AudioManager>.instance.m_properties);
+	}
+
+	[Fact]
+	public void DialogsHandTheirResultToTheCallback()
+	{
+		Panel<MessageBoxPanel>("MessageBoxPanel", typeof(UILabel), "Message", typeof(UILabel), "Caption", typeof(UIButton), "Ok");
+		Panel<DisclaimerPanel>("DisclaimerPanel", typeof(UICheckBox), "DontShow", typeof(UILabel), "Message", typeof(UIButton), "Ok");
+		Panel<ModWarningPanel>("ModWarningPanel", typeof(UICheckBox), "StopBotheringMe");
+		Panel<InvestmentWarningPanel>("InvestmentWarningPanel");
+		List<string> results = new List<string>();
+		MessageBoxPanel.ShowModal("TEST_BOX", (c, r) => results.Add(c.name + r));
+		Assert.True(UIView.library.Get("MessageBoxPanel").isVisible);
+		UIView.library.Get<MessageBoxPanel>("MessageBoxPanel").OnOK();
+		DisclaimerPanel.ShowModal("TEST_DISCLAIMER", true, (c, r) => results.Add(c.name + r));
+		UIView.library.Get<DisclaimerPanel>("DisclaimerPanel").OnYes();
+		DisclaimerPanel.ShowModal("TEST_DISCLAIMER", false, (c, r) => results.Add(c.name + r));
+		UIView.library.Get<DisclaimerPanel>("DisclaimerPanel").OnYes();
+		ModWarningPanel.ShowModal((c, r) => results.Add(c.name + r));
+		UIView.library.Get<ModWarningPanel>("ModWarningPanel").OnOpenCommunityDocument();
+		InvestmentWarningPanel.ShowModal("Title", "Text", (c, r) => results.Add(c.name + r));
+		UIView.library.Get<InvestmentWarningPanel>("InvestmentWarningPanel").OnClosed();
+		Assert.Equal(new[] { "MessageBoxPanel0", "DisclaimerPanel2", "DisclaimerPanel1", "ModWarningPanel1", "InvestmentWarningPanel-1" }, results);
+		Assert.False(UIView.HasModalInput());
+		Assert.False(UIView.library.Get("MessageBoxPanel").isVisible);
+	}
+
+	[Fact]
+	public void TheDebugConsoleShowsEarlyAndLaterMessages()
+	{
+		GameObject templates = Made(new GameObject("Templates"));
+		templates.AddComponent<UITemplateManager>();
+		GameObject entry = new GameObject("DebugEntryTemplate");
+		entry.transform.SetParent(templates.transform);
+		UIPanel entryPanel = entry.AddComponent<UIPanel>();
+		Child(entryPanel, typeof(UISprite), "Image");
+		Child(entryPanel, typeof(UILabel), "Message");
+		DebugOutputPanel.AddMessage(PluginManager.MessageType.Warning, "early warning");
+		DebugOutputPanel panel = Panel<DebugOutputPanel>("DebugOutputPanel", typeof(UIScrollablePanel), "Container");
+		EngineLoop.RunFrame(0.02f);
+		DebugOutputPanel.AddMessage(PluginManager.MessageType.Error, "later error");
+		IList<UIComponent> entries = panel.Find<UIScrollablePanel>("Container").components;
+		Assert.Equal(2, entries.Count);
+		Assert.Equal("early warning", entries[0].Find<UILabel>("Message").text);
+		Assert.Equal("IconError", entries[1].Find<UISprite>("Image").spriteName);
+		Assert.True(panel.component.isVisible);
+		panel.OnClear();
+	}
+
+	[Fact]
+	public void MainMenuButtonsOpenTheirPanelsAndExitQuits()
+	{
+		LoadingManager loading = Manager<LoadingManager>();
+		Templates("MainMenuButtonTemplate", typeof(UIButton));
+		Build(Plain("Top"), "UILabel:VersionNumber");
+		Plain("OptionsPanel").Hide();
+		Panel<ConfirmPanel>("ConfirmPanel", typeof(UIButton), "Yes", typeof(UIButton), "No");
+		GameObject go = InactivePanel("MainMenu", "UIScrollablePanel:Credits UITextureSprite:Background");
+		MainMenu menu = go.AddComponent<MainMenu>();
+		menu.m_MenuItems = new List<string> { "Continue", "NewGame", "LoadGame", "Options", "Exit" };
+		menu.m_CreditsScroller = go.GetComponent<UIPanel>().Find("Credits");
+		menu.m_BackgroundImage = go.GetComponent<UIPanel>().Find<UITextureSprite>("Background");
+		go.SetActive(true);
+		EventBinding(go.GetComponent<UIPanel>(), menu, "OnClick");
+		Assert.Equal(BuildConfig.applicationVersion, UIView.Find<UILabel>("VersionNumber").text);
+		go.GetComponent<UIPanel>().Find<UIButton>("Options").SimulateClick();
+		EngineLoop.RunFrame(0.02f);
+		Assert.True(UIView.library.Get("OptionsPanel").isVisible);
+		Assert.Same(UIView.library.Get("OptionsPanel"), UIView.GetModalComponent());
+		UIView.library.Hide("OptionsPanel");
+		go.GetComponent<UIPanel>().Find<UIButton>("Exit").SimulateClick();
+		EngineLoop.RunFrame(0.02f);
+		UIView.library.Get("ConfirmPanel").Find<UIButton>("Yes").SimulateClick();
+		Assert.True(loading.m_applicationQuitting);
+		// The unload that ends the quit is the simulation's (job 2): stop it here.
+		loading.StopAllCoroutines();
+		loading.m_applicationQuitting = false;
+	}
+
+	// The scene binds a panel's event to its script's handler by name.
+	private static void EventBinding(UIComponent component, MonoBehaviour script, string handler)
+	{
+		component.eventClick += (MouseEventHandler)Delegate.CreateDelegate(typeof(MouseEventHandler), script, handler);
+	}
+
+	[Fact]
+	public void NewGamePanelStartsTheChosenMapThroughTheLoading()
+	{
+		LoadingManager loading = Manager<LoadingManager>();
+		// The start names the file that keeps each asset's enabled state.
+		string stateFile = PackageManager.assetStateSettingsFile;
+		PackageManager.assetStateSettingsFile = Settings.userGameState;
+		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+		Package package = new Package("MenuTestMap");
+		package.AddAsset("MenuTestMap", new MapMetaData { mapName = "Menu Test Map", environment = "Sunny", isPublished = true }, UserAssetType.MapMetaData, false);
+		package.Save(System.IO.Path.Combine(folder, "MenuTestMap.pkg"), false);
+		GameObject go = InactivePanel("NewGamePanel", "UILabel:Author UIListBox:MapList UITabstrip:TabstripNewGame UIButton:Start UITextField:MapName " +
+			"UITextureSprite:SnapShot UILabel:BuildableArea UILabel:MapTheme UIPanel:PanelNotOwned UILabel:DLCNotOwnedLabel UISprite:DLCSprite UICheckBox:InvertTraffic " +
+			"UIProgressBar:ResourceBarOil UIProgressBar:ResourceBarOre UIProgressBar:ResourceBarForestry UIProgressBar:ResourceBarFarming UIProgressBar:ResourceBarWater " +
+			"UISprite:ResourceOil UISprite:ResourceOre UISprite:ResourceForestry UISprite:ResourceFarming UISprite:ResourceWater " +
+			"ResourceOil>UISprite:NoNoNo ResourceOre>UISprite:NoNoNo ResourceForestry>UISprite:NoNoNo ResourceFarming>UISprite:NoNoNo ResourceWater>UISprite:NoNoNo " +
+			"UISprite:Highway UISprite:Train UISprite:Ship UISprite:Plane Highway>UISprite:NoNoNo Highway>UISprite:Incoming Highway>UISprite:Outgoing " +
+			"Train>UISprite:NoNoNo Train>UISprite:Incoming Train>UISprite:Outgoing Ship>UISprite:NoNoNo Ship>UISprite:Incoming Ship>UISprite:Outgoing " +
+			"Plane>UISprite:NoNoNo Plane>UISprite:Incoming Plane>UISprite:Outgoing");
+		NewGamePanel panel = go.AddComponent<NewGamePanel>();
+		panel.m_CityNameGroups = go.AddComponent<CityNameGroups>();
+		panel.m_CityNameGroups.m_environments = new[] { new CityNameGroups.Environment { m_name = "Sunny", m_closeDistance = new[] { "NEAR" } } };
+		go.SetActive(true);
+		int result = 0;
+		UIView.library.ShowModal("NewGamePanel", (c, r) => result = r);
+		UIListBox maps = panel.Find<UIListBox>("MapList");
+		Assert.Contains("Menu Test Map", maps.items);
+		int index = Array.IndexOf(maps.items, "Menu Test Map");
+		maps.selectedIndex = index;
+		panel.Find<UITextField>("MapName").text = "Testville";
+		Assert.Equal(index, maps.selectedIndex);
+		Assert.True(panel.IsValid());
+		Assert.True(panel.Find<UIButton>("Start").isEnabled);
+		panel.OnStartNewGame();
+		try
+		{
+			Assert.True(loading.m_currentlyLoading);
+			Assert.Equal(1, result);
+		}
+		finally
+		{
+			// The load itself is the loading's job (2): stop it before it starts.
+			loading.StopAllCoroutines();
+			loading.m_currentlyLoading = false;
+			System.IO.Directory.Delete(folder, true);
+			PackageManager.assetStateSettingsFile = stateFile;
+		}
+	}
+}
