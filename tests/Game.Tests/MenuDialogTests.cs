@@ -267,4 +267,69 @@ public class MenuDialogTests : IDisposable
 			PackageManager.assetStateSettingsFile = stateFile;
 		}
 	}
+
+	// The scene sets a script's serialized fields to its children.
+	private static void Serialized(MonoBehaviour script, string field, string child)
+	{
+		System.Reflection.FieldInfo f = script.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+		f.SetValue(script, script.GetComponent<UIComponent>().Find(child));
+	}
+
+	private static string SettingsText()
+	{
+		return System.IO.File.ReadAllText(System.IO.Path.Combine(ColossalFramework.IO.DataLocation.localApplicationData, Settings.gameSettingsFile + ".cgs"));
+	}
+
+	[Fact]
+	public void OptionsPanelsSaveTheirSettingsAndHandThemToTheManagers()
+	{
+		AudioManager audio = Manager<AudioManager>();
+		WeatherManager weather = Manager<WeatherManager>();
+		DisasterManager disasters = Manager<DisasterManager>();
+		string[] sliders = { "Main", "Music", "Ambient", "Broadcast", "Effect", "UI", "Chirper" };
+		GameObject go = InactivePanel("OptionsAudioPanel", "UIPanel:Broadcast UILabel:RadioLegalTitle UILabel:RadioLegalMessage");
+		OptionsAudioPanel audioPanel = go.AddComponent<OptionsAudioPanel>();
+		foreach (string name in sliders)
+		{
+			Build(go.GetComponent<UIPanel>(), "UISlider:" + name + "Slider UILabel:" + name + "Percentage");
+			Serialized(audioPanel, "m_" + name + "Slider", name + "Slider");
+			Serialized(audioPanel, "m_" + name + "Percentage", name + "Percentage");
+		}
+		go.SetActive(true);
+		go = InactivePanel("OptionsGameplayPanel", "UIDropDown:Languages UITextField:AutoSaveInterval UITextField:EditorAutoSaveInterval UIPanel:UnitsSettings " +
+			"UIDropDown:Temperatures UIPanel:RandomDisastersProbability UICheckBox:RandomDisastersEnabled UIPanel:HideParkLevelUpNotifications " +
+			"UIPanel:HideIndustryLevelUpNotifications UIPanel:HideYearReports UIPanel:HideAirportLevelUpNotifications UIPanel:HideStockExchangeLevelUpNotifications " +
+			"UICheckBox:Weather UISlider:Probability UICheckBox:Disasters UICheckBox:FireSpread");
+		OptionsGameplayPanel gameplayPanel = go.AddComponent<OptionsGameplayPanel>();
+		Serialized(gameplayPanel, "m_EnableWeatherCheckBox", "Weather");
+		Serialized(gameplayPanel, "m_RandomDisastersProbabilitySlider", "Probability");
+		Serialized(gameplayPanel, "m_RandomDisastersEnabledCheckBox", "Disasters");
+		Serialized(gameplayPanel, "m_DisableFireSpreadCheckBox", "FireSpread");
+		go.SetActive(true);
+		float volume = audio.MasterVolume;
+		bool weatherOn = gameplayPanel.enableWeather;
+		bool disastersOn = gameplayPanel.randomDisastersEnabled;
+		float probability = gameplayPanel.randomDisastersProbability;
+		try
+		{
+			audioPanel.Find<UISlider>("MainSlider").value = 0.25f;
+			Assert.Equal(0.25f, audio.MasterVolume);
+			Assert.Equal(0.25f, AudioListener.volume);
+			Assert.Contains(Settings.mainAudioVolume + "=0.25", SettingsText());
+			gameplayPanel.Find<UICheckBox>("Disasters").isChecked = true;
+			UICheckBox weatherBox = gameplayPanel.Find<UICheckBox>("Weather");
+			weatherBox.isChecked = !weatherBox.isChecked;
+			Assert.Equal(weatherBox.isChecked, weather.m_enableWeather);
+			Assert.Contains(Settings.enableWeather + "=" + weatherBox.isChecked, SettingsText());
+			gameplayPanel.Find<UISlider>("Probability").value = 0.75f;
+			Assert.Equal(0.75f, disasters.m_randomDisastersProbability);
+		}
+		finally
+		{
+			audioPanel.mainAudioVolume = volume;
+			gameplayPanel.enableWeather = weatherOn;
+			gameplayPanel.randomDisastersEnabled = disastersOn;
+			gameplayPanel.randomDisastersProbability = probability;
+		}
+	}
 }
