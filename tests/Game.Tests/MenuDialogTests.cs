@@ -332,4 +332,47 @@ public class MenuDialogTests : IDisposable
 			gameplayPanel.randomDisastersProbability = probability;
 		}
 	}
+
+	// The in-game shortcuts script derives from KeyShortcuts; its key handlers call these.
+	private class Shortcuts : KeyShortcuts
+	{
+		public void Pause() => SimulationPause();
+
+		public void Speed3() => SimulationSpeed3();
+	}
+
+	// The simulation runs queued actions in order: wait for one queued after the rest.
+	private static void WaitForSimulationActions()
+	{
+		AsyncTask task = Singleton<SimulationManager>.instance.AddAction(delegate { });
+		for (int i = 0; i < 500 && !task.completedOrFailed; i++)
+		{
+			System.Threading.Thread.Sleep(10);
+		}
+		Assert.True(task.completed);
+	}
+
+	[Fact]
+	public void ShortcutsPauseAndSpeedTheSimulationAndTheOutlineShowsThePause()
+	{
+		SimulationManager simulation = Manager<SimulationManager>();
+		bool paused = simulation.SimulationPaused;
+		GameObject go = InactivePanel("PauseOutline", "");
+		go.AddComponent<Bindings>();
+		PauseOutline outline = go.AddComponent<PauseOutline>();
+		System.Reflection.FieldInfo bindings = typeof(PauseOutline).GetField("m_Bindings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		bindings.SetValue(outline, go.GetComponent<Bindings>());
+		go.SetActive(true);
+		Shortcuts shortcuts = Made(new GameObject("Shortcuts")).AddComponent<Shortcuts>();
+		shortcuts.Pause();
+		shortcuts.Speed3();
+		WaitForSimulationActions();
+		Assert.Equal(!paused, simulation.SimulationPaused);
+		Assert.Equal(3, simulation.SelectedSimulationSpeed);
+		EngineLoop.RunFrame(0.02f);
+		Assert.Equal(!paused, go.GetComponent<UIPanel>().isVisible);
+		shortcuts.Pause();
+		WaitForSimulationActions();
+		Assert.Equal(paused, simulation.SimulationPaused);
+	}
 }
