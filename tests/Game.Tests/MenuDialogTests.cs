@@ -375,4 +375,49 @@ public class MenuDialogTests : IDisposable
 		WaitForSimulationActions();
 		Assert.Equal(paused, simulation.SimulationPaused);
 	}
+
+	// As the scene does: every unset UI field the script keeps (serialized or public) gets a child of its type; labels get a font.
+	private static void Wire(MonoBehaviour script)
+	{
+		UIComponent root = script.GetComponent<UIComponent>();
+		for (Type t = script.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+			{
+				bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+				if (serialized && typeof(UIComponent).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(script) == null)
+				{
+					UIComponent child = Child(root, f.FieldType, f.Name);
+					if (child is UITextComponent text)
+					{
+						text.font = child.gameObject.AddComponent<UIFont>();
+					}
+					f.SetValue(script, child);
+				}
+			}
+		}
+	}
+
+	[Fact]
+	public void StoreNewsAndAccountPanelsShowTheOfflineState()
+	{
+		GameObject news = InactivePanel("NewsFeedPanel", "UITabContainer:ImageContainer UIButton:ClickableArea UIButton:Prev UIButton:Next");
+		NewsFeedPanel feed = news.AddComponent<NewsFeedPanel>();
+		GameObject workshop = InactivePanel("WorkshopAdPanel", "UIButton:WorkshopButton UILabel:WorkshopName UISprite:WorkshopLogo " +
+			"UITextureSprite:LoadingWorkshopItems UILabel:DisabledLabel UIScrollablePanel:Container");
+		Wire(workshop.AddComponent<WorkshopAdPanel>());
+		GameObject account = InactivePanel("RenmezaAccountPanel", "");
+		Wire(account.AddComponent<RenmezaAccountPanel>());
+		news.SetActive(true);
+		workshop.SetActive(true);
+		account.SetActive(true);
+		Frames(3);
+		Assert.False(feed.Find<UIButton>("Next").isVisible);
+		Assert.False(feed.Find<UIButton>("ClickableArea").enabled);
+		Assert.False(PopsManager.instance.LoggedIn);
+		Assert.True(account.GetComponent<UIPanel>().Find("m_LoggedOutPanel").isVisible);
+		Assert.False(account.GetComponent<UIPanel>().Find("m_LoggedInPanel").isVisible);
+		Assert.Empty(workshop.GetComponent<UIPanel>().Find("Container").components);
+		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.AfterDarkDLC));
+	}
 }
