@@ -420,4 +420,56 @@ public class MenuDialogTests : IDisposable
 		Assert.Empty(workshop.GetComponent<UIPanel>().Find("Container").components);
 		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.AfterDarkDLC));
 	}
+
+	[Fact]
+	public void ContentRowsActivateBehindTheDisclaimerAndSort()
+	{
+		string stateFile = PackageManager.assetStateSettingsFile;
+		PackageManager.assetStateSettingsFile = Settings.userGameState;
+		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+		SavedBool agreed = new SavedBool(Settings.agreedStylesDisclaimer, Settings.gameSettingsFile, false);
+		bool wasAgreed = agreed.value;
+		try
+		{
+			Panel<DisclaimerPanel>("DisclaimerPanel", typeof(UICheckBox), "DontShow", typeof(UILabel), "Message");
+			Package package = new Package("MenuTestStyles");
+			EntryData[] rows = new EntryData[2];
+			EntryData[] themes = new EntryData[2];
+			for (int i = 0; i < rows.Length; i++)
+			{
+				string name = i == 0 ? "Zed" : "Alpha";
+				rows[i] = new EntryData(package.AddAsset(name + " Style", new DistrictStyleMetaData { name = name }, UserAssetType.DistrictStyleMetaData, false));
+				themes[i] = new EntryData(package.AddAsset(name + " Theme", new MapThemeMetaData { name = name }, UserAssetType.MapThemeMetaData, false));
+			}
+			package.Save(System.IO.Path.Combine(folder, "MenuTestStyles.pkg"), false);
+			rows[0].asset.isEnabled = false;
+			rows[1].asset.isEnabled = false;
+			agreed.Delete();
+			// Not agreed yet: the row waits for the disclaimer; agreeing once ("show again") enables it and forgets the agreement.
+			rows[0].SetActive(true);
+			Assert.False(rows[0].IsActive());
+			Assert.Same(UIView.library.Get("DisclaimerPanel"), UIView.GetModalComponent());
+			UIView.library.Get<DisclaimerPanel>("DisclaimerPanel").OnYes();
+			Assert.True(rows[0].IsActive());
+			Assert.False(agreed.exists);
+			// Declining leaves it off.
+			rows[1].SetActive(true);
+			UIView.library.Get<DisclaimerPanel>("DisclaimerPanel").OnNo();
+			Assert.False(rows[1].IsActive());
+			// Rows needing no add-on switch at once; sorting by name, then active ones first.
+			themes[0].SetActive(true);
+			themes[1].SetActive(false);
+			List<EntryData> list = new List<EntryData>(themes);
+			list.Sort(EntryData.SortByName);
+			Assert.StartsWith("Alpha", list[0].entryName);
+			list.Sort(EntryData.SortByActive);
+			Assert.StartsWith("Zed", list[0].entryName);
+		}
+		finally
+		{
+			agreed.value = wasAgreed;
+			PackageManager.assetStateSettingsFile = stateFile;
+			System.IO.Directory.Delete(folder, true);
+		}
+	}
 }
