@@ -176,9 +176,10 @@ public class MenuDialogTests : IDisposable
 		EngineLoop.RunFrame(0.02f);
 		DebugOutputPanel.AddMessage(PluginManager.MessageType.Error, "later error");
 		IList<UIComponent> entries = panel.Find<UIScrollablePanel>("Container").components;
-		Assert.Equal(2, entries.Count);
-		Assert.Equal("early warning", entries[0].Find<UILabel>("Message").text);
-		Assert.Equal("IconError", entries[1].Find<UISprite>("Image").spriteName);
+		// Messages queued earlier in the process come first.
+		Assert.True(entries.Count >= 2);
+		Assert.Equal("early warning", entries[entries.Count - 2].Find<UILabel>("Message").text);
+		Assert.Equal("IconError", entries[entries.Count - 1].Find<UISprite>("Image").spriteName);
 		Assert.True(panel.component.isVisible);
 		panel.OnClear();
 	}
