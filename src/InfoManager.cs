@@ -221,10 +221,11 @@ public class InfoManager : SimulationManagerBase<InfoManager, InfoProperties>, I
         }
 
         // Both the requested and the applied mode are reset so UpdateInfoMode sees no pending
-        // change after properties are set up.
+        // change after properties are set up; the open panel is hidden first, while
+        // m_currentMode still names it.
+        ToggleModeUI(InfoMode.None);
         SetMode(InfoMode.None, SubInfoMode.Default);
         SetActualMode(InfoMode.None, SubInfoMode.Default);
-        ToggleModeUI(InfoMode.None);
     }
 
     /// <summary>
