@@ -73,7 +73,9 @@ public static class GameStart
 			Console.WriteLine("Scene loaded: " + loaded.name + " (" + mode + ")");
 			if (loaded.name == playerScene)
 			{
-				new GameObject("Tool Controller").AddComponent<ToolController>();
+				GameObject tools = new GameObject("Tool Controller");
+				tools.tag = "GameController";
+				tools.AddComponent<ToolController>();
 			}
 		};
 		if (saveName != null)

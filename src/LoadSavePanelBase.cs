@@ -173,9 +173,10 @@ public abstract class LoadSavePanelBase<T> : UICustomControl where T : MetaData
 		return m_Listing[index].name;
 	}
 
+	// The listed asset is the metadata; its data (the level to load) is the asset the metadata's assetRef names.
 	protected Package.Asset GetListingData(int index)
 	{
-		return m_Listing[index].asset;
+		return typeof(T).GetField("assetRef")?.GetValue(m_Listing[index].metaData) as Package.Asset;
 	}
 
 	protected T GetListingMetaData(int index)

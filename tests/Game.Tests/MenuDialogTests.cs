@@ -34,6 +34,16 @@ public class MenuDialogTests : IDisposable
 		}
 	}
 
+	// The started game; its first level load (a single scene) ends the view this test made, so a new one is made.
+	private void Started()
+	{
+		StartedGame.Ensure();
+		if (m_view == null)
+		{
+			m_view = Made(new GameObject("UIView")).AddComponent<UIView>();
+		}
+	}
+
 	private static void Frames(int count)
 	{
 		for (int i = 0; i < count; i++)
@@ -223,13 +233,16 @@ public class MenuDialogTests : IDisposable
 	[Fact]
 	public void NewGamePanelStartsTheChosenMapThroughTheLoading()
 	{
-		LoadingManager loading = Manager<LoadingManager>();
-		// The start names the file that keeps each asset's enabled state.
-		string stateFile = PackageManager.assetStateSettingsFile;
-		PackageManager.assetStateSettingsFile = Settings.userGameState;
+		Started();
+		LoadingManager loading = StartedGame.loading;
 		string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+		// A map package as the map editor saves it: the level as "<name>_Data", the metadata naming it.
+		string level = System.IO.Path.Combine(folder, "MenuTestMap.sav");
+		System.IO.Directory.CreateDirectory(folder);
+		SavedLevel(level);
 		Package package = new Package("MenuTestMap");
-		package.AddAsset("MenuTestMap", new MapMetaData { mapName = "Menu Test Map", environment = "Sunny", isPublished = true }, UserAssetType.MapMetaData, false);
+		Package.Asset data = package.AddFileAsset("MenuTestMap_Data", level, Package.AssetType.Data, false);
+		package.AddAsset("MenuTestMap", new MapMetaData { mapName = "Menu Test Map", environment = "Sunny", isPublished = true, assetRef = data }, UserAssetType.MapMetaData, false);
 		package.Save(System.IO.Path.Combine(folder, "MenuTestMap.pkg"), false);
 		GameObject go = InactivePanel("NewGamePanel", "UILabel:Author UIListBox:MapList UITabstrip:TabstripNewGame UIButton:Start UITextField:MapName " +
 			"UITextureSprite:SnapShot UILabel:BuildableArea UILabel:MapTheme UIPanel:PanelNotOwned UILabel:DLCNotOwnedLabel UISprite:DLCSprite UICheckBox:InvertTraffic " +
@@ -258,14 +271,127 @@ public class MenuDialogTests : IDisposable
 		{
 			Assert.True(loading.m_currentlyLoading);
 			Assert.Equal(1, result);
+			// The map's data asset is what the loading reads, merged with the panel's choices.
+			Assert.True(StartedGame.RunUntil(() => loading.m_loadingComplete && !loading.m_currentlyLoading));
+			Assert.True(StartedGame.Logged("Loaded simulation data from: MenuTestMap_Data"));
+			Assert.Equal("Testville", StartedGame.simulation.m_metaData.m_CityName);
+			Assert.Equal(SimulationManager.UpdateMode.NewGameFromMap, StartedGame.simulation.m_metaData.m_updateMode);
 		}
 		finally
 		{
-			// The load itself is the loading's job (2): stop it before it starts.
-			loading.StopAllCoroutines();
-			loading.m_currentlyLoading = false;
 			System.IO.Directory.Delete(folder, true);
-			PackageManager.assetStateSettingsFile = stateFile;
+		}
+	}
+
+	// Saves the running level to the file through the loading, as the save panels do.
+	private static void SavedLevel(string file)
+	{
+		Assert.NotNull(StartedGame.loading.SaveLevel(file));
+		Assert.True(StartedGame.RunUntil(() => StartedGame.Logged("Saved simulation data to: " + file)));
+	}
+
+	// The scene binds a panel's visibility event to its script's handler by name.
+	private static void VisibilityBinding(UIComponent component, MonoBehaviour script)
+	{
+		component.eventVisibilityChanged += (PropertyChangedEventHandler<bool>)Delegate.CreateDelegate(typeof(PropertyChangedEventHandler<bool>), script, "OnVisibilityChanged");
+	}
+
+	[Fact]
+	public void SavePanelWritesASavePackageThatLoadsBack()
+	{
+		Started();
+		LoadingManager loading = StartedGame.loading;
+		string name = "MenuTestSave" + Guid.NewGuid().ToString("N");
+		string file = System.IO.Path.Combine(ColossalFramework.IO.DataLocation.saveLocation, name + PackageManager.packageExtension);
+		string city = StartedGame.simulation.m_metaData.m_CityName;
+		GameObject go = InactivePanel("SavePanel", "UICheckBox:QuitAfterSaving UICheckBox:UseCloud UITextField:SaveName UIListBox:SaveList UILabel:CityName UITextureSprite:SnapShot UIButton:Save");
+		SavePanel panel = go.AddComponent<SavePanel>();
+		go.SetActive(true);
+		panel.component.Hide();
+		VisibilityBinding(panel.component, panel);
+		bool continueData = System.IO.File.Exists(SavePanel.continueSaveDataLocation);
+		try
+		{
+			UIView.library.ShowModal("SavePanel");
+			Assert.Equal(city ?? "Unknown", panel.Find<UILabel>("CityName").text);
+			panel.Find<UITextField>("SaveName").text = name;
+			panel.OnSave();
+			Assert.True(SavePanel.isSaving);
+			Assert.True(StartedGame.RunUntil(() => !SavePanel.isSaving));
+			Assert.False(panel.component.isVisible);
+			Package.Asset asset = PackageManager.FindAssetByName(name + "." + name, UserAssetType.SaveGameMetaData);
+			Assert.Equal(file, asset.package.packagePath);
+			SaveGameMetaData saved = asset.Instantiate<SaveGameMetaData>();
+			Assert.Equal(city, saved.cityName);
+			// Loaded back as the main menu's continue loads a save.
+			SimulationMetaData metaData = new SimulationMetaData { m_updateMode = SimulationManager.UpdateMode.LoadGame };
+			Assert.NotNull(loading.LoadLevel(saved.assetRef, "Game", "InGame", metaData));
+			Assert.True(StartedGame.RunUntil(() => loading.m_loadingComplete && !loading.m_currentlyLoading));
+			Assert.True(StartedGame.Logged("Loaded simulation data from: " + name + "_Data"));
+			Assert.Equal(SimulationManager.UpdateMode.LoadGame, StartedGame.simulation.m_metaData.m_updateMode);
+		}
+		finally
+		{
+			System.IO.File.Delete(file);
+			if (!continueData)
+			{
+				System.IO.File.Delete(SavePanel.continueSaveDataLocation);
+			}
+		}
+	}
+
+	[Fact]
+	public void LoadAssetPanelOpensTheChosenAssetInTheEditor()
+	{
+		Started();
+		ToolController tools = GameObject.FindGameObjectWithTag("GameController").GetComponent<ToolController>();
+		PrefabInfo editing = tools.m_editPrefabInfo;
+		PrefabInfo template = tools.m_templatePrefabInfo;
+		string instance = StartedGame.simulation.m_metaData.m_gameInstanceIdentifier;
+		ColossalFramework.PlatformServices.PublishedFileId workshopId = StartedGame.simulation.m_metaData.m_WorkshopPublishedFileId;
+		string folder = System.IO.Path.Combine(ColossalFramework.IO.DataLocation.localApplicationData, "Assets", "menu-tests-" + Guid.NewGuid().ToString("N"));
+		// An asset package as the asset editor saves it: the prefab as "<name>_Data", the metadata as the main asset.
+		GameObject prefab = new GameObject("Menu Test Prop");
+		prefab.SetActive(false);
+		prefab.AddComponent<PropInfo>().m_InfoTooltipThumbnail = "MenuTestThumb";
+		Package package = new Package("MenuTestAsset");
+		package.packageMainAsset = "Menu Test Prop";
+		Package.Asset data = package.AddAsset("Menu Test Prop_Data", prefab, Package.AssetType.Data, false);
+		Object.DestroyImmediate(prefab);
+		package.AddAsset("Menu Test Prop", new CustomAssetMetaData { name = "Menu Test Prop", type = CustomAssetMetaData.Type.Prop, guid = "menu-test", assetRef = data }, UserAssetType.CustomAssetMetaData, false);
+		package.Save(System.IO.Path.Combine(folder, "MenuTestAsset.pkg"), false);
+		GameObject go = InactivePanel("LoadAssetPanel", "UIListBox:SaveList UILabel:AssetName UILabel:AssetDesc UILabel:AssetDescLabel UITextureSprite:SnapShot UIButton:Load UIButton:Close");
+		LoadAssetPanel panel = go.AddComponent<LoadAssetPanel>();
+		go.SetActive(true);
+		panel.component.Hide();
+		VisibilityBinding(panel.component, panel);
+		PrefabInfo opened = null;
+		try
+		{
+			UIView.library.ShowModal("LoadAssetPanel");
+			UIListBox list = panel.Find<UIListBox>("SaveList");
+			list.selectedIndex = Array.FindIndex(list.items, item => item.StartsWith("Menu Test Prop"));
+			Assert.Equal("Menu Test Prop", panel.Find<UILabel>("AssetName").text);
+			panel.OnLoad();
+			opened = tools.m_editPrefabInfo;
+			Assert.IsType<PropInfo>(opened);
+			Assert.Equal("Menu Test Prop", opened.name);
+			Assert.Equal("MenuTestThumb", opened.m_InfoTooltipThumbnail);
+			Assert.True(opened.m_prefabInitialized);
+			Assert.Equal("menu-test", StartedGame.simulation.m_metaData.m_gameInstanceIdentifier);
+			Assert.False(panel.component.isVisible);
+		}
+		finally
+		{
+			if (opened != null && opened != editing)
+			{
+				Object.DestroyImmediate(opened.gameObject);
+			}
+			tools.m_editPrefabInfo = editing;
+			tools.m_templatePrefabInfo = template;
+			StartedGame.simulation.m_metaData.m_gameInstanceIdentifier = instance;
+			StartedGame.simulation.m_metaData.m_WorkshopPublishedFileId = workshopId;
+			System.IO.Directory.Delete(folder, true);
 		}
 	}
 

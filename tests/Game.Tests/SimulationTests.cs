@@ -486,6 +486,7 @@ public class SimulationTests
 		SimulationManager sim = Singleton<SimulationManager>.instance;
 		guides.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		GenericGuide trigger = guides.m_cameraNotZoomed;
+		bool loaded = loading.m_simulationDataLoaded;
 		try
 		{
 			EngineLoop.RunFrame(0.02f);
@@ -513,6 +514,7 @@ public class SimulationTests
 			loading.m_simulationDataLoaded = false;
 			EngineLoop.RunFrame(0.02f);
 			guides.SimulationStep(0);
+			loading.m_simulationDataLoaded = loaded;
 			UnityEngine.Object.DestroyImmediate(go);
 		}
 	}

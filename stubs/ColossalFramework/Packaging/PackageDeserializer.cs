@@ -68,6 +68,12 @@ namespace ColossalFramework.Packaging
 			return fields.ToArray();
 		}
 
+		// The fields a component keeps in a prefab: the public and [SerializeField] ones of the game's own classes.
+		internal static FieldInfo[] ComponentFields(Type type)
+		{
+			return Array.FindAll(Fields(type), f => f.DeclaringType.Assembly != typeof(UnityEngine.Object).Assembly && (f.IsPublic || f.IsDefined(typeof(UnityEngine.SerializeField), false)));
+		}
+
 		internal static object Deserialize(Package package, byte[] data, Type expected)
 		{
 			using (BinaryReader reader = new BinaryReader(new MemoryStream(data, false), Encoding.UTF8))
@@ -124,6 +130,10 @@ namespace ColossalFramework.Packaging
 				string name = reader.ReadString();
 				bool local = reader.ReadBoolean();
 				return local && package != null ? package.Find(name) : PackageManager.FindAssetByName(name);
+			}
+			if (kind == PackageSerializer.kGameObject)
+			{
+				return ReadGameObject(package, reader, null);
 			}
 			string typeName = reader.ReadString();
 			Type type = FindType(typeName);
@@ -186,14 +196,46 @@ namespace ColossalFramework.Packaging
 			object obj = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
 				? RuntimeHelpers.GetUninitializedObject(type)
 				: Activator.CreateInstance(type, true);
-			FieldInfo[] fields = Fields(type);
+			ReadFields(package, reader, obj, type, Fields(type));
+			return obj;
+		}
+
+		// The components wake once the whole object is read, when it was saved active.
+		private static UnityEngine.GameObject ReadGameObject(Package package, BinaryReader reader, UnityEngine.Transform parent)
+		{
+			UnityEngine.GameObject go = new UnityEngine.GameObject(reader.ReadString());
+			bool active = reader.ReadBoolean();
+			go.tag = reader.ReadString();
+			go.SetActive(false);
+			if (parent != null)
+			{
+				go.transform.SetParent(parent, false);
+			}
+			int components = reader.ReadInt32();
+			for (int i = 0; i < components; i++)
+			{
+				Type type = FindType(reader.ReadString());
+				UnityEngine.Component component = type != null ? go.AddComponent(type) : null;
+				ReadFields(package, reader, component, type, component != null ? ComponentFields(type) : new FieldInfo[0]);
+			}
+			int children = reader.ReadInt32();
+			for (int i = 0; i < children; i++)
+			{
+				ReadGameObject(package, reader, go.transform);
+			}
+			go.SetActive(active);
+			return go;
+		}
+
+		private static void ReadFields(Package package, BinaryReader reader, object obj, Type type, FieldInfo[] fields)
+		{
 			int fieldCount = reader.ReadInt32();
 			for (int i = 0; i < fieldCount; i++)
 			{
 				string fieldName = reader.ReadString();
 				object value = Read(package, reader);
 				FieldInfo field = Array.Find(fields, f => f.Name == fieldName);
-				if (field == null && sResolveLegacyMember != null)
+				if (field == null && sResolveLegacyMember != null && type != null)
 				{
 					string renamed = sResolveLegacyMember(type, fieldName);
 					field = renamed != null ? Array.Find(fields, f => f.Name == renamed) : null;
@@ -207,7 +249,6 @@ namespace ColossalFramework.Packaging
 					}
 				}
 			}
-			return obj;
 		}
 
 		// A value read back fits its field when its type does; anything else is dropped.

@@ -1,4 +1,4 @@
-// Stand-in for the framework's PackageSerializer: writes an object (its fields, lists, dictionaries and asset references) to bytes.
+// Stand-in for the framework's PackageSerializer: writes an object (its fields, lists, dictionaries, asset references and prefab game objects) to bytes.
 using System;
 using System.Collections;
 using System.IO;
@@ -16,6 +16,7 @@ namespace ColossalFramework.Packaging
 		internal const byte kValue = 1;
 		internal const byte kCustom = 2;
 		internal const byte kAssetRef = 3;
+		internal const byte kGameObject = 4;
 
 		private const int kMaxDepth = 64;
 
@@ -48,6 +49,12 @@ namespace ColossalFramework.Packaging
 			if (depth > kMaxDepth)
 			{
 				throw new InvalidOperationException("Object graph too deep to write (a cycle?).");
+			}
+			if (obj is UnityEngine.GameObject)
+			{
+				writer.Write(kGameObject);
+				WriteGameObject(package, writer, (UnityEngine.GameObject)obj, depth);
+				return;
 			}
 			if (obj == null || obj is Delegate || obj is UnityEngine.Object)
 			{
@@ -125,6 +132,37 @@ namespace ColossalFramework.Packaging
 			{
 				writer.Write(field.Name);
 				Write(package, writer, field.GetValue(obj), depth + 1);
+			}
+		}
+
+		// A game object (a prefab): its name, whether it is active, its components with their
+		// serialized fields (references to other engine objects are not kept) and its children.
+		private static void WriteGameObject(Package package, BinaryWriter writer, UnityEngine.GameObject go, int depth)
+		{
+			writer.Write(go.name);
+			writer.Write(go.activeSelf);
+			writer.Write(go.tag);
+			UnityEngine.Component[] components = go.GetComponents<UnityEngine.Component>();
+			writer.Write(components.Length - 1);
+			foreach (UnityEngine.Component component in components)
+			{
+				if (component is UnityEngine.Transform)
+				{
+					continue;
+				}
+				writer.Write(TypeName(component.GetType()));
+				FieldInfo[] fields = PackageDeserializer.ComponentFields(component.GetType());
+				writer.Write(fields.Length);
+				foreach (FieldInfo field in fields)
+				{
+					writer.Write(field.Name);
+					Write(package, writer, field.GetValue(component), depth + 1);
+				}
+			}
+			writer.Write(go.transform.childCount);
+			for (int i = 0; i < go.transform.childCount; i++)
+			{
+				WriteGameObject(package, writer, go.transform.GetChild(i).gameObject, depth + 1);
 			}
 		}
 
