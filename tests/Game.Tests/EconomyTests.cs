@@ -14,19 +14,46 @@ public class EconomyTests : IDisposable
 {
 	private readonly HashSet<GameObject> m_before = new HashSet<GameObject>();
 
+	private readonly HeldSimulation m_held;
+
+	private readonly bool m_wasComplete;
+
+	// The city figures the tests set in the running game's managers, put back afterwards.
+	private readonly District m_city;
+
+	private readonly TransportPassengerData[] m_passengers;
+
+	private readonly int m_vehicleCount;
+
+	private readonly uint m_trafficFlow;
+
 	public EconomyTests()
 	{
 		foreach (Transform t in Object.FindObjectsOfType<Transform>())
 		{
 			m_before.Add(t.root.gameObject);
 		}
+		m_held = new HeldSimulation();
+		LoadingManager loading = Singleton<LoadingManager>.instance;
+		m_wasComplete = loading.m_loadingComplete;
+		// The panel's late setup waits for a completed load and looks up rows these tests don't build.
+		loading.m_loadingComplete = false;
+		m_city = Singleton<DistrictManager>.instance.m_districts.m_buffer[0];
+		m_passengers = (TransportPassengerData[])Singleton<TransportManager>.instance.m_passengers.Clone();
+		m_vehicleCount = Singleton<VehicleManager>.instance.m_vehicleCount;
+		m_trafficFlow = Singleton<VehicleManager>.instance.m_lastTrafficFlow;
 	}
 
 	public void Dispose()
 	{
+		Singleton<DistrictManager>.instance.m_districts.m_buffer[0] = m_city;
+		m_passengers.CopyTo(Singleton<TransportManager>.instance.m_passengers, 0);
+		Singleton<VehicleManager>.instance.m_vehicleCount = m_vehicleCount;
+		Singleton<VehicleManager>.instance.m_lastTrafficFlow = m_trafficFlow;
 		SteamHelper.SetDLCOwned(SteamHelper.DLC.FinancialDistrictsDLC, false);
 		// What the test's simulation handed to the main thread runs before its objects go.
 		EngineLoop.RunFrame(0.02f);
+		Singleton<LoadingManager>.instance.m_loadingComplete = m_wasComplete;
 		// Teardown may wake a manager again (a collection tells the loading manager it goes), so
 		// sweep until nothing new is left.
 		bool swept = true;
@@ -43,6 +70,7 @@ public class EconomyTests : IDisposable
 				}
 			}
 		}
+		m_held.Dispose();
 	}
 
 	// ---- what a level holds ----

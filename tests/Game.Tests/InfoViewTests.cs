@@ -14,6 +14,7 @@ public class InfoViewTests : IDisposable
 	private readonly List<GameObject> m_made = new List<GameObject>();
 	private readonly UIView m_view;
 	private readonly bool m_wasComplete;
+	private readonly HeldSimulation m_held = new HeldSimulation();
 
 	public InfoViewTests()
 	{
@@ -42,6 +43,7 @@ public class InfoViewTests : IDisposable
 		{
 			UnityEngine.Object.DestroyImmediate(m_made[i]);
 		}
+		m_held.Dispose();
 	}
 
 	private GameObject Make(string name)

@@ -137,8 +137,16 @@ public class DistrictDataTests
 }
 
 [Collection("Leaves")]
-public class MilestoneTests
+public class MilestoneTests : IDisposable
 {
+	// The combined milestone reads the frame it is given: the running game's ticks are held.
+	private readonly HeldSimulation m_held = new HeldSimulation();
+
+	public void Dispose()
+	{
+		m_held.Dispose();
+	}
+
 	private static T Create<T>(string name) where T : MilestoneInfo
 	{
 		return new GameObject(name).AddComponent<T>();

@@ -8,8 +8,15 @@ using Xunit;
 // The managers are process-wide singletons: each test makes the prefabs it needs, drives the real
 // managers and releases what it made.
 [Collection("Leaves")]
-public class SimulationTests
+public class SimulationTests : IDisposable
 {
+	private readonly HeldSimulation m_held = new HeldSimulation();
+
+	public void Dispose()
+	{
+		m_held.Dispose();
+	}
+
 	private static ItemClass MakeClass(ItemClass.Service service, ItemClass.SubService subService, ItemClass.Level level, ItemClass.Layer layer = ItemClass.Layer.Default)
 	{
 		ItemClass itemClass = ScriptableObject.CreateInstance<ItemClass>();
@@ -294,7 +301,9 @@ public class SimulationTests
 		Vector3 point = new Vector3(-400f, 0f, 400f);
 		byte district = 0;
 		byte park = 0;
-		// A new game's data update gives the manager its guides.
+		// A new game's data update gives the manager its guides; painting and a policy disable two hints.
+		GenericGuide hint = districts.m_districtsNotUsed;
+		GenericGuide policies = districts.m_policiesNotUsed;
 		districts.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		try
 		{
@@ -332,6 +341,8 @@ public class SimulationTests
 		{
 			districts.ReleaseDistrict(district);
 			districts.ReleasePark(park);
+			districts.m_districtsNotUsed = hint;
+			districts.m_policiesNotUsed = policies;
 		}
 	}
 
@@ -343,6 +354,7 @@ public class SimulationTests
 		ToolController controller = scene.controller;
 		DistrictManager districts = Singleton<DistrictManager>.instance;
 		Vector3 point = new Vector3(600f, 0f, -600f);
+		GenericGuide hint = districts.m_districtsNotUsed;
 		districts.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		byte district = 0;
 		try
@@ -366,6 +378,7 @@ public class SimulationTests
 		finally
 		{
 			districts.ReleaseDistrict(district);
+			districts.m_districtsNotUsed = hint;
 		}
 	}
 
@@ -484,6 +497,7 @@ public class SimulationTests
 		GuideManager guides = Singleton<GuideManager>.instance;
 		LoadingManager loading = Singleton<LoadingManager>.instance;
 		SimulationManager sim = Singleton<SimulationManager>.instance;
+		bool loaded = loading.m_simulationDataLoaded;
 		guides.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		GenericGuide trigger = guides.m_cameraNotZoomed;
 		try
@@ -514,6 +528,7 @@ public class SimulationTests
 			EngineLoop.RunFrame(0.02f);
 			guides.SimulationStep(0);
 			UnityEngine.Object.DestroyImmediate(go);
+			loading.m_simulationDataLoaded = loaded;
 		}
 	}
 

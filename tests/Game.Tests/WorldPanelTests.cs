@@ -236,6 +236,11 @@ public class WorldInfoPanelTests
 			panel.OnRelocateBuilding();
 			Assert.Same(scene.tools.GetComponent<BuildingTool>(), scene.tools.CurrentTool);
 			Assert.Equal(id, scene.tools.GetComponent<BuildingTool>().m_relocate);
+			// The panel's fade runs out before the scene goes, or it would step a destroyed panel.
+			for (int i = 0; i < 20 && ValueAnimator.IsAnimating("Relocating"); i++)
+			{
+				EngineLoop.RunFrame(0.1f);
+			}
 		}
 	}
 }
