@@ -500,7 +500,6 @@ public class SimulationTests : IDisposable
 		bool loaded = loading.m_simulationDataLoaded;
 		guides.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		GenericGuide trigger = guides.m_cameraNotZoomed;
-		bool loaded = loading.m_simulationDataLoaded;
 		try
 		{
 			EngineLoop.RunFrame(0.02f);
@@ -528,7 +527,6 @@ public class SimulationTests : IDisposable
 			loading.m_simulationDataLoaded = false;
 			EngineLoop.RunFrame(0.02f);
 			guides.SimulationStep(0);
-			loading.m_simulationDataLoaded = loaded;
 			UnityEngine.Object.DestroyImmediate(go);
 			loading.m_simulationDataLoaded = loaded;
 		}
