@@ -56,6 +56,105 @@ public sealed class PanelScene : IDisposable
 		return go;
 	}
 
+	// Builds the children a control looks up by name (as the engine scene holds them): the names
+	// and kinds are read from its code's Find calls; Find on UIView puts the child under the view.
+	public T Panel<T>(string name) where T : MonoBehaviour
+	{
+		UIPanel root = Child<UIPanel>(view.transform, name);
+		m_made.Add(root.gameObject);
+		Dictionary<System.Reflection.FieldInfo, UIComponent> fields = new Dictionary<System.Reflection.FieldInfo, UIComponent>();
+		for (int pass = 0; pass < 2; pass++)
+		{
+			for (Type type = typeof(T); type != typeof(WorldInfoPanel) && type != typeof(UICustomControl) && type != typeof(ToolsModifierControl) && type != typeof(object); type = type.BaseType)
+			{
+				List<Type> types = new List<Type>(type.GetNestedTypes(System.Reflection.BindingFlags.NonPublic));
+				types.Add(type);
+				foreach (Type declaring in types)
+				{
+					foreach (System.Reflection.MethodBase method in declaring.GetMethods(System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+					{
+						FindChildren(method, root, fields);
+					}
+				}
+			}
+		}
+		return root.gameObject.AddComponent<T>();
+	}
+
+	private static readonly Dictionary<short, System.Reflection.Emit.OpCode> s_codes = MakeCodes();
+
+	private static Dictionary<short, System.Reflection.Emit.OpCode> MakeCodes()
+	{
+		Dictionary<short, System.Reflection.Emit.OpCode> codes = new Dictionary<short, System.Reflection.Emit.OpCode>();
+		foreach (System.Reflection.FieldInfo field in typeof(System.Reflection.Emit.OpCodes).GetFields())
+		{
+			System.Reflection.Emit.OpCode code = (System.Reflection.Emit.OpCode)field.GetValue(null);
+			codes[code.Value] = code;
+		}
+		return codes;
+	}
+
+	// A Find on the result of a Find, or on a field that holds one, looks under that child.
+	private void FindChildren(System.Reflection.MethodBase method, UIComponent root, Dictionary<System.Reflection.FieldInfo, UIComponent> fields)
+	{
+		byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+		string last = null;
+		UIComponent pending = null;
+		for (int i = 0; il != null && i < il.Length;)
+		{
+			short value = il[i] == 0xFE ? (short)(0xFE00 | il[i + 1]) : il[i];
+			System.Reflection.Emit.OpCode code = s_codes[value];
+			i += code.Size;
+			int token = i + 4 <= il.Length ? BitConverter.ToInt32(il, i) : 0;
+			UIComponent made = null;
+			if (code == System.Reflection.Emit.OpCodes.Ldstr)
+			{
+				last = method.Module.ResolveString(token);
+				made = pending;
+			}
+			else if (code == System.Reflection.Emit.OpCodes.Castclass)
+			{
+				made = pending;
+			}
+			else if (code == System.Reflection.Emit.OpCodes.Ldfld || code == System.Reflection.Emit.OpCodes.Stfld)
+			{
+				System.Reflection.FieldInfo field = method.Module.ResolveField(token);
+				if (code == System.Reflection.Emit.OpCodes.Stfld && pending != null)
+				{
+					fields[field] = pending;
+				}
+				fields.TryGetValue(field, out made);
+			}
+			else if ((code == System.Reflection.Emit.OpCodes.Call || code == System.Reflection.Emit.OpCodes.Callvirt) && last != null)
+			{
+				System.Reflection.MethodBase called = method.Module.ResolveMethod(token);
+				if (called.Name == "Find" && (typeof(UIComponent).IsAssignableFrom(called.DeclaringType) || called.DeclaringType == typeof(UICustomControl) || called.DeclaringType == typeof(UIView)))
+				{
+					Type kind = called.IsGenericMethod ? called.GetGenericArguments()[0] : typeof(UIPanel);
+					kind = kind == typeof(UIComponent) ? typeof(UIPanel) : kind == typeof(UITextComponent) ? typeof(UILabel) : kind == typeof(UIInteractiveComponent) ? typeof(UIButton) : kind;
+					bool onView = called.DeclaringType == typeof(UIView);
+					UIComponent parent = pending != null && typeof(UIComponent).IsAssignableFrom(called.DeclaringType) ? pending : root;
+					made = onView ? view.FindUIComponent<UIComponent>(last) : parent.Find<UIComponent>(last);
+					if (made == null)
+					{
+						GameObject go = new GameObject(last);
+						go.transform.SetParent(onView ? view.transform : parent.transform);
+						made = (UIComponent)go.AddComponent(kind);
+						m_made.Add(go);
+					}
+				}
+				last = null;
+			}
+			pending = made;
+			i += code.OperandType == System.Reflection.Emit.OperandType.InlineNone ? 0
+				: code.OperandType == System.Reflection.Emit.OperandType.ShortInlineBrTarget || code.OperandType == System.Reflection.Emit.OperandType.ShortInlineI || code.OperandType == System.Reflection.Emit.OperandType.ShortInlineVar ? 1
+				: code.OperandType == System.Reflection.Emit.OperandType.InlineVar ? 2
+				: code.OperandType == System.Reflection.Emit.OperandType.InlineI8 || code.OperandType == System.Reflection.Emit.OperandType.InlineR ? 8
+				: code.OperandType == System.Reflection.Emit.OperandType.InlineSwitch ? 4 + 4 * BitConverter.ToInt32(il, i)
+				: 4;
+		}
+	}
+
 	public void OnDispose(Action cleanup)
 	{
 		m_cleanups.Add(cleanup);
@@ -83,8 +182,13 @@ public sealed class PanelScene : IDisposable
 
 	public BuildingInfo Building(string name, ItemClass.Service service)
 	{
+		return Building<PlayerBuildingAI>(name, service);
+	}
+
+	public BuildingInfo Building<TAI>(string name, ItemClass.Service service) where TAI : BuildingAI
+	{
 		GameObject go = Make(name);
-		go.AddComponent<PlayerBuildingAI>();
+		go.AddComponent<TAI>();
 		BuildingInfo prefab = go.AddComponent<BuildingInfo>();
 		prefab.m_class = Class(service);
 		prefab.m_placementStyle = ItemClass.Placement.Manual;
@@ -170,6 +274,7 @@ public class WorldInfoPanelTests
 		scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { info }, null));
 		BuildingManager buildings = Singleton<BuildingManager>.instance;
 		const ushort id = 7;
+		scene.OnDispose(() => buildings.m_buildings.m_buffer[id] = default(Building));
 		buildings.m_buildings.m_buffer[id].m_flags = Building.Flags.Created | Building.Flags.Completed;
 		buildings.m_buildings.m_buffer[id].Info = info;
 		buildings.m_buildings.m_buffer[id].m_productionRate = 100;
@@ -403,6 +508,109 @@ public class TemplateListTests
 			float stopped = sprite.size.x;
 			EngineLoop.RunFrame(0.2f);
 			Assert.Equal(stopped, sprite.size.x);
+		}
+	}
+}
+
+[Collection("Leaves")]
+public class MorePanelTests
+{
+	[Fact]
+	public void BuildingPanelsShowTheirFiguresAndButtonsChangeTheGame()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<BuildingManager>(scene);
+			WorldInfoPanelTests.Manager<InstanceManager>(scene);
+			BuildingManager buildings = Singleton<BuildingManager>.instance;
+			UIPanel moving = PanelScene.Child<UIPanel>(scene.view.transform, "MovingPanel");
+			PanelScene.Child<UIButton>(moving.transform, "Close");
+			PanelScene.Child<UILabel>(moving.transform, "MovingLabel");
+			scene.Template<UISprite>("ProblemIconTemplate");
+			ShelterWorldInfoPanel shelter = scene.Panel<ShelterWorldInfoPanel>("ShelterWorldInfoPanel");
+			StockExchangeWorldInfoPanel exchange = scene.Panel<StockExchangeWorldInfoPanel>("StockExchangeWorldInfoPanel");
+			EngineLoop.RunFrame(0.02f);
+
+			ushort id = WorldInfoPanelTests.PlaceBuilding(scene, scene.Building<ShelterAI>("Shelter", ItemClass.Service.Disaster));
+			buildings.m_buildings.m_buffer[id].m_waterBuffer = 1000;
+			InstanceID target = default(InstanceID);
+			target.Building = id;
+			WorldInfoPanel.Show<ShelterWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal("25", shelter.Find<UILabel>("ProgressLabelWater").text);
+			shelter.Find<UIButton>("EvacButton").SimulateClick();
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.NotEqual(Building.Flags.None, buildings.m_buildings.m_buffer[id].m_flags & Building.Flags.Downgrading);
+
+			// The stock exchange offers its upgrade once investments earned enough; the button upgrades it.
+			EconomyManager economy = Singleton<EconomyManager>.instance;
+			BuildingInfo level1 = scene.Building<StockExchangeAI>("Stock Exchange", ItemClass.Service.Monument);
+			BuildingInfo level2 = scene.Building<StockExchangeAI>("Stock Exchange 2", ItemClass.Service.Monument);
+			level2.GetComponent<StockExchangeAI>().m_level = StockExchangeAI.Level.Level2;
+			StockExchangeAI ai = level1.GetComponent<StockExchangeAI>();
+			ai.m_level = StockExchangeAI.Level.Level1;
+			ai.m_earnForUpgrade = 1000;
+			ai.m_upgradePrice = 0;
+			ai.m_upgradeTarget = level2;
+			PrefabCollection<BuildingInfo>.InitializePrefabs("Test", level2, null);
+			scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { level2 }, null));
+			id = WorldInfoPanelTests.PlaceBuilding(scene, level1);
+			StockExchangeAI.buildingID = id;
+			scene.OnDispose(() => StockExchangeAI.buildingID = 0);
+			economy.AddInvestmentProfit(1200);
+			scene.OnDispose(() => economy.AddInvestmentProfit(-1200));
+			target.Building = id;
+			WorldInfoPanel.Show<StockExchangeWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.False(shelter.component.isVisible);
+			Assert.Equal("1,200 / 1,000", exchange.Find<UILabel>("LabelLevelProgress").text);
+			Assert.True(exchange.Find<UIPanel>("PanelUpgradeButton").isVisible);
+			exchange.OnUpgradeButtonClicked();
+			Assert.Same(level2, buildings.m_buildings.m_buffer[id].Info);
+		}
+	}
+
+	[Fact]
+	public void AreaPanelsShowTheirFiguresAndButtonsChangeTheGame()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<DistrictManager>(scene);
+			WorldInfoPanelTests.Manager<InstanceManager>(scene);
+			DistrictManager districts = Singleton<DistrictManager>.instance;
+			PoliciesPanel policies = scene.Panel<PoliciesPanel>("PoliciesPanel");
+			DistrictWorldInfoPanel district = scene.Panel<DistrictWorldInfoPanel>("DistrictWorldInfoPanel");
+			foreach (string zone in new[] { "Residential", "Commercial", "Industrial", "Office" })
+			{
+				for (int i = 1; i <= 5; i++)
+				{
+					PanelScene.Child<UIProgressBar>(district.Find<UIPanel>(zone + "LevelProgress").transform, "Level" + i + "Bar");
+				}
+			}
+			EngineLoop.RunFrame(0.02f);
+
+			const byte id = 5;
+			districts.m_districts.m_buffer[id].m_flags = District.Flags.Created;
+			districts.m_districts.m_buffer[id].m_populationData.m_finalCount = 1234;
+			scene.OnDispose(() => districts.m_districts.m_buffer[id] = default(District));
+			InstanceID target = default(InstanceID);
+			target.District = id;
+			WorldInfoPanel.Show<DistrictWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal("1234", district.Find<UILabel>("PopulationAmount").text);
+			UITextField name = district.Find<UITextField>("DistrictName");
+			name.text = "Harbour";
+			name.Focus();
+			name.Unfocus();
+			for (int i = 0; i < 100 && districts.GetDistrictName(id) != "Harbour"; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.Equal("Harbour", districts.GetDistrictName(id));
+			scene.OnDispose(() => WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(districts.SetDistrictName(id, null))));
 		}
 	}
 }
