@@ -58,7 +58,7 @@ public sealed class PanelScene : IDisposable
 
 	// Builds the children a control looks up by name (as the engine scene holds them): the names
 	// and kinds are read from its code's Find calls; Find on UIView puts the child under the view.
-	public T Panel<T>(string name) where T : MonoBehaviour
+	public T Panel<T>(string name, Action<T> setup = null) where T : MonoBehaviour
 	{
 		UIPanel root = Child<UIPanel>(view.transform, name);
 		m_made.Add(root.gameObject);
@@ -78,7 +78,12 @@ public sealed class PanelScene : IDisposable
 				}
 			}
 		}
-		return root.gameObject.AddComponent<T>();
+		// Its fields are set before it wakes, as a scene holds them.
+		root.gameObject.SetActive(false);
+		T control = root.gameObject.AddComponent<T>();
+		setup?.Invoke(control);
+		root.gameObject.SetActive(true);
+		return control;
 	}
 
 	private static readonly Dictionary<short, System.Reflection.Emit.OpCode> s_codes = MakeCodes();
@@ -582,11 +587,11 @@ public class MorePanelTests
 			DistrictManager districts = Singleton<DistrictManager>.instance;
 			PoliciesPanel policies = scene.Panel<PoliciesPanel>("PoliciesPanel");
 			DistrictWorldInfoPanel district = scene.Panel<DistrictWorldInfoPanel>("DistrictWorldInfoPanel");
-			foreach (string zone in new[] { "Residential", "Commercial", "Industrial", "Office" })
+			foreach (string kind in new[] { "Residential", "Commercial", "Industrial", "Office" })
 			{
 				for (int i = 1; i <= 5; i++)
 				{
-					PanelScene.Child<UIProgressBar>(district.Find<UIPanel>(zone + "LevelProgress").transform, "Level" + i + "Bar");
+					PanelScene.Child<UIProgressBar>(district.Find<UIPanel>(kind + "LevelProgress").transform, "Level" + i + "Bar");
 				}
 			}
 			EngineLoop.RunFrame(0.02f);
@@ -611,6 +616,41 @@ public class MorePanelTests
 			}
 			Assert.Equal("Harbour", districts.GetDistrictName(id));
 			scene.OnDispose(() => WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(districts.SetDistrictName(id, null))));
+
+			// A pedestrian zone shows the shares of its zoned squares.
+			PedestrianZoneWorldInfoPanel zone = scene.Panel<PedestrianZoneWorldInfoPanel>("PedestrianZoneWorldInfoPanel", p => p.m_unlockableCategories = new PedZoneUnlockableCategory[0]);
+			zone.Find<UITextureSprite>("HappinessGradient").m_Material = new Material((Shader)null);
+			zone.Find<UITextureSprite>("EntertainmentGradient").m_Material = new Material((Shader)null);
+			Singleton<InfoManager>.instance.m_properties = scene.Make("Info Properties").AddComponent<InfoProperties>();
+			scene.OnDispose(() => Singleton<InfoManager>.instance.m_properties = null);
+			EngineLoop.RunFrame(0.02f);
+			byte park;
+			Assert.True(districts.CreatePark(out park, DistrictPark.ParkType.PedestrianZone, DistrictPark.ParkLevel.None));
+			districts.m_parks.m_buffer[park].m_finalGateCount = 1;
+			districts.m_parks.m_buffer[park].m_totalAlpha = 4000;
+			districts.m_parks.m_buffer[park].m_residentialData.m_zonedSquares = 12;
+			districts.m_parks.m_buffer[park].m_commercialData.m_zonedSquares = 4;
+			scene.OnDispose(() => districts.ReleasePark(park));
+			target = default(InstanceID);
+			target.Park = park;
+			WorldInfoPanel.Show<PedestrianZoneWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.False(district.component.isVisible);
+			Assert.Equal("75", zone.Find<UILabel>("SquaresResidentialPercent").text);
+
+			// An airport under construction shows which of its requirements it has.
+			AirportWorldInfoPanel airport = scene.Panel<AirportWorldInfoPanel>("AirportWorldInfoPanel");
+			EngineLoop.RunFrame(0.02f);
+			byte area;
+			Assert.True(districts.CreatePark(out area, DistrictPark.ParkType.Airport, DistrictPark.ParkLevel.None));
+			scene.OnDispose(() => districts.ReleasePark(area));
+			districts.m_parks.m_buffer[area].m_hasTerminal = true;
+			target.Park = area;
+			WorldInfoPanel.Show<AirportWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.True(airport.Find<UIPanel>("PanelUnderConstruction").isVisible);
+			Assert.True(airport.Find<UICheckBox>("ReqTerminal").isChecked);
+			Assert.False(airport.Find<UICheckBox>("ReqRunway").isChecked);
 		}
 	}
 }
