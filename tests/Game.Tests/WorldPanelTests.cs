@@ -653,4 +653,57 @@ public class MorePanelTests
 			Assert.False(airport.Find<UICheckBox>("ReqRunway").isChecked);
 		}
 	}
+
+	// A depot's AI names the vehicle type its building sends out.
+	private class DepotAI : PlayerBuildingAI
+	{
+		public override VehicleInfo.VehicleType GetVehicleType()
+		{
+			return VehicleInfo.VehicleType.Car;
+		}
+	}
+
+	[Fact]
+	public void ServiceBuildingVehicleSelectorChangesTheBuildingsVehicleThroughTheSimulation()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<BuildingManager>(scene);
+			UIButton item = scene.Template<UIButton>("VehicleTemplate");
+			PanelScene.Child<UIButton>(item.transform, "SpriteButton");
+			PanelScene.Child<UILabel>(item.transform, "NameLabel");
+			BuildingInfo depot = scene.Building<DepotAI>("Depot", ItemClass.Service.PublicTransport);
+			VehicleInfo[] vehicles = new VehicleInfo[2];
+			for (int i = 0; i < vehicles.Length; i++)
+			{
+				GameObject van = scene.Make("Van " + i);
+				van.AddComponent<CarTrailerAI>();
+				vehicles[i] = van.AddComponent<VehicleInfo>();
+				vehicles[i].m_vehicleType = VehicleInfo.VehicleType.Car;
+				vehicles[i].m_class = depot.m_class;
+				vehicles[i].m_Thumbnail = string.Empty;
+				VehicleInfoGen generated = ScriptableObject.CreateInstance<VehicleInfoGen>();
+				generated.m_size = Vector3.one;
+				vehicles[i].m_generatedInfo = generated;
+				scene.OnDispose(() => Object.DestroyImmediate(generated));
+			}
+			PrefabCollection<VehicleInfo>.InitializePrefabs("Test", vehicles, null);
+			scene.OnDispose(() => PrefabCollection<VehicleInfo>.DestroyPrefabs("Test", vehicles, null));
+			ushort id = WorldInfoPanelTests.PlaceBuilding(scene, depot);
+
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "Root");
+			root.atlas = scene.atlas;
+			ServiceBuildingVehicleSelector selector = scene.Panel<ServiceBuildingVehicleSelector>("Selector", s => { s.m_Root = root; s.Find<UIPanel>("VehicleSelectorPanel").atlas = scene.atlas; });
+			selector.buildingId = id;
+			selector.Find<UIButton>("VehicleSelector").SimulateClick();
+			UIScrollablePanel list = selector.m_Root.Find<UIScrollablePanel>("VehicleSelectorScrollablePanel");
+			Assert.Equal(3, list.childCount);
+			list.components[2].SimulateClick();
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.Same(vehicles[1], ((PlayerBuildingAI)depot.m_buildingAI).GetSelectedVehicle(id));
+			scene.OnDispose(() => Singleton<BuildingManager>.instance.AssignSelectedServiceBuildingVehicle(id, -1));
+		}
+	}
 }
