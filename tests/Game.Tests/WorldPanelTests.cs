@@ -706,4 +706,31 @@ public class MorePanelTests
 			scene.OnDispose(() => Singleton<BuildingManager>.instance.AssignSelectedServiceBuildingVehicle(id, -1));
 		}
 	}
+
+	[Fact]
+	public void AnimalPanelShowsTheCreaturesKind()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<CitizenManager>(scene);
+			CitizenManager citizens = Singleton<CitizenManager>.instance;
+			GameObject go = scene.Make("Cow");
+			go.AddComponent<CitizenAI>();
+			CitizenInfo cow = go.AddComponent<CitizenInfo>();
+			cow.m_class = scene.Class(ItemClass.Service.None);
+			PrefabCollection<CitizenInfo>.InitializePrefabs("Test", cow, null);
+			scene.OnDispose(() => PrefabCollection<CitizenInfo>.DestroyPrefabs("Test", new[] { cow }, null));
+			const ushort id = 9;
+			citizens.m_instances.m_buffer[id].Info = cow;
+			scene.OnDispose(() => citizens.m_instances.m_buffer[id] = default(CitizenInstance));
+			AnimalWorldInfoPanel panel = scene.Panel<AnimalWorldInfoPanel>("AnimalWorldInfoPanel");
+			EngineLoop.RunFrame(0.02f);
+
+			InstanceID target = default(InstanceID);
+			target.CitizenInstance = id;
+			WorldInfoPanel.Show<AnimalWorldInfoPanel>(Vector3.zero, target);
+			Assert.Equal("IconAnimal", panel.Find<UISprite>("Icon").spriteName);
+			Assert.Equal(cow.GetLocalizedTitle(), panel.Find<UILabel>("Type").text);
+		}
+	}
 }
