@@ -518,7 +518,7 @@ public class TemplateListTests
 }
 
 [Collection("Leaves")]
-public class MorePanelTests
+public class WorldInfoPanelKindsTests
 {
 	[Fact]
 	public void BuildingPanelsShowTheirFiguresAndButtonsChangeTheGame()
@@ -585,7 +585,7 @@ public class MorePanelTests
 			WorldInfoPanelTests.Manager<DistrictManager>(scene);
 			WorldInfoPanelTests.Manager<InstanceManager>(scene);
 			DistrictManager districts = Singleton<DistrictManager>.instance;
-			PoliciesPanel policies = scene.Panel<PoliciesPanel>("PoliciesPanel");
+			scene.Panel<PoliciesPanel>("PoliciesPanel");
 			DistrictWorldInfoPanel district = scene.Panel<DistrictWorldInfoPanel>("DistrictWorldInfoPanel");
 			foreach (string kind in new[] { "Residential", "Commercial", "Industrial", "Office" })
 			{
