@@ -688,6 +688,7 @@ public class WorldInfoPanelKindsTests
 				vehicles[i].m_vehicleType = VehicleInfo.VehicleType.Car;
 				vehicles[i].m_class = depot.m_class;
 				vehicles[i].m_Thumbnail = string.Empty;
+				vehicles[i].m_Atlas = scene.atlas;
 				VehicleInfoGen generated = ScriptableObject.CreateInstance<VehicleInfoGen>();
 				generated.m_size = Vector3.one;
 				vehicles[i].m_generatedInfo = generated;
