@@ -453,6 +453,51 @@ public class ParkRowTests
 			Assert.Equal(0.4f, listItem.progressToNextLevel, 3);
 		}
 	}
+
+	[Fact]
+	public void UnlockingPanelShowsTheParkReachingTheMilestonesLevelAndWhatItUnlocks()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			DistrictManager districts = WorldInfoPanelTests.Manager<DistrictManager>(scene);
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			UIPanel item = scene.Template<UIPanel>("UnlockedParkAreaItemTemplate");
+			PanelScene.Child<UISprite>(item.transform, "Thumbnail").atlas = scene.atlas;
+			PanelScene.Child<UILabel>(item.transform, "Name");
+			OptionsMainPanel options = scene.Panel<OptionsMainPanel>("OptionsPanel");
+			scene.Panel<OptionsGameplayPanel>("OptionsGameplayPanel").transform.SetParent(options.transform);
+			ParkAreaUnlockingPanel panel = scene.Panel<ParkAreaUnlockingPanel>("ParkAreaUnlockingPanel");
+			panel.component.Hide();
+
+			MilestoneInfo milestone = scene.Make("Amusement Park Requirements 2").AddComponent<MilestoneInfo>();
+			BuildingInfo ride = scene.Building("Ferris Wheel", ItemClass.Service.Beautification);
+			ride.m_UnlockMilestone = milestone;
+			PrefabCollection<BuildingInfo>.InitializePrefabs("Test", ride, null);
+			scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { ride }, null));
+			byte other, park;
+			Assert.True(districts.CreatePark(out park, DistrictPark.ParkType.AmusementPark, DistrictPark.ParkLevel.Level2));
+			scene.OnDispose(() => districts.ReleasePark(park));
+			Assert.True(districts.CreatePark(out other, DistrictPark.ParkType.AmusementPark, DistrictPark.ParkLevel.Level1));
+			scene.OnDispose(() => districts.ReleasePark(other));
+
+			panel.OnMilestoneUnlocked(milestone);
+			Assert.True(panel.component.isVisible);
+			Assert.Equal(park, panel.Find<UIButton>("ParkButton").objectUserData);
+			UIScrollablePanel unlocked = panel.Find<UIScrollablePanel>("UnlockedItemsContainer");
+			Assert.Equal(1, unlocked.childCount);
+			Assert.Equal(ride.GetLocalizedTitle(), unlocked.components[0].Find<UILabel>("Name").text);
+
+			// Closing lets the simulation run again once its fade is done.
+			panel.Hide();
+			for (int i = 0; i < 20 && ValueAnimator.IsAnimating("ParkAreaUnlockingPanel"); i++)
+			{
+				EngineLoop.RunFrame(0.1f);
+			}
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			Assert.False(Singleton<SimulationManager>.instance.ForcedSimulationPaused);
+			Assert.False(panel.component.isVisible);
+		}
+	}
 }
 
 [Collection("Leaves")]
