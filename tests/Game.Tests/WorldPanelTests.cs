@@ -759,6 +759,72 @@ public class WorldInfoPanelKindsTests
 	}
 
 	[Fact]
+	public void LinePanelShowsTheLineAndItsDayNightButtonsChangeIt()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			WorldInfoPanelTests.Manager<SimulationManager>(scene);
+			WorldInfoPanelTests.Manager<TransportManager>(scene);
+			WorldInfoPanelTests.Manager<NetManager>(scene);
+			WorldInfoPanelTests.Manager<InstanceManager>(scene);
+			TransportManager transport = Singleton<TransportManager>.instance;
+			NetManager net = Singleton<NetManager>.instance;
+			scene.Template<UIButton>("VehicleTemplate");
+			PanelScene.Child<UILabel>(scene.Template<UIButton>("StopButton").transform, "PassengerCount");
+			PanelScene.Child<UILabel>(scene.Template<UIButton>("VehicleButton").transform, "PassengerCount");
+			GameObject go = scene.Make("Bus");
+			TransportInfo bus = go.AddComponent<TransportInfo>();
+			bus.m_class = scene.Class(ItemClass.Service.PublicTransport);
+			bus.m_transportType = TransportInfo.TransportType.Bus;
+			PrefabCollection<TransportInfo>.InitializePrefabs("Test", bus, null);
+			scene.OnDispose(() => PrefabCollection<TransportInfo>.DestroyPrefabs("Test", new[] { bus }, null));
+			const ushort id = 200;
+			transport.m_lines.m_buffer[id].m_flags = TransportLine.Flags.Created;
+			transport.m_lines.m_buffer[id].Info = bus;
+			// Two stops joined both ways.
+			for (ushort stop = 32001; stop <= 32002; stop++)
+			{
+				ushort s = stop;
+				net.m_nodes.m_buffer[s].m_segment0 = s;
+				net.m_segments.m_buffer[s].m_startNode = s;
+				net.m_segments.m_buffer[s].m_endNode = (ushort)(64003 - s);
+				net.m_segments.m_buffer[s].m_averageLength = 300f;
+				scene.OnDispose(() => { net.m_nodes.m_buffer[s] = default(NetNode); net.m_segments.m_buffer[s] = default(NetSegment); });
+			}
+			transport.m_lines.m_buffer[id].m_stops = 32001;
+			scene.OnDispose(() => transport.m_lines.m_buffer[id] = default(TransportLine));
+
+			UIPanel root = PanelScene.Child<UIPanel>(scene.view.transform, "Root");
+			root.atlas = scene.atlas;
+			PublicTransportLineVehicleSelector selector = scene.Panel<PublicTransportLineVehicleSelector>("VehicleSelectorContainer", s => { s.m_Root = root; s.Find<UIPanel>("VehicleSelectorPanel").atlas = scene.atlas; });
+			PublicTransportWorldInfoPanel panel = scene.Panel<PublicTransportWorldInfoPanel>("PublicTransportWorldInfoPanel", p =>
+			{
+				p.Find<UIPanel>("VehicleSelectorContainer").name = "Unused";
+				p.Find<UISprite>("VehicleType").atlas = scene.atlas;
+				selector.transform.SetParent(p.transform);
+				foreach (string when in new[] { "Day", "Night", "Both" })
+				{
+					p.Find<UICheckBox>(when).transform.SetParent(p.Find<UIPanel>("ActivityPanel").transform);
+				}
+			});
+			EngineLoop.RunFrame(0.02f);
+
+			InstanceID target = default(InstanceID);
+			target.TransportLine = id;
+			WorldInfoPanel.Show<PublicTransportWorldInfoPanel>(Vector3.zero, target);
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal(transport.GetLineName(id), panel.Find<UITextField>("LineName").text);
+			Assert.True(panel.Find<UICheckBox>("Both").isChecked);
+			panel.Find<UICheckBox>("Night").SimulateClick();
+			WorldInfoPanelTests.Wait(Singleton<SimulationManager>.instance.AddAction(() => { }));
+			bool day, night;
+			transport.m_lines.m_buffer[id].GetActive(out day, out night);
+			Assert.False(day);
+			Assert.True(night);
+		}
+	}
+
+	[Fact]
 	public void AnimalPanelShowsTheCreaturesKind()
 	{
 		using (PanelScene scene = new PanelScene())
