@@ -166,7 +166,17 @@ public class MenuDialogTests : IDisposable
 		UIView.library.Get<ModWarningPanel>("ModWarningPanel").OnOpenCommunityDocument();
 		InvestmentWarningPanel.ShowModal("Title", "Text", (c, r) => results.Add(c.name + r));
 		UIView.library.Get<InvestmentWarningPanel>("InvestmentWarningPanel").OnClosed();
-		Assert.Equal(new[] { "MessageBoxPanel0", "DisclaimerPanel2", "DisclaimerPanel1", "ModWarningPanel1", "InvestmentWarningPanel-1" }, results);
+		// The what's new panel: pages in a tab container, logos in a carousel; its callback runs when the fade-out ends.
+		UIPanel whatsNew = Plain("WhatsNewPanelPanel");
+		Build(whatsNew, "UICheckBox:StopBotheringMe UITabContainer:PanelsContainer PanelsContainer>UIPanel:Page UIScrollablePanel:CarouselContainer " +
+			"CarouselContainer>UIButton:Logo UIButton:PrevPanel UIButton:NextPanel");
+		whatsNew.Find("Page").gameObject.AddComponent<WhatsNewPanel>();
+		whatsNew.gameObject.AddComponent<WhatsNewPanelPanel>().Show((c, r) => results.Add(c.name + r));
+		Assert.True(whatsNew.isVisible);
+		UIView.library.Get<WhatsNewPanelPanel>("WhatsNewPanelPanel").OnGotItButton();
+		Frames(20);
+		Assert.False(whatsNew.isVisible);
+		Assert.Equal(new[] { "MessageBoxPanel0", "DisclaimerPanel2", "DisclaimerPanel1", "ModWarningPanel1", "InvestmentWarningPanel-1", "WhatsNewPanelPanel0" }, results);
 		Assert.False(UIView.HasModalInput());
 		Assert.False(UIView.library.Get("MessageBoxPanel").isVisible);
 	}
@@ -535,6 +545,14 @@ public class MenuDialogTests : IDisposable
 		Wire(workshop.AddComponent<WorkshopAdPanel>());
 		GameObject account = InactivePanel("RenmezaAccountPanel", "");
 		Wire(account.AddComponent<RenmezaAccountPanel>());
+		// The main menu's add-on list: a row per add-on from its template, none owned.
+		UIPanel row = Templates("MainMenuDLCItem", typeof(UIPanel)).GetComponent<UIPanel>();
+		Build(row, "UIButton:ClickableArea ClickableArea>UIButton:ClickableAreaBorder UILabel:DLCName UILabel:DLCDescription UILabel:DLCDescriptionLong " +
+			"UISprite:IconSprite UISprite:OwnedCheck UIPanel:OwnedBackground UISprite:BuyButton UISprite:TypeSprite");
+		row.Find("DLCDescription").width = 300f;
+		GameObject dlcs = InactivePanel("DLCPanelNew", "UIScrollablePanel:ScrollablePanel UIPanel:TitleBar");
+		dlcs.AddComponent<DLCPanelNew>().m_DLCs = new List<DLCPanelNew.DLC> { new DLCPanelNew.DLC { m_name = "AfterDark", m_dlcEnumName = "AfterDarkDLC", m_dlcType = DLCPanelNew.DLCType.Expansion } };
+		dlcs.SetActive(true);
 		news.SetActive(true);
 		workshop.SetActive(true);
 		account.SetActive(true);
@@ -546,6 +564,9 @@ public class MenuDialogTests : IDisposable
 		Assert.False(account.GetComponent<UIPanel>().Find("m_LoggedInPanel").isVisible);
 		Assert.Empty(workshop.GetComponent<UIPanel>().Find("Container").components);
 		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.AfterDarkDLC));
+		UIComponent item = dlcs.GetComponent<UIPanel>().Find("ScrollablePanel").components[0];
+		Assert.True(item.Find("BuyButton").isVisible);
+		Assert.False(item.Find("OwnedCheck").isVisible);
 	}
 
 	[Fact]

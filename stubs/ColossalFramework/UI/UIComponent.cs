@@ -8,7 +8,7 @@ namespace ColossalFramework.UI
 	public class UIComponent : MonoBehaviour
 	{
 		protected int m_ZOrder = -1;
-		protected Vector2 m_Size;
+		[SerializeField] protected Vector2 m_Size;
 		protected Vector3 m_RelativePosition;
 		protected bool m_IsVisible = true;
 		protected bool m_IsEnabled = true;
