@@ -214,8 +214,15 @@ public class MenuDialogTests : IDisposable
 		Panel<ConfirmPanel>("ConfirmPanel", typeof(UIButton), "Yes", typeof(UIButton), "No");
 		GameObject go = InactivePanel("MainMenu", "UIScrollablePanel:Credits UITextureSprite:Background");
 		MainMenu menu = go.AddComponent<MainMenu>();
-		menu.m_MenuItems = new List<string> { "Continue", "NewGame", "LoadGame", "Options", "Exit" };
+		menu.m_MenuItems = new List<string> { "Continue", "NewGame", "LoadGame", "Options", "Credits", "Exit" };
 		menu.m_CreditsScroller = go.GetComponent<UIPanel>().Find("Credits");
+		// The credits fade the menu's parts out, scroll their text past, then fade the parts back.
+		Plain("DLCPanelNew");
+		Build(menu.m_MenuContainer = Plain("MenuContainer"), "UIPanel:CenterPart UIPanel:NewsFeedPanel UIPanel:WorkshopAdPanel UIPanel:Mods UIPanel:RenmezaAccountPanel");
+		CreditsScroller credits = menu.m_CreditsScroller.gameObject.AddComponent<CreditsScroller>();
+		credits.m_MainMenu = menu;
+		credits.m_DefaultTag = new CreditsScroller.TagInfo { m_Font = go.AddComponent<UIDynamicFont>(), m_FontSize = 16 };
+		credits.m_Tags = new CreditsScroller.TagInfo[0];
 		menu.m_BackgroundImage = go.GetComponent<UIPanel>().Find<UITextureSprite>("Background");
 		go.SetActive(true);
 		EventBinding(go.GetComponent<UIPanel>(), menu, "OnClick");
@@ -225,6 +232,17 @@ public class MenuDialogTests : IDisposable
 		Assert.True(UIView.library.Get("OptionsPanel").isVisible);
 		Assert.Same(UIView.library.Get("OptionsPanel"), UIView.GetModalComponent());
 		UIView.library.Hide("OptionsPanel");
+		go.GetComponent<UIPanel>().Find<UIButton>("Credits").SimulateClick();
+		Frames(30);
+		Assert.False(menu.m_MenuContainer.Find("CenterPart").isVisible);
+		Assert.True(menu.m_CreditsScroller.isVisible);
+		Assert.IsType<UILabel>(menu.m_CreditsScroller.components[0]);
+		// A click or Escape skips the rest.
+		credits.StopScrolling();
+		Frames(30);
+		Assert.False(menu.m_CreditsScroller.isVisible);
+		Assert.Empty(menu.m_CreditsScroller.components);
+		Assert.True(menu.m_MenuContainer.Find("CenterPart").isVisible);
 		go.GetComponent<UIPanel>().Find<UIButton>("Exit").SimulateClick();
 		EngineLoop.RunFrame(0.02f);
 		UIView.library.Get("ConfirmPanel").Find<UIButton>("Yes").SimulateClick();
