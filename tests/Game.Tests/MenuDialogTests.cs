@@ -638,4 +638,30 @@ public class MenuDialogTests : IDisposable
 			System.IO.Directory.Delete(folder, true);
 		}
 	}
+	[Fact]
+	public void DeveloperOverlayDisablesAchievementsAndItsTimeHackWrapsTheDay()
+	{
+		SimulationManager simulation = Manager<SimulationManager>();
+		Manager<LoadingManager>();
+		using HeldSimulation held = new HeldSimulation();
+		SimulationMetaData metaData = simulation.m_metaData;
+		uint offset = simulation.m_dayTimeOffsetFrames;
+		try
+		{
+			simulation.m_metaData = new SimulationMetaData { m_disableAchievements = SimulationMetaData.MetaBool.False };
+			DeveloperUI developer = Made(new GameObject("DeveloperUI")).AddComponent<DeveloperUI>();
+			EngineLoop.RunFrame(0.25f);
+			Assert.Equal(SimulationMetaData.MetaBool.True, simulation.m_metaData.m_disableAchievements);
+			// Top speed moves a full day a real second: a quarter second from near the day's end wraps past it.
+			typeof(DeveloperUI).GetField("m_HackTimeSpeed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(developer, 24f);
+			simulation.m_dayTimeOffsetFrames = SimulationManager.DAYTIME_FRAMES - 100u;
+			developer.UpdateTimeHack();
+			Assert.Equal(SimulationManager.DAYTIME_FRAMES / 4 - 100u, simulation.m_dayTimeOffsetFrames);
+		}
+		finally
+		{
+			simulation.m_metaData = metaData;
+			simulation.m_dayTimeOffsetFrames = offset;
+		}
+	}
 }
