@@ -166,7 +166,17 @@ public class MenuDialogTests : IDisposable
 		UIView.library.Get<ModWarningPanel>("ModWarningPanel").OnOpenCommunityDocument();
 		InvestmentWarningPanel.ShowModal("Title", "Text", (c, r) => results.Add(c.name + r));
 		UIView.library.Get<InvestmentWarningPanel>("InvestmentWarningPanel").OnClosed();
-		Assert.Equal(new[] { "MessageBoxPanel0", "DisclaimerPanel2", "DisclaimerPanel1", "ModWarningPanel1", "InvestmentWarningPanel-1" }, results);
+		// The what's new panel: pages in a tab container, logos in a carousel; its callback runs when the fade-out ends.
+		UIPanel whatsNew = Plain("WhatsNewPanelPanel");
+		Build(whatsNew, "UICheckBox:StopBotheringMe UITabContainer:PanelsContainer PanelsContainer>UIPanel:Page UIScrollablePanel:CarouselContainer " +
+			"CarouselContainer>UIButton:Logo UIButton:PrevPanel UIButton:NextPanel");
+		whatsNew.Find("Page").gameObject.AddComponent<WhatsNewPanel>();
+		whatsNew.gameObject.AddComponent<WhatsNewPanelPanel>().Show((c, r) => results.Add(c.name + r));
+		Assert.True(whatsNew.isVisible);
+		UIView.library.Get<WhatsNewPanelPanel>("WhatsNewPanelPanel").OnGotItButton();
+		Frames(20);
+		Assert.False(whatsNew.isVisible);
+		Assert.Equal(new[] { "MessageBoxPanel0", "DisclaimerPanel2", "DisclaimerPanel1", "ModWarningPanel1", "InvestmentWarningPanel-1", "WhatsNewPanelPanel0" }, results);
 		Assert.False(UIView.HasModalInput());
 		Assert.False(UIView.library.Get("MessageBoxPanel").isVisible);
 	}
@@ -204,8 +214,15 @@ public class MenuDialogTests : IDisposable
 		Panel<ConfirmPanel>("ConfirmPanel", typeof(UIButton), "Yes", typeof(UIButton), "No");
 		GameObject go = InactivePanel("MainMenu", "UIScrollablePanel:Credits UITextureSprite:Background");
 		MainMenu menu = go.AddComponent<MainMenu>();
-		menu.m_MenuItems = new List<string> { "Continue", "NewGame", "LoadGame", "Options", "Exit" };
+		menu.m_MenuItems = new List<string> { "Continue", "NewGame", "LoadGame", "Options", "Credits", "Exit" };
 		menu.m_CreditsScroller = go.GetComponent<UIPanel>().Find("Credits");
+		// The credits fade the menu's parts out, scroll their text past, then fade the parts back.
+		Plain("DLCPanelNew");
+		Build(menu.m_MenuContainer = Plain("MenuContainer"), "UIPanel:CenterPart UIPanel:NewsFeedPanel UIPanel:WorkshopAdPanel UIPanel:Mods UIPanel:RenmezaAccountPanel");
+		CreditsScroller credits = menu.m_CreditsScroller.gameObject.AddComponent<CreditsScroller>();
+		credits.m_MainMenu = menu;
+		credits.m_DefaultTag = new CreditsScroller.TagInfo { m_Font = go.AddComponent<UIDynamicFont>(), m_FontSize = 16 };
+		credits.m_Tags = new CreditsScroller.TagInfo[0];
 		menu.m_BackgroundImage = go.GetComponent<UIPanel>().Find<UITextureSprite>("Background");
 		go.SetActive(true);
 		EventBinding(go.GetComponent<UIPanel>(), menu, "OnClick");
@@ -215,6 +232,17 @@ public class MenuDialogTests : IDisposable
 		Assert.True(UIView.library.Get("OptionsPanel").isVisible);
 		Assert.Same(UIView.library.Get("OptionsPanel"), UIView.GetModalComponent());
 		UIView.library.Hide("OptionsPanel");
+		go.GetComponent<UIPanel>().Find<UIButton>("Credits").SimulateClick();
+		Frames(30);
+		Assert.False(menu.m_MenuContainer.Find("CenterPart").isVisible);
+		Assert.True(menu.m_CreditsScroller.isVisible);
+		Assert.IsType<UILabel>(menu.m_CreditsScroller.components[0]);
+		// A click or Escape skips the rest.
+		credits.StopScrolling();
+		Frames(30);
+		Assert.False(menu.m_CreditsScroller.isVisible);
+		Assert.Empty(menu.m_CreditsScroller.components);
+		Assert.True(menu.m_MenuContainer.Find("CenterPart").isVisible);
 		go.GetComponent<UIPanel>().Find<UIButton>("Exit").SimulateClick();
 		EngineLoop.RunFrame(0.02f);
 		UIView.library.Get("ConfirmPanel").Find<UIButton>("Yes").SimulateClick();
@@ -535,6 +563,14 @@ public class MenuDialogTests : IDisposable
 		Wire(workshop.AddComponent<WorkshopAdPanel>());
 		GameObject account = InactivePanel("RenmezaAccountPanel", "");
 		Wire(account.AddComponent<RenmezaAccountPanel>());
+		// The main menu's add-on list: a row per add-on from its template, none owned.
+		UIPanel row = Templates("MainMenuDLCItem", typeof(UIPanel)).GetComponent<UIPanel>();
+		Build(row, "UIButton:ClickableArea ClickableArea>UIButton:ClickableAreaBorder UILabel:DLCName UILabel:DLCDescription UILabel:DLCDescriptionLong " +
+			"UISprite:IconSprite UISprite:OwnedCheck UIPanel:OwnedBackground UISprite:BuyButton UISprite:TypeSprite");
+		row.Find("DLCDescription").width = 300f;
+		GameObject dlcs = InactivePanel("DLCPanelNew", "UIScrollablePanel:ScrollablePanel UIPanel:TitleBar");
+		dlcs.AddComponent<DLCPanelNew>().m_DLCs = new List<DLCPanelNew.DLC> { new DLCPanelNew.DLC { m_name = "AfterDark", m_dlcEnumName = "AfterDarkDLC", m_dlcType = DLCPanelNew.DLCType.Expansion } };
+		dlcs.SetActive(true);
 		news.SetActive(true);
 		workshop.SetActive(true);
 		account.SetActive(true);
@@ -546,6 +582,9 @@ public class MenuDialogTests : IDisposable
 		Assert.False(account.GetComponent<UIPanel>().Find("m_LoggedInPanel").isVisible);
 		Assert.Empty(workshop.GetComponent<UIPanel>().Find("Container").components);
 		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.AfterDarkDLC));
+		UIComponent item = dlcs.GetComponent<UIPanel>().Find("ScrollablePanel").components[0];
+		Assert.True(item.Find("BuyButton").isVisible);
+		Assert.False(item.Find("OwnedCheck").isVisible);
 	}
 
 	[Fact]
@@ -597,6 +636,32 @@ public class MenuDialogTests : IDisposable
 			agreed.value = wasAgreed;
 			PackageManager.assetStateSettingsFile = stateFile;
 			System.IO.Directory.Delete(folder, true);
+		}
+	}
+	[Fact]
+	public void DeveloperOverlayDisablesAchievementsAndItsTimeHackWrapsTheDay()
+	{
+		SimulationManager simulation = Manager<SimulationManager>();
+		Manager<LoadingManager>();
+		using HeldSimulation held = new HeldSimulation();
+		SimulationMetaData metaData = simulation.m_metaData;
+		uint offset = simulation.m_dayTimeOffsetFrames;
+		try
+		{
+			simulation.m_metaData = new SimulationMetaData { m_disableAchievements = SimulationMetaData.MetaBool.False };
+			DeveloperUI developer = Made(new GameObject("DeveloperUI")).AddComponent<DeveloperUI>();
+			EngineLoop.RunFrame(0.25f);
+			Assert.Equal(SimulationMetaData.MetaBool.True, simulation.m_metaData.m_disableAchievements);
+			// Top speed moves a full day a real second: a quarter second from near the day's end wraps past it.
+			typeof(DeveloperUI).GetField("m_HackTimeSpeed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(developer, 24f);
+			simulation.m_dayTimeOffsetFrames = SimulationManager.DAYTIME_FRAMES - 100u;
+			developer.UpdateTimeHack();
+			Assert.Equal(SimulationManager.DAYTIME_FRAMES / 4 - 100u, simulation.m_dayTimeOffsetFrames);
+		}
+		finally
+		{
+			simulation.m_metaData = metaData;
+			simulation.m_dayTimeOffsetFrames = offset;
 		}
 	}
 }
