@@ -272,11 +272,11 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     flag = true;
                 }
             }
-            // On the last slice of the cycle, the gathered problem set becomes
-            // m_lastBuildingProblems and gathering restarts from None.
+            // On the last slice of the cycle, the problems gathered over the cycle, this slice's
+            // included, become m_lastBuildingProblems and gathering restarts from None.
             if (num12 == 0xff)
             {
-                this.m_lastBuildingProblems = this.m_currentBuildingProblems;
+                this.m_lastBuildingProblems = this.m_currentBuildingProblems | none;
                 this.m_currentBuildingProblems = Notification.ProblemStruct.None;
             }
             else

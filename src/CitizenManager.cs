@@ -1,5 +1,6 @@
 using System;
 using ColossalFramework;
+using ColossalFramework.IO;
 using ColossalFramework.Math;
 using UnityEngine;
 
@@ -31,6 +32,230 @@ public class CitizenManager : SimulationManagerBase<CitizenManager, MonoBehaviou
 		m_citizens.CreateItem(out uint _);
 		m_units.CreateItem(out uint _);
 		m_instances.CreateItem(out ushort _);
+	}
+
+	/// <summary>
+	/// Every person, unit and instance in use, slot for slot. The buildings' chains of leaving and
+	/// arriving instances are not saved with the buildings: the instances join them again once
+	/// every manager is read.
+	/// </summary>
+	public class Data : IDataContainer
+	{
+		public void Serialize(DataSerializer s)
+		{
+			CitizenManager instance = Singleton<CitizenManager>.instance;
+			Citizen[] citizens = instance.m_citizens.m_buffer;
+			CitizenUnit[] units = instance.m_units.m_buffer;
+			CitizenInstance[] instances = instance.m_instances.m_buffer;
+			EncodedArray.UInt citizenFlags = EncodedArray.UInt.BeginWrite(s);
+			for (int i = 1; i < citizens.Length; i++)
+			{
+				citizenFlags.Write((uint)citizens[i].m_flags);
+			}
+			citizenFlags.EndWrite();
+			EncodedArray.UShort unitFlags = EncodedArray.UShort.BeginWrite(s);
+			for (int i = 1; i < units.Length; i++)
+			{
+				unitFlags.Write((ushort)units[i].m_flags);
+			}
+			unitFlags.EndWrite();
+			EncodedArray.UInt instanceFlags = EncodedArray.UInt.BeginWrite(s);
+			for (int i = 1; i < instances.Length; i++)
+			{
+				instanceFlags.Write((uint)instances[i].m_flags);
+			}
+			instanceFlags.EndWrite();
+			PrefabCollection<CitizenInfo>.BeginSerialize(s);
+			for (int i = 1; i < instances.Length; i++)
+			{
+				if (instances[i].m_flags != CitizenInstance.Flags.None)
+				{
+					PrefabCollection<CitizenInfo>.Serialize(instances[i].m_infoIndex);
+				}
+			}
+			PrefabCollection<CitizenInfo>.EndSerialize(s);
+			for (int i = 1; i < citizens.Length; i++)
+			{
+				if (citizens[i].m_flags != Citizen.Flags.None)
+				{
+					s.WriteUInt8((uint)citizens[i].m_location);
+					s.WriteUInt8((uint)citizens[i].m_education);
+					s.WriteUInt8(citizens[i].m_age);
+					s.WriteUInt16(citizens[i].m_homeBuilding);
+					s.WriteUInt16(citizens[i].m_workBuilding);
+					s.WriteUInt16(citizens[i].m_visitBuilding);
+					s.WriteUInt16(citizens[i].m_instance);
+					s.WriteUInt16(citizens[i].m_vehicle);
+					s.WriteUInt16(citizens[i].m_parkedVehicle);
+				}
+			}
+			for (int i = 1; i < units.Length; i++)
+			{
+				if (units[i].m_flags != CitizenUnit.Flags.None)
+				{
+					s.WriteUInt24(units[i].m_nextUnit);
+					s.WriteUInt16(units[i].m_building);
+					s.WriteUInt16(units[i].m_vehicle);
+					for (int j = 0; j < 5; j++)
+					{
+						s.WriteUInt24(units[i].GetCitizen(j));
+					}
+				}
+			}
+			for (int i = 1; i < instances.Length; i++)
+			{
+				if (instances[i].m_flags != CitizenInstance.Flags.None)
+				{
+					s.WriteUInt24(instances[i].m_citizen);
+					s.WriteUInt16(instances[i].m_sourceBuilding);
+					s.WriteUInt16(instances[i].m_targetBuilding);
+				}
+			}
+		}
+
+		public void Deserialize(DataSerializer s)
+		{
+			CitizenManager instance = Singleton<CitizenManager>.instance;
+			Citizen[] citizens = instance.m_citizens.m_buffer;
+			CitizenUnit[] units = instance.m_units.m_buffer;
+			CitizenInstance[] instances = instance.m_instances.m_buffer;
+			EncodedArray.UInt citizenFlags = EncodedArray.UInt.BeginRead(s);
+			for (int i = 1; i < citizens.Length; i++)
+			{
+				citizens[i] = default(Citizen);
+				citizens[i].m_flags = (Citizen.Flags)citizenFlags.Read();
+			}
+			citizenFlags.EndRead();
+			EncodedArray.UShort unitFlags = EncodedArray.UShort.BeginRead(s);
+			for (int i = 1; i < units.Length; i++)
+			{
+				units[i] = default(CitizenUnit);
+				units[i].m_flags = (CitizenUnit.Flags)unitFlags.Read();
+			}
+			unitFlags.EndRead();
+			EncodedArray.UInt instanceFlags = EncodedArray.UInt.BeginRead(s);
+			for (int i = 1; i < instances.Length; i++)
+			{
+				instances[i] = default(CitizenInstance);
+				instances[i].m_flags = (CitizenInstance.Flags)instanceFlags.Read();
+			}
+			instanceFlags.EndRead();
+			instance.FreeEmptySlots();
+			PrefabCollection<CitizenInfo>.BeginDeserialize(s);
+			for (int i = 1; i < instances.Length; i++)
+			{
+				if (instances[i].m_flags != CitizenInstance.Flags.None)
+				{
+					instances[i].m_infoIndex = (ushort)PrefabCollection<CitizenInfo>.Deserialize(true);
+				}
+			}
+			PrefabCollection<CitizenInfo>.EndDeserialize(s);
+			for (int i = 1; i < citizens.Length; i++)
+			{
+				if (citizens[i].m_flags != Citizen.Flags.None)
+				{
+					citizens[i].m_location = (Citizen.Location)s.ReadUInt8();
+					citizens[i].m_education = (Citizen.Education)s.ReadUInt8();
+					citizens[i].m_age = (byte)s.ReadUInt8();
+					citizens[i].m_homeBuilding = (ushort)s.ReadUInt16();
+					citizens[i].m_workBuilding = (ushort)s.ReadUInt16();
+					citizens[i].m_visitBuilding = (ushort)s.ReadUInt16();
+					citizens[i].m_instance = (ushort)s.ReadUInt16();
+					citizens[i].m_vehicle = (ushort)s.ReadUInt16();
+					citizens[i].m_parkedVehicle = (ushort)s.ReadUInt16();
+				}
+			}
+			for (int i = 1; i < units.Length; i++)
+			{
+				if (units[i].m_flags != CitizenUnit.Flags.None)
+				{
+					units[i].m_nextUnit = s.ReadUInt24();
+					units[i].m_building = (ushort)s.ReadUInt16();
+					units[i].m_vehicle = (ushort)s.ReadUInt16();
+					for (int j = 0; j < 5; j++)
+					{
+						units[i].SetCitizen(j, s.ReadUInt24());
+					}
+				}
+			}
+			for (int i = 1; i < instances.Length; i++)
+			{
+				if (instances[i].m_flags != CitizenInstance.Flags.None)
+				{
+					instances[i].m_citizen = s.ReadUInt24();
+					instances[i].m_sourceBuilding = (ushort)s.ReadUInt16();
+					instances[i].m_targetBuilding = (ushort)s.ReadUInt16();
+				}
+			}
+		}
+
+		public void AfterDeserialize(DataSerializer s)
+		{
+			CitizenInstance[] instances = Singleton<CitizenManager>.instance.m_instances.m_buffer;
+			Building[] buildings = Singleton<BuildingManager>.instance.m_buildings.m_buffer;
+			for (int i = 1; i < instances.Length; i++)
+			{
+				if (instances[i].m_sourceBuilding != 0)
+				{
+					instances[i].m_nextSourceInstance = buildings[instances[i].m_sourceBuilding].m_sourceCitizens;
+					buildings[instances[i].m_sourceBuilding].m_sourceCitizens = (ushort)i;
+				}
+				if (instances[i].m_targetBuilding != 0)
+				{
+					instances[i].m_nextTargetInstance = buildings[instances[i].m_targetBuilding].m_targetCitizens;
+					buildings[instances[i].m_targetBuilding].m_targetCitizens = (ushort)i;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A new level starts with nobody in it.
+	/// </summary>
+	public override void EarlyUpdateData()
+	{
+		base.EarlyUpdateData();
+		Array.Clear(m_citizens.m_buffer, 0, m_citizens.m_buffer.Length);
+		Array.Clear(m_units.m_buffer, 0, m_units.m_buffer.Length);
+		Array.Clear(m_instances.m_buffer, 0, m_instances.m_buffer.Length);
+		FreeEmptySlots();
+	}
+
+	/// <summary>
+	/// Every slot without flags is free again; index 0 stays taken.
+	/// </summary>
+	private void FreeEmptySlots()
+	{
+		m_citizens.ClearUnused();
+		m_units.ClearUnused();
+		m_instances.ClearUnused();
+		for (uint i = MAX_CITIZEN_COUNT - 1; i != 0; i--)
+		{
+			if (m_citizens.m_buffer[i].m_flags == Citizen.Flags.None)
+			{
+				m_citizens.ReleaseItem(i);
+			}
+		}
+		for (uint i = MAX_UNIT_COUNT - 1; i != 0; i--)
+		{
+			if (m_units.m_buffer[i].m_flags == CitizenUnit.Flags.None)
+			{
+				m_units.ReleaseItem(i);
+			}
+		}
+		for (int i = MAX_INSTANCE_COUNT - 1; i != 0; i--)
+		{
+			if (m_instances.m_buffer[i].m_flags == CitizenInstance.Flags.None)
+			{
+				m_instances.ReleaseItem((ushort)i);
+			}
+		}
+	}
+
+	public override void GetData(FastList<IDataContainer> data)
+	{
+		base.GetData(data);
+		data.Add(new Data());
 	}
 
 	/// <summary>

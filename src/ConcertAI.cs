@@ -6,8 +6,23 @@ using UnityEngine;
 /// </summary>
 public class ConcertAI : EventAI
 {
+	/// <summary>
+	/// What each concert played to its end adds to the band's popularity.
+	/// </summary>
+	private const int POPULARITY_PER_CONCERT = 10;
+
 	[NonSerialized]
 	public int m_popularity;
+
+	public override void SimulationStep(ushort eventID, ref EventData data)
+	{
+		bool over = (data.m_flags & (EventData.Flags.Completed | EventData.Flags.Cancelled)) != 0;
+		base.SimulationStep(eventID, ref data);
+		if (!over && (data.m_flags & EventData.Flags.Completed) != 0)
+		{
+			m_popularity = Mathf.Min(100, m_popularity + POPULARITY_PER_CONCERT);
+		}
+	}
 
 	/// <summary>
 	/// Popularity of the band an event prefab stands for; 0 for events that are not concerts.

@@ -21,14 +21,37 @@ public class EventAI : PrefabAI
 	public EventInfo m_info;
 
 	/// <summary>
-	/// Visitors of the event: those who came, those who came for the event itself, and the
-	/// capacity they fill (cargoRiders). A base event draws nobody.
+	/// Visitors of the event while it is on, at its host: those who came to the host, those there
+	/// for the event though their visit is another building's, and the capacity they fill
+	/// (cargoRiders: the host's visit places). Nobody before or after it.
 	/// </summary>
 	public virtual void CountVisitors(ushort eventID, ref EventData data, out int visitors, out int eventVisitors, out int cargoRiders)
 	{
 		visitors = 0;
 		eventVisitors = 0;
 		cargoRiders = 0;
+		if ((data.m_flags & EventData.Flags.Active) == 0 || data.m_building == 0)
+		{
+			return;
+		}
+		ref Building host = ref Singleton<BuildingManager>.instance.m_buildings.m_buffer[data.m_building];
+		ParkBuildingAI.CountVisitors(data.m_building, ref host, out visitors, out eventVisitors);
+		CitizenUnit[] units = Singleton<CitizenManager>.instance.m_units.m_buffer;
+		uint unit = host.m_citizenUnits;
+		int guard = 0;
+		while (unit != 0)
+		{
+			if ((units[unit].m_flags & CitizenUnit.Flags.Visit) != 0)
+			{
+				cargoRiders += 5;
+			}
+			unit = units[unit].m_nextUnit;
+			if (++guard > CitizenManager.MAX_UNIT_COUNT)
+			{
+				CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
+				break;
+			}
+		}
 	}
 
 	/// <summary>

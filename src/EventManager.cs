@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ColossalFramework;
+using ColossalFramework.IO;
 using ColossalFramework.Math;
 using UnityEngine;
 
@@ -38,6 +39,173 @@ public class EventManager : SimulationManagerBase<EventManager, MonoBehaviour>, 
 		{
 			m_events.Add(default(EventData));
 		}
+	}
+
+	/// <summary>
+	/// The events and how popular each band has become. The hosts' chains are not saved with the
+	/// buildings: they are linked again once every manager is read, and secondary locations join
+	/// their events again as their buildings load.
+	/// </summary>
+	public class Data : IDataContainer
+	{
+		private uint[] m_bands;
+
+		private int[] m_popularity;
+
+		public void Serialize(DataSerializer s)
+		{
+			FastList<EventData> events = Singleton<EventManager>.instance.m_events;
+			List<ConcertAI> bands = Bands();
+			s.WriteUInt16((uint)events.m_size);
+			for (int i = 1; i < events.m_size; i++)
+			{
+				s.WriteUInt8((uint)events.m_buffer[i].m_flags);
+			}
+			s.WriteUInt16((uint)bands.Count);
+			PrefabCollection<EventInfo>.BeginSerialize(s);
+			for (int i = 1; i < events.m_size; i++)
+			{
+				if (events.m_buffer[i].m_flags != EventData.Flags.None)
+				{
+					PrefabCollection<EventInfo>.Serialize(events.m_buffer[i].m_infoIndex);
+				}
+			}
+			for (int j = 0; j < bands.Count; j++)
+			{
+				PrefabCollection<EventInfo>.Serialize((uint)bands[j].m_info.m_prefabDataIndex);
+			}
+			PrefabCollection<EventInfo>.EndSerialize(s);
+			for (int i = 1; i < events.m_size; i++)
+			{
+				if (events.m_buffer[i].m_flags != EventData.Flags.None)
+				{
+					s.WriteUInt16(events.m_buffer[i].m_building);
+					s.WriteUInt16(events.m_buffer[i].m_nextBuildingEvent);
+					s.WriteUInt32(events.m_buffer[i].m_startFrame);
+					s.WriteUInt32(events.m_buffer[i].m_expireFrame);
+					s.WriteFloat(events.m_buffer[i].m_togaPartyStartTime1);
+					s.WriteFloat(events.m_buffer[i].m_togaPartyStartTime2);
+				}
+			}
+			for (int j = 0; j < bands.Count; j++)
+			{
+				s.WriteUInt8((uint)bands[j].m_popularity);
+			}
+		}
+
+		public void Deserialize(DataSerializer s)
+		{
+			EventManager instance = Singleton<EventManager>.instance;
+			FastList<EventData> events = instance.m_events;
+			events.Clear();
+			instance.m_eventLocations.Clear();
+			int count = (int)s.ReadUInt16();
+			events.Add(default(EventData));
+			for (int i = 1; i < count; i++)
+			{
+				events.Add(new EventData { m_flags = (EventData.Flags)s.ReadUInt8() });
+			}
+			m_bands = new uint[s.ReadUInt16()];
+			PrefabCollection<EventInfo>.BeginDeserialize(s);
+			for (int i = 1; i < count; i++)
+			{
+				if (events.m_buffer[i].m_flags != EventData.Flags.None)
+				{
+					events.m_buffer[i].m_infoIndex = (ushort)PrefabCollection<EventInfo>.Deserialize(true);
+				}
+			}
+			for (int j = 0; j < m_bands.Length; j++)
+			{
+				m_bands[j] = PrefabCollection<EventInfo>.Deserialize(false);
+			}
+			PrefabCollection<EventInfo>.EndDeserialize(s);
+			for (int i = 1; i < count; i++)
+			{
+				if (events.m_buffer[i].m_flags != EventData.Flags.None)
+				{
+					events.m_buffer[i].m_building = (ushort)s.ReadUInt16();
+					events.m_buffer[i].m_nextBuildingEvent = (ushort)s.ReadUInt16();
+					events.m_buffer[i].m_startFrame = s.ReadUInt32();
+					events.m_buffer[i].m_expireFrame = s.ReadUInt32();
+					events.m_buffer[i].m_togaPartyStartTime1 = s.ReadFloat();
+					events.m_buffer[i].m_togaPartyStartTime2 = s.ReadFloat();
+				}
+			}
+			m_popularity = new int[m_bands.Length];
+			for (int j = 0; j < m_bands.Length; j++)
+			{
+				m_popularity[j] = (int)s.ReadUInt8();
+			}
+		}
+
+		/// <summary>
+		/// The head of a host's chain is its event that no other event of the chain follows.
+		/// </summary>
+		public void AfterDeserialize(DataSerializer s)
+		{
+			FastList<EventData> events = Singleton<EventManager>.instance.m_events;
+			Building[] buildings = Singleton<BuildingManager>.instance.m_buildings.m_buffer;
+			bool[] followed = new bool[events.m_size];
+			for (int i = 1; i < events.m_size; i++)
+			{
+				followed[events.m_buffer[i].m_nextBuildingEvent] = true;
+			}
+			for (int i = 1; i < events.m_size; i++)
+			{
+				if (events.m_buffer[i].m_flags != EventData.Flags.None && events.m_buffer[i].m_building != 0 && !followed[i])
+				{
+					buildings[events.m_buffer[i].m_building].m_eventIndex = (ushort)i;
+				}
+			}
+			Singleton<LoadingManager>.instance.WaitUntilEssentialScenesLoaded();
+			for (int j = 0; j < m_bands.Length; j++)
+			{
+				EventInfo info = PrefabCollection<EventInfo>.GetPrefab(m_bands[j]);
+				if ((object)info != null && info.m_eventAI is ConcertAI band)
+				{
+					band.m_popularity = m_popularity[j];
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A new level starts with no events, and every band unknown.
+	/// </summary>
+	public override void EarlyUpdateData()
+	{
+		base.EarlyUpdateData();
+		m_events.Clear();
+		m_events.Add(default(EventData));
+		m_eventLocations.Clear();
+		foreach (ConcertAI band in Bands())
+		{
+			band.m_popularity = 0;
+		}
+	}
+
+	public override void GetData(FastList<IDataContainer> data)
+	{
+		base.GetData(data);
+		data.Add(new Data());
+	}
+
+	/// <summary>
+	/// The loaded bands (event kinds run by a ConcertAI).
+	/// </summary>
+	private static List<ConcertAI> Bands()
+	{
+		List<ConcertAI> bands = new List<ConcertAI>();
+		int count = PrefabCollection<EventInfo>.LoadedCount();
+		for (int i = 0; i < count; i++)
+		{
+			EventInfo info = PrefabCollection<EventInfo>.GetLoaded((uint)i);
+			if ((object)info != null && info.m_eventAI is ConcertAI band)
+			{
+				bands.Add(band);
+			}
+		}
+		return bands;
 	}
 
 	/// <summary>

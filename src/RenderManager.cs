@@ -214,6 +214,10 @@ public class RenderManager : Singleton<RenderManager>
 	private void LateUpdate()
 	{
 		UpdateCameraInfo();
+		if (Singleton<InfoManager>.exists)
+		{
+			Singleton<InfoManager>.instance.UpdateInfoMode();
+		}
 	}
 
 	/// <summary>

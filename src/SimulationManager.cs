@@ -200,11 +200,6 @@ public class SimulationManager : Singleton<SimulationManager>
 		}
 	}
 
-	private void OnApplicationQuit()
-	{
-		StopThread();
-	}
-
 	private void OnDestroy()
 	{
 		StopThread();

@@ -457,6 +457,29 @@ public class InfoViewTests : IDisposable
 	}
 
 	[Fact]
+	public void AChosenViewIsAppliedOnTheFrameAfterItsCoverageIsReady()
+	{
+		InfoManager infoManager = Singleton<InfoManager>.instance;
+		CoverageManager coverage = Singleton<CoverageManager>.instance;
+		try
+		{
+			infoManager.SetCurrentMode(InfoManager.InfoMode.Health, InfoManager.SubInfoMode.Default);
+			Frames(1);
+			// The simulation is held: the health coverage is not worked out yet.
+			Assert.Equal(InfoManager.InfoMode.None, infoManager.CurrentMode);
+			coverage.SimulationStep(1);
+			Frames(1);
+			Assert.Equal(InfoManager.InfoMode.Health, infoManager.CurrentMode);
+		}
+		finally
+		{
+			infoManager.SetCurrentMode(InfoManager.InfoMode.None, InfoManager.SubInfoMode.Default);
+			coverage.SimulationStep(1);
+			Frames(1);
+		}
+	}
+
+	[Fact]
 	public void BuyingSoilChargesTheCityThroughTheSimulation()
 	{
 		TerrainHeightInfoViewPanel panel = Panel<TerrainHeightInfoViewPanel>("TerrainHeightInfoViewPanel", "Sp:LoadingBuy Sp:LoadingDispose B:BuyDirt B:DisposeDirt T:Gradient Bar:DirtMeter L:DirtAvailability");

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ColossalFramework;
 using ColossalFramework.IO;
+using ColossalFramework.Math;
 using ColossalFramework.UI;
 using UnityEngine;
 using Xunit;
@@ -187,17 +189,8 @@ public class MilestoneTests : IDisposable
 		Assert.Equal(2L + 4096L, data.m_progress);
 	}
 
-	private class CrowdAI : EventAI
-	{
-		public override void CountVisitors(ushort eventID, ref EventData data, out int visitors, out int eventVisitors, out int cargoRiders)
-		{
-			visitors = 30;
-			eventVisitors = 10;
-			cargoRiders = 50;
-		}
-	}
-
-	private static EventInfo CreateEvent<TAI>(string name) where TAI : EventAI
+	// An event kind, registered as a level's collection registers it.
+	internal static EventInfo CreateEvent<TAI>(string name) where TAI : EventAI
 	{
 		GameObject go = new GameObject(name);
 		EventInfo info = go.AddComponent<EventInfo>();
@@ -208,33 +201,105 @@ public class MilestoneTests : IDisposable
 		return info;
 	}
 
-	[Fact]
-	public void EventTicketMilestoneCountsTheActiveEventsTicketShare()
+	internal static void DestroyEvent(EventInfo info)
 	{
-		EventInfo match = CreateEvent<CrowdAI>("Match");
-		EventManager events = Singleton<EventManager>.instance;
-		events.m_events.Clear();
-		events.m_events.Add(new EventData { m_flags = EventData.Flags.Active, m_infoIndex = (ushort)match.m_prefabDataIndex });
-		EventTicketMilestone milestone = Create<EventTicketMilestone>("Tickets");
-		milestone.m_supportEvents = EventManager.EventType.Football;
-		milestone.m_supportGroups = (EventManager.EventGroup)1;
-		milestone.m_targetTicketsSold = 80;
-		MilestoneInfo.Data data = milestone.CheckPassed(false, false);
-		Assert.Equal(80L, data.m_progress);
-		Assert.Equal(1, data.m_passedCount);
+		PrefabCollection<EventInfo>.DestroyPrefabs("Test", new EventInfo[] { info }, null);
+		UnityEngine.Object.DestroyImmediate(info.gameObject);
 	}
 
 	[Fact]
-	public void EventPopularityMilestoneTakesTheMostPopularBand()
+	public void EventTicketMilestoneCountsTheActiveEventsTicketShare()
+	{
+		EventInfo match = CreateEvent<SportMatchAI>("Match");
+		BuildingInfo stadium = SimulationTests.MakeShop("Test Stadium");
+		EventTicketMilestone milestone = Create<EventTicketMilestone>("Tickets");
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		CitizenManager citizens = Singleton<CitizenManager>.instance;
+		EventManager events = Singleton<EventManager>.instance;
+		SimulationManager simulation = Singleton<SimulationManager>.instance;
+		uint frame = simulation.m_currentFrameIndex;
+		List<uint> fans = new List<uint>();
+		ushort host = 0;
+		try
+		{
+			milestone.m_supportEvents = EventManager.EventType.Football;
+			milestone.m_supportGroups = (EventManager.EventGroup)1;
+			milestone.m_targetTicketsSold = 100;
+			Randomizer r = new Randomizer(5);
+			Assert.True(buildings.CreateBuilding(out host, ref r, stadium, new Vector3(900f, 0f, -900f), 0f, 0, 1u));
+			Assert.True(events.CreateEvent(out ushort game, host, match));
+			// Every visit place of the host is taken, one by a fan whose visit is another building's.
+			for (uint unit = buildings.m_buildings.m_buffer[host].m_citizenUnits; unit != 0; unit = citizens.m_units.m_buffer[unit].m_nextUnit)
+			{
+				if ((citizens.m_units.m_buffer[unit].m_flags & CitizenUnit.Flags.Visit) == CitizenUnit.Flags.None)
+				{
+					continue;
+				}
+				for (int i = 0; i < 5; i++)
+				{
+					Assert.True(citizens.m_citizens.CreateItem(out uint fan));
+					fans.Add(fan);
+					citizens.m_citizens.m_buffer[fan] = new Citizen { m_flags = Citizen.Flags.Created, m_location = Citizen.Location.Visit, m_visitBuilding = (fans.Count == 1) ? (ushort)0 : host };
+					citizens.m_units.m_buffer[unit].SetCitizen(i, fan);
+				}
+			}
+			// While the match is being prepared nobody counts.
+			Assert.Equal(0L, milestone.CheckPassed(false, false).m_progress);
+			simulation.m_currentFrameIndex = events.m_events.m_buffer[game].m_startFrame;
+			events.SimulationStep(1);
+			MilestoneInfo.Data data = milestone.CheckPassed(false, false);
+			Assert.Equal(100L, data.m_progress);
+			Assert.Equal(1, data.m_passedCount);
+		}
+		finally
+		{
+			// The host's units and its match go with it.
+			if (host != 0)
+			{
+				buildings.ReleaseBuilding(host);
+			}
+			fans.ForEach(citizens.ReleaseCitizen);
+			SimulationTests.Unload(stadium);
+			DestroyEvent(match);
+			UnityEngine.Object.DestroyImmediate(milestone.gameObject);
+			simulation.m_currentFrameIndex = frame;
+		}
+	}
+
+	[Fact]
+	public void EventPopularityMilestoneFollowsTheConcertsABandPlays()
 	{
 		EventInfo band = CreateEvent<ConcertAI>("Band");
-		((ConcertAI)band.m_eventAI).m_popularity = 40;
 		EventPopularityMilestone milestone = Create<EventPopularityMilestone>("Popular");
-		milestone.m_supportEvents = EventManager.EventType.Football;
-		milestone.m_supportGroups = (EventManager.EventGroup)1;
-		milestone.m_targetPopularity = 50;
-		Assert.Equal(0, milestone.CheckPassed(false, false).m_passedCount);
-		Assert.Equal(0.8f, milestone.GetProgress(), 4);
+		EventManager events = Singleton<EventManager>.instance;
+		SimulationManager simulation = Singleton<SimulationManager>.instance;
+		uint frame = simulation.m_currentFrameIndex;
+		ushort concert = 0;
+		try
+		{
+			milestone.m_supportEvents = EventManager.EventType.Football;
+			milestone.m_supportGroups = (EventManager.EventGroup)1;
+			milestone.m_targetPopularity = 50;
+			for (int i = 0; i < 4; i++)
+			{
+				Assert.True(events.CreateEvent(out concert, 0, band));
+				simulation.m_currentFrameIndex = events.m_events.m_buffer[concert].m_expireFrame;
+				// A concert over counts once, however often it is stepped.
+				events.SimulationStep(1);
+				events.SimulationStep(1);
+				events.ReleaseEvent(concert);
+				concert = 0;
+			}
+			Assert.Equal(0, milestone.CheckPassed(false, false).m_passedCount);
+			Assert.Equal(0.8f, milestone.GetProgress(), 4);
+		}
+		finally
+		{
+			events.ReleaseEvent(concert);
+			DestroyEvent(band);
+			UnityEngine.Object.DestroyImmediate(milestone.gameObject);
+			simulation.m_currentFrameIndex = frame;
+		}
 	}
 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using ColossalFramework;
 using ColossalFramework.Math;
 using ICities;
@@ -27,7 +28,7 @@ public class SimulationTests : IDisposable
 		return itemClass;
 	}
 
-	private static BuildingInfo MakeShop(string name, int width = 2, int length = 2)
+	internal static BuildingInfo MakeShop(string name, int width = 2, int length = 2)
 	{
 		GameObject go = new GameObject(name);
 		BuildingInfo info = go.AddComponent<BuildingInfo>();
@@ -40,7 +41,7 @@ public class SimulationTests : IDisposable
 		return info;
 	}
 
-	private static void Unload(BuildingInfo info)
+	internal static void Unload(BuildingInfo info)
 	{
 		PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new BuildingInfo[] { info }, null);
 		UnityEngine.Object.DestroyImmediate(info.gameObject);
@@ -88,6 +89,72 @@ public class SimulationTests : IDisposable
 		finally
 		{
 			Unload(info);
+		}
+	}
+
+	// A generator whose next pick of a free building slot lies in first..last: such a slot, found
+	// by taking slots, is given back last, and a seed that picks the last free slot is looked for.
+	private static Randomizer PicksSlotIn(Array16<Building> slots, ushort first, ushort last)
+	{
+		List<ushort> taken = new List<ushort>();
+		ushort found = 0;
+		for (ulong seed = 1; found == 0; seed++)
+		{
+			Randomizer probe = new Randomizer(seed);
+			Assert.True(slots.CreateItem(out ushort slot, ref probe));
+			taken.Add(slot);
+			found = (slot >= first && slot <= last) ? slot : (ushort)0;
+		}
+		taken.ForEach(slots.ReleaseItem);
+		uint free = slots.m_size - slots.ItemCount();
+		for (ulong seed = 1; ; seed++)
+		{
+			Randomizer r = new Randomizer(seed);
+			Randomizer pick = r;
+			if (pick.UInt32(free) == free - 1)
+			{
+				return r;
+			}
+		}
+	}
+
+	[Fact]
+	public void TheLastSlicesBuildingProblemsReachTheCitysProblems()
+	{
+		GameObject go = new GameObject("Test Unconnected");
+		BuildingInfo info = go.AddComponent<BuildingInfo>();
+		info.m_class = MakeClass(ItemClass.Service.Garbage, ItemClass.SubService.None, ItemClass.Level.Level1);
+		info.m_cellWidth = 2;
+		info.m_cellLength = 2;
+		go.AddComponent<PlayerBuildingAI>();
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", info, null);
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		uint frame = Singleton<SimulationManager>.instance.m_currentFrameIndex;
+		Notification.ProblemStruct last = buildings.m_lastBuildingProblems;
+		Notification.ProblemStruct current = buildings.m_currentBuildingProblems;
+		ushort id = 0;
+		try
+		{
+			// Slice 255 holds the ids 48960-49151.
+			Randomizer r = PicksSlotIn(buildings.m_buildings, 48960, 49151);
+			Assert.True(buildings.CreateBuilding(out id, ref r, info, new Vector3(-300f, 0f, -1500f), 0f, 0, 1u));
+			Assert.InRange(id, 48960, 49151);
+			buildings.m_currentBuildingProblems = Notification.ProblemStruct.None;
+			// No road: the step's road check gives the building RoadNotConnected, then its slice steps.
+			StepBuildingSlice(id);
+			Assert.True((buildings.m_buildings.m_buffer[id].m_problems & Notification.Problem1.RoadNotConnected).IsNotNone);
+			Assert.True((buildings.m_lastBuildingProblems & Notification.Problem1.RoadNotConnected).IsNotNone);
+		}
+		finally
+		{
+			if (id != 0)
+			{
+				buildings.ReleaseBuilding(id);
+			}
+			Unload(info);
+			buildings.m_lastBuildingProblems = last;
+			buildings.m_currentBuildingProblems = current;
+			Singleton<SimulationManager>.instance.m_currentFrameIndex = frame;
 		}
 	}
 

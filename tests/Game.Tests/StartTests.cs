@@ -6,7 +6,9 @@ using System.Threading;
 using ColossalFramework;
 using ColossalFramework.Globalization;
 using ColossalFramework.IO;
+using ColossalFramework.Math;
 using ColossalFramework.Packaging;
+using UnityEngine;
 using Xunit;
 
 // Jobs 1, 2 and 13 from the start (StartedGame starts it once, as host/ does), and the rules they rest on.
@@ -83,6 +85,137 @@ public class StartTests
 	}
 
 	[Fact]
+	public void ASavedCityGetsItsOwnUnitsEventsAndBandsBack()
+	{
+		StartedGame.Ensure();
+		LoadingManager loading = StartedGame.loading;
+		BuildingManager buildings = Singleton<BuildingManager>.instance;
+		CitizenManager citizens = Singleton<CitizenManager>.instance;
+		EventManager events = Singleton<EventManager>.instance;
+		BuildingInfo shop = SimulationTests.MakeShop("Saved Shop");
+		EventInfo band = MilestoneTests.CreateEvent<ConcertAI>("Saved Band");
+		ConcertAI concerts = (ConcertAI)band.m_eventAI;
+		string file = Path.Combine(DataLocation.saveLocation, "StartTestsCity" + SaveHelper.SaveExtension);
+		uint units = citizens.m_units.ItemCount();
+		ushort building = 0;
+		using HeldSimulation held = new HeldSimulation();
+		try
+		{
+			Randomizer r = new Randomizer(11);
+			Assert.True(buildings.CreateBuilding(out building, ref r, shop, new Vector3(-1200f, 0f, 1200f), 0f, 0, 1u));
+			Assert.True(events.CreateEvent(out ushort concert, building, band));
+			concerts.m_popularity = 30;
+			uint head = buildings.m_buildings.m_buffer[building].m_citizenUnits;
+			uint withShop = citizens.m_units.ItemCount();
+			Assert.NotNull(loading.SaveLevel(file));
+			Assert.True(StartedGame.RunUntil(() => StartedGame.Logged("Saved simulation data to: " + file)));
+			// A fresh process holds none of them: only the save can bring them back.
+			citizens.ReleaseUnits(head);
+			events.ReleaseEvent(concert);
+			concerts.m_popularity = 0;
+			SimulationMetaData metaData = new SimulationMetaData();
+			metaData.m_updateMode = SimulationManager.UpdateMode.LoadGame;
+			Assert.NotNull(loading.LoadLevel(new Package.Asset("StartTestsCity", file, Package.AssetType.Data, false), "Game", "InGame", metaData));
+			Assert.True(StartedGame.RunUntil(() => loading.m_loadingComplete && !loading.m_currentlyLoading));
+			Assert.Equal(head, buildings.m_buildings.m_buffer[building].m_citizenUnits);
+			Assert.Equal(CitizenUnit.Flags.Created, citizens.m_units.m_buffer[head].m_flags & CitizenUnit.Flags.Created);
+			Assert.Equal(withShop, citizens.m_units.ItemCount());
+			Assert.Equal(concert, buildings.m_buildings.m_buffer[building].m_eventIndex);
+			Assert.Same(band, events.m_events.m_buffer[concert].Info);
+			Assert.Equal(30, concerts.m_popularity);
+			// The shop's units are freed once, with the shop.
+			buildings.ReleaseBuilding(building);
+			building = 0;
+			Assert.Equal(units, citizens.m_units.ItemCount());
+		}
+		finally
+		{
+			if (building != 0)
+			{
+				// Units the test freed and no load brought back are not freed twice.
+				ref Building b = ref buildings.m_buildings.m_buffer[building];
+				if (citizens.m_units.m_buffer[b.m_citizenUnits].m_flags == CitizenUnit.Flags.None)
+				{
+					b.m_citizenUnits = 0;
+				}
+				buildings.ReleaseBuilding(building);
+			}
+			SimulationTests.Unload(shop);
+			MilestoneTests.DestroyEvent(band);
+			File.Delete(file);
+		}
+	}
+
+	[Fact]
+	public void TheEnginesQuitWithALevelLoadedEndsThroughTheLoadingManager()
+	{
+		StartedGame.Ensure();
+		LoadingManager loading = StartedGame.loading;
+		try
+		{
+			Application.Quit();
+			// The game holds the quit back to unload the level on the simulation thread first.
+			Assert.False(EngineLoop.quitRequested);
+			Assert.True(loading.m_applicationQuitting);
+			Assert.True(StartedGame.RunUntil(() => EngineLoop.quitRequested, 10.0));
+			Assert.True(StartedGame.Logged("Waiting for simulation to quit..."));
+			Assert.False(loading.m_applicationQuitting);
+		}
+		finally
+		{
+			EngineLoop.quitRequested = false;
+			loading.StopAllCoroutines();
+			loading.m_applicationQuitting = false;
+			// The quit shut the publisher's services down; the start's are made again, and a new game.
+			UnityEngine.Object.DestroyImmediate(PopsManager.instance.gameObject);
+			Singleton<PopsManager>.Ensure();
+			LoadNewGame();
+		}
+	}
+
+	// A new game from the map, as the start loads it; false if it did not load.
+	private static bool LoadNewGame()
+	{
+		LoadingManager loading = StartedGame.loading;
+		SimulationMetaData metaData = new SimulationMetaData();
+		metaData.m_updateMode = SimulationManager.UpdateMode.NewGameFromMap;
+		return loading.LoadLevel(null, "Game", "InGame", metaData) != null && StartedGame.RunUntil(() => loading.m_loadingComplete && !loading.m_currentlyLoading);
+	}
+
+	[Fact]
+	public void ANewGameStartsWithoutTheLastGamesUnitsEventsAndBands()
+	{
+		StartedGame.Ensure();
+		CitizenManager citizens = Singleton<CitizenManager>.instance;
+		EventManager events = Singleton<EventManager>.instance;
+		EventInfo band = MilestoneTests.CreateEvent<ConcertAI>("Old Band");
+		uint unit = 0;
+		ushort concert = 0;
+		using HeldSimulation held = new HeldSimulation();
+		try
+		{
+			Randomizer r = new Randomizer(3);
+			Assert.True(citizens.CreateUnits(out unit, ref r, 0, 0, 5, 0, 0, 0, 0));
+			Assert.True(events.CreateEvent(out concert, 0, band));
+			((ConcertAI)band.m_eventAI).m_popularity = 20;
+			Assert.True(LoadNewGame());
+			Assert.Equal(CitizenUnit.Flags.None, citizens.m_units.m_buffer[unit].m_flags);
+			Assert.Equal(1u, citizens.m_units.ItemCount());
+			Assert.Equal(1, events.m_events.m_size);
+			Assert.Equal(0, ((ConcertAI)band.m_eventAI).m_popularity);
+		}
+		finally
+		{
+			if (unit != 0 && citizens.m_units.m_buffer[unit].m_flags != CitizenUnit.Flags.None)
+			{
+				citizens.ReleaseUnits(unit);
+			}
+			events.ReleaseEvent(concert);
+			MilestoneTests.DestroyEvent(band);
+		}
+	}
+
+	[Fact]
 	public void TheSimulationTicks()
 	{
 		StartedGame.Ensure();
@@ -122,7 +255,7 @@ public class StartTests
 		});
 		Assert.True(SpinWait.SpinUntil(() => task.completedOrFailed, 30000));
 		Assert.False(task.failed);
-		Assert.Equal(22, saved.Count);
+		Assert.Equal(24, saved.Count);
 		List<string> differ = new List<string>();
 		foreach (KeyValuePair<string, byte[]> pair in saved)
 		{
