@@ -7,4 +7,9 @@ public class DepotAI : PlayerBuildingAI
 	public TransportInfo m_transportInfo;
 
 	public ItemClass m_overrideVehicleClass;
+
+	public override VehicleInfo.VehicleType GetVehicleType()
+	{
+		return m_transportInfo != null ? m_transportInfo.m_vehicleType : VehicleInfo.VehicleType.None;
+	}
 }

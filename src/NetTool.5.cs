@@ -79,6 +79,27 @@ public partial class NetTool
 		}
 	}
 
+	// Chosen again, the tool starts with no placed points and no upgrade drag.
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		m_controlPointCount = 0;
+		m_upgrading = false;
+		m_upgradedSegments.Clear();
+	}
+
+	// The planned piece's cost, as the last simulation step worked it out, beside the cursor.
+	protected override void OnToolUpdate()
+	{
+		int cost;
+		lock (m_cacheLock)
+		{
+			cost = m_constructionCost;
+		}
+		string text = (m_toolController.m_mode & ItemClass.Availability.Game) != 0 && cost != 0 ? StringUtils.SafeFormat(ColossalFramework.Globalization.Locale.Get("TOOL_CONSTRUCTION_COST"), cost / 100) : null;
+		ShowToolInfo(!m_toolController.IsInsideUI && Cursor.visible && m_prefab != null, text, m_controlPoints[m_controlPointCount].m_position);
+	}
+
 	/// <summary>
 	/// A left click places the point that follows the mouse, or builds when it is the last one;
 	/// a right click takes the last point back. In upgrade mode a press starts upgrading the

@@ -32,6 +32,9 @@ public class TransportInfo : PrefabInfo
 
 	public TransportType m_transportType;
 
+	// The kind of vehicle that serves its lines.
+	public VehicleInfo.VehicleType m_vehicleType;
+
 	public ItemClass.Placement m_placementStyle = ItemClass.Placement.Manual;
 
 	// Where paths of this kind can be seen and placed.

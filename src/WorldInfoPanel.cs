@@ -29,7 +29,8 @@ public class WorldInfoPanel : UICustomControl
 		ListenToVisibility();
 	}
 
-	protected virtual void Update()
+	// LateUpdate, so that a panel's own Update (relocating, level-up) does not hide it.
+	protected virtual void LateUpdate()
 	{
 		if (base.component.isVisible)
 		{

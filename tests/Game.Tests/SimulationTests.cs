@@ -267,12 +267,20 @@ public class SimulationTests : IDisposable
 			Click(tool);
 			scene.PointAt(new Vector3(96f, 0f, 0f));
 			Assert.Equal(ToolBase.ToolErrors.None, tool.GetErrors());
+			// The planned road's cost shows beside the cursor: 96 units are 12 distance units at 20.00 each.
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal(StringUtils.SafeFormat(ColossalFramework.Globalization.Locale.Get("TOOL_CONSTRUCTION_COST"), 12 * 20), typeof(ToolBase).GetField("m_infoText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(tool));
 			Click(tool);
 			Assert.Equal(nodes + 2, nets.m_nodeCount);
 			Assert.Equal(segments + 1, nets.m_segmentCount);
 			Assert.True(Singleton<ZoneManager>.instance.m_blockCount > blocks);
-			// 96 units are 12 distance units at 20.00 each.
 			Assert.Equal(money - 12 * 20, EconomyManager.playerMoney);
+			// Chosen again, the tool has no placed point: the first click builds nothing.
+			controller.CurrentTool = null;
+			controller.CurrentTool = tool;
+			scene.PointAt(new Vector3(192f, 0f, 0f));
+			Click(tool);
+			Assert.Equal(segments + 1, nets.m_segmentCount);
 		}
 		finally
 		{

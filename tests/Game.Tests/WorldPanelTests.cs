@@ -263,6 +263,22 @@ public class BuildMenuTests
 			Assert.Same(scene.tools.GetComponent<NetTool>(), scene.tools.CurrentTool);
 		}
 	}
+
+	[Fact]
+	public void TheHealthcareGroupGetsItsScrollPanel()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			BuildingInfo clinic = scene.Building("Medical Clinic", ItemClass.Service.HealthCare);
+			PrefabCollection<BuildingInfo>.InitializePrefabs("Test", clinic, null);
+			scene.OnDispose(() => PrefabCollection<BuildingInfo>.DestroyPrefabs("Test", new[] { clinic }, null));
+			UIPanel groupPanel = PanelScene.Child<UIPanel>(scene.view.transform, "HealthcareGroupPanel");
+			PanelScene.Child<UITabstrip>(groupPanel.transform, "GroupToolstrip").tabPages = PanelScene.Child<UITabContainer>(groupPanel.transform, "GTSContainer");
+			groupPanel.gameObject.AddComponent<HealthcareGroupPanel>().RefreshPanel();
+			groupPanel.GetComponentInChildren<HealthCarePanel>().GetComponentInChildren<UIScrollablePanel>().Find<UIButton>("Medical Clinic").SimulateClick();
+			Assert.Same(clinic, scene.tools.GetComponent<BuildingTool>().m_prefab);
+		}
+	}
 }
 
 [Collection("Leaves")]
@@ -613,12 +629,18 @@ public class WorldInfoPanelKindsTests
 			id = WorldInfoPanelTests.PlaceBuilding(scene, level1);
 			StockExchangeAI.buildingID = id;
 			scene.OnDispose(() => StockExchangeAI.buildingID = 0);
-			economy.AddInvestmentProfit(1200);
-			scene.OnDispose(() => economy.AddInvestmentProfit(-1200));
+			economy.AddInvestmentProfit(800);
+			scene.OnDispose(() => economy.AddInvestmentProfit(-800));
 			target.Building = id;
 			WorldInfoPanel.Show<StockExchangeWorldInfoPanel>(Vector3.zero, target);
 			EngineLoop.RunFrame(0.02f);
 			Assert.False(shelter.component.isVisible);
+			Assert.Equal("800 / 1,000", exchange.Find<UILabel>("LabelLevelProgress").text);
+			Assert.False(exchange.Find<UIPanel>("PanelUpgradeButton").isVisible);
+			// While open it follows the earnings.
+			economy.AddInvestmentProfit(400);
+			scene.OnDispose(() => economy.AddInvestmentProfit(-400));
+			EngineLoop.RunFrame(0.02f);
 			Assert.Equal("1,200 / 1,000", exchange.Find<UILabel>("LabelLevelProgress").text);
 			Assert.True(exchange.Find<UIPanel>("PanelUpgradeButton").isVisible);
 			exchange.OnUpgradeButtonClicked();
@@ -704,15 +726,6 @@ public class WorldInfoPanelKindsTests
 		}
 	}
 
-	// A depot's AI names the vehicle type its building sends out.
-	private class DepotAI : PlayerBuildingAI
-	{
-		public override VehicleInfo.VehicleType GetVehicleType()
-		{
-			return VehicleInfo.VehicleType.Car;
-		}
-	}
-
 	[Fact]
 	public void ServiceBuildingVehicleSelectorChangesTheBuildingsVehicleThroughTheSimulation()
 	{
@@ -724,6 +737,9 @@ public class WorldInfoPanelKindsTests
 			PanelScene.Child<UIButton>(item.transform, "SpriteButton");
 			PanelScene.Child<UILabel>(item.transform, "NameLabel");
 			BuildingInfo depot = scene.Building<DepotAI>("Depot", ItemClass.Service.PublicTransport);
+			TransportInfo bus = scene.Make("Bus").AddComponent<TransportInfo>();
+			bus.m_vehicleType = VehicleInfo.VehicleType.Car;
+			depot.GetComponent<DepotAI>().m_transportInfo = bus;
 			VehicleInfo[] vehicles = new VehicleInfo[2];
 			for (int i = 0; i < vehicles.Length; i++)
 			{

@@ -67,9 +67,13 @@ namespace ColossalFramework.UI
 			if (m_TabPages != null && pageTemplate != null)
 			{
 				pageTemplate.name = name + "Panel";
+				// A null type is a tab with no panel on its page.
 				foreach (Type type in pageComponents)
 				{
-					pageTemplate.AddComponent(type);
+					if (type != null)
+					{
+						pageTemplate.AddComponent(type);
+					}
 				}
 				UIComponent page = m_TabPages.AttachUIComponent(pageTemplate);
 				page.isVisible = tab.zOrder == m_SelectedIndex;
@@ -80,7 +84,7 @@ namespace ColossalFramework.UI
 		// The component of that type on the page of the given tab.
 		public Component GetComponentInContainer(UIComponent tab, Type type)
 		{
-			if (m_TabPages == null)
+			if (m_TabPages == null || type == null)
 			{
 				return null;
 			}
