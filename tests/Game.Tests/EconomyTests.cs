@@ -348,9 +348,8 @@ public class EconomyTests : IDisposable
 		Singleton<VehicleManager>.instance.m_vehicleCount = 500;
 		LoadLevel(unlock, c => Prefab<FuelCompanyAI>("Fuel", c));
 
-		// The feature is locked and its add-on not owned: the investment exists but the tab stays shut.
+		// The feature is locked, yet the investment exists.
 		Assert.False(Singleton<UnlockManager>.instance.Unlocked(UnlockManager.Feature.Investments));
-		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.FinancialDistrictsDLC));
 		byte fuel = IdOf("Fuel");
 		Assert.NotEqual(0, fuel);
 		Assert.Equal(500f, EconomyManager.instance.m_investments.m_buffer[fuel].value);
@@ -388,7 +387,6 @@ public class EconomyTests : IDisposable
 		city.m_productionData.m_finalOilIndustryArea = 200;
 		city.m_finalCrimeRate = 10;
 		VehicleManager vehicles = Singleton<VehicleManager>.instance;
-		vehicles.m_vehicleCount = 500;
 		vehicles.m_lastTrafficFlow = 60;
 		TransportManager transport = Singleton<TransportManager>.instance;
 		transport.m_passengers[(int)TransportInfo.TransportType.Airplane].m_residentPassengers.m_averageCount = 900;
@@ -405,7 +403,6 @@ public class EconomyTests : IDisposable
 			c => Prefab<IndustrySectorAI>("Generic", c),
 			c => Prefab<IndustrySectorAI>("Oil", c, ai => ai.m_type = IndustrySectorAI.Type.Oil),
 			c => Prefab<VeryLegitCompanyAI>("Legit", c),
-			c => Prefab<FuelCompanyAI>("Fuel", c),
 			c => Prefab<TrafficJellyAI>("Jelly", c),
 			c => Prefab<AirplaneInvestmentAI>("Air", c),
 			c => Prefab<ShipInvestmentAI>("Ship", c),
@@ -422,7 +419,6 @@ public class EconomyTests : IDisposable
 			{ "Generic", 700f },
 			{ "Oil", 1020f },
 			{ "Legit", 260f },
-			{ "Fuel", 500f },
 			// flow squared / 3
 			{ "Jelly", 1200f },
 			// log10(passengers / 10 + 1) * 4000, and * 3000 for ships

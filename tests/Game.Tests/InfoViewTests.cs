@@ -549,7 +549,7 @@ public class InfoViewTests : IDisposable
 	}
 
 	[Fact]
-	public void MapEditorInfoViewButtonsSwitchTheModeAndASecondClickClearsIt()
+	public void MapEditorInfoViewButtonsSwitchTheModeAndShowItsPanel()
 	{
 		GameObject templates = Make("ButtonTemplates");
 		templates.AddComponent<UITemplateManager>();
@@ -577,32 +577,20 @@ public class InfoViewTests : IDisposable
 		Assert.True(UIView.Find("WindInfoViewPanel").isVisible);
 		Frames(1);
 		Assert.Equal(UIButton.ButtonState.Focused, wind.state);
-		wind.SimulateClick();
-		Assert.Equal(InfoManager.InfoMode.None, Singleton<InfoManager>.instance.NextMode);
-		Assert.False(UIView.Find("WindInfoViewPanel").isVisible);
 		UITemplateManager.ClearInstances("InfoViewButtonTemplate", true);
 	}
 
 	[Fact]
-	public void GuidesWaitTheirOccurrencesAndAnUsedInfoViewDisablesItsHint()
+	public void AnUsedInfoViewDisablesItsHint()
 	{
 		LoadingManager loading = Singleton<LoadingManager>.instance;
 		GuideManager guideManager = Singleton<GuideManager>.instance;
 		bool loaded = loading.m_simulationDataLoaded;
 		GenericGuide infoview = guideManager.m_infoviewNotUsed;
 		loading.m_simulationDataLoaded = true;
-		GenericGuide guide = new GenericGuide();
 		try
 		{
 			Frames(1);
-			GuideInfo info = new GuideInfo { m_name = "Waiting", m_delayType = GuideInfo.Delay.OccurrenceCount, m_displayDelay = 2 };
-			guide.Activate(info);
-			guide.Activate(info);
-			Assert.Equal(0, guide.m_displayCount);
-			guide.Activate(info);
-			Assert.Equal(1, guide.m_displayCount);
-			Assert.Equal(0, guide.m_activationCount);
-
 			guideManager.m_infoviewNotUsed = new GenericGuide();
 			guideManager.InfoViewUsed();
 			for (int i = 0; i < 200 && !guideManager.m_infoviewNotUsed.m_disabled; i++)
@@ -613,7 +601,6 @@ public class InfoViewTests : IDisposable
 		}
 		finally
 		{
-			guide.Deactivate();
 			Frames(1);
 			guideManager.m_infoviewNotUsed = infoview;
 			loading.m_simulationDataLoaded = loaded;

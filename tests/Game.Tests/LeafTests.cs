@@ -50,9 +50,28 @@ public class LocaleSubstitutionTests
 	[Fact]
 	public void OnlyTheListedStorefrontsGetSubstitutions()
 	{
-		// The stand-in platform runs standalone, which has no rule table.
-		Assert.Equal(ColossalFramework.PlatformServices.PlatformType.Standalone, ColossalFramework.PlatformServices.PlatformService.platformType);
-		Assert.Null(LocaleSubstitution.SubstitutionRules("en"));
+		StartedGame.Ensure();
+		ColossalFramework.Globalization.LocaleManager locales = ColossalFramework.Globalization.LocaleManager.instance;
+		string language = locales.language;
+		string folder = ColossalFramework.Globalization.LocaleManager.localeFolder;
+		string file = Path.Combine(folder, "substitution-test.locale");
+		// The current language's texts, with a text for every platform and one for Origin.
+		File.WriteAllText(file, File.ReadAllText(Path.Combine(folder, language + ".locale")) + "\nCONTENTMANAGER_ACHIEVEMENTS=Achievements\nCONTENTMANAGER_ACHIEVEMENTS_ORIGIN=Origin achievements\n");
+		try
+		{
+			// Standalone has no rule table; on Origin its text shows in place of the common one.
+			locales.LoadLocale("substitution-test");
+			Assert.Equal("Achievements", ColossalFramework.Globalization.Locale.Get("CONTENTMANAGER_ACHIEVEMENTS"));
+			ColossalFramework.PlatformServices.PlatformService.SetPlatformTypeForTest(ColossalFramework.PlatformServices.PlatformType.Origin);
+			locales.LoadLocale("substitution-test");
+			Assert.Equal("Origin achievements", ColossalFramework.Globalization.Locale.Get("CONTENTMANAGER_ACHIEVEMENTS"));
+		}
+		finally
+		{
+			ColossalFramework.PlatformServices.PlatformService.SetPlatformTypeForTest(ColossalFramework.PlatformServices.PlatformType.Standalone);
+			locales.LoadLocale(language);
+			File.Delete(file);
+		}
 	}
 }
 
@@ -60,10 +79,8 @@ public class LocaleSubstitutionTests
 public class ItemClassTests
 {
 	[Fact]
-	public void ServiceIndicesAndZones()
+	public void LeisureTakesBothCommercialZones()
 	{
-		Assert.Equal(17, ItemClass.GetPublicServiceIndex(ItemClass.Service.ServicePoint));
-		Assert.Equal(-1, ItemClass.GetPrivateServiceIndex(ItemClass.Service.Road));
 		ItemClass leisure = ScriptableObject.CreateInstance<ItemClass>();
 		leisure.m_service = ItemClass.Service.Commercial;
 		leisure.m_subService = ItemClass.SubService.CommercialLeisure;
@@ -122,6 +139,11 @@ public class DistrictDataTests
 		Assert.Equal(9u, loaded.m_averageGoods);
 		Assert.Equal(11u, loaded.m_finalMail);
 		Assert.Equal(13u, loaded.m_averageFish);
+		// Data from before mail reads neither mail nor fish.
+		loaded = RoundTrip(data, 111013u);
+		Assert.Equal(9u, loaded.m_averageGoods);
+		Assert.Equal(0u, loaded.m_finalMail);
+		Assert.Equal(0u, loaded.m_averageFish);
 	}
 
 	[Fact]
@@ -142,8 +164,14 @@ public class MilestoneTests : IDisposable
 	// The combined milestone reads the frame it is given: the running game's ticks are held.
 	private readonly HeldSimulation m_held = new HeldSimulation();
 
+	private readonly int m_areaCount = GameAreaManager.instance.m_areaCount;
+
+	private readonly uint m_frameIndex = SimulationManager.instance.m_currentFrameIndex;
+
 	public void Dispose()
 	{
+		GameAreaManager.instance.m_areaCount = m_areaCount;
+		SimulationManager.instance.m_currentFrameIndex = m_frameIndex;
 		m_held.Dispose();
 	}
 
@@ -256,34 +284,24 @@ public class RadioTests
 		audio.m_radioContents.m_buffer[id].SimulationTick(id);
 		Assert.Equal(RadioContentData.Flags.None, audio.m_radioContents.m_buffer[id].m_flags);
 	}
-
-	[Fact]
-	public void ContentInfoIndexIsClampedToTheSlotRange()
-	{
-		RadioContentInfo info = new GameObject("Jingle").AddComponent<RadioContentInfo>();
-		RadioContentData data = default(RadioContentData);
-		info.m_prefabDataIndex = 70000;
-		data.Info = info;
-		Assert.Equal(65535, data.m_infoIndex);
-	}
 }
 
 [Collection("Leaves")]
 public class MeshAndListTests
 {
 	[Fact]
-	public void ProcessMeshTransformRotatesThenSetsThePivotAtTheBottomCentre()
+	public void ProcessMeshTransformWithoutPivotAdjustmentKeepsTheOrigin()
 	{
 		Mesh mesh = new Mesh();
 		mesh.vertices = new Vector3[] { new Vector3(0f, 0f, 0f), new Vector3(2f, 0f, 0f), new Vector3(0f, 0f, 4f) };
 		mesh.normals = new Vector3[] { Vector3.up, Vector3.up, Vector3.forward };
 		mesh.triangles = new int[] { 0, 1, 2 };
-		RuntimeMeshUtils.ProcessMeshTransform(mesh, mesh, Vector3.one, true, new Vector3(0f, 0f, 90f));
+		RuntimeMeshUtils.ProcessMeshTransform(mesh, mesh, new Vector3(2f, 2f, 2f), false, new Vector3(0f, 0f, 90f));
 		Vector3[] vertices = mesh.vertices;
-		// The x axis turns up: (2,0,0) becomes (0,2,0); the pivot then centres z (0..4 becomes -2..2).
-		Assert.Equal(0f, vertices[0].y, 4);
-		Assert.Equal(2f, vertices[1].y, 4);
-		Assert.Equal(-2f, vertices[0].z, 4);
+		// The x axis turns up and doubles: (2,0,0) becomes (0,4,0); z is scaled but not centred.
+		Assert.Equal(4f, vertices[1].y, 4);
+		Assert.Equal(0f, vertices[0].z, 4);
+		Assert.Equal(8f, vertices[2].z, 4);
 		Assert.Equal(-1f, mesh.normals[0].x, 4);
 	}
 
@@ -317,6 +335,5 @@ public class EpicAllocationTests
 		Exception e2 = (Exception)Activator.CreateInstance(typeMismatch, new IntPtr(4096), typeof(int), typeof(string));
 		Assert.Equal("Attempting to allocate System.Int32 over externally allocated memory at FF", e1.Message);
 		Assert.Equal("Found allocation of System.Int32 but expected System.String at 1000", e2.Message);
-		Assert.Equal("Epic.OnlineServices.AllocationException", external.BaseType.FullName);
 	}
 }

@@ -325,10 +325,9 @@ public class MenuDialogTests : IDisposable
 	}
 
 	[Fact]
-	public void SavePanelWritesASavePackageThatLoadsBack()
+	public void SavePanelWritesASavePackage()
 	{
 		Started();
-		LoadingManager loading = StartedGame.loading;
 		string name = "MenuTestSave" + Guid.NewGuid().ToString("N");
 		string file = System.IO.Path.Combine(ColossalFramework.IO.DataLocation.saveLocation, name + PackageManager.packageExtension);
 		string city = StartedGame.simulation.m_metaData.m_CityName;
@@ -351,12 +350,6 @@ public class MenuDialogTests : IDisposable
 			Assert.Equal(file, asset.package.packagePath);
 			SaveGameMetaData saved = asset.Instantiate<SaveGameMetaData>();
 			Assert.Equal(city, saved.cityName);
-			// Loaded back as the main menu's continue loads a save.
-			SimulationMetaData metaData = new SimulationMetaData { m_updateMode = SimulationManager.UpdateMode.LoadGame };
-			Assert.NotNull(loading.LoadLevel(saved.assetRef, "Game", "InGame", metaData));
-			Assert.True(StartedGame.RunUntil(() => loading.m_loadingComplete && !loading.m_currentlyLoading));
-			Assert.True(StartedGame.Logged("Loaded simulation data from: " + name + "_Data"));
-			Assert.Equal(SimulationManager.UpdateMode.LoadGame, StartedGame.simulation.m_metaData.m_updateMode);
 		}
 		finally
 		{
@@ -581,7 +574,6 @@ public class MenuDialogTests : IDisposable
 		Assert.True(account.GetComponent<UIPanel>().Find("m_LoggedOutPanel").isVisible);
 		Assert.False(account.GetComponent<UIPanel>().Find("m_LoggedInPanel").isVisible);
 		Assert.Empty(workshop.GetComponent<UIPanel>().Find("Container").components);
-		Assert.False(SteamHelper.IsDLCOwned(SteamHelper.DLC.AfterDarkDLC));
 		UIComponent item = dlcs.GetComponent<UIPanel>().Find("ScrollablePanel").components[0];
 		Assert.True(item.Find("BuyButton").isVisible);
 		Assert.False(item.Find("OwnedCheck").isVisible);

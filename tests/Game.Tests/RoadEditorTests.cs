@@ -150,58 +150,64 @@ public class RoadEditorTests : IDisposable
 
 		UIPanel wizard = Make<UIPanel>("AssetImporter");
 		AssetImporterAssetTemplate picker = MakePicker(wizard);
-		PrefabCollection<NetInfo>.InitializePrefabs("Test", template, null);
 		NetInfo placed = MakeRoadTemplate();
 		placed.gameObject.name = "Placed Road";
 		placed.m_placementStyle = ItemClass.Placement.Procedural;
-		PrefabCollection<NetInfo>.InitializePrefabs("Test", placed, null);
-
-		// The picker lists the manually placed roads; picking one and going on clones it.
-		picker.RefreshWithFilter(AssetImporterAssetTemplate.Filter.Roads);
-		for (int i = 0; i < 10; i++)
+		NetInfo road = null;
+		try
 		{
+			PrefabCollection<NetInfo>.InitializePrefabs("Test", template, null);
+			PrefabCollection<NetInfo>.InitializePrefabs("Test", placed, null);
+
+			// The picker lists the manually placed roads; picking one and going on clones it.
+			picker.RefreshWithFilter(AssetImporterAssetTemplate.Filter.Roads);
+			for (int i = 0; i < 10; i++)
+			{
+				EngineLoop.RunFrame(0.02f);
+			}
+			List<UIButton> items = Rows<UIButton>(picker.component).FindAll(b => b.objectUserData is NetInfo);
+			Assert.Single(items);
+			Assert.Same(template, items[0].objectUserData);
+			picker.OnClick(items[0], new UIMouseEventParameter(items[0]));
+			picker.Find<UIButton>("Continue").SimulateClick();
+
+			road = tools.m_editPrefabInfo as NetInfo;
+			Assert.NotNull(road);
+			Assert.NotSame(template, road);
+			Assert.Same(template, tools.m_templatePrefabInfo);
+			Assert.NotSame(template.m_lanes[0], road.m_lanes[0]);
+			Assert.False(wizard.isVisibleSelf);
+
+			// The main panel picks the edited road up on its next update and lists it.
 			EngineLoop.RunFrame(0.02f);
+			REFloatSet turnAngle = Rows<REFloatSet>(rows).Find(r => r.m_Label.text == "Max Turn Angle");
+			Assert.NotNull(turnAngle);
+			Assert.NotNull(Rows<REFloatSet>(rows).Find(r => r.m_Label.text == "Center Area Width"));
+			List<RoadEditorDynamicPropertyToggle> lanes = Rows<RoadEditorDynamicPropertyToggle>(rows);
+			Assert.Single(lanes);
+
+			// An edit writes the clone's field and the road is initialized again with it.
+			Submit(turnAngle.m_Input, "90");
+			Assert.Equal(90f, road.m_maxTurnAngle);
+			Assert.Equal(180f, template.m_maxTurnAngle);
+			Assert.True(Mathf.Abs(road.m_maxTurnAngleCos) < 0.001f);
+
+			Rows<RoadEditorAddButton>(rows).Find(b => b.field.Name == "m_lanes").component.SimulateClick();
+			Assert.Equal(2, road.m_lanes.Length);
+			Assert.Equal(2, Rows<RoadEditorDynamicPropertyToggle>(rows).Count);
+
+			lanes[0].m_DeleteButton.SimulateClick();
+			Assert.Single(road.m_lanes);
+			Assert.Equal(NetInfo.LaneType.None, road.m_lanes[0].m_laneType);
+			Assert.False(road.m_hasForwardVehicleLanes);
+			Assert.Single(template.m_lanes);
 		}
-		List<UIButton> items = Rows<UIButton>(picker.component).FindAll(b => b.objectUserData is NetInfo);
-		PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { template, placed }, null);
-		Assert.Single(items);
-		Assert.Same(template, items[0].objectUserData);
-		picker.OnClick(items[0], new UIMouseEventParameter(items[0]));
-		picker.Find<UIButton>("Continue").SimulateClick();
-
-		NetInfo road = tools.m_editPrefabInfo as NetInfo;
-		Assert.NotNull(road);
-		Assert.NotSame(template, road);
-		Assert.Same(template, tools.m_templatePrefabInfo);
-		Assert.NotSame(template.m_lanes[0], road.m_lanes[0]);
-		Assert.False(wizard.isVisibleSelf);
-
-		// The main panel picks the edited road up on its next update and lists it.
-		EngineLoop.RunFrame(0.02f);
-		REFloatSet turnAngle = Rows<REFloatSet>(rows).Find(r => r.m_Label.text == "Max Turn Angle");
-		Assert.NotNull(turnAngle);
-		Assert.NotNull(Rows<REFloatSet>(rows).Find(r => r.m_Label.text == "Center Area Width"));
-		List<RoadEditorDynamicPropertyToggle> lanes = Rows<RoadEditorDynamicPropertyToggle>(rows);
-		Assert.Single(lanes);
-
-		// An edit writes the clone's field and the road is initialized again with it.
-		Submit(turnAngle.m_Input, "90");
-		Assert.Equal(90f, road.m_maxTurnAngle);
-		Assert.Equal(180f, template.m_maxTurnAngle);
-		Assert.True(Mathf.Abs(road.m_maxTurnAngleCos) < 0.001f);
-
-		Rows<RoadEditorAddButton>(rows).Find(b => b.field.Name == "m_lanes").component.SimulateClick();
-		Assert.Equal(2, road.m_lanes.Length);
-		Assert.Equal(2, Rows<RoadEditorDynamicPropertyToggle>(rows).Count);
-
-		lanes[0].m_DeleteButton.SimulateClick();
-		Assert.Single(road.m_lanes);
-		Assert.Equal(NetInfo.LaneType.None, road.m_lanes[0].m_laneType);
-		Assert.False(road.m_hasForwardVehicleLanes);
-		Assert.Single(template.m_lanes);
-
-		tools.m_editPrefabInfo = null;
-		AssetEditorRoadUtils.ReleaseRoad(road);
+		finally
+		{
+			PrefabCollection<NetInfo>.DestroyPrefabs("Test", new NetInfo[] { template, placed }, null);
+			tools.m_editPrefabInfo = null;
+			AssetEditorRoadUtils.ReleaseRoad(road);
+		}
 	}
 
 	[Fact]
@@ -215,26 +221,31 @@ public class RoadEditorTests : IDisposable
 		UIScrollablePanel rows = MakeRoadEditor();
 		NetInfo road = AssetEditorRoadUtils.InstantiatePrefab(MakeRoadTemplate());
 		tools.m_editPrefabInfo = road;
-		EngineLoop.RunFrame(0.02f);
+		try
+		{
+			EngineLoop.RunFrame(0.02f);
 
-		RoadEditorDynamicPropertyToggle lane = Rows<RoadEditorDynamicPropertyToggle>(rows)[0];
-		lane.m_ToggleButton.SimulateClick();
-		UIPanel screen = UIView.Find<UIPanel>("FullScreenContainer");
-		Assert.Equal(1, screen.childCount);
-		REFloatSet speed = Rows<REFloatSet>(screen).Find(r => r.m_Label.text == "Speed Limit");
-		Assert.NotNull(speed);
+			RoadEditorDynamicPropertyToggle lane = Rows<RoadEditorDynamicPropertyToggle>(rows)[0];
+			lane.m_ToggleButton.SimulateClick();
+			UIPanel screen = UIView.Find<UIPanel>("FullScreenContainer");
+			Assert.Equal(1, screen.childCount);
+			REFloatSet speed = Rows<REFloatSet>(screen).Find(r => r.m_Label.text == "Speed Limit");
+			Assert.NotNull(speed);
 
-		// A lane edit reaches the lane and, through the main panel, refreshes the road.
-		Submit(speed.m_Input, "2");
-		Assert.Equal(2f, road.m_lanes[0].m_speedLimit);
-		Assert.Equal(2f, road.m_averageVehicleLaneSpeed);
+			// A lane edit reaches the lane and, through the main panel, refreshes the road.
+			Submit(speed.m_Input, "2");
+			Assert.Equal(2f, road.m_lanes[0].m_speedLimit);
+			Assert.Equal(2f, road.m_averageVehicleLaneSpeed);
 
-		lane.m_ToggleButton.SimulateClick();
-		EngineLoop.RunFrame(0.02f);
-		Assert.Equal(0, screen.childCount);
-
-		tools.m_editPrefabInfo = null;
-		AssetEditorRoadUtils.ReleaseRoad(road);
+			lane.m_ToggleButton.SimulateClick();
+			EngineLoop.RunFrame(0.02f);
+			Assert.Equal(0, screen.childCount);
+		}
+		finally
+		{
+			tools.m_editPrefabInfo = null;
+			AssetEditorRoadUtils.ReleaseRoad(road);
+		}
 	}
 
 	private class Tagged
@@ -284,19 +295,30 @@ public class RoadEditorTests : IDisposable
 	{
 		NetInfo template = MakeRoadTemplate();
 		template.gameObject.name = "Basic Road12";
-		NetInfo first = AssetEditorRoadUtils.InstantiatePrefab(template);
-		NetInfo second = AssetEditorRoadUtils.InstantiatePrefab(template);
-		Assert.Equal("Basic Road0", first.gameObject.name);
-		Assert.Equal("Basic Road1", second.gameObject.name);
-		Assert.NotEqual(ItemClass.Availability.None, first.m_availableIn & ItemClass.Availability.Game);
-		Assert.True(PrefabCollection<NetInfo>.LoadedExists("Basic Road0"));
+		NetInfo first = null;
+		NetInfo second = null;
+		NetInfo third = null;
+		try
+		{
+			first = AssetEditorRoadUtils.InstantiatePrefab(template);
+			second = AssetEditorRoadUtils.InstantiatePrefab(template);
+			Assert.Equal("Basic Road0", first.gameObject.name);
+			Assert.Equal("Basic Road1", second.gameObject.name);
+			Assert.NotEqual(ItemClass.Availability.None, first.m_availableIn & ItemClass.Availability.Game);
+			Assert.True(PrefabCollection<NetInfo>.LoadedExists("Basic Road0"));
 
-		AssetEditorRoadUtils.ReleaseRoad(first);
-		Assert.False(PrefabCollection<NetInfo>.LoadedExists("Basic Road0"));
-		NetInfo third = AssetEditorRoadUtils.InstantiatePrefab(template);
-		Assert.Equal("Basic Road0", third.gameObject.name);
-		AssetEditorRoadUtils.ReleaseRoad(second);
-		AssetEditorRoadUtils.ReleaseRoad(third);
+			AssetEditorRoadUtils.ReleaseRoad(first);
+			first = null;
+			Assert.False(PrefabCollection<NetInfo>.LoadedExists("Basic Road0"));
+			third = AssetEditorRoadUtils.InstantiatePrefab(template);
+			Assert.Equal("Basic Road0", third.gameObject.name);
+		}
+		finally
+		{
+			AssetEditorRoadUtils.ReleaseRoad(first);
+			AssetEditorRoadUtils.ReleaseRoad(second);
+			AssetEditorRoadUtils.ReleaseRoad(third);
+		}
 	}
 
 	[Fact]

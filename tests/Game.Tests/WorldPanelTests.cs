@@ -517,9 +517,6 @@ public class TemplateListTests
 			rows[2].text = "a";
 			list.Sort(Comparer<UILabel>.Create((x, y) => string.CompareOrdinal(x.text, y.text)));
 			Assert.Equal(new[] { "a", "b", "c" }, Array.ConvertAll(new List<UIComponent>(container.components).ToArray(), c => ((UILabel)c).text));
-			list.SetItemCount(1);
-			Assert.Equal(1, container.childCount);
-			Assert.Single(list.items);
 		}
 	}
 

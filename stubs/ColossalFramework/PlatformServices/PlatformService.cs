@@ -38,9 +38,18 @@ namespace ColossalFramework.PlatformServices
 
 		public static bool isEpic;
 
+		// Standalone; only a test's own call sets another.
+		private static PlatformType sPlatformType = PlatformType.Standalone;
+
 		public static PlatformType platformType
 		{
-			get { return PlatformType.Standalone; }
+			get { return sPlatformType; }
+		}
+
+		// Test hook: runs as on another store platform. Nothing else sets it.
+		public static void SetPlatformTypeForTest(PlatformType type)
+		{
+			sPlatformType = type;
 		}
 
 		public static bool active
