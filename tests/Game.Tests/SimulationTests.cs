@@ -573,6 +573,7 @@ public class SimulationTests : IDisposable
 		LoadingManager loading = Singleton<LoadingManager>.instance;
 		SimulationManager sim = Singleton<SimulationManager>.instance;
 		bool loaded = loading.m_simulationDataLoaded;
+		uint tick = sim.m_currentTickIndex;
 		guides.UpdateData(SimulationManager.UpdateMode.NewGameFromMap);
 		GenericGuide trigger = guides.m_cameraNotZoomed;
 		try
@@ -604,6 +605,7 @@ public class SimulationTests : IDisposable
 			guides.SimulationStep(0);
 			UnityEngine.Object.DestroyImmediate(go);
 			loading.m_simulationDataLoaded = loaded;
+			sim.m_currentTickIndex = tick;
 		}
 	}
 
