@@ -1,11 +1,12 @@
+// Stand-in for the audio device, which the engine here does not have: each frame the audible managers
+// are handed the listener (and take what they would play), sounds are accepted and not heard, and the
+// music stream reads as silence.
 using System;
 using ColossalFramework;
 using UnityEngine;
 
 /// <summary>
-/// Sound and radio. The engine here has no audio device: each frame the audible managers are
-/// handed the listener (and take what they would play), sounds are accepted and not heard, and
-/// the music stream reads as silence. The radio's content slots are stepped with the simulation.
+/// Sound and radio. The radio's content slots are stepped with the simulation.
 /// </summary>
 public class AudioManager : SimulationManagerBase<AudioManager, AudioProperties>, ISimulationManager
 {

@@ -102,15 +102,7 @@ public class BuildingTool : ToolBase
 
 	protected override void OnToolLateUpdate()
 	{
-		Camera camera = Camera.main;
-		if (camera == null)
-		{
-			m_mouseRayValid = false;
-			return;
-		}
-		m_mouseRay = camera.ScreenPointToRay(Input.mousePosition);
-		m_mouseRayLength = camera.farClipPlane;
-		m_mouseRayValid = !m_toolController.IsInsideUI && Cursor.visible;
+		m_mouseRayValid = UpdateMouseRay(ref m_mouseRay, ref m_mouseRayLength);
 	}
 
 	public override ToolErrors GetErrors()
@@ -512,26 +504,16 @@ public class BuildingTool : ToolBase
 	/// </summary>
 	public static void ReleaseNonImportantBuildings(ulong[] buildingMask)
 	{
-		if (buildingMask == null)
+		ReleaseMasked(buildingMask, delegate(ushort building)
 		{
-			return;
-		}
-		BuildingManager buildingManager = Singleton<BuildingManager>.instance;
-		for (int i = 0; i < buildingMask.Length; i++)
-		{
-			ulong bits = buildingMask[i];
-			while (bits != 0)
+			BuildingManager buildingManager = Singleton<BuildingManager>.instance;
+			if ((buildingManager.m_buildings.m_buffer[building].m_flags & Building.Flags.Created) == 0 || IsImportant(ref buildingManager.m_buildings.m_buffer[building]))
 			{
-				int bit = System.Numerics.BitOperations.TrailingZeroCount(bits);
-				bits &= bits - 1;
-				ushort building = (ushort)((i << 6) | bit);
-				if ((buildingManager.m_buildings.m_buffer[building].m_flags & Building.Flags.Created) != 0 && !IsImportant(ref buildingManager.m_buildings.m_buffer[building]))
-				{
-					buildingManager.ReleaseBuilding(building);
-					buildingMask[i] &= ~(1UL << bit);
-				}
+				return false;
 			}
-		}
+			buildingManager.ReleaseBuilding(building);
+			return true;
+		});
 	}
 
 	/// <summary>

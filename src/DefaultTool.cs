@@ -66,15 +66,7 @@ public class DefaultTool : ToolBase
 
 	protected override void OnToolLateUpdate()
 	{
-		Camera camera = Camera.main;
-		if (camera == null)
-		{
-			m_mouseRayValid = false;
-			return;
-		}
-		m_mouseRay = camera.ScreenPointToRay(Input.mousePosition);
-		m_mouseRayLength = camera.farClipPlane;
-		m_mouseRayValid = !m_toolController.IsInsideUI && Cursor.visible;
+		m_mouseRayValid = UpdateMouseRay(ref m_mouseRay, ref m_mouseRayLength);
 	}
 
 	public override void SimulationStep()

@@ -42,6 +42,8 @@ public abstract class LoadSavePanelBase<T> : UICustomControl where T : MetaData
 
 	private string m_SortingKey = kSortByName;
 
+	private static volatile bool s_SavingLevel;
+
 	// The theme reference that is selected but matches no installed theme; it is the dropdown's last item.
 	private string m_MissingThemeRef;
 
@@ -151,6 +153,34 @@ public abstract class LoadSavePanelBase<T> : UICustomControl where T : MetaData
 	private static string StripMarkup(string text)
 	{
 		return text == null ? string.Empty : Regex.Replace(text, "<[^>]*>", string.Empty).Trim();
+	}
+
+	// Lists the enabled assets of that type (only main assets when mainOnly) in the panel's SaveList;
+	// with a timeStamp, each row is listed with its metadata's date and shows it after the name.
+	protected void ListAssets(Package.AssetType type, bool mainOnly, Func<T, DateTime> timeStamp)
+	{
+		ClearListing();
+		foreach (Package.Asset asset in PackageManager.FilterAssets(type))
+		{
+			if (asset == null || !asset.isEnabled || (mainOnly && !asset.isMainAsset))
+			{
+				continue;
+			}
+			try
+			{
+				T metaData = asset.Instantiate<T>();
+				AddToListing(asset.name, timeStamp != null ? timeStamp(metaData) : default(DateTime), asset, metaData, timeStamp != null, false);
+			}
+			catch (Exception ex)
+			{
+				CODebugBase<LogChannel>.Error(LogChannel.Serialization, "'" + asset.name + "' failed to load.\n" + ex);
+			}
+		}
+		UIListBox saveList = Find<UIListBox>("SaveList");
+		if (saveList != null)
+		{
+			saveList.items = GetListingItems();
+		}
 	}
 
 	protected string[] GetListingItems()
@@ -415,9 +445,20 @@ public abstract class LoadSavePanelBase<T> : UICustomControl where T : MetaData
 	}
 
 	// Saves the simulation to a temporary level file, then writes the package: the level as
-	// "<name>_Data" and, as the main asset, the metadata made for it. done gets whether the
-	// package was written; a failure is logged and shown, and leaves no package behind.
-	protected IEnumerator SaveLevelPackage(string saveName, string folder, Package.AssetType metaDataType, Func<Package, Package.Asset, MetaData> makeMetaData, Action<bool> done)
+	// "<name>_Data" and, as the main asset, the metadata made for it from the city's. Ignored while
+	// loading or while another level save of this panel kind runs. done, when given, gets whether
+	// the package was written; a failure is logged and shown, and leaves no package behind.
+	protected void SaveLevelPackage(string saveName, string folder, Package.AssetType metaDataType, Func<SimulationMetaData, Package.Asset, MetaData> makeMetaData, Action<bool> done)
+	{
+		if (!Singleton<LoadingManager>.exists || Singleton<LoadingManager>.instance.m_currentlyLoading || s_SavingLevel)
+		{
+			return;
+		}
+		s_SavingLevel = true;
+		StartCoroutine(SaveLevel(saveName, folder, metaDataType, makeMetaData, Singleton<SimulationManager>.instance.m_metaData, done));
+	}
+
+	private IEnumerator SaveLevel(string saveName, string folder, Package.AssetType metaDataType, Func<SimulationMetaData, Package.Asset, MetaData> makeMetaData, SimulationMetaData current, Action<bool> done)
 	{
 		string tempFolder = Path.Combine(folder, "Temp");
 		Directory.CreateDirectory(tempFolder);
@@ -426,33 +467,48 @@ public abstract class LoadSavePanelBase<T> : UICustomControl where T : MetaData
 		bool saved = false;
 		if (File.Exists(levelFile))
 		{
-			string packagePath = GetPackagePath(folder, saveName);
 			try
 			{
-				Package package = new Package(saveName);
-				package.packageMainAsset = saveName;
-				Package.Asset data = package.AddFileAsset(saveName + "_Data", levelFile, Package.AssetType.Data, false);
-				package.AddAsset(saveName, makeMetaData(package, data), metaDataType, false);
-				package.Save(packagePath, false);
-				saved = true;
-			}
-			catch (Exception ex)
-			{
-				if (File.Exists(packagePath))
+				saved = SavePackage(folder, saveName, saveName, delegate(Package package)
 				{
-					File.Delete(packagePath);
-				}
-				CODebugBase<LogChannel>.Error(LogChannel.Core, "Saving " + saveName + " failed.\n" + ex);
-				UIView.ForwardException(new IOException("Saving " + saveName + " failed.", ex));
+					Package.Asset data = package.AddFileAsset(saveName + "_Data", levelFile, Package.AssetType.Data, false);
+					package.AddAsset(saveName, makeMetaData(current, data), metaDataType, false);
+				});
 			}
 			finally
 			{
 				File.Delete(levelFile);
 			}
 		}
+		s_SavingLevel = false;
 		if (done != null)
 		{
 			done(saved);
+		}
+	}
+
+	// Writes the package of that name, with that main asset, in the folder once addAssets has added
+	// its assets; false when it fails, which is logged and shown and leaves no package behind.
+	protected static bool SavePackage(string folder, string saveName, string mainAsset, Action<Package> addAssets)
+	{
+		string packagePath = GetPackagePath(folder, saveName);
+		try
+		{
+			Package package = new Package(saveName);
+			package.packageMainAsset = mainAsset;
+			addAssets(package);
+			package.Save(packagePath, false);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			if (File.Exists(packagePath))
+			{
+				File.Delete(packagePath);
+			}
+			CODebugBase<LogChannel>.Error(LogChannel.Core, "Saving " + saveName + " failed.\n" + ex);
+			UIView.ForwardException(new IOException("Saving " + saveName + " failed.", ex));
+			return false;
 		}
 	}
 }

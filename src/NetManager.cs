@@ -564,30 +564,7 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 	private void FinalizeNode(ushort node, ref NetNode data)
 	{
 		int index = GridIndex(data.m_position.z) * NODEGRID_RESOLUTION + GridIndex(data.m_position.x);
-		ushort previous = 0;
-		ushort current = m_nodeGrid[index];
-		int guard = 0;
-		while (current != 0)
-		{
-			if (current == node)
-			{
-				if (previous == 0)
-				{
-					m_nodeGrid[index] = data.m_nextGridNode;
-				}
-				else
-				{
-					m_nodes.m_buffer[previous].m_nextGridNode = data.m_nextGridNode;
-				}
-				break;
-			}
-			previous = current;
-			current = m_nodes.m_buffer[current].m_nextGridNode;
-			if (++guard > MAX_NODE_COUNT)
-			{
-				break;
-			}
-		}
+		UnlinkFromGrid(m_nodeGrid, index, node, data.m_nextGridNode, i => m_nodes.m_buffer[i].m_nextGridNode, (i, next) => m_nodes.m_buffer[i].m_nextGridNode = next, MAX_NODE_COUNT + 1);
 		data.m_nextGridNode = 0;
 	}
 
@@ -601,30 +578,7 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 	private void FinalizeSegment(ushort segment, ref NetSegment data)
 	{
 		int index = GridIndex(data.m_middlePosition.z) * NODEGRID_RESOLUTION + GridIndex(data.m_middlePosition.x);
-		ushort previous = 0;
-		ushort current = m_segmentGrid[index];
-		int guard = 0;
-		while (current != 0)
-		{
-			if (current == segment)
-			{
-				if (previous == 0)
-				{
-					m_segmentGrid[index] = data.m_nextGridSegment;
-				}
-				else
-				{
-					m_segments.m_buffer[previous].m_nextGridSegment = data.m_nextGridSegment;
-				}
-				break;
-			}
-			previous = current;
-			current = m_segments.m_buffer[current].m_nextGridSegment;
-			if (++guard > MAX_SEGMENT_COUNT)
-			{
-				break;
-			}
-		}
+		UnlinkFromGrid(m_segmentGrid, index, segment, data.m_nextGridSegment, i => m_segments.m_buffer[i].m_nextGridSegment, (i, next) => m_segments.m_buffer[i].m_nextGridSegment = next, MAX_SEGMENT_COUNT + 1);
 		data.m_nextGridSegment = 0;
 	}
 

@@ -109,15 +109,7 @@ public partial class NetTool
 
 	protected override void OnToolLateUpdate()
 	{
-		Camera camera = Camera.main;
-		if (camera == null)
-		{
-			m_mouseRayValid = false;
-			return;
-		}
-		m_mouseRay = camera.ScreenPointToRay(Input.mousePosition);
-		m_mouseRayLength = camera.farClipPlane;
-		m_mouseRayValid = !m_toolController.IsInsideUI && Cursor.visible;
+		m_mouseRayValid = UpdateMouseRay(ref m_mouseRay, ref m_mouseRayLength);
 	}
 
 	private IEnumerator CreateNode()
@@ -828,26 +820,16 @@ public partial class NetTool
 
 	private static void ReleaseNonImportantSegments(ulong[] segmentMask)
 	{
-		if (segmentMask == null)
+		ReleaseMasked(segmentMask, delegate(ushort segment)
 		{
-			return;
-		}
-		NetManager instance = Singleton<NetManager>.instance;
-		for (int i = 0; i < segmentMask.Length; i++)
-		{
-			ulong bits = segmentMask[i];
-			while (bits != 0)
+			NetManager instance = Singleton<NetManager>.instance;
+			if ((instance.m_segments.m_buffer[segment].m_flags & NetSegment.Flags.Created) == 0 || IsImportant(ref instance.m_segments.m_buffer[segment]))
 			{
-				int bit = System.Numerics.BitOperations.TrailingZeroCount(bits);
-				bits &= bits - 1;
-				ushort segment = (ushort)((i << 6) | bit);
-				if ((instance.m_segments.m_buffer[segment].m_flags & NetSegment.Flags.Created) != 0 && !IsImportant(ref instance.m_segments.m_buffer[segment]))
-				{
-					instance.ReleaseSegment(segment, false);
-					segmentMask[i] &= ~(1UL << bit);
-				}
+				return false;
 			}
-		}
+			instance.ReleaseSegment(segment, false);
+			return true;
+		});
 	}
 
 	/// <summary>

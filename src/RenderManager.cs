@@ -1,11 +1,12 @@
+// Stand-in for the renderer, which the engine here does not have: nothing is drawn; it keeps the camera's
+// view, the per-object render instances, the render groups the managers mark for rebuilding and the
+// colour-map locations.
 using System.Collections.Generic;
 using ColossalFramework;
 using UnityEngine;
 
 /// <summary>
-/// Drives drawing; the managers and prefabs hand it what to draw. The engine here has no
-/// renderer, so nothing is drawn: it keeps the camera's view, the per-object render instances,
-/// the render groups the managers mark for rebuilding and the colour-map locations.
+/// Drives drawing; the managers and prefabs hand it what to draw.
 /// </summary>
 public class RenderManager : Singleton<RenderManager>
 {

@@ -55,26 +55,9 @@ public class SaveAssetPanel : LoadSavePanelBase<CustomAssetMetaData>
 
 	protected override void Refresh()
 	{
-		ClearListing();
-		foreach (Package.Asset asset in PackageManager.FilterAssets(UserAssetType.CustomAssetMetaData))
-		{
-			if (asset == null || !asset.isEnabled || !asset.isMainAsset)
-			{
-				continue;
-			}
-			try
-			{
-				CustomAssetMetaData metaData = asset.Instantiate<CustomAssetMetaData>();
-				AddToListing(asset.name, metaData.timeStamp, asset, metaData, true, false);
-			}
-			catch (Exception ex)
-			{
-				CODebugBase<LogChannel>.Error(LogChannel.Serialization, "'" + asset.name + "' failed to load.\n" + ex);
-			}
-		}
+		ListAssets(UserAssetType.CustomAssetMetaData, true, metaData => metaData.timeStamp);
 		if (m_SaveList != null)
 		{
-			m_SaveList.items = GetListingItems();
 			m_SaveList.selectedIndex = FindIndexOf(m_LastLoadedName);
 		}
 		if (m_SaveName != null && !string.IsNullOrEmpty(m_LastLoadedName))
@@ -98,33 +81,25 @@ public class SaveAssetPanel : LoadSavePanelBase<CustomAssetMetaData>
 			return;
 		}
 		m_IsSaving = true;
-		string packagePath = GetPackagePath(assetsFolder, saveName);
+		string assetName = !string.IsNullOrEmpty(m_LastLoadedAsset) ? m_LastLoadedAsset : saveName;
 		try
 		{
-			string assetName = !string.IsNullOrEmpty(m_LastLoadedAsset) ? m_LastLoadedAsset : saveName;
-			Package package = new Package(saveName);
-			package.packageMainAsset = assetName;
-			CustomAssetMetaData metaData = new CustomAssetMetaData();
-			metaData.name = assetName;
-			metaData.type = TypeOf(prefab);
-			metaData.service = prefab.GetService();
-			metaData.subService = prefab.GetSubService();
-			metaData.timeStamp = DateTime.Now;
-			metaData.guid = Guid.NewGuid().ToString();
-			metaData.mods = EmbedModInfo();
-			metaData.assetRef = package.AddAsset(assetName + "_Data", prefab.gameObject, Package.AssetType.Data, false);
-			package.AddAsset(assetName, metaData, UserAssetType.CustomAssetMetaData, false);
-			package.Save(packagePath, false);
-			m_LastLoadedName = saveName;
-		}
-		catch (Exception ex)
-		{
-			if (File.Exists(packagePath))
+			if (SavePackage(assetsFolder, saveName, assetName, delegate(Package package)
 			{
-				File.Delete(packagePath);
+				CustomAssetMetaData metaData = new CustomAssetMetaData();
+				metaData.name = assetName;
+				metaData.type = TypeOf(prefab);
+				metaData.service = prefab.GetService();
+				metaData.subService = prefab.GetSubService();
+				metaData.timeStamp = DateTime.Now;
+				metaData.guid = Guid.NewGuid().ToString();
+				metaData.mods = EmbedModInfo();
+				metaData.assetRef = package.AddAsset(assetName + "_Data", prefab.gameObject, Package.AssetType.Data, false);
+				package.AddAsset(assetName, metaData, UserAssetType.CustomAssetMetaData, false);
+			}))
+			{
+				m_LastLoadedName = saveName;
 			}
-			CODebugBase<LogChannel>.Error(LogChannel.Core, "Saving " + saveName + " failed.\n" + ex);
-			UIView.ForwardException(new IOException("Saving " + saveName + " failed.", ex));
 		}
 		finally
 		{

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using ColossalFramework;
 using ColossalFramework.IO;
 using ColossalFramework.Packaging;
-using ColossalFramework.UI;
 
 /// <summary>
 /// The map editor's save panel. A map is saved as a package in the maps folder holding the
@@ -12,53 +10,17 @@ using ColossalFramework.UI;
 /// </summary>
 public class SaveMapPanel : LoadSavePanelBase<MapMetaData>
 {
-	private static volatile bool m_IsSaving;
-
-	private UIListBox m_SaveList;
-
 	private static string mapsFolder => Path.Combine(DataLocation.localApplicationData, "Maps");
-
-	protected override void Awake()
-	{
-		base.Awake();
-		m_SaveList = Find<UIListBox>("SaveList");
-	}
 
 	protected override void Refresh()
 	{
-		ClearListing();
-		foreach (Package.Asset asset in PackageManager.FilterAssets(UserAssetType.MapMetaData))
-		{
-			if (asset == null || !asset.isEnabled)
-			{
-				continue;
-			}
-			try
-			{
-				MapMetaData map = asset.Instantiate<MapMetaData>();
-				AddToListing(asset.name, map.timeStamp, asset, map, true, false);
-			}
-			catch (Exception ex)
-			{
-				CODebugBase<LogChannel>.Error(LogChannel.Serialization, "'" + asset.name + "' failed to load.\n" + ex);
-			}
-		}
-		if (m_SaveList != null)
-		{
-			m_SaveList.items = GetListingItems();
-		}
+		ListAssets(UserAssetType.MapMetaData, false, map => map.timeStamp);
 	}
 
 	// Ignored while loading or while another save of the map runs.
 	public void AutoSave(string saveName)
 	{
-		if (!Singleton<LoadingManager>.exists || Singleton<LoadingManager>.instance.m_currentlyLoading || m_IsSaving)
-		{
-			return;
-		}
-		m_IsSaving = true;
-		SimulationMetaData current = Singleton<SimulationManager>.instance.m_metaData;
-		StartCoroutine(SaveLevelPackage(saveName, mapsFolder, UserAssetType.MapMetaData, delegate(Package package, Package.Asset data)
+		SaveLevelPackage(saveName, mapsFolder, UserAssetType.MapMetaData, delegate(SimulationMetaData current, Package.Asset data)
 		{
 			MapMetaData map = new MapMetaData();
 			map.mapName = saveName;
@@ -66,9 +28,6 @@ public class SaveMapPanel : LoadSavePanelBase<MapMetaData>
 			map.timeStamp = DateTime.Now;
 			map.assetRef = data;
 			return map;
-		}, delegate(bool saved)
-		{
-			m_IsSaving = false;
-		}));
+		}, null);
 	}
 }

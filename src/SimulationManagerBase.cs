@@ -1,3 +1,4 @@
+using System;
 using ColossalFramework;
 using ColossalFramework.IO;
 using UnityEngine;
@@ -178,5 +179,38 @@ public class SimulationManagerBase<TManager, TProperties> : Singleton<TManager> 
 
 	public virtual void PopulateGroupData(int groupX, int groupZ, int layer, ref int vertexIndex, ref int triangleIndex, Vector3 groupPosition, RenderGroup.MeshData data, ref Vector3 min, ref Vector3 max, ref float maxRenderDistance, ref float maxInstanceDistance, ref bool requireSurfaceMaps)
 	{
+	}
+
+	/// <summary>
+	/// Takes item (whose own link is itemNext) out of a grid cell's list; next reads an item's
+	/// link and setNext writes it. False when the list runs on for limit items (a broken list).
+	/// </summary>
+	protected static bool UnlinkFromGrid(ushort[] grid, int index, ushort item, ushort itemNext, Func<ushort, ushort> next, Action<ushort, ushort> setNext, int limit)
+	{
+		ushort previous = 0;
+		ushort current = grid[index];
+		int count = 0;
+		while (current != 0)
+		{
+			if (current == item)
+			{
+				if (previous == 0)
+				{
+					grid[index] = itemNext;
+				}
+				else
+				{
+					setNext(previous, itemNext);
+				}
+				return true;
+			}
+			previous = current;
+			current = next(current);
+			if (++count >= limit)
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 }

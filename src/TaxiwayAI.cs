@@ -233,7 +233,7 @@ public class TaxiwayAI : PlayerNetAI
 				// The segment dries each step by (wetness + 63) / 32. Example: wetness 255 loses 9
 				// and wetness 0 loses 1; the clamp keeps the result at 0.
 				int change = -(wetness + 63 >> 5);
-				float rainIntensity = Singleton<WeatherManager>.instance.SampleRainIntensity(middlePosition, canIgnoreThreshold: false);
+				float rainIntensity = Singleton<WeatherManager>.instance.SampleRainIntensity(middlePosition, TO_BE_DEPRECATED: false);
 				if (rainIntensity != 0f)
 				{
 					// Rain adds at most about 10 per step. Intensity is capped at 1000 after the

@@ -222,6 +222,22 @@ public class ToolBase : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Casts this frame's mouse ray from the main camera; false while the mouse is over the UI or
+	/// the cursor is hidden, and when there is no camera (the ray then stays as it was).
+	/// </summary>
+	protected bool UpdateMouseRay(ref Ray ray, ref float length)
+	{
+		Camera camera = Camera.main;
+		if (camera == null)
+		{
+			return false;
+		}
+		ray = camera.ScreenPointToRay(Input.mousePosition);
+		length = camera.farClipPlane;
+		return !m_toolController.IsInsideUI && Cursor.visible;
+	}
+
+	/// <summary>
 	/// Runs on the simulation thread while this is the current tool.
 	/// </summary>
 	public virtual void SimulationStep()
@@ -278,6 +294,31 @@ public class ToolBase : MonoBehaviour
 		if (infoManager.NextMode != mode || infoManager.NextSubMode != subMode)
 		{
 			infoManager.SetCurrentMode(mode, subMode);
+		}
+	}
+
+	/// <summary>
+	/// Hands each item whose bit is set in the mask to release, and clears the bits of the items
+	/// it released (those it returns true for).
+	/// </summary>
+	protected static void ReleaseMasked(ulong[] mask, Func<ushort, bool> release)
+	{
+		if (mask == null)
+		{
+			return;
+		}
+		for (int i = 0; i < mask.Length; i++)
+		{
+			ulong bits = mask[i];
+			while (bits != 0)
+			{
+				int bit = System.Numerics.BitOperations.TrailingZeroCount(bits);
+				bits &= bits - 1;
+				if (release((ushort)((i << 6) | bit)))
+				{
+					mask[i] &= ~(1UL << bit);
+				}
+			}
 		}
 	}
 

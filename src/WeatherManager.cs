@@ -110,12 +110,12 @@ public class WeatherManager : SimulationManagerBase<WeatherManager, MonoBehaviou
 
 	/// <summary>
 	/// The rain intensity at a position (0 to 1); light rain under the threshold counts as none
-	/// unless canIgnoreThreshold.
+	/// unless canIgnoreThreshold. Callers name that flag canIgnoreThreshold or TO_BE_DEPRECATED.
 	/// </summary>
-	public float SampleRainIntensity(Vector3 position, bool canIgnoreThreshold)
+	public float SampleRainIntensity(Vector3 position, bool canIgnoreThreshold = false, bool TO_BE_DEPRECATED = false)
 	{
 		float rain = m_enableWeather ? m_currentRain : 0f;
-		if (!canIgnoreThreshold && rain < RAIN_THRESHOLD)
+		if (!canIgnoreThreshold && !TO_BE_DEPRECATED && rain < RAIN_THRESHOLD)
 		{
 			return 0f;
 		}

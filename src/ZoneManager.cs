@@ -214,30 +214,9 @@ public class ZoneManager : SimulationManagerBase<ZoneManager, ZoneProperties>, I
 	private void FinalizeBlock(ushort block, ref ZoneBlock data)
 	{
 		int index = GridIndex(data.m_position);
-		ushort previous = 0;
-		ushort current = m_zoneGrid[index];
-		int count = 0;
-		while (current != 0)
+		if (!UnlinkFromGrid(m_zoneGrid, index, block, data.m_nextGridBlock, i => m_blocks.m_buffer[i].m_nextGridBlock, (i, next) => m_blocks.m_buffer[i].m_nextGridBlock = next, MAX_BLOCK_COUNT))
 		{
-			if (current == block)
-			{
-				if (previous == 0)
-				{
-					m_zoneGrid[index] = data.m_nextGridBlock;
-				}
-				else
-				{
-					m_blocks.m_buffer[previous].m_nextGridBlock = data.m_nextGridBlock;
-				}
-				break;
-			}
-			previous = current;
-			current = m_blocks.m_buffer[current].m_nextGridBlock;
-			if (++count >= MAX_BLOCK_COUNT)
-			{
-				CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
-				break;
-			}
+			CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 		}
 		data.m_nextGridBlock = 0;
 	}

@@ -1,4 +1,4 @@
-// Named shader values (colours, floats, vectors, matrices, textures) as a material or property block holds them.
+// Stand-in for the engine's shader property storage: named shader values (colours, floats, vectors, matrices, textures) as a material or property block holds them.
 using System.Collections.Generic;
 
 namespace UnityEngine

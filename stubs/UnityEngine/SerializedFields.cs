@@ -1,4 +1,4 @@
-// The engine's rule for which fields are serialized (used by Instantiate and JsonUtility).
+// Stand-in for the engine's serialization rule: which fields are serialized (used by Instantiate and JsonUtility).
 using System;
 using System.Collections.Generic;
 using System.Reflection;

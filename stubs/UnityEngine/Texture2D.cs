@@ -1,5 +1,6 @@
-// Stand-in for the engine's Texture2D: pixels kept in memory at the format's precision; PNG files can be loaded.
+// Stand-in for the engine's Texture2D: pixels kept in memory at the format's precision; image files (decoded by StbImageSharp) can be loaded.
 using System;
+using StbImageSharp;
 
 namespace UnityEngine
 {
@@ -218,20 +219,28 @@ namespace UnityEngine
 			}
 		}
 
-		// Replaces size and pixels from PNG file data; false (texture unchanged) for data that is not a PNG this reader handles.
+		// Replaces size and pixels from image file data (PNG, JPG); false (texture unchanged) for data the decoder can't read.
 		public bool LoadImage(byte[] data)
 		{
-			if (!PngReader.TryRead(data, out int w, out int h, out Color32[] topDown))
+			ImageResult image;
+			try
+			{
+				image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+			}
+			catch (Exception)
 			{
 				return false;
 			}
+			int w = image.Width;
+			int h = image.Height;
 			m_Format = TextureFormat.RGBA32;
 			Allocate(w, h);
 			for (int y = 0; y < h; y++)
 			{
 				for (int x = 0; x < w; x++)
 				{
-					m_Pixels[(h - 1 - y) * w + x] = topDown[y * w + x];
+					int i = (y * w + x) * 4;
+					m_Pixels[(h - 1 - y) * w + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
 				}
 			}
 			return true;

@@ -1,4 +1,4 @@
-// How WWW and UnityWebRequest fetch: file:// addresses are read from disk; there is no network, so any other address fails at once.
+// Stand-in for the engine's web transport, as WWW and UnityWebRequest fetch: file:// addresses are read from disk; there is no network, so any other address fails at once.
 using System;
 using System.IO;
 

@@ -1,7 +1,5 @@
-// Stand-in for the framework's image: pixels held in memory, resampled, turned into an engine texture or encoded as PNG.
+// Stand-in for the framework's image: pixels held in memory, resampled, or turned into an engine texture.
 using System;
-using System.IO;
-using System.IO.Compression;
 using UnityEngine;
 
 namespace ColossalFramework.Importers
@@ -94,84 +92,9 @@ namespace ColossalFramework.Importers
 			return texture;
 		}
 
-		// The image as file bytes in that format.
-		public byte[] GetFormattedImage(BufferFileFormat fileFormat)
-		{
-			using (MemoryStream output = new MemoryStream())
-			{
-				output.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-				byte[] header = new byte[13];
-				PutUInt32(header, 0, (uint)width);
-				PutUInt32(header, 4, (uint)height);
-				header[8] = 8;
-				header[9] = 6;
-				WriteChunk(output, "IHDR", header);
-				// PNG rows run top to bottom, each after a 0 (no filter) byte.
-				byte[] raw = new byte[height * (width * 4 + 1)];
-				int i = 0;
-				for (int y = height - 1; y >= 0; y--)
-				{
-					raw[i++] = 0;
-					for (int x = 0; x < width; x++)
-					{
-						Color32 c = m_pixels[y * width + x];
-						raw[i++] = c.r;
-						raw[i++] = c.g;
-						raw[i++] = c.b;
-						raw[i++] = c.a;
-					}
-				}
-				using (MemoryStream compressed = new MemoryStream())
-				{
-					using (ZLibStream zlib = new ZLibStream(compressed, CompressionLevel.Optimal, true))
-					{
-						zlib.Write(raw, 0, raw.Length);
-					}
-					WriteChunk(output, "IDAT", compressed.ToArray());
-				}
-				WriteChunk(output, "IEND", new byte[0]);
-				return output.ToArray();
-			}
-		}
-
 		private static Color32 Mix(Color32 a, Color32 b, float t)
 		{
 			return new Color32((byte)(a.r + (b.r - a.r) * t + 0.5f), (byte)(a.g + (b.g - a.g) * t + 0.5f), (byte)(a.b + (b.b - a.b) * t + 0.5f), (byte)(a.a + (b.a - a.a) * t + 0.5f));
-		}
-
-		private static void WriteChunk(Stream output, string type, byte[] data)
-		{
-			byte[] length = new byte[4];
-			PutUInt32(length, 0, (uint)data.Length);
-			output.Write(length, 0, 4);
-			byte[] typeBytes = System.Text.Encoding.ASCII.GetBytes(type);
-			output.Write(typeBytes, 0, 4);
-			output.Write(data, 0, data.Length);
-			uint crc = Crc(Crc(0xFFFFFFFFu, typeBytes), data) ^ 0xFFFFFFFFu;
-			byte[] crcBytes = new byte[4];
-			PutUInt32(crcBytes, 0, crc);
-			output.Write(crcBytes, 0, 4);
-		}
-
-		private static void PutUInt32(byte[] buffer, int offset, uint value)
-		{
-			buffer[offset] = (byte)(value >> 24);
-			buffer[offset + 1] = (byte)(value >> 16);
-			buffer[offset + 2] = (byte)(value >> 8);
-			buffer[offset + 3] = (byte)value;
-		}
-
-		private static uint Crc(uint crc, byte[] data)
-		{
-			foreach (byte b in data)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++)
-				{
-					crc = (crc & 1u) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
-				}
-			}
-			return crc;
 		}
 	}
 }

@@ -28,8 +28,6 @@ namespace ColossalFramework.PlatformServices
 
 		private static readonly List<string> sAnalogInputs = new List<string>();
 
-		private static readonly Dictionary<uint, uint> sPurchaseTimes = new Dictionary<uint, uint>();
-
 		// The controller action set last asked for, and the inputs registered for the controller.
 		private static string sActionSet;
 
@@ -120,37 +118,7 @@ namespace ColossalFramework.PlatformServices
 		// 0 means never bought.
 		public static uint GetEarliestPurchaseUnixTime(uint dlc)
 		{
-			uint time;
-			return sPurchaseTimes.TryGetValue(dlc, out time) ? time : 0u;
-		}
-
-		// Test hook: records a purchase time for a DLC (0 clears it). Nothing else sets ownership.
-		public static void SetPurchaseTimeForTest(uint dlc, uint unixTime)
-		{
-			if (unixTime == 0)
-			{
-				sPurchaseTimes.Remove(dlc);
-			}
-			else
-			{
-				sPurchaseTimes[dlc] = unixTime;
-			}
-		}
-
-		// Test hooks: fire the events a platform would raise.
-		public static void RaisePersonaStateChange(UserID id, PersonaChange flags)
-		{
-			eventPersonaStateChange?.Invoke(id, flags);
-		}
-
-		public static void RaiseSteamControllerInit()
-		{
-			eventSteamControllerInit?.Invoke();
-		}
-
-		public static void RaisePlatformServiceShutdown()
-		{
-			eventPlatformServiceShutdown?.Invoke();
+			return 0u;
 		}
 	}
 }

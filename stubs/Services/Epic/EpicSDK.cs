@@ -1,13 +1,10 @@
 // Stand-in for the Epic online-services wrapper: offline, nobody signed in, nothing owned, no achievement icons.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class EpicSDK
 {
 	private static EpicSDK sInstance;
-
-	private static readonly HashSet<string> sOwned = new HashSet<string>();
 
 	public string m_EpicUserID;
 
@@ -50,30 +47,12 @@ public class EpicSDK
 
 	public bool IsDLCOwned(Enum dlc)
 	{
-		return sOwned.Contains(Key(dlc));
+		return false;
 	}
 
 	// The store cannot be reached offline: nothing is bought.
 	public void PurchaseDLC(Enum dlc)
 	{
 		Debug.Log("EpicSDK: offline, cannot purchase " + dlc);
-	}
-
-	// Test hook: marks a DLC owned or not. Nothing else sets ownership.
-	public static void SetDLCOwnedForTest(Enum dlc, bool owned)
-	{
-		if (owned)
-		{
-			sOwned.Add(Key(dlc));
-		}
-		else
-		{
-			sOwned.Remove(Key(dlc));
-		}
-	}
-
-	private static string Key(Enum dlc)
-	{
-		return dlc.GetType().FullName + "." + dlc;
 	}
 }

@@ -1,37 +1,38 @@
-// Stand-in for the framework's fixed buffer with a free list: items are created (taken) and released by uint index.
+// Stand-in for the framework's fixed buffers with a free list (Array8, Array16, Array32): items are created (taken) and released by byte, ushort or uint index.
+using System.Numerics;
 using ColossalFramework.Math;
 
 namespace ColossalFramework
 {
-	public class Array32<T>
+	public class FreeListArray<T, TIndex> where TIndex : struct, IBinaryInteger<TIndex>
 	{
 		public T[] m_buffer;
 
 		public uint m_size;
 
 		// Free indices; the last one is handed out next.
-		private uint[] m_unusedItems;
+		private TIndex[] m_unusedItems;
 
 		private uint m_unusedCount;
 
 		// Every index starts free; the first CreateItem gives 0 (callers reserve it as "none").
-		public Array32(uint arraySize)
+		public FreeListArray(uint arraySize)
 		{
 			m_size = arraySize;
 			m_buffer = new T[arraySize];
-			m_unusedItems = new uint[arraySize];
+			m_unusedItems = new TIndex[arraySize];
 			ClearUnused();
 			for (uint i = 0; i < arraySize; i++)
 			{
-				m_unusedItems[m_unusedCount++] = (uint)(arraySize - 1 - i);
+				m_unusedItems[m_unusedCount++] = TIndex.CreateTruncating(arraySize - 1 - i);
 			}
 		}
 
-		public bool CreateItem(out uint item)
+		public bool CreateItem(out TIndex item)
 		{
 			if (m_unusedCount == 0)
 			{
-				item = 0;
+				item = TIndex.Zero;
 				return false;
 			}
 			item = m_unusedItems[--m_unusedCount];
@@ -39,11 +40,11 @@ namespace ColossalFramework
 		}
 
 		// Takes a free index chosen by the generator.
-		public bool CreateItem(out uint item, ref Randomizer randomizer)
+		public bool CreateItem(out TIndex item, ref Randomizer randomizer)
 		{
 			if (m_unusedCount == 0)
 			{
-				item = 0;
+				item = TIndex.Zero;
 				return false;
 			}
 			uint pick = randomizer.UInt32(m_unusedCount);
@@ -53,16 +54,16 @@ namespace ColossalFramework
 		}
 
 		// The index CreateItem(out, ref randomizer) would take with this generator, left free (0 when none is).
-		public uint NextFreeItem(ref Randomizer randomizer)
+		public TIndex NextFreeItem(ref Randomizer randomizer)
 		{
 			if (m_unusedCount == 0)
 			{
-				return 0;
+				return TIndex.Zero;
 			}
 			return m_unusedItems[randomizer.UInt32(m_unusedCount)];
 		}
 
-		public void ReleaseItem(uint item)
+		public void ReleaseItem(TIndex item)
 		{
 			m_unusedItems[m_unusedCount++] = item;
 		}
@@ -77,6 +78,27 @@ namespace ColossalFramework
 		public uint ItemCount()
 		{
 			return m_size - m_unusedCount;
+		}
+	}
+
+	public class Array8<T> : FreeListArray<T, byte>
+	{
+		public Array8(uint arraySize) : base(arraySize)
+		{
+		}
+	}
+
+	public class Array16<T> : FreeListArray<T, ushort>
+	{
+		public Array16(uint arraySize) : base(arraySize)
+		{
+		}
+	}
+
+	public class Array32<T> : FreeListArray<T, uint>
+	{
+		public Array32(uint arraySize) : base(arraySize)
+		{
 		}
 	}
 }
