@@ -6,10 +6,9 @@ using System.Collections.Generic;
 /// </summary>
 public class AssetDataWrapper
 {
-	// What a mod stored beside an asset, by the mod's own keys.
+	// What a mod stored beside an asset.
 	public class UserAssetData
 	{
-		public Dictionary<string, byte[]> Data = new Dictionary<string, byte[]>();
 	}
 
 	private readonly Dictionary<string, UserAssetData> m_LoadedAssets = new Dictionary<string, UserAssetData>();

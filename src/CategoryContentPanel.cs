@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ColossalFramework.UI;
 
@@ -17,17 +16,5 @@ public class CategoryContentPanel : UICustomControl
 		public readonly List<string> searchTerms = new List<string>();
 
 		public readonly List<string> filters = new List<string>();
-
-		public SearchTokens(string search, IEnumerable<string> tagFilters)
-		{
-			if (!string.IsNullOrEmpty(search))
-			{
-				searchTerms.AddRange(search.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
-			}
-			if (tagFilters != null)
-			{
-				filters.AddRange(tagFilters);
-			}
-		}
 	}
 }

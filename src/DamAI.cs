@@ -1,10 +1,8 @@
 /// <summary>
-/// A dam: a net whose nodes carry a node building, and which is tied to a power house building.
+/// A dam: a net whose nodes carry a node building.
 /// </summary>
 public class DamAI : PlayerNetAI
 {
-	public BuildingInfo m_powerHouse;
-
 	public BuildingInfo m_nodeBuilding;
 
 	public override void GetNodeBuilding(ushort nodeID, ref NetNode data, out BuildingInfo building, out float heightOffset)

@@ -76,11 +76,6 @@ public struct NetLane
 		return m_bezier.Position(laneOffset);
 	}
 
-	public Vector3 CalculateDirection(float laneOffset)
-	{
-		return m_bezier.Tangent(laneOffset);
-	}
-
 	/// <summary>
 	/// The point on the lane nearest to the given one, and its offset along the lane (0..1):
 	/// a coarse walk in 16 steps, then halving the step around the best one.

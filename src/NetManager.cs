@@ -826,14 +826,6 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 		}
 	}
 
-	public void UpdateNodeNotifications(ushort node, Notification.ProblemStruct oldProblems, Notification.ProblemStruct newProblems)
-	{
-		if (oldProblems != newProblems)
-		{
-			UpdateNodeRenderer(node, true);
-		}
-	}
-
 	private static int ServiceKey(ItemClass.Service service, ItemClass.SubService subService)
 	{
 		return ((int)service << 16) | (int)subService;

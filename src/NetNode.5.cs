@@ -317,11 +317,6 @@ public partial struct NetNode
 		return count;
 	}
 
-	public bool CheckFlags(Flags required, Flags forbidden)
-	{
-		return (m_flags & (required | forbidden)) == required;
-	}
-
 	/// <summary>
 	/// A junction's pieces take the node's own colour, so that the segments meeting there blend
 	/// into one colour instead of each bringing its own.

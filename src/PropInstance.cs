@@ -28,18 +28,6 @@ public struct PropInstance
 
 	private Vector3 m_position;
 
-	public PropInfo Info
-	{
-		get
-		{
-			return PrefabCollection<PropInfo>.GetPrefab(m_infoIndex);
-		}
-		set
-		{
-			m_infoIndex = (ushort)Mathf.Clamp(value != null ? value.m_prefabDataIndex : 0, 0, 65535);
-		}
-	}
-
 	public Vector3 Position
 	{
 		get

@@ -17,10 +17,6 @@ public class StatisticBase
 	{
 	}
 
-	public virtual void Add(long value)
-	{
-	}
-
 	/// <summary>
 	/// The statistic at index of an array of count; only StatisticArray holds any.
 	/// </summary>

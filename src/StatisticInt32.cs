@@ -19,9 +19,4 @@ public class StatisticInt32 : StatisticBase
 	{
 		m_value += value;
 	}
-
-	public override void Add(long value)
-	{
-		m_value += (int)value;
-	}
 }

@@ -19,9 +19,4 @@ public class StatisticInt64 : StatisticBase
 	{
 		m_value += value;
 	}
-
-	public override void Add(long value)
-	{
-		m_value += value;
-	}
 }

@@ -201,8 +201,6 @@ public static class SteamHelper
 
 	private static readonly HashSet<DLC> s_owned = new HashSet<DLC>();
 
-	private static readonly HashSet<uint> s_ownedApps = new HashSet<uint>();
-
 	/// <summary>
 	/// Achievements unlocked in this run (kept in memory; no platform is asked).
 	/// </summary>
@@ -230,28 +228,7 @@ public static class SteamHelper
 
 	public static bool IsAppOwned(uint appID)
 	{
-		lock (s_ownedApps)
-		{
-			return s_ownedApps.Contains(appID);
-		}
-	}
-
-	/// <summary>
-	/// For tests only: nothing in the game or its start calls this.
-	/// </summary>
-	public static void SetAppOwned(uint appID, bool owned)
-	{
-		lock (s_ownedApps)
-		{
-			if (owned)
-			{
-				s_ownedApps.Add(appID);
-			}
-			else
-			{
-				s_ownedApps.Remove(appID);
-			}
-		}
+		return false;
 	}
 
 	public static bool IsAchieved(string achievement)

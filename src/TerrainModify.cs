@@ -94,13 +94,6 @@ public static class TerrainModify
 	private static readonly List<ZoneQuad> s_zoneQuads = new List<ZoneQuad>();
 
 	/// <summary>
-	/// The quads laid during the last update pass.
-	/// </summary>
-	public static List<HeightQuad> heightQuads => s_heightQuads;
-
-	public static List<ZoneQuad> zoneQuads => s_zoneQuads;
-
-	/// <summary>
 	/// Marks the rectangle for the next update pass: its heights, its surface, its zoning, or
 	/// any of them.
 	/// </summary>

@@ -48,11 +48,6 @@ namespace ColossalFramework
 			m_items.Add(item);
 		}
 
-		public void AddRange(IEnumerable<T> items)
-		{
-			m_items.AddRange(items);
-		}
-
 		public void Clear()
 		{
 			m_items.Clear();

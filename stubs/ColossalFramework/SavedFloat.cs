@@ -7,10 +7,6 @@ namespace ColossalFramework
 	{
 		private readonly float m_defaultValue;
 
-		public SavedFloat(string name, string fileName, float defaultValue) : this(name, fileName, defaultValue, false)
-		{
-		}
-
 		public SavedFloat(string name, string fileName, float defaultValue, bool autoUpdate) : base(name, fileName, autoUpdate)
 		{
 			m_defaultValue = defaultValue;

@@ -21,12 +21,6 @@ namespace ColossalFramework
 			m_autoUpdate = autoUpdate;
 		}
 
-		public string name => m_name;
-
-		public string fileName => m_fileName;
-
-		public bool autoUpdate => m_autoUpdate;
-
 		protected SettingsFile settingsFile => GameSettings.GetOrAddSettingsFile(m_fileName);
 
 		public bool exists => ReadText() != null;

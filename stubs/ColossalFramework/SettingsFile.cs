@@ -95,14 +95,6 @@ namespace ColossalFramework
 			}
 		}
 
-		public void Save()
-		{
-			lock (m_lock)
-			{
-				WriteFile(pathName);
-			}
-		}
-
 		internal bool TryGet(string key, out string value)
 		{
 			lock (m_lock)

@@ -26,8 +26,6 @@ namespace ColossalFramework
 			m_stepCount++;
 		}
 
-		public double lastStepMilliseconds => m_lastMilliseconds;
-
 		public double averageStepMilliseconds => m_stepCount == 0 ? 0.0 : m_totalMilliseconds / m_stepCount;
 	}
 }

@@ -40,12 +40,6 @@ namespace ColossalFramework
 			setter(value.value);
 		}
 
-		// An animation without a name: it cannot be cancelled and never replaces another.
-		public static void Animate(Action<float> setter, AnimatedFloat value)
-		{
-			Animate(setter, value, null);
-		}
-
 		public static void Animate(Action<float> setter, AnimatedFloat value, Action onComplete)
 		{
 			Animate("\u0001anonymous" + (++sAnonymousCount), setter, value, onComplete);

@@ -9,16 +9,6 @@ namespace UnityEngine
 		[SerializeField]
 		Keyframe[] m_Keys = new Keyframe[0];
 
-		public AnimationCurve()
-		{
-		}
-
-		public AnimationCurve(params Keyframe[] keys)
-		{
-			m_Keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone();
-			Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-		}
-
 		public float Evaluate(float time)
 		{
 			int n = m_Keys.Length;

@@ -40,28 +40,10 @@ namespace UnityEngine
 
 		public static string dataPath => Folder(null);
 		public static string persistentDataPath => Folder("Persistent");
-		public static string temporaryCachePath => Folder("Cache");
 
 		public static bool isPlaying => true;
 		public static bool isEditor => false;
 
-		public static RuntimePlatform platform
-		{
-			get
-			{
-				if (OperatingSystem.IsWindows())
-				{
-					return RuntimePlatform.WindowsPlayer;
-				}
-				if (OperatingSystem.IsMacOS())
-				{
-					return RuntimePlatform.OSXPlayer;
-				}
-				return RuntimePlatform.LinuxPlayer;
-			}
-		}
-
-		public static string version => "1.0";
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 

@@ -24,8 +24,6 @@ namespace UnityEngine
 			m_Enabled = value;
 		}
 
-		public bool isActiveAndEnabled => m_Enabled && !m_Destroyed && (object)gameObject != null && gameObject.activeInHierarchy;
-
 		internal virtual void OnEnabledChanged()
 		{
 		}

@@ -277,14 +277,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			lock (s_lock)
-			{
-				return s_invokes.Exists(i => i.m_Target == (object)target && i.m_Method == method);
-			}
-		}
-
 		static void RunInvokes()
 		{
 			foreach (PendingInvoke inv in Snapshot(s_invokes))

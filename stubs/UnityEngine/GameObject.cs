@@ -176,26 +176,12 @@ namespace UnityEngine
 			return list.Count > 0 ? (T)(object)list[0] : default(T);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			List<Component> list = new List<Component>();
-			CollectInChildren(type, false, list);
-			return list.Count > 0 ? list[0] : null;
-		}
-
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> list = new List<T>();
 			CollectInChildren(typeof(T), includeInactive, list);
-			return list.ToArray();
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			List<Component> list = new List<Component>();
-			CollectInChildren(type, includeInactive, list);
 			return list.ToArray();
 		}
 

@@ -60,7 +60,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetFloat(int nameID, float value) => m_Properties.Set(nameID, value);
 
-		public void SetVector(string name, Vector4 value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => m_Properties.Set(nameID, value);
 
 		public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);

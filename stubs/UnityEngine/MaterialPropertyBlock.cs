@@ -7,13 +7,9 @@ namespace UnityEngine
 
 		public void Clear() => m_Properties.Clear();
 
-		public void SetTexture(string name, Texture value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(int nameID, Texture value) => m_Properties.Set(nameID, value);
-		public void SetColor(string name, Color value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetColor(int nameID, Color value) => m_Properties.Set(nameID, value);
-		public void SetFloat(string name, float value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetFloat(int nameID, float value) => m_Properties.Set(nameID, value);
-		public void SetVector(string name, Vector4 value) => m_Properties.Set(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => m_Properties.Set(nameID, value);
 		public void SetMatrix(int nameID, Matrix4x4 value) => m_Properties.Set(nameID, value);
 		public void SetVectorArray(int nameID, Vector4[] values) => m_Properties.Set(nameID, (Vector4[])values.Clone());

@@ -127,16 +127,6 @@ namespace UnityEngine
 				m20 * vector.x + m21 * vector.y + m22 * vector.z);
 		}
 
-		public static Matrix4x4 Scale(Vector3 vector)
-		{
-			Matrix4x4 m = default(Matrix4x4);
-			m.m00 = vector.x;
-			m.m11 = vector.y;
-			m.m22 = vector.z;
-			m.m33 = 1f;
-			return m;
-		}
-
 		public static Matrix4x4 Rotate(Quaternion q)
 		{
 			float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
@@ -287,9 +277,6 @@ namespace UnityEngine
 				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
 				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
 		}
-
-		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !lhs.Equals(rhs);
 
 		public bool Equals(Matrix4x4 other)
 		{

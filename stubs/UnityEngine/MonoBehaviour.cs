@@ -61,13 +61,6 @@ namespace UnityEngine
 			EngineLoop.CancelInvokes(this, null);
 		}
 
-		public void CancelInvoke(string methodName)
-		{
-			EngineLoop.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
 		// Awake when the object first becomes active, then OnEnable/OnDisable as the active-and-enabled state changes.
 		internal void RefreshActivation()
 		{
@@ -143,8 +136,6 @@ namespace UnityEngine
 				Debug.LogException(ex.InnerException ?? ex, this);
 			}
 		}
-
-		internal static bool HasMessage(Type type, string message) => FindMessage(type, message) != null;
 
 		internal static MethodInfo FindMessage(Type type, string message)
 		{

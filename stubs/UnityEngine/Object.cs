@@ -45,11 +45,6 @@ namespace UnityEngine
 			obj.DestroyNow();
 		}
 
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			DestroyImmediate(obj);
-		}
-
 		// Overridden by GameObject and Component to tear down what hangs on them.
 		internal virtual void DestroyNow()
 		{
@@ -112,11 +107,6 @@ namespace UnityEngine
 				list.Add((T)obj);
 			}
 			return list.ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(EngineLoop.LiveObjects(type)).ToArray();
 		}
 
 		static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;

@@ -7,12 +7,6 @@ namespace UnityEngine
 	{
 		static System.Random s_random = new System.Random();
 
-		// A float in [min, max] (max included, as the engine does).
-		public static float Range(float min, float max)
-		{
-			return min + (float)s_random.NextDouble() * (max - min);
-		}
-
 		// An int in [min, max) (max excluded, as the engine does).
 		public static int Range(int min, int max)
 		{

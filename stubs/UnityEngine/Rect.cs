@@ -32,26 +32,6 @@ namespace UnityEngine
 		public float width { get => m_Width; set => m_Width = value; }
 		public float height { get => m_Height; set => m_Height = value; }
 
-		public Vector2 position
-		{
-			get => new Vector2(m_XMin, m_YMin);
-			set
-			{
-				m_XMin = value.x;
-				m_YMin = value.y;
-			}
-		}
-
-		public Vector2 size
-		{
-			get => new Vector2(m_Width, m_Height);
-			set
-			{
-				m_Width = value.x;
-				m_Height = value.y;
-			}
-		}
-
 		public Vector2 center
 		{
 			get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
@@ -95,19 +75,6 @@ namespace UnityEngine
 			get => m_Height + m_YMin;
 			set => m_Height = value - m_YMin;
 		}
-
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
-		public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
 
 		public bool Equals(Rect other) => m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
 		public override bool Equals(object other) => other is Rect r && Equals(r);

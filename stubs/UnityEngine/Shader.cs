@@ -64,10 +64,7 @@ namespace UnityEngine
 		}
 
 		public static void SetGlobalColor(string name, Color value) => s_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalColor(int nameID, Color value) => s_globals.Set(nameID, value);
 		public static void SetGlobalVector(string name, Vector4 value) => s_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalVector(int nameID, Vector4 value) => s_globals.Set(nameID, value);
 		public static void SetGlobalTexture(string name, Texture value) => s_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalTexture(int nameID, Texture value) => s_globals.Set(nameID, value);
 	}
 }

@@ -81,13 +81,6 @@ namespace UnityEngine
 		{
 		}
 
-		// Reallocates at the new size; the old contents are dropped, as the engine does.
-		public bool Resize(int width, int height)
-		{
-			Allocate(width, height);
-			return true;
-		}
-
 		// Packs the textures into this one (resized to fit, at most maximumAtlasSize a side) and returns each one's
 		// place as a rect in 0..1 texture space, in input order. Sources that do not fit at the largest size are
 		// scaled down together until they do.

@@ -12,7 +12,6 @@ namespace UnityEngine
 		}
 
 		public bool isDone => true;
-		public string error => m_Error;
 
 		// Replaces the texture's size and pixels with the fetched image; a failed fetch or unreadable image leaves it unchanged.
 		public void LoadImageIntoTexture(Texture2D texture)

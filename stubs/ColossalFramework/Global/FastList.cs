@@ -15,8 +15,6 @@ public class FastList<T> : IEnumerable<T>
 		m_buffer = new T[0];
 	}
 
-	public int Count => m_size;
-
 	public T this[int index]
 	{
 		get
@@ -50,26 +48,6 @@ public class FastList<T> : IEnumerable<T>
 	{
 		EnsureCapacity(m_size + 1);
 		m_buffer[m_size++] = item;
-	}
-
-	public void AddRange(IEnumerable<T> items)
-	{
-		foreach (T item in items)
-		{
-			Add(item);
-		}
-	}
-
-	public void Insert(int index, T item)
-	{
-		if ((uint)index > (uint)m_size)
-		{
-			throw new ArgumentOutOfRangeException(nameof(index));
-		}
-		EnsureCapacity(m_size + 1);
-		Array.Copy(m_buffer, index, m_buffer, index + 1, m_size - index);
-		m_buffer[index] = item;
-		m_size++;
 	}
 
 	public bool Contains(T item)
@@ -113,24 +91,6 @@ public class FastList<T> : IEnumerable<T>
 	{
 		Array.Clear(m_buffer, 0, m_size);
 		m_size = 0;
-	}
-
-	// Empties the list and gives the buffer up.
-	public void Release()
-	{
-		m_buffer = new T[0];
-		m_size = 0;
-	}
-
-	// Shrinks the buffer to the items.
-	public void Trim()
-	{
-		Array.Resize(ref m_buffer, m_size);
-	}
-
-	public void Sort(Comparison<T> comparison)
-	{
-		Array.Sort(m_buffer, 0, m_size, Comparer<T>.Create(comparison));
 	}
 
 	public T[] ToArray()

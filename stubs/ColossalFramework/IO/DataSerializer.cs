@@ -43,8 +43,6 @@ namespace ColossalFramework.IO
 		// The format version of the stream being written or read.
 		public uint version => m_version;
 
-		public Mode mode => m_mode;
-
 		public static void SetDefaultLegacyResolver(LegacyResolverHandler resolver)
 		{
 			sDefaultLegacyResolver = resolver;

@@ -61,11 +61,5 @@ namespace ColossalFramework.Math
 		{
 			return Offset(b - a, point - a);
 		}
-
-		public float DistanceSqr(Vector2 point)
-		{
-			Vector2 offset = Offset(a, b, point);
-			return offset.x * offset.x + offset.y * offset.y;
-		}
 	}
 }

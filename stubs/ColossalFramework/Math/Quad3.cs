@@ -20,21 +20,5 @@ namespace ColossalFramework.Math
 			this.c = c;
 			this.d = d;
 		}
-
-		public Vector3 Min()
-		{
-			return Vector3.Min(Vector3.Min(a, b), Vector3.Min(c, d));
-		}
-
-		public Vector3 Max()
-		{
-			return Vector3.Max(Vector3.Max(a, b), Vector3.Max(c, d));
-		}
-
-		// Whether the ground outlines (x and z) of the two quads overlap.
-		public bool Intersect(Quad3 other)
-		{
-			return Quad2.XZ(this).Intersect(Quad2.XZ(other));
-		}
 	}
 }

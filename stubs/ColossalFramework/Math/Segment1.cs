@@ -3,10 +3,6 @@ namespace ColossalFramework.Math
 {
 	public struct Segment1
 	{
-		public float a;
-
-		public float b;
-
 		// Where x lies between a and b, as t from 0 to 1; false when outside or a equals b.
 		public static bool Intersect(float a, float b, float x, out float t)
 		{

@@ -9,17 +9,6 @@ namespace ColossalFramework.Math
 
 		public Vector2 b;
 
-		public Segment2(Vector2 a, Vector2 b)
-		{
-			this.a = a;
-			this.b = b;
-		}
-
-		public Vector2 Position(float t)
-		{
-			return a + (b - a) * t;
-		}
-
 		// Squared distance to point; u is the closest place on the segment (0 to 1).
 		public float DistanceSqr(Vector2 point, out float u)
 		{

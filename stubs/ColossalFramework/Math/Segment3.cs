@@ -45,11 +45,6 @@ namespace ColossalFramework.Math
 			return DistanceSqr(a, b, point, out float _);
 		}
 
-		public float DistanceSqr(Vector3 point, out float u)
-		{
-			return DistanceSqr(a, b, point, out u);
-		}
-
 		public static float DistanceSqr(Vector3 a, Vector3 b, Vector3 point)
 		{
 			return DistanceSqr(a, b, point, out float _);

@@ -625,11 +625,6 @@ namespace ColossalFramework.UI
 			eventMouseWheel?.Invoke(this, p);
 		}
 
-		protected virtual void OnKeyDown(UIKeyEventParameter p)
-		{
-			eventKeyDown?.Invoke(this, p);
-		}
-
 		protected virtual void OnDestroy()
 		{
 			if (UIView.activeComponent == this)

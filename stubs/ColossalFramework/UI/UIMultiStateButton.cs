@@ -39,8 +39,6 @@ namespace ColossalFramework.UI
 			public string normal;
 			public string hovered;
 			public string pressed;
-			public string focused;
-			public string disabled;
 		}
 
 		// Grows as states are reached by index.

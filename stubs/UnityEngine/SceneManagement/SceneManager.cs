@@ -1,4 +1,4 @@
-// Stand-in for the engine's SceneManager: a load records the scene's name, completes at once and fires sceneLoaded (no scene content exists).
+// Stand-in for the engine's SceneManager: a load completes at once and fires sceneLoaded with the scene's name (no scene content exists).
 using UnityEngine;
 using System;
 
@@ -6,21 +6,7 @@ namespace UnityEngine.SceneManagement
 {
 	public static class SceneManager
 	{
-		static Scene s_active = new Scene(string.Empty);
-
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-		public static Scene GetActiveScene() => s_active;
-
-		public static void LoadScene(string sceneName)
-		{
-			LoadScene(sceneName, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
-		{
-			Load(sceneName, mode);
-		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
@@ -37,7 +23,6 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 			{
 				EngineLoop.UnloadScene();
-				s_active = scene;
 			}
 			sceneLoaded?.Invoke(scene, mode);
 		}
