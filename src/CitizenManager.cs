@@ -192,19 +192,14 @@ public class CitizenManager : SimulationManagerBase<CitizenManager, MonoBehaviou
 		public void AfterDeserialize(DataSerializer s)
 		{
 			CitizenInstance[] instances = Singleton<CitizenManager>.instance.m_instances.m_buffer;
-			Building[] buildings = Singleton<BuildingManager>.instance.m_buildings.m_buffer;
 			for (int i = 1; i < instances.Length; i++)
 			{
-				if (instances[i].m_sourceBuilding != 0)
-				{
-					instances[i].m_nextSourceInstance = buildings[instances[i].m_sourceBuilding].m_sourceCitizens;
-					buildings[instances[i].m_sourceBuilding].m_sourceCitizens = (ushort)i;
-				}
-				if (instances[i].m_targetBuilding != 0)
-				{
-					instances[i].m_nextTargetInstance = buildings[instances[i].m_targetBuilding].m_targetCitizens;
-					buildings[instances[i].m_targetBuilding].m_targetCitizens = (ushort)i;
-				}
+				ushort source = instances[i].m_sourceBuilding;
+				ushort target = instances[i].m_targetBuilding;
+				instances[i].m_sourceBuilding = 0;
+				instances[i].m_targetBuilding = 0;
+				CitizenAI.LinkSource((ushort)i, ref instances[i], source);
+				CitizenAI.LinkTarget((ushort)i, ref instances[i], target);
 			}
 		}
 	}

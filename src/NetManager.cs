@@ -1239,41 +1239,22 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 
 	public override void TerrainUpdated(TerrainArea heightArea, TerrainArea surfaceArea, TerrainArea zoneArea)
 	{
-		float minX = surfaceArea.m_min.x;
-		float minZ = surfaceArea.m_min.z;
-		float maxX = surfaceArea.m_max.x;
-		float maxZ = surfaceArea.m_max.z;
-		int gridMinX = GridIndex(minX - 64f);
-		int gridMinZ = GridIndex(minZ - 64f);
-		int gridMaxX = GridIndex(maxX + 64f);
-		int gridMaxZ = GridIndex(maxZ + 64f);
-		for (int z = gridMinZ; z <= gridMaxZ; z++)
-		{
-			for (int x = gridMinX; x <= gridMaxX; x++)
-			{
-				int index = z * NODEGRID_RESOLUTION + x;
-				ushort node = m_nodeGrid[index];
-				while (node != 0)
-				{
-					m_nodes.m_buffer[node].TerrainUpdated(node, minX, minZ, maxX, maxZ);
-					node = m_nodes.m_buffer[node].m_nextGridNode;
-				}
-				ushort segment = m_segmentGrid[index];
-				while (segment != 0)
-				{
-					m_segments.m_buffer[segment].TerrainUpdated(segment, minX, minZ, maxX, maxZ);
-					segment = m_segments.m_buffer[segment].m_nextGridSegment;
-				}
-			}
-		}
+		TerrainUpdated(surfaceArea, false);
 	}
 
 	public override void AfterTerrainUpdate(TerrainArea heightArea, TerrainArea surfaceArea, TerrainArea zoneArea)
 	{
-		float minX = heightArea.m_min.x;
-		float minZ = heightArea.m_min.z;
-		float maxX = heightArea.m_max.x;
-		float maxZ = heightArea.m_max.z;
+		TerrainUpdated(heightArea, true);
+	}
+
+	// Hands the area to the nodes and segments of the grid cells around it, as the update pass
+	// (after false) or once it is over (after true).
+	private void TerrainUpdated(TerrainArea area, bool after)
+	{
+		float minX = area.m_min.x;
+		float minZ = area.m_min.z;
+		float maxX = area.m_max.x;
+		float maxZ = area.m_max.z;
 		int gridMinX = GridIndex(minX - 64f);
 		int gridMinZ = GridIndex(minZ - 64f);
 		int gridMaxX = GridIndex(maxX + 64f);
@@ -1286,13 +1267,27 @@ public class NetManager : SimulationManagerBase<NetManager, NetProperties>, ISim
 				ushort node = m_nodeGrid[index];
 				while (node != 0)
 				{
-					m_nodes.m_buffer[node].AfterTerrainUpdate(node, minX, minZ, maxX, maxZ);
+					if (after)
+					{
+						m_nodes.m_buffer[node].AfterTerrainUpdate(node, minX, minZ, maxX, maxZ);
+					}
+					else
+					{
+						m_nodes.m_buffer[node].TerrainUpdated(node, minX, minZ, maxX, maxZ);
+					}
 					node = m_nodes.m_buffer[node].m_nextGridNode;
 				}
 				ushort segment = m_segmentGrid[index];
 				while (segment != 0)
 				{
-					m_segments.m_buffer[segment].AfterTerrainUpdate(segment, minX, minZ, maxX, maxZ);
+					if (after)
+					{
+						m_segments.m_buffer[segment].AfterTerrainUpdate(segment, minX, minZ, maxX, maxZ);
+					}
+					else
+					{
+						m_segments.m_buffer[segment].TerrainUpdated(segment, minX, minZ, maxX, maxZ);
+					}
 					segment = m_segments.m_buffer[segment].m_nextGridSegment;
 				}
 			}
