@@ -167,8 +167,27 @@ public class VehicleManager : SimulationManagerBase<VehicleManager, MonoBehaviou
 			}
 		}
 
+		/// <summary>
+		/// The buildings' own and guest vehicle lists are not saved with the buildings: each vehicle
+		/// joins them again once every manager is read.
+		/// </summary>
 		public void AfterDeserialize(DataSerializer s)
 		{
+			Vehicle[] vehicles = Singleton<VehicleManager>.instance.m_vehicles.m_buffer;
+			Building[] buildings = Singleton<BuildingManager>.instance.m_buildings.m_buffer;
+			for (int i = 1; i < vehicles.Length; i++)
+			{
+				if (vehicles[i].m_sourceBuilding != 0)
+				{
+					vehicles[i].m_nextOwnVehicle = buildings[vehicles[i].m_sourceBuilding].m_ownVehicles;
+					buildings[vehicles[i].m_sourceBuilding].m_ownVehicles = (ushort)i;
+				}
+				if (vehicles[i].m_targetBuilding != 0)
+				{
+					vehicles[i].m_nextGuestVehicle = buildings[vehicles[i].m_targetBuilding].m_guestVehicles;
+					buildings[vehicles[i].m_targetBuilding].m_guestVehicles = (ushort)i;
+				}
+			}
 		}
 	}
 

@@ -85,7 +85,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void ASavedCityGetsItsOwnUnitsEventsAndBandsBack()
+	public void ASavedCityGetsItsOwnUnitsEventsBandsAndVehiclesBack()
 	{
 		StartedGame.Ensure();
 		LoadingManager loading = StartedGame.loading;
@@ -95,6 +95,15 @@ public class StartTests
 		BuildingInfo shop = SimulationTests.MakeShop("Saved Shop");
 		EventInfo band = MilestoneTests.CreateEvent<ConcertAI>("Saved Band");
 		ConcertAI concerts = (ConcertAI)band.m_eventAI;
+		VehicleManager vehicles = Singleton<VehicleManager>.instance;
+		GameObject vanObject = new GameObject("Saved Van");
+		vanObject.AddComponent<CarTrailerAI>();
+		VehicleInfo van = vanObject.AddComponent<VehicleInfo>();
+		van.m_class = shop.m_class;
+		van.m_generatedInfo = ScriptableObject.CreateInstance<VehicleInfoGen>();
+		van.m_generatedInfo.m_size = Vector3.one;
+		PrefabCollection<VehicleInfo>.InitializePrefabs("Test", new VehicleInfo[] { van }, null);
+		ushort truck = 0;
 		string file = Path.Combine(DataLocation.saveLocation, "StartTestsCity" + SaveHelper.SaveExtension);
 		uint units = citizens.m_units.ItemCount();
 		ushort building = 0;
@@ -105,6 +114,8 @@ public class StartTests
 			Assert.True(buildings.CreateBuilding(out building, ref r, shop, new Vector3(-1200f, 0f, 1200f), 0f, 0, 1u));
 			Assert.True(events.CreateEvent(out ushort concert, building, band));
 			concerts.m_popularity = 30;
+			Assert.True(vehicles.CreateVehicle(out truck, ref r, van, new Vector3(-1200f, 0f, 1200f), TransferManager.TransferReason.None, false, false));
+			van.m_vehicleAI.SetSource(truck, ref vehicles.m_vehicles.m_buffer[truck], building);
 			uint head = buildings.m_buildings.m_buffer[building].m_citizenUnits;
 			uint withShop = citizens.m_units.ItemCount();
 			Assert.NotNull(loading.SaveLevel(file));
@@ -123,6 +134,9 @@ public class StartTests
 			Assert.Equal(concert, buildings.m_buildings.m_buffer[building].m_eventIndex);
 			Assert.Same(band, events.m_events.m_buffer[concert].Info);
 			Assert.Equal(30, concerts.m_popularity);
+			Assert.Equal(truck, buildings.m_buildings.m_buffer[building].m_ownVehicles);
+			vehicles.ReleaseVehicle(truck);
+			truck = 0;
 			// The shop's units are freed once, with the shop.
 			buildings.ReleaseBuilding(building);
 			building = 0;
@@ -140,8 +154,12 @@ public class StartTests
 				}
 				buildings.ReleaseBuilding(building);
 			}
+			vehicles.ReleaseVehicle(truck);
 			SimulationTests.Unload(shop);
 			MilestoneTests.DestroyEvent(band);
+			PrefabCollection<VehicleInfo>.DestroyPrefabs("Test", new VehicleInfo[] { van }, null);
+			UnityEngine.Object.DestroyImmediate(van.m_generatedInfo);
+			UnityEngine.Object.DestroyImmediate(vanObject);
 			File.Delete(file);
 		}
 	}
