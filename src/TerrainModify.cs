@@ -5,9 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// Changes the nets, zones and tools make to the ground: areas marked for an update (heights,
-/// surface, zoning), and the quads the owners of those areas lay on the ground while an update
-/// pass runs (flattened or raised heights, painted pavement, gravel, ruins, clipped terrain, zone
-/// colours).
+/// surface, zoning), and the update pass in which the owners of those areas lay their quads on
+/// the ground (flattened or raised heights, painted pavement, gravel, ruins, clipped terrain, zone
+/// colours) for the terrain renderer.
 /// </summary>
 public static class TerrainModify
 {
@@ -49,38 +49,6 @@ public static class TerrainModify
 		All = 15
 	}
 
-	public struct HeightQuad
-	{
-		public Vector3 m_a;
-
-		public Vector3 m_b;
-
-		public Vector3 m_c;
-
-		public Vector3 m_d;
-
-		public Edges m_edges;
-
-		public Heights m_heights;
-
-		public Surface m_surface;
-	}
-
-	public struct ZoneQuad
-	{
-		public Vector2 m_a;
-
-		public Vector2 m_b;
-
-		public Vector2 m_c;
-
-		public Vector2 m_d;
-
-		public ItemClass.Zone m_zone;
-
-		public bool m_occupied;
-	}
-
 	private static readonly object s_lock = new object();
 
 	private static TerrainArea s_heightArea;
@@ -88,10 +56,6 @@ public static class TerrainModify
 	private static TerrainArea s_surfaceArea;
 
 	private static TerrainArea s_zoneArea;
-
-	private static readonly List<HeightQuad> s_heightQuads = new List<HeightQuad>();
-
-	private static readonly List<ZoneQuad> s_zoneQuads = new List<ZoneQuad>();
 
 	/// <summary>
 	/// Marks the rectangle for the next update pass: its heights, its surface, its zoning, or
@@ -142,43 +106,14 @@ public static class TerrainModify
 		area.m_max = new Vector3(Mathf.Max(area.m_max.x, maxX), 0f, Mathf.Max(area.m_max.z, maxZ));
 	}
 
+	// The quads are the ground's paint and shape for the terrain renderer, which the engine here
+	// does not have: they are not kept.
 	public static void ApplyQuad(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Edges edges, Heights heights, Surface surface)
 	{
-		if (heights == Heights.None && surface == Surface.None)
-		{
-			return;
-		}
-		HeightQuad quad = default(HeightQuad);
-		quad.m_a = a;
-		quad.m_b = b;
-		quad.m_c = c;
-		quad.m_d = d;
-		quad.m_edges = edges;
-		quad.m_heights = heights;
-		quad.m_surface = surface;
-		lock (s_lock)
-		{
-			s_heightQuads.Add(quad);
-		}
 	}
 
-	/// <summary>
-	/// Lays a run of one zone's cells; the block's grid (origin, axes and the cell range) is
-	/// not kept, as the corners already place the run.
-	/// </summary>
 	public static void ApplyQuad(Vector2 a, Vector2 b, Vector2 c, Vector2 d, ItemClass.Zone zone, bool occupied, float angle, Vector2 origin, Vector2 xDir, Vector2 zDir, int x1, int x2, int z1, int z2)
 	{
-		ZoneQuad quad = default(ZoneQuad);
-		quad.m_a = a;
-		quad.m_b = b;
-		quad.m_c = c;
-		quad.m_d = d;
-		quad.m_zone = zone;
-		quad.m_occupied = occupied;
-		lock (s_lock)
-		{
-			s_zoneQuads.Add(quad);
-		}
 	}
 
 	/// <summary>
@@ -203,8 +138,6 @@ public static class TerrainModify
 			s_heightArea = null;
 			s_surfaceArea = null;
 			s_zoneArea = null;
-			s_heightQuads.Clear();
-			s_zoneQuads.Clear();
 		}
 		heightArea = heightArea ?? Empty();
 		surfaceArea = surfaceArea ?? Empty();
