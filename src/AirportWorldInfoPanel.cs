@@ -644,8 +644,8 @@ public class AirportWorldInfoPanel : WorldInfoPanel
     private void SetTemplateListValues(string policyIdentifier, UITemplateList<UIPanel> templateList)
     {
         var policyEnumValues = Utils.GetOrderedEnumData<DistrictPolicies.Policies>(policyIdentifier);
-        // Each call resizes the list and then adds click handlers again. On a locale change this
-        // method runs again, so reused items can gain extra handlers.
+        // Each call resizes the list and then attaches click handlers. On a locale change this
+        // method runs again, so handlers are detached first to keep one per reused item.
         templateList.SetItemCount(policyEnumValues.Length);
         for (int i = 0; i < templateList.items.Count; i++)
         {
@@ -664,9 +664,16 @@ public class AirportWorldInfoPanel : WorldInfoPanel
 
             // The handler reads the policy from the clicked component's objectUserData rather than
             // from the loop variable.
-            button.eventClick += (UIComponent c, UIMouseEventParameter e) => this.OnPolicyClicked(c, policyIdentifier);
-            button2.eventClick += (UIComponent c, UIMouseEventParameter e) => this.OnPolicyClicked(c, policyIdentifier);
+            button.eventClick -= this.OnPolicyButtonClick;
+            button.eventClick += this.OnPolicyButtonClick;
+            button2.eventClick -= this.OnPolicyButtonClick;
+            button2.eventClick += this.OnPolicyButtonClick;
         }
+    }
+
+    private void OnPolicyButtonClick(UIComponent c, UIMouseEventParameter e)
+    {
+        this.OnPolicyClicked(c, AIRPORT_AREA_POLICYID);
     }
 
     private void ColorPolicyButton(UIButton b, Color c)
