@@ -228,7 +228,7 @@ public class AssetImporterAssetTemplate : AssetImporterPanelBase
 		{
 			list.Add(ItemClass.SubService.CommercialLow);
 			list.Add(ItemClass.SubService.CommercialHigh);
-			if (ownsAfterDark)
+			if (ownsGreenCities)
 			{
 				list.Add(ItemClass.SubService.CommercialEco);
 			}
