@@ -156,7 +156,7 @@ public class CombinedMilestone : MilestoneInfo
 		int total = m_requirePassedLimit + (m_delayWeeks << 12);
 		if (m_forbidPassed != null && m_forbidPassed.Length != 0)
 		{
-			total += m_forbidPassedLimit;
+			total += Mathf.Max(0, m_forbidPassed.Length - m_forbidPassedLimit + 1);
 		}
 		info.m_min = 0f;
 		info.m_max = total;
