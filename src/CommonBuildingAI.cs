@@ -311,8 +311,8 @@ public partial class CommonBuildingAI : BuildingAI
                             vector3.x += Building.CalculateLocalMeshOffset(buildingInfo, data.Length);
                             Vector3 max4 = buildingInfo.m_generatedInfo.m_max;
                             Vector3 min4 = buildingInfo.m_generatedInfo.m_min;
-                            max2 = Vector3.Max(max2, new Vector3(max4.z, max4.y, max4.x) - vector3);
-                            min2 = Vector3.Min(min2, new Vector3(min4.z, min4.y, min4.x) - vector3);
+                            max2 = Vector3.Max(max2, new Vector3(0f - min4.z, max4.y, max4.x) - vector3);
+                            min2 = Vector3.Min(min2, new Vector3(0f - max4.z, min4.y, min4.x) - vector3);
                         }
                         else
                         {
