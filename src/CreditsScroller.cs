@@ -376,7 +376,7 @@ public class CreditsScroller : UICustomControl
                 UIDynamicFont uIDynamicFont = uIlabel.font as UIDynamicFont;
                 // The cast assumes every label uses a UIDynamicFont.
                 uIDynamicFont.AddCharacterRequest(uIlabel.text,
-                    Mathf.CeilToInt(uIlabel.textScale / (float)uIlabel.font.size), FontStyle.Normal);
+                    Mathf.CeilToInt(uIlabel.textScale * (float)uIlabel.font.size), FontStyle.Normal);
             }
         }
     }
