@@ -541,7 +541,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 			}
 			// A main gate claims the area when the area has no main gate or already points to this
 			// building. Pedestrian-zone buildings never claim one.
-			if(isMainGate && !DistrictPark.IsPedestrianZoneType(type)) {
+			if(district != 0 && isMainGate && !DistrictPark.IsPedestrianZoneType(type)) {
 				if(newMainGateID == 0 || newMainGateID == buildingID) {
 					newMainGateID = buildingID;
 					// A name refresh is requested when the area's main gate goes from none to
