@@ -382,7 +382,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		m_parksVisible = false;
 		m_districtsInfoVisible = false;
 		m_parksInfoVisible = false;
-		m_parkGroupsInfoVisible = DistrictPark.ParkGroup.None;
+		m_parkGroupsInfoVisible = DistrictPark.ParkGroup.All;
 		m_highlightDistrict = -1;
 		m_highlightPark = -1;
 		m_highlightPolicy = DistrictPolicies.Policies.None;
