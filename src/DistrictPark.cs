@@ -3083,6 +3083,9 @@ public struct DistrictPark
         DistrictManager districtManager = DistrictManager.instance;
 
         m_finalGateCount = m_tempGateCount;
+        // The service point list is copied before the offer, import and export passes read it.
+        // Only the first m_finalGateCount entries are valid.
+        Array.Copy(m_tempServicePointList, m_finalServicePointList, m_finalGateCount);
         m_tempGateCount = 0;
 
         AddParkInOffers(parkID);
@@ -3099,10 +3102,6 @@ public struct DistrictPark
 
         m_finalHappinessAccumulation = m_tempHappinessAccumulation;
         m_finalMaxHappinessAccumulation = m_tempMaxHappinessAccumulation;
-
-        // The service point list is copied before the lists are read later in this step. Only the
-        // first m_finalGateCount entries are valid.
-        Array.Copy(m_tempServicePointList, m_finalServicePointList, m_finalGateCount);
 
         m_residentialData.Update();
         m_commercialData.Update();
