@@ -541,6 +541,7 @@ public class DistrictTool : ToolBase
 			{
 				Singleton<DistrictManager>.instance.UnsetDistrictPolicy(DistrictPolicies.Policies.Hightech, district);
 				Singleton<DistrictManager>.instance.UnsetDistrictPolicy(DistrictPolicies.Policies.OfficeWallToWall, district);
+				Singleton<DistrictManager>.instance.UnsetDistrictPolicy(DistrictPolicies.Policies.Financial, district);
 			}
 		}
 		byte park = Singleton<DistrictManager>.instance.GetPark(m_mousePosition);
@@ -570,6 +571,7 @@ public class DistrictTool : ToolBase
 			{
 				Singleton<DistrictManager>.instance.UnsetParkPolicy(DistrictPolicies.Policies.Hightech, park);
 				Singleton<DistrictManager>.instance.UnsetParkPolicy(DistrictPolicies.Policies.OfficeWallToWall, park);
+				Singleton<DistrictManager>.instance.UnsetParkPolicy(DistrictPolicies.Policies.Financial, park);
 			}
 		}
 		yield return 0;
@@ -1184,8 +1186,8 @@ public class DistrictTool : ToolBase
 	}
 
 	/// <summary>
-	/// Removes trees in every 32-unit tree-grid cell under half the terrain radius. Only each
-	/// cell's grid head entry is passed to ReleaseTree.
+	/// Removes trees in every 32-unit tree-grid cell under half the terrain radius. Every tree
+	/// in each cell's grid list is passed to ReleaseTree.
 	/// </summary>
 	private void ApplyAntiTreeBrush()
 	{
@@ -1203,7 +1205,12 @@ public class DistrictTool : ToolBase
 			for (int j = minX; j <= maxX; j++)
 			{
 				uint tree = treeGrid[i * resolution + j];
-				Singleton<TreeManager>.instance.ReleaseTree(tree);
+				while (tree != 0)
+				{
+					uint nextTree = Singleton<TreeManager>.instance.m_trees.m_buffer[tree].m_nextGridTree;
+					Singleton<TreeManager>.instance.ReleaseTree(tree);
+					tree = nextTree;
+				}
 			}
 		}
 	}

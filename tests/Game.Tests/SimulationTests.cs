@@ -376,6 +376,11 @@ public class SimulationTests : IDisposable
 		Vector3 point = new Vector3(-400f, 0f, 400f);
 		byte district = 0;
 		byte park = 0;
+		byte airport = 0;
+		TreeManager trees = Singleton<TreeManager>.instance;
+		TreeInfo treeInfo = new GameObject("Test Tree").AddComponent<TreeInfo>();
+		uint tree1 = 0;
+		uint tree2 = 0;
 		// A new game's data update gives the manager its guides; painting and a policy disable two hints.
 		GenericGuide hint = districts.m_districtsNotUsed;
 		GenericGuide policies = districts.m_policiesNotUsed;
@@ -406,6 +411,28 @@ public class SimulationTests : IDisposable
 			Assert.NotEqual(0, park);
 			Assert.Equal(district, districts.GetDistrict(point));
 
+			// Painting an airport area clears the trees under the brush: both trees of one tree-grid
+			// cell, in the one step that follows the landscaping frames.
+			Vector3 field = new Vector3(-600f, 0f, -200f);
+			Randomizer r = new Randomizer(1);
+			Assert.True(trees.CreateTree(out tree1, ref r, treeInfo, field, true));
+			Assert.True(trees.CreateTree(out tree2, ref r, treeInfo, field + new Vector3(4f, 0f, 4f), true));
+			controller.CurrentTool = null;
+			tool.m_parkType = DistrictPark.ParkType.Airport;
+			controller.CurrentTool = tool;
+			WaitForActions();
+			scene.PointAt(field);
+			scene.Click();
+			for (int i = 0; i < 4; i++)
+			{
+				scene.PointAt(field);
+			}
+			scene.Click(EventType.MouseUp);
+			airport = districts.GetPark(field);
+			Assert.NotEqual(0, airport);
+			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree1].m_flags & TreeInstance.Flags.Created);
+			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree2].m_flags & TreeInstance.Flags.Created);
+
 			// The areas step in their slice of the frame: what the buildings gathered is published.
 			districts.m_districts.m_buffer[district].m_populationData.m_tempCount = 7u;
 			Singleton<SimulationManager>.instance.m_currentFrameIndex = (uint)((district * 256 + 255) / DistrictManager.MAX_DISTRICT_COUNT);
@@ -416,6 +443,10 @@ public class SimulationTests : IDisposable
 		{
 			districts.ReleaseDistrict(district);
 			districts.ReleasePark(park);
+			districts.ReleasePark(airport);
+			trees.ReleaseTree(tree1);
+			trees.ReleaseTree(tree2);
+			UnityEngine.Object.DestroyImmediate(treeInfo.gameObject);
 			districts.m_districtsNotUsed = hint;
 			districts.m_policiesNotUsed = policies;
 		}
