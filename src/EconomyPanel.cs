@@ -2010,7 +2010,7 @@ public class EconomyPanel : ToolsModifierControl
         GetTouristIncome(TransportInfo.TransportType.Airplane, ItemClass.SubService.PublicTransportPlane) +
         GetTouristIncome(TransportInfo.TransportType.Helicopter, ItemClass.SubService.PublicTransportPlane) +
         GetTouristIncome(TransportInfo.TransportType.Taxi, ItemClass.SubService.PublicTransportTaxi) +
-        GetTouristIncome(TransportInfo.TransportType.TouristBus, ItemClass.SubService.None);
+        GetTouristIncome(TransportInfo.TransportType.TouristBus, ItemClass.SubService.PublicTransportTours);
 
         return incomeTotal;
     }

@@ -501,6 +501,9 @@ public class EconomyTests : IDisposable
 		Assert.Equal(0.3f, panel.component.Find<UIRadialChart>("CommercialIPC").GetSlice(0).endValue, 3);
 		Assert.Equal(0.7f, panel.component.Find<UIRadialChart>("PublicTransportIPCIncome").GetSlice(1).startValue, 3);
 		Assert.Equal(1000.0.ToString(Settings.moneyFormat, ColossalFramework.Globalization.LocaleManager.cultureInfo), panel.component.Find<UILabel>("IncomeTotal").text);
+		// Tourists on tourist buses make tourism income only from tours, so none of the buses' income.
+		Singleton<TransportManager>.instance.m_passengers[(int)TransportInfo.TransportType.TouristBus].m_touristPassengers.m_averageCount = 50;
+		Assert.Equal(0, EconomyPanel.PollPublicTransportTourismIncome());
 	}
 
 	private static void RunUntil(Func<bool> done)
