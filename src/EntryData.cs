@@ -71,6 +71,7 @@ public class EntryData
     private string m_EntryName = string.Empty;
     private string m_AuthorName = string.Empty;
     private DateTime m_UpdateTime;
+    private DateTime m_CreatedTime = System.DateTime.Now;
     private bool m_Selected;
 
     #region Constructor
@@ -275,9 +276,9 @@ public class EntryData
                 return PackageEntry.GetLocalModTimeUpdated(this.m_PluginInfo.modPath).ToLocalTime();
             }
 
-            // An entry with no asset, plugin or details reports the current time, which puts it
-            // first when sorting by updated.
-            return System.DateTime.Now;
+            // An entry with no asset, plugin or details reports the time it was created, which puts
+            // it first when sorting by updated.
+            return this.m_CreatedTime;
         }
     }
     
