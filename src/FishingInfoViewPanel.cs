@@ -80,6 +80,10 @@ public class FishingInfoViewPanel : InfoViewPanel
 					return;
 				}
 			}
+			else
+			{
+				return;
+			}
 			// Runs the locale handler once on setup, just as a locale change would.
 			this.OnLocaleChanged();
 			this.m_initialized = true;
