@@ -227,7 +227,7 @@ public struct Investment
 		// With one usable value or fewer, the whole graph is filled with the newest value.
 		if (num <= 1f)
 		{
-			float value = allValues[0, Queue<float>.Direction.TopToBottom];
+			float value = (allValues.Count == 0) ? 0f : allValues[0, Queue<float>.Direction.TopToBottom];
 			for (int j = 0; j < graphValues.Length; j++)
 			{
 				graphValues[j] = value;
