@@ -512,6 +512,8 @@ public class ItemClass : ScriptableObject
 			return 19;
 		case SubService.PoliceDepartmentBank:
 			return 20;
+		case SubService.PublicTransportConcourse:
+			return 21;
 		default:
 			return -1;
 		}
