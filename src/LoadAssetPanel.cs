@@ -243,7 +243,10 @@ public class LoadAssetPanel : LoadSavePanelBase<CustomAssetMetaData>
             else if (p.keycode == KeyCode.Return)
             {
                 p.Use();
-                OnLoad();
+                if (this.m_LoadButton.isEnabled)
+                {
+                    OnLoad();
+                }
             }
         }
     }

@@ -371,6 +371,16 @@ public class MenuDialogTests : IDisposable
 		string instance = StartedGame.simulation.m_metaData.m_gameInstanceIdentifier;
 		ColossalFramework.PlatformServices.PublishedFileId workshopId = StartedGame.simulation.m_metaData.m_WorkshopPublishedFileId;
 		string folder = System.IO.Path.Combine(ColossalFramework.IO.DataLocation.localApplicationData, "Assets", "menu-tests-" + Guid.NewGuid().ToString("N"));
+		GameObject go = InactivePanel("LoadAssetPanel", "UIListBox:SaveList UILabel:AssetName UILabel:AssetDesc UILabel:AssetDescLabel UITextureSprite:SnapShot UIButton:Load UIButton:Close");
+		LoadAssetPanel panel = go.AddComponent<LoadAssetPanel>();
+		go.SetActive(true);
+		panel.component.Hide();
+		VisibilityBinding(panel.component, panel);
+		// Before the asset exists the list is empty: Return (bound by the scene) loads nothing and the panel stays open.
+		UIView.library.ShowModal("LoadAssetPanel");
+		panel.OnKeyDown(panel.component, new UIKeyEventParameter(panel.component, KeyCode.Return, '\r', false));
+		Assert.True(panel.component.isVisible);
+		UIView.library.Hide("LoadAssetPanel");
 		// An asset package as the asset editor saves it: the prefab as "<name>_Data", the metadata as the main asset.
 		GameObject prefab = new GameObject("Menu Test Prop");
 		prefab.SetActive(false);
@@ -381,11 +391,6 @@ public class MenuDialogTests : IDisposable
 		Object.DestroyImmediate(prefab);
 		package.AddAsset("Menu Test Prop", new CustomAssetMetaData { name = "Menu Test Prop", type = CustomAssetMetaData.Type.Prop, guid = "menu-test", assetRef = data }, UserAssetType.CustomAssetMetaData, false);
 		package.Save(System.IO.Path.Combine(folder, "MenuTestAsset.pkg"), false);
-		GameObject go = InactivePanel("LoadAssetPanel", "UIListBox:SaveList UILabel:AssetName UILabel:AssetDesc UILabel:AssetDescLabel UITextureSprite:SnapShot UIButton:Load UIButton:Close");
-		LoadAssetPanel panel = go.AddComponent<LoadAssetPanel>();
-		go.SetActive(true);
-		panel.component.Hide();
-		VisibilityBinding(panel.component, panel);
 		PrefabInfo opened = null;
 		try
 		{
