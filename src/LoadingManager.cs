@@ -170,8 +170,8 @@ public class LoadingManager : Singleton<LoadingManager> {
         // be disabled in menus, and some platforms will resize the viewport
         // (i.e. turn the guard rails visible), when no camera renders a frame
         Camera blackScreenCamera = gameObject.AddComponent<Camera>();
-        // The camera renders nothing and is drawn at a very high depth, so it only clears the
-        // screen to black.
+        // The camera renders nothing and is drawn at a very low depth, before every other
+        // camera, so it only clears the screen to black.
         blackScreenCamera.eventMask = 0;
         blackScreenCamera.backgroundColor = new Color(0, 0, 0, 1);
         blackScreenCamera.clearFlags = UnityEngine.CameraClearFlags.SolidColor;
@@ -182,7 +182,7 @@ public class LoadingManager : Singleton<LoadingManager> {
         blackScreenCamera.cullingMask = 0;
         blackScreenCamera.renderingPath = UnityEngine.RenderingPath.VertexLit;
         blackScreenCamera.useOcclusionCulling = false;
-        blackScreenCamera.depth = 1000000f;
+        blackScreenCamera.depth = -1000000f;
         m_loadingAnimation = gameObject.AddComponent<LoadingAnimation>();
         m_loadingAnimation.enabled = false;
         // Must match the twelve assignments in LoadLevelCoroutine.
