@@ -342,7 +342,7 @@ public partial struct NetNode
 													NetInfo.Node node = otherInfo.m_nodes[k];
 													// The tag check uses the partner segment's info in
 													// both branches.
-													if (node.m_layer == layer && node.m_combinedLod != null && node.m_directConnect && (node.m_connectGroup == 0 || (node.m_connectGroup & segmentInfo.m_connectGroup & DirectConnectGroupMask) != 0) && node.CheckFlags(nodeFlags) && node.CheckTags(nodeID, ref this, instance.m_segments.m_buffer[otherSegment].Info))
+													if (node.m_layer == layer && node.m_combinedLod != null && node.m_directConnect && (node.m_connectGroup == 0 || (node.m_connectGroup & segmentInfo.m_connectGroup & DirectConnectGroupMask) != 0) && node.CheckFlags(nodeFlags) && node.CheckTags(nodeID, ref this, instance.m_segments.m_buffer[segment].Info))
 													{
 														Vector4 nodeColor = color;
 														Vector4 nodeMeshScale = meshScale;
