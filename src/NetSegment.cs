@@ -1538,7 +1538,7 @@ public struct NetSegment
 				}
 				if (!pavement)
 				{
-					partSurface &= ~TerrainModify.Surface.PavementB;
+					partSurface &= ~TerrainModify.Surface.PavementA;
 				}
 				// Pavement always gets gravel as well.
 				if ((partSurface & TerrainModify.Surface.PavementA) != 0)
