@@ -296,7 +296,7 @@ public partial class NetTool : ToolBase
 			float num15;
 			if (num14 < 0f)
 			{
-				num14 = 0f - num14;
+				num14 = 0f;
 				num15 = vector.LengthXZ();
 			}
 			else if (num14 > 240f)
@@ -716,12 +716,12 @@ public partial class NetTool : ToolBase
 					minDistanceSq = sqrMagnitude3;
 					success = true;
 				}
-				// Without a start node, the perpendicular of the start direction is always tried
-				// for the cursor point. The max angle check is skipped on this path.
+				// Without a start node, the perpendicular of the start direction is also tried
+				// for the cursor point when the network allows build angles close to 90 degrees.
 				direction = new Vector3(direction.z, 0f, 0f - direction.x);
 				vector5 = Line2.Offset(direction.XZ(), (oldPoint.m_position - newPoint.m_position).XZ()).X_Y();
 				sqrMagnitude3 = vector5.sqrMagnitude;
-				if (sqrMagnitude3 < minDistanceSq)
+				if (info.m_maxBuildAngle > 89f && sqrMagnitude3 < minDistanceSq)
 				{
 					vector5 = newPoint.m_position + vector5 - oldPoint.m_position;
 					float num9 = vector5.x * direction.x + vector5.z * direction.z;
