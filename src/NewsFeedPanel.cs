@@ -307,16 +307,20 @@ public class NewsFeedPanel : UICustomControl
                     // Clearing the selection first lets SetPage select the current index even when
                     // it equals the old one.
                     m_imageContainer.selectedIndex = -1;
-                    m_Link.enabled = true;
+                    m_Link.enabled = m_NewsFeedContent.Count > 0;
 
                     // Arrows start hidden in Awake and are shown only for two or more entries.
-                    if (m_NewsFeedContent.entries.Length > 1)
+                    if (m_NewsFeedContent.Count > 1)
                     {
                         ActivateArrows();
                     }
 
-                    // m_CurrentFeedIndex is kept across refetches; SetPage ignores it if the new
-                    // feed is shorter.
+                    // m_CurrentFeedIndex is kept across refetches and goes back to the first entry
+                    // if the new feed is shorter.
+                    if (m_CurrentFeedIndex >= m_NewsFeedContent.Count)
+                    {
+                        m_CurrentFeedIndex = 0;
+                    }
                     SetPage(m_CurrentFeedIndex);
                 }
             }
