@@ -20,8 +20,7 @@ public class OverviewPanelBase : UICustomControl
 		int i = 0;
 		int num = 0;
 		// Each pass takes one run of all-digit or all-non-digit characters from each side. The
-		// arrays are sized to the whole string, so the trailing '\0' padding becomes part of the
-		// compared strings.
+		// arrays are sized to the whole string, but only the filled part of each is compared.
 		while (i < length && num < length2)
 		{
 			char c = left[i];
@@ -54,8 +53,8 @@ public class OverviewPanelBase : UICustomControl
 				break;
 			}
 			while (char.IsDigit(c2) == char.IsDigit(array2[0]));
-			string strA = new string(array);
-			string strB = new string(array2);
+			string strA = new string(array, 0, num2);
+			string strB = new string(array2, 0, num3);
 			int num4;
 			if (char.IsDigit(array[0]) && char.IsDigit(array2[0]))
 			{
