@@ -113,8 +113,12 @@ public class ParkAreaUnlockingPanel : ToolsModifierControl
     private void OnParkButtonClicked(UIComponent component, UIMouseEventParameter eventParam) //opens the world info panel for the park
     {
         // objectUserData is set to a byte park index in RefreshUnlockingPark; the button is never
-        // given a value for stock exchange milestones, so a click before any park was found fails
-        // this cast.
+        // given a value for stock exchange milestones, so a click before any park was found has
+        // no park to open.
+        if (!(component.objectUserData is byte))
+        {
+            return;
+        }
         byte b = (byte)component.objectUserData;
         InstanceID empty = InstanceID.Empty;
         empty.Park = b;
