@@ -506,15 +506,16 @@ public class PedestrianZoneWorldInfoPanel : WorldInfoPanel
 			// policy to toggle from the sender alone.
 			uIButton.objectUserData = orderedEnumData[i].enumValue;
 			button.objectUserData = orderedEnumData[i].enumValue;
-			uIButton.eventClick += delegate(UIComponent c, UIMouseEventParameter e)
-			{
-				OnPolicyClicked(c, policyIdentifier);
-			};
-			button.eventClick += delegate(UIComponent c, UIMouseEventParameter e)
-			{
-				OnPolicyClicked(c, policyIdentifier);
-			};
+			uIButton.eventClick -= OnPolicyButtonClick;
+			uIButton.eventClick += OnPolicyButtonClick;
+			button.eventClick -= OnPolicyButtonClick;
+			button.eventClick += OnPolicyButtonClick;
 		}
+	}
+
+	private void OnPolicyButtonClick(UIComponent c, UIMouseEventParameter e)
+	{
+		OnPolicyClicked(c, kPedestrianZonePolicyID);
 	}
 
 	private void ColorPolicyButton(UIButton b, Color c)
