@@ -652,13 +652,13 @@ public class PlayerBuildingAI : CommonBuildingAI
         }
         // Buildings flagged Original never pay maintenance. For the others, if the treasury
         // returns only part of the cost, the rate is cut in proportion. For example, paying 30 of
-        // 60 gives num2 = 50.
+        // 60 halves num2.
         if ((buildingData.m_flags & Building.Flags.Original) == Building.Flags.None && num4 != 0)
         {
             int num5 = Singleton<EconomyManager>.instance.FetchResource(EconomyManager.Resource.Maintenance, num4, m_info.m_class);
             if (num5 < num4)
             {
-                num2 = num5 * 100 / num4;
+                num2 = num2 * num5 / num4;
             }
         }
         int num6 = num2 * m_electricityConsumption / 100;

@@ -132,6 +132,8 @@ public class SimulationTests : IDisposable
 		uint frame = Singleton<SimulationManager>.instance.m_currentFrameIndex;
 		Notification.ProblemStruct last = buildings.m_lastBuildingProblems;
 		Notification.ProblemStruct current = buildings.m_currentBuildingProblems;
+		EconomyManager economy = Singleton<EconomyManager>.instance;
+		int drained = 0;
 		ushort id = 0;
 		try
 		{
@@ -144,9 +146,25 @@ public class SimulationTests : IDisposable
 			StepBuildingSlice(id);
 			Assert.True((buildings.m_buildings.m_buffer[id].m_problems & Notification.Problem1.RoadNotConnected).IsNotNone);
 			Assert.True((buildings.m_lastBuildingProblems & Notification.Problem1.RoadNotConnected).IsNotNone);
+			// Finished and burning, it uses no electricity and does not work, even when the treasury pays
+			// half its upkeep.
+			ref Building b = ref buildings.m_buildings.m_buffer[id];
+			for (int i = 0; i < 64 && (b.m_flags & Building.Flags.Completed) == Building.Flags.None; i++)
+			{
+				StepBuildingSlice(id);
+			}
+			b.m_fireIntensity = 100;
+			b.m_electricityBuffer = 1000;
+			drained = economy.PeekResource(EconomyManager.Resource.Construction, int.MaxValue);
+			economy.FetchResource(EconomyManager.Resource.Construction, drained, ItemClass.Service.None, ItemClass.SubService.None);
+			economy.AddResource(EconomyManager.Resource.RewardAmount, ((PlayerBuildingAI)info.m_buildingAI).GetFinalMaintenanceCost(id, ref b) / 2, ItemClass.Service.None, ItemClass.SubService.None);
+			StepBuildingSlice(id);
+			Assert.Equal(1000, b.m_electricityBuffer);
+			Assert.Equal(Building.Flags.None, b.m_flags & Building.Flags.Active);
 		}
 		finally
 		{
+			economy.AddResource(EconomyManager.Resource.RewardAmount, drained, ItemClass.Service.None, ItemClass.SubService.None);
 			if (id != 0)
 			{
 				buildings.ReleaseBuilding(id);
