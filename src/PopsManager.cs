@@ -863,8 +863,8 @@ public class PopsManager : Singleton<PopsManager>
 	{
 		SystemLanguage currentLanguage = Application.systemLanguage;
 		// This picks the culture whose English name equals the Unity SystemLanguage name, then
-		// returns its two-letter code.
-		return CultureInfo.GetCultures(CultureTypes.AllCultures).FirstOrDefault((CultureInfo x) => x.EnglishName.Equals(currentLanguage.ToString())).TwoLetterISOLanguageName;
+		// returns its two-letter code, or an empty string when no culture matches.
+		return CultureInfo.GetCultures(CultureTypes.AllCultures).FirstOrDefault((CultureInfo x) => x.EnglishName.Equals(currentLanguage.ToString()))?.TwoLetterISOLanguageName ?? string.Empty;
 	}
 
 	private void SendBuffPanelEvent()
