@@ -837,7 +837,7 @@ public sealed class PublicTransportWorldInfoPanel : WorldInfoPanel
             }
         }
         // Fewer vehicles than buttons also marks a mismatch so the next update rebuilds the list.
-        if (num2 < this.m_vehicleButtons.items.Count - 1)
+        if (num2 < this.m_vehicleButtons.items.Count)
         {
             this.m_vehicleCountMismatch = true;
         }
