@@ -38,15 +38,14 @@ public class REArrayItemString : REArrayItemSet
         component.Disable();
         if (m_Input != null)
         {
-            // A null element fails both the type test and ToString, so a null entry in the array
-            // throws here.
+            // A null element fails the type test and is shown as empty text.
             if (value is string)
             {
                 ((UITextComponent)m_Input).text = (string)value;
             }
             else
             {
-                ((UITextComponent)m_Input).text = value.ToString();
+                ((UITextComponent)m_Input).text = (value != null) ? value.ToString() : string.Empty;
             }
         }
         component.Enable();
