@@ -56,7 +56,7 @@ public class REPropertySet : UICustomControl
 
 	protected void AddToArray(object value)
 	{
-		if (m_Target != null && m_Target.GetType().IsArray)
+		if (m_Target != null && m_TargetField != null && m_TargetField.FieldType.IsArray)
 		{
 			AssetEditorRoadUtils.AddArrayElement(m_Target, m_TargetField, out var _, value);
 			if (this.EventPropertyChanged != null)
