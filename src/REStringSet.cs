@@ -49,8 +49,8 @@ public class REStringSet : REPropertySet
 			else
 			{
 				// Validate only allows string fields, so this branch runs only for a null value,
-				// and then it throws.
-				m_Input.text = targetField.GetValue(target).ToString();
+				// and then the box is left empty.
+				m_Input.text = string.Empty;
 			}
 		}
 		base.component.Enable();
