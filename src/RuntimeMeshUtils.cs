@@ -106,10 +106,9 @@ public static class RuntimeMeshUtils
 
 		Vector3 pivotOffset = Vector3.zero;
 		if (adjustPivot) {
-			// The offset is scaled by x only, because the second transform applies the scale after
-			// the translation and would otherwise leave it unscaled; non-uniform scales will not
-			// be centred correctly.
-			pivotOffset = CalculatePivotOffset(dest) * scale.x;
+			// The offset is scaled per axis, because the second transform applies the scale before
+			// the translation and would otherwise leave it unscaled.
+			pivotOffset = Vector3.Scale(CalculatePivotOffset(dest), scale);
 		}
 
 		// Create a matrix to represent our transformation
