@@ -491,8 +491,8 @@ public class SavePanel : LoadSavePanelBase<SaveGameMetaData>
 			}
 			string filename = PathUtils.AddExtension(Path.Combine(savePath, Guid.NewGuid().ToString()), SaveHelper.SaveExtension);
 			// Completes before any packaging starts, so the temp file exists or the save failed.
-			// If the file is missing, the method skips straight to OnSavingComplete with no error
-			// flag.
+			// If the file is missing, the method skips straight to OnSavingComplete with the error
+			// flag set.
 			yield return Singleton<LoadingManager>.instance.SaveLevel(filename);
 			// Waits for the previous package write and the pending snapshot task, so two packages
 			// never build at once and both preview images are ready before they are read.
@@ -611,6 +611,7 @@ public class SavePanel : LoadSavePanelBase<SaveGameMetaData>
 			}
 			else
 			{
+				errorOnSaving = true;
 				OnSavingComplete(quitAfterSaving, errorOnSaving);
 			}
 		}

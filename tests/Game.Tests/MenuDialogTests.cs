@@ -342,6 +342,16 @@ public class MenuDialogTests : IDisposable
 			UIView.library.ShowModal("SavePanel");
 			Assert.Equal(city ?? "Unknown", panel.Find<UILabel>("CityName").text);
 			panel.Find<UITextField>("SaveName").text = name;
+			// With "quit after saving" ticked, a save that writes no file (no simulation data loaded) must not quit.
+			panel.Find<UICheckBox>("QuitAfterSaving").isChecked = true;
+			StartedGame.loading.m_simulationDataLoaded = false;
+			panel.OnSave();
+			Assert.True(StartedGame.RunUntil(() => !SavePanel.isSaving));
+			StartedGame.RunUntil(() => StartedGame.loading.m_applicationQuitting, 0.5);
+			StartedGame.loading.m_simulationDataLoaded = true;
+			Assert.False(StartedGame.loading.m_applicationQuitting);
+			panel.Find<UICheckBox>("QuitAfterSaving").isChecked = false;
+			UIView.library.ShowModal("SavePanel");
 			panel.OnSave();
 			Assert.True(SavePanel.isSaving);
 			Assert.True(StartedGame.RunUntil(() => !SavePanel.isSaving));
@@ -353,6 +363,7 @@ public class MenuDialogTests : IDisposable
 		}
 		finally
 		{
+			StartedGame.loading.m_simulationDataLoaded = true;
 			System.IO.File.Delete(file);
 			if (!continueData)
 			{
