@@ -106,7 +106,9 @@ public class TourismInfoViewPanel : InfoViewPanel
   /// </summary>
   private static int GetValue(int value, int total)
   {
-    // A total of 0 gives a NaN or infinite quotient before rounding.
+    // A total of 0 gives 0.
+    if (total == 0)
+      return 0;
     float f = (float) value / (float) total;
     return Mathf.CeilToInt(f * 100f);
   }
