@@ -100,8 +100,8 @@ public class TutorialLogEntryTemplate : UICustomControl
     }
 
     /// <summary>
-    /// Each word overwrites the match flag, so only the last word decides; for "road water" only
-    /// "water" counts. Empty words, such as those from doubled spaces, match everything.
+    /// A guide matches when any word matches; for "road water" either "road" or "water" counts.
+    /// Empty words, such as those from doubled spaces, match everything.
     /// </summary>
     public bool CheckIfShouldBeVisible(GuideInfo.Categories categories, string searchString)
     {
@@ -112,7 +112,7 @@ public class TutorialLogEntryTemplate : UICustomControl
         for (int i = 0; i < splittedSearchStrings.Length; i++)
         {
             var currentSearchString = splittedSearchStrings[i];
-            containsSearchString = string.IsNullOrEmpty(currentSearchString) || m_guideEntry.GetName().ToLower().Contains(currentSearchString) || m_guideEntry.GetDescription().ToLower().Contains(currentSearchString);
+            containsSearchString |= string.IsNullOrEmpty(currentSearchString) || m_guideEntry.GetName().ToLower().Contains(currentSearchString) || m_guideEntry.GetDescription().ToLower().Contains(currentSearchString);
         }
 
         bool shouldBeVisible = m_guideEntry.BelongsTo(categories) && containsSearchString;
