@@ -158,10 +158,14 @@ public class OutsideConnectionsInfoViewPanel : InfoViewPanel
 
 	/// <summary>
 	/// Percentage rounded up, e.g. 1 of 3 gives 34. Because each share rounds up, the slices can
-	/// sum to more than 100. A total of 0 gives NaN before CeilToInt.
+	/// sum to more than 100. A total of 0 gives 0.
 	/// </summary>
 	private static int GetValue(int value, int total)
 	{
+		if (total == 0)
+		{
+			return 0;
+		}
 		float num = (float)value / (float)total;
 		return Mathf.CeilToInt(num * 100f);
 	}
