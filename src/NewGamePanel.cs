@@ -842,8 +842,9 @@ public class NewGamePanel : LoadSavePanelBase<MapMetaData> {
 
     public void OnStartNewGame()
     {
-        // This is the single gate for Start, double click and Return while the add-on is missing.
-        if (m_dlcNeeded)
+        // This is the single gate for Start, double click and Return while the add-on is missing
+        // or nothing is selected.
+        if (m_dlcNeeded || m_FileList.selectedIndex < 0)
         {
             return;
         }

@@ -594,9 +594,9 @@ public class NewScenarioGamePanel : LoadSavePanelBase<ScenarioMetaData>
 
 	public void OnStartNewGame()
 	{
-		// The Return key and a double-click both reach this method, so the add-on check is
-		// repeated here, not left to the disabled button.
-		if (m_dlcNeeded) return;
+		// The Return key and a double-click both reach this method, so the add-on and selection
+		// checks are repeated here, not left to the disabled button.
+		if (m_dlcNeeded || m_FileList.selectedIndex < 0) return;
 
 		ScenarioMetaData listingMetaData = this.GetListingMetaData(m_FileList.selectedIndex);
 
@@ -721,7 +721,7 @@ public class NewScenarioGamePanel : LoadSavePanelBase<ScenarioMetaData>
 			}
 
 			// Return starts the game even when the Start button is disabled. OnStartNewGame only
-			// rejects the unowned add-on case.
+			// rejects the unowned add-on case and an empty selection.
 			if (p.keycode == KeyCode.Return)
 			{
 				this.OnStartNewGame();
