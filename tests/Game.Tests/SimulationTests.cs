@@ -399,6 +399,14 @@ public class SimulationTests : IDisposable
 		TreeInfo treeInfo = new GameObject("Test Tree").AddComponent<TreeInfo>();
 		uint tree1 = 0;
 		uint tree2 = 0;
+		GameObject gateObject = new GameObject("Test Gate");
+		BuildingInfo gate = gateObject.AddComponent<BuildingInfo>();
+		gate.m_class = MakeClass(ItemClass.Service.Beautification, ItemClass.SubService.None, ItemClass.Level.Level1);
+		gate.m_cellWidth = 2;
+		gate.m_cellLength = 2;
+		gateObject.AddComponent<ParkGateAI>().m_parkType = DistrictPark.ParkType.Generic;
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", gate, null);
+		ushort gateID = 0;
 		// A new game's data update gives the manager its guides; painting and a policy disable two hints.
 		GenericGuide hint = districts.m_districtsNotUsed;
 		GenericGuide policies = districts.m_policiesNotUsed;
@@ -450,6 +458,10 @@ public class SimulationTests : IDisposable
 			Assert.NotEqual(0, airport);
 			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree1].m_flags & TreeInstance.Flags.Created);
 			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree2].m_flags & TreeInstance.Flags.Created);
+			// A park's main gate built in the airport area stands in no park: the no-area slot gets no gate.
+			Assert.True(Singleton<BuildingManager>.instance.CreateBuilding(out gateID, ref r, gate, field, 0f, 0, 1u));
+			districts.CheckParkGates();
+			Assert.Equal(0, districts.m_parks.m_buffer[0].m_mainGate);
 
 			// The areas step in their slice of the frame: what the buildings gathered is published.
 			districts.m_districts.m_buffer[district].m_populationData.m_tempCount = 7u;
@@ -464,6 +476,11 @@ public class SimulationTests : IDisposable
 			districts.ReleasePark(airport);
 			trees.ReleaseTree(tree1);
 			trees.ReleaseTree(tree2);
+			if (gateID != 0)
+			{
+				Singleton<BuildingManager>.instance.ReleaseBuilding(gateID);
+			}
+			Unload(gate);
 			UnityEngine.Object.DestroyImmediate(treeInfo.gameObject);
 			districts.m_districtsNotUsed = hint;
 			districts.m_policiesNotUsed = policies;
