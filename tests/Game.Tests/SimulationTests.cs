@@ -132,6 +132,8 @@ public class SimulationTests : IDisposable
 		uint frame = Singleton<SimulationManager>.instance.m_currentFrameIndex;
 		Notification.ProblemStruct last = buildings.m_lastBuildingProblems;
 		Notification.ProblemStruct current = buildings.m_currentBuildingProblems;
+		EconomyManager economy = Singleton<EconomyManager>.instance;
+		int drained = 0;
 		ushort id = 0;
 		try
 		{
@@ -144,9 +146,25 @@ public class SimulationTests : IDisposable
 			StepBuildingSlice(id);
 			Assert.True((buildings.m_buildings.m_buffer[id].m_problems & Notification.Problem1.RoadNotConnected).IsNotNone);
 			Assert.True((buildings.m_lastBuildingProblems & Notification.Problem1.RoadNotConnected).IsNotNone);
+			// Finished and burning, it uses no electricity and does not work, even when the treasury pays
+			// half its upkeep.
+			ref Building b = ref buildings.m_buildings.m_buffer[id];
+			for (int i = 0; i < 64 && (b.m_flags & Building.Flags.Completed) == Building.Flags.None; i++)
+			{
+				StepBuildingSlice(id);
+			}
+			b.m_fireIntensity = 100;
+			b.m_electricityBuffer = 1000;
+			drained = economy.PeekResource(EconomyManager.Resource.Construction, int.MaxValue);
+			economy.FetchResource(EconomyManager.Resource.Construction, drained, ItemClass.Service.None, ItemClass.SubService.None);
+			economy.AddResource(EconomyManager.Resource.RewardAmount, ((PlayerBuildingAI)info.m_buildingAI).GetFinalMaintenanceCost(id, ref b) / 2, ItemClass.Service.None, ItemClass.SubService.None);
+			StepBuildingSlice(id);
+			Assert.Equal(1000, b.m_electricityBuffer);
+			Assert.Equal(Building.Flags.None, b.m_flags & Building.Flags.Active);
 		}
 		finally
 		{
+			economy.AddResource(EconomyManager.Resource.RewardAmount, drained, ItemClass.Service.None, ItemClass.SubService.None);
 			if (id != 0)
 			{
 				buildings.ReleaseBuilding(id);
@@ -376,6 +394,19 @@ public class SimulationTests : IDisposable
 		Vector3 point = new Vector3(-400f, 0f, 400f);
 		byte district = 0;
 		byte park = 0;
+		byte airport = 0;
+		TreeManager trees = Singleton<TreeManager>.instance;
+		TreeInfo treeInfo = new GameObject("Test Tree").AddComponent<TreeInfo>();
+		uint tree1 = 0;
+		uint tree2 = 0;
+		GameObject gateObject = new GameObject("Test Gate");
+		BuildingInfo gate = gateObject.AddComponent<BuildingInfo>();
+		gate.m_class = MakeClass(ItemClass.Service.Beautification, ItemClass.SubService.None, ItemClass.Level.Level1);
+		gate.m_cellWidth = 2;
+		gate.m_cellLength = 2;
+		gateObject.AddComponent<ParkGateAI>().m_parkType = DistrictPark.ParkType.Generic;
+		PrefabCollection<BuildingInfo>.InitializePrefabs("Test", gate, null);
+		ushort gateID = 0;
 		// A new game's data update gives the manager its guides; painting and a policy disable two hints.
 		GenericGuide hint = districts.m_districtsNotUsed;
 		GenericGuide policies = districts.m_policiesNotUsed;
@@ -406,6 +437,32 @@ public class SimulationTests : IDisposable
 			Assert.NotEqual(0, park);
 			Assert.Equal(district, districts.GetDistrict(point));
 
+			// Painting an airport area clears the trees under the brush: both trees of one tree-grid
+			// cell, in the one step that follows the landscaping frames.
+			Vector3 field = new Vector3(-600f, 0f, -200f);
+			Randomizer r = new Randomizer(1);
+			Assert.True(trees.CreateTree(out tree1, ref r, treeInfo, field, true));
+			Assert.True(trees.CreateTree(out tree2, ref r, treeInfo, field + new Vector3(4f, 0f, 4f), true));
+			controller.CurrentTool = null;
+			tool.m_parkType = DistrictPark.ParkType.Airport;
+			controller.CurrentTool = tool;
+			WaitForActions();
+			scene.PointAt(field);
+			scene.Click();
+			for (int i = 0; i < 4; i++)
+			{
+				scene.PointAt(field);
+			}
+			scene.Click(EventType.MouseUp);
+			airport = districts.GetPark(field);
+			Assert.NotEqual(0, airport);
+			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree1].m_flags & TreeInstance.Flags.Created);
+			Assert.Equal(TreeInstance.Flags.None, trees.m_trees.m_buffer[tree2].m_flags & TreeInstance.Flags.Created);
+			// A park's main gate built in the airport area stands in no park: the no-area slot gets no gate.
+			Assert.True(Singleton<BuildingManager>.instance.CreateBuilding(out gateID, ref r, gate, field, 0f, 0, 1u));
+			districts.CheckParkGates();
+			Assert.Equal(0, districts.m_parks.m_buffer[0].m_mainGate);
+
 			// The areas step in their slice of the frame: what the buildings gathered is published.
 			districts.m_districts.m_buffer[district].m_populationData.m_tempCount = 7u;
 			Singleton<SimulationManager>.instance.m_currentFrameIndex = (uint)((district * 256 + 255) / DistrictManager.MAX_DISTRICT_COUNT);
@@ -416,6 +473,15 @@ public class SimulationTests : IDisposable
 		{
 			districts.ReleaseDistrict(district);
 			districts.ReleasePark(park);
+			districts.ReleasePark(airport);
+			trees.ReleaseTree(tree1);
+			trees.ReleaseTree(tree2);
+			if (gateID != 0)
+			{
+				Singleton<BuildingManager>.instance.ReleaseBuilding(gateID);
+			}
+			Unload(gate);
+			UnityEngine.Object.DestroyImmediate(treeInfo.gameObject);
 			districts.m_districtsNotUsed = hint;
 			districts.m_policiesNotUsed = policies;
 		}
