@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Jobs 22-24: the investment milestone, the economy panel, and the investments. Each test lays out
+// The investment milestone, the economy panel, and the investments. Each test lays out
 // what a level would hold (properties, prefab collections, panels) and destroys it afterwards.
 public class EconomyTests : IDisposable
 {
@@ -321,7 +321,7 @@ public class EconomyTests : IDisposable
 		return null;
 	}
 
-	// ---- job 22 ----
+	// ---- the investment milestone ----
 
 	[Fact]
 	public void InvestmentMilestonePassesWhenTheCityFigureReachesItsTarget()
@@ -337,7 +337,7 @@ public class EconomyTests : IDisposable
 		Assert.Equal(1, Singleton<UnlockManager>.instance.CheckMilestone(milestone, false, false));
 		Assert.Equal(1f, milestone.GetProgress());
 	}
-	// ---- job 24: registration and the daily tick ----
+	// ---- investments: registration and the daily tick ----
 
 	[Fact]
 	public void InvestmentsRegisterAsTheLevelLoadsAndMoveEachDayBehindTheirUnlock()
@@ -451,7 +451,7 @@ public class EconomyTests : IDisposable
 		Assert.NotEqual(3f, jelly);
 		Assert.InRange(jelly, 10f, 2200f);
 	}
-	// ---- job 23 ----
+	// ---- the economy panel ----
 
 	[Fact]
 	public void EconomyPanelTaxesBudgetAndLoansChangeTheEconomy()
@@ -515,7 +515,7 @@ public class EconomyTests : IDisposable
 		}
 		Assert.True(done());
 	}
-	// ---- job 24: buying and selling through the panels ----
+	// ---- investments: buying and selling through the panels ----
 
 	[Fact]
 	public void SharesAreBoughtAndSoldThroughTheInvestmentDialog()

@@ -8,7 +8,7 @@ using ColossalFramework.UI;
 using UnityEngine;
 using Xunit;
 
-// Info views (job 19) and tutorial hints (job 20), driven through the panels as a level holds them.
+// Info views and tutorial hints, driven through the panels as a level holds them.
 [Collection("Leaves")]
 public class InfoViewTests : IDisposable
 {

@@ -247,7 +247,7 @@ public class MenuDialogTests : IDisposable
 		EngineLoop.RunFrame(0.02f);
 		UIView.library.Get("ConfirmPanel").Find<UIButton>("Yes").SimulateClick();
 		Assert.True(loading.m_applicationQuitting);
-		// The unload that ends the quit is the simulation's (job 2): stop it here.
+		// The unload that ends the quit is the level loading's: stop it here.
 		loading.StopAllCoroutines();
 		loading.m_applicationQuitting = false;
 	}

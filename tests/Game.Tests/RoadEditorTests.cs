@@ -4,7 +4,7 @@ using ColossalFramework.UI;
 using UnityEngine;
 using Xunit;
 
-// Job 29: the asset editor's road template picker and road editor.
+// The asset editor's road template picker and road editor.
 [Collection("Leaves")]
 public class RoadEditorTests : IDisposable
 {

@@ -11,7 +11,7 @@ using ColossalFramework.Packaging;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1, 2 and 13 from the start (StartedGame starts it once, as host/ does), and the rules they rest on.
+// The start, levels and the simulation from the start (StartedGame starts it once, as host/ does), and the rules they rest on.
 [Collection("Leaves")]
 public class StartTests
 {
