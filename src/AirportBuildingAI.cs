@@ -256,16 +256,16 @@ public class AirportBuildingAI : PlayerBuildingAI {
 	{
 		base.ProduceGoods(buildingID, ref buildingData, ref frameData, productionRate, finalProductionRate, ref behaviour, aliveWorkerCount, totalWorkerCount, workPlaceCount, aliveVisitorCount, totalVisitorCount, visitPlaceCount);
 		DistrictManager instance = Singleton<DistrictManager>.instance;
-		byte district = instance.GetPark(buildingData.m_position);
+		byte park = instance.GetPark(buildingData.m_position);
 		byte area = instance.GetDistrict(buildingData.m_position);
-		if (district != 0 && !instance.m_parks.m_buffer[(int) district].IsAirport)
-			district = 0;
+		if (park != 0 && !instance.m_parks.m_buffer[(int) park].IsAirport)
+			park = 0;
         // Attractiveness scales with productionRate and rounds up, so any nonzero rate with
         // nonzero accumulation gives at least 1. For example, rate 50 with accumulation 100 gives
         // 50.
         int attractiveness = (productionRate * m_attractivenessAccumulation + 99) / 100;
-		if (attractiveness != 0 && district != 0)
-			instance.m_parks.m_buffer[(int) district].AddAttractiveness(attractiveness);
+		if (attractiveness != 0 && park != 0)
+			instance.m_parks.m_buffer[(int) park].AddAttractiveness(attractiveness);
 		int resourceAmount = attractiveness;
 		if (resourceAmount != 0)
 		{
@@ -275,8 +275,8 @@ public class AirportBuildingAI : PlayerBuildingAI {
 			Singleton<ImmaterialResourceManager>.instance.AddResource(ImmaterialResourceManager.Resource.Attractiveness, resourceAmount, buildingData.m_position, radius);
 		}
 		// Workers count toward the airport area only once the area has a main gate.
-		if (district != 0 && instance.m_parks.m_buffer[(int) district].m_mainGate != (ushort) 0)
-			instance.m_parks.m_buffer[(int) district].AddWorkers(aliveWorkerCount);
+		if (park != 0 && instance.m_parks.m_buffer[(int) park].m_mainGate != (ushort) 0)
+			instance.m_parks.m_buffer[(int) park].AddWorkers(aliveWorkerCount);
 		// Everything below runs only while final production is above zero, so a stopped building
 		// offers no visit places and passes on no dead.
 		if (finalProductionRate == 0)
@@ -302,12 +302,12 @@ public class AirportBuildingAI : PlayerBuildingAI {
 		int visitCount1 = Mathf.Min((finalProductionRate * m_visitPlaceCount0 + 99) / 100, m_visitPlaceCount0 * 3 / 2);
 		int visitCount2 = Mathf.Min((finalProductionRate * m_visitPlaceCount1 + 99) / 100, m_visitPlaceCount1 * 3 / 2);
 		int visitCount3 = Mathf.Min((finalProductionRate * m_visitPlaceCount2 + 99) / 100, m_visitPlaceCount2 * 3 / 2);
-		if (district != 0)
+		if (park != 0)
 		{
 			// The area's temporary visitor capacity adds up the capacity of each terminal, capped
 			// at ushort.MaxValue before the narrowing cast.
-			int visitorCapacity = (int) instance.m_parks.m_buffer[(int) district].m_tempVisitorCapacity + visitCount1 + visitCount2 + visitCount3;
-			instance.m_parks.m_buffer[(int) district].m_tempVisitorCapacity = (ushort) Mathf.Min((int) ushort.MaxValue, visitorCapacity);
+			int visitorCapacity = (int) instance.m_parks.m_buffer[(int) park].m_tempVisitorCapacity + visitCount1 + visitCount2 + visitCount3;
+			instance.m_parks.m_buffer[(int) park].m_tempVisitorCapacity = (ushort) Mathf.Min((int) ushort.MaxValue, visitorCapacity);
 		}
 		// Max(1, ...) keeps the divisions below from dividing by zero when every level has no
 		// places.

@@ -377,8 +377,8 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 				}
 				// The same building can match both the random-gate check and the park-building
 				// check.
-				ParkBuildingAI bullshitAi = info.m_buildingAI as ParkBuildingAI;
-				if((object)bullshitAi != null) {
+				ParkBuildingAI parkBuildingAI = info.m_buildingAI as ParkBuildingAI;
+				if((object)parkBuildingAI != null) {
 					this.CheckParkBuilding(buildingID, ref buildingManager.m_buildings.m_buffer[buildingID]);
 				}
 			}
@@ -495,13 +495,13 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 			ushort buildingID = vServices.m_buffer[s];
 			BuildingInfo info = buildingManager.m_buildings.m_buffer[buildingID].Info;
 			Vector3 position = buildingManager.m_buildings.m_buffer[buildingID].m_position;
-			byte district = GetPark(position);
+			byte park = GetPark(position);
 			// Varsity arenas are told about the area only when they sit inside a campus. This
 			// includes an arena that sits in no area at all if park slot 0 reports IsCampus.
-			if((object)info != null && m_parks.m_buffer[(int)district].IsCampus) {
-				VarsitySportsArenaAI harksAi = info.m_buildingAI as VarsitySportsArenaAI;
-				if((object)harksAi != null) {
-					harksAi.AreaUpdated(district, buildingID, ref buildingManager.m_buildings.m_buffer[buildingID]);
+			if((object)info != null && m_parks.m_buffer[(int)park].IsCampus) {
+				VarsitySportsArenaAI arenaAI = info.m_buildingAI as VarsitySportsArenaAI;
+				if((object)arenaAI != null) {
+					arenaAI.AreaUpdated(park, buildingID, ref buildingManager.m_buildings.m_buffer[buildingID]);
 				}
 			}
 		}
@@ -519,44 +519,44 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		if((buildingData.m_flags & (Building.Flags.Created | Building.Flags.Deleted)) != Building.Flags.Created) {
 			return;
 		}
-		byte district = GetPark(buildingData.m_position);
+		byte park = GetPark(buildingData.m_position);
 		ushort newMainGateID = 0;
-		if(district != 0) {
+		if(park != 0) {
 			// The area type, set by IsPark, IsIndustry and so on, must match the building's type
 			// in every family. If any of them differs, the building is treated as outside any
 			// area.
-			if(DistrictPark.IsParkType(type) != m_parks.m_buffer[district].IsPark) {
-				district = 0;
-			} else if(DistrictPark.IsIndustryType(type) != m_parks.m_buffer[district].IsIndustry) {
-				district = 0;
-			} else if(DistrictPark.IsCampusType(type) != m_parks.m_buffer[district].IsCampus) {
-				district = 0;
-			} else if(DistrictPark.IsAirportType(type) != m_parks.m_buffer[district].IsAirport) {
-				district = 0;
-			} else if(DistrictPark.IsPedestrianZoneType(type) != m_parks.m_buffer[district].IsPedestrianZone) {
-				district = 0;
+			if(DistrictPark.IsParkType(type) != m_parks.m_buffer[park].IsPark) {
+				park = 0;
+			} else if(DistrictPark.IsIndustryType(type) != m_parks.m_buffer[park].IsIndustry) {
+				park = 0;
+			} else if(DistrictPark.IsCampusType(type) != m_parks.m_buffer[park].IsCampus) {
+				park = 0;
+			} else if(DistrictPark.IsAirportType(type) != m_parks.m_buffer[park].IsAirport) {
+				park = 0;
+			} else if(DistrictPark.IsPedestrianZoneType(type) != m_parks.m_buffer[park].IsPedestrianZone) {
+				park = 0;
 			}
-			if(district != 0) {
-				newMainGateID = m_parks.m_buffer[district].m_mainGate;
+			if(park != 0) {
+				newMainGateID = m_parks.m_buffer[park].m_mainGate;
 			}
 			// A main gate claims the area when the area has no main gate or already points to this
 			// building. Pedestrian-zone buildings never claim one.
-			if(district != 0 && isMainGate && !DistrictPark.IsPedestrianZoneType(type)) {
+			if(park != 0 && isMainGate && !DistrictPark.IsPedestrianZoneType(type)) {
 				if(newMainGateID == 0 || newMainGateID == buildingID) {
 					newMainGateID = buildingID;
 					// A name refresh is requested when the area's main gate goes from none to
 					// some, or the other way round.
-					if((m_parks.m_buffer[district].m_mainGate == 0) != (buildingID == 0)) {
+					if((m_parks.m_buffer[park].m_mainGate == 0) != (buildingID == 0)) {
 						namesUpdated = true;
 					}
-					m_parks.m_buffer[district].m_mainGate = buildingID;
+					m_parks.m_buffer[park].m_mainGate = buildingID;
 					// The area takes the gate's type and keeps its current level.
-					if(m_parks.m_buffer[district].m_parkType != type) {
+					if(m_parks.m_buffer[park].m_parkType != type) {
 						namesUpdated = true;
-						this.SetParkTypeLevel(district, type, m_parks.m_buffer[district].m_parkLevel);
+						this.SetParkTypeLevel(park, type, m_parks.m_buffer[park].m_parkLevel);
 					}
 				} else if(newMainGateID != buildingID && !DistrictPark.IsAirportType(type)) {
-					district = 0;
+					park = 0;
 				}
 			}
 		}
@@ -581,9 +581,9 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		// The problem flags are kept consistent. A building in its area with a main gate has
 		// neither problem. One in its area without a main gate has only problem2. One outside any
 		// matching area has only problem1.
-		if(district != 0 && newMainGateID != 0) { // remove problems on updated domain
+		if(park != 0 && newMainGateID != 0) { // remove problems on updated domain
 			buildingData.m_problems = Notification.RemoveProblems(buildingData.m_problems, problem1 | problem2);
-		} else if(district != 0) { // no main gate
+		} else if(park != 0) { // no main gate
 			buildingData.m_problems = Notification.AddProblems(Notification.RemoveProblems(buildingData.m_problems, problem1), problem2);
 		} else { // not in a park/industry/campus area/airport
 			buildingData.m_problems = Notification.AddProblems(Notification.RemoveProblems(buildingData.m_problems, problem2), problem1);
@@ -598,18 +598,18 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	private void CheckAirportBuilding(ushort buildingID, ref Building buildingData) { // check if an airport gate has a terminal gate in the same domain and update 'm_problems' accordingly
 		// The area's main gate stands in as its terminal. A building outside an airport area gets
 		// NotInAirportArea and never NoTerminal as well.
-		byte district = GetPark(buildingData.m_position);
+		byte park = GetPark(buildingData.m_position);
 		ushort terminalID = 0;
-		if(district != 0 && !m_parks.m_buffer[district].IsAirport) {
-			district = 0;
+		if(park != 0 && !m_parks.m_buffer[park].IsAirport) {
+			park = 0;
 		}
-		if(district != 0) {
-			terminalID = m_parks.m_buffer[district].m_mainGate;
+		if(park != 0) {
+			terminalID = m_parks.m_buffer[park].m_mainGate;
 		}
 		Notification.ProblemStruct problems = buildingData.m_problems;
-		if(district != 0 && terminalID != 0) { // remove problems on updated domain
+		if(park != 0 && terminalID != 0) { // remove problems on updated domain
 			buildingData.m_problems = Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.NotInAirportArea | Notification.Problem1.NoTerminal);
-		} else if(district != 0) { // no terminal gate
+		} else if(park != 0) { // no terminal gate
 			buildingData.m_problems = Notification.AddProblems(Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.NotInAirportArea), Notification.Problem1.NoTerminal);
 		} else { // not in an airport area
 			buildingData.m_problems = Notification.AddProblems(Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.NoTerminal), Notification.Problem1.NotInAirportArea);
@@ -627,32 +627,32 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	/// or where the building is outside any park, and no problem in a park that has no gate.
 	/// </summary>
 	private void CheckParkBuilding(ushort buildingID, ref Building buildingData) { // hack-in-a-path
-		byte district = GetPark(buildingData.m_position);
-		if(district != 0 && !m_parks.m_buffer[district].IsPark) {
-			district = 0;
+		byte park = GetPark(buildingData.m_position);
+		if(park != 0 && !m_parks.m_buffer[park].IsPark) {
+			park = 0;
 		}
 		if((buildingData.m_problems & Notification.Problem1.RoadNotConnected).IsNotNone) {
-			if(district != 0) {
+			if(park != 0) {
 				Singleton<BuildingManager>.instance.RoadCheckNeeded(buildingID);
 			}
 		} else if((buildingData.m_problems & Notification.Problem1.PathNotConnected).IsNotNone) {
 			ushort gateID = 0;
-			if(district != 0) {
+			if(park != 0) {
 				// The random gate is preferred and the main gate is used as a fallback.
-				gateID = m_parks.m_buffer[district].m_randomGate;
+				gateID = m_parks.m_buffer[park].m_randomGate;
 				if(gateID == 0) {
-					gateID = m_parks.m_buffer[district].m_mainGate;
+					gateID = m_parks.m_buffer[park].m_mainGate;
 				}
 			}
-			if(district == 0 || gateID != 0) {
+			if(park == 0 || gateID != 0) {
 				Singleton<BuildingManager>.instance.RoadCheckNeeded(buildingID);
 			}
 		} else {
 			ushort gateID = 0;
-			if(district != 0) {
-				gateID = m_parks.m_buffer[district].m_randomGate;
+			if(park != 0) {
+				gateID = m_parks.m_buffer[park].m_randomGate;
 				if(gateID == 0) {
-					gateID = m_parks.m_buffer[district].m_mainGate;
+					gateID = m_parks.m_buffer[park].m_mainGate;
 				}
 			}
 			if(gateID == 0) {
@@ -663,15 +663,15 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 
 	// Part of CheckParkGates() subroutine => optimization purpose!
 	private void CheckIndustryBuilding(ushort buildingID, ref Building buildingData, DistrictPark.ParkType type) { // check if a building is in the correct area type
-		byte district = GetPark(buildingData.m_position);
-		if(district != 0 && !m_parks.m_buffer[district].IsIndustry) {
-			district = 0;
+		byte park = GetPark(buildingData.m_position);
+		if(park != 0 && !m_parks.m_buffer[park].IsIndustry) {
+			park = 0;
 		}
 		Notification.ProblemStruct problems = buildingData.m_problems;
 		// A building whose type is the generic Industry fits any industry area. Any other type
 		// must match the area's park type. Outside an industry area, WrongAreaType is always
 		// cleared.
-		if((district != 0) && (type != DistrictPark.ParkType.Industry) && (type != m_parks.m_buffer[district].m_parkType)) {
+		if((park != 0) && (type != DistrictPark.ParkType.Industry) && (type != m_parks.m_buffer[park].m_parkType)) {
 			buildingData.m_problems = Notification.AddProblems(buildingData.m_problems, Notification.Problem1.WrongAreaType);
 		} else {
 			buildingData.m_problems = Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.WrongAreaType);
@@ -683,16 +683,16 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 
 	// Part of CheckParkGates() subroutine => optimization purpose!
 	private void CheckCampusBuilding(ushort buildingID, ref Building buildingData, DistrictPark.ParkType type) { // check if a building is in the correct area type
-		byte district = GetPark(buildingData.m_position);
-		if(district != 0 && !m_parks.m_buffer[district].IsCampus) {
-			district = 0;
+		byte park = GetPark(buildingData.m_position);
+		if(park != 0 && !m_parks.m_buffer[park].IsCampus) {
+			park = 0;
 		}
 		Notification.ProblemStruct problems = buildingData.m_problems;
 		// NotInCampusArea and WrongCampusAreaType are never set together. A building outside a
 		// campus shows only NotInCampusArea.
-		if(district != 0) {
+		if(park != 0) {
 			buildingData.m_problems = Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.NotInCampusArea);
-			if(type != m_parks.m_buffer[district].m_parkType) {
+			if(type != m_parks.m_buffer[park].m_parkType) {
 				buildingData.m_problems = Notification.AddProblems(buildingData.m_problems, Notification.Problem1.WrongCampusAreaType);
 			} else {
 				buildingData.m_problems = Notification.RemoveProblems(buildingData.m_problems, Notification.Problem1.WrongCampusAreaType);
