@@ -615,9 +615,9 @@ public class AirportWorldInfoPanel : WorldInfoPanel
         RefreshPolicyTooltips(policyIdentifier, templateList);
     }
 
-    private void RefreshPolicyTooltips(string policyIndetifier, UITemplateList<UIPanel> templateList)
+    private void RefreshPolicyTooltips(string policyIdentifier, UITemplateList<UIPanel> templateList)
     {
-        var policies = Utils.GetOrderedEnumData<DistrictPolicies.Policies>(policyIndetifier);
+        var policies = Utils.GetOrderedEnumData<DistrictPolicies.Policies>(policyIdentifier);
         for (int i = 0; i < templateList.items.Count; i++)
         {
             var button1 = templateList.items[i].Find<UIButton>("PolicyButton");

@@ -465,9 +465,9 @@ public class PedestrianZoneWorldInfoPanel : WorldInfoPanel
 		RefreshPolicyTooltips(policyIdentifier, templateList);
 	}
 
-	private void RefreshPolicyTooltips(string policyIndetifier, UITemplateList<UIPanel> templateList)
+	private void RefreshPolicyTooltips(string policyIdentifier, UITemplateList<UIPanel> templateList)
 	{
-		PositionData<DistrictPolicies.Policies>[] orderedEnumData = Utils.GetOrderedEnumData<DistrictPolicies.Policies>(policyIndetifier);
+		PositionData<DistrictPolicies.Policies>[] orderedEnumData = Utils.GetOrderedEnumData<DistrictPolicies.Policies>(policyIdentifier);
 		for (int i = 0; i < templateList.items.Count; i++)
 		{
 			UIButton uIButton = templateList.items[i].Find<UIButton>("PolicyButton");
