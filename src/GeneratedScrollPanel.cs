@@ -1387,7 +1387,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
                 "Other",
                 obj =>
                 {
-                    // Uses the list that IntializeUIAssetFilters fills. Before that runs, the list
+                    // Uses the list that InitializeUIAssetFilters fills. Before that runs, the list
                     // is empty, so nothing matches.
                     return m_AssetsWithoutFilter.Contains(obj);
                 },
@@ -1422,7 +1422,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
                   uiFilterButton.foregroundSprites[1].hovered = uiFilterButtonName + "FocusedHovered";
                   uiFilterButton.foregroundSprites[1].pressed = uiFilterButtonName + "FocusedPressed";
 
-                  // The button name holds the group name. IntializeUIAssetFilters uses it to
+                  // The button name holds the group name. InitializeUIAssetFilters uses it to
                   // decide which separators to show.
                   uiFilterButton.name = this.m_UIFilterTypes[i].m_filterGroup.ToString();
 
@@ -1550,7 +1550,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   /// Works out which filter buttons are worth showing for the current list of items, fills the
   /// Other list, and then applies the filter.
   /// </summary>
-  private void IntializeUIAssetFilters()
+  private void InitializeUIAssetFilters()
   {
       this.m_AssetsWithoutFilter.Clear();
       // Count, for each UIFilterType, the assets it applies to
@@ -1880,7 +1880,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
                   if (this.m_UIFilterPanel != null)
                   {
-                      this.IntializeUIAssetFilters();
+                      this.InitializeUIAssetFilters();
                   }
                   m_UIFilterInitialized = true;
               }
