@@ -68,8 +68,8 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
     private UIPanel m_VariationPanel;
     private UIDropDown m_VariationDropdown;
     private IndustryBuildingAI m_IndustryBuildingAI;
-    private MainIndustryBuildingAI m_Mibai;
-    private AuxiliaryBuildingAI m_Abai;
+    private MainIndustryBuildingAI m_MainIndustryBuildingAI;
+    private AuxiliaryBuildingAI m_AuxiliaryBuildingAI;
 
     // Workers
     private UIPanel m_workersTooltip;
@@ -362,9 +362,9 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
     {
         // The slider works in hundredths, so a slider value of 250 shows a toll of 2.50, and the
         // second label doubles it to 5.00. The raw value, rounded, is what gets stored.
-        const float magicNumber = 100;
+        const float hundredthsPerUnit = 100;
 
-        float ticketPrice = value / magicNumber;
+        float ticketPrice = value / hundredthsPerUnit;
 
 		m_TicketPrice1.text = ticketPrice.ToString(Settings.moneyFormat, LocaleManager.cultureInfo);
 		m_TicketPrice2.text = (ticketPrice * 2).ToString(Settings.moneyFormat, LocaleManager.cultureInfo);
@@ -382,7 +382,7 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
 
     //End Variation
 
-    //Toogle On Off
+    //Toggle On Off
     void OnOnOffChanged(UIComponent comp, bool value) => this.isCityServiceEnabled = value;
 
 
@@ -613,8 +613,8 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
             m_TollBoothAI = building.Info.GetAI() as TollBoothAI;
             m_playerBuildingAI = building.Info.GetAI() as PlayerBuildingAI;
             m_IndustryBuildingAI = building.Info.GetAI() as IndustryBuildingAI;
-            m_Mibai = building.Info.GetAI() as MainIndustryBuildingAI;
-            m_Abai = building.Info.GetAI() as AuxiliaryBuildingAI;
+            m_MainIndustryBuildingAI = building.Info.GetAI() as MainIndustryBuildingAI;
+            m_AuxiliaryBuildingAI = building.Info.GetAI() as AuxiliaryBuildingAI;
             m_extractingFacilityAI = m_IndustryBuildingAI as ExtractingFacilityAI;
             m_processingFacilityAI = m_IndustryBuildingAI as ProcessingFacilityAI;
             m_warehouseAI = building.Info.GetAI() as WarehouseAI;
@@ -664,7 +664,7 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
                 List<string> variationDropdownItems = new List<string>();
                 // Remains -1 if the current prefab is not among the variations, leaving the
                 // dropdown with nothing selected.
-                int currenVariationDropdownIndex = -1;
+                int currentVariationDropdownIndex = -1;
 
                 for (int i = 0; i < list.m_size; i++)
                 {
@@ -673,12 +673,12 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
 
                     if (m_IndustryBuildingAI.m_info.name == list.m_buffer[i].m_info.name)
                     {
-                        currenVariationDropdownIndex = i;
+                        currentVariationDropdownIndex = i;
                     }
                 }
 
                 m_VariationDropdown.items = variationDropdownItems.ToArray();
-                m_VariationDropdown.selectedIndex = currenVariationDropdownIndex;
+                m_VariationDropdown.selectedIndex = currentVariationDropdownIndex;
             }
 
             m_inputOutputSection.isVisible = true;
@@ -717,7 +717,7 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
 
                 m_ShowIndustryInfoButton.isVisible = !m_processingFacilityAI.isFishFactory;
             }
-            else if (m_Mibai != null || m_Abai != null)
+            else if (m_MainIndustryBuildingAI != null || m_AuxiliaryBuildingAI != null)
             {
                 m_ShowIndustryInfoButton.isVisible = true;
             }
@@ -1700,11 +1700,11 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
             int educated2WorkerPercent = GetValue(education2, buildingWorkPlaces);
             int educated3WorkerPercent = GetValue(education3, buildingWorkPlaces);
             int unoccupiedWorkerPercent = 0;
-            int urrentWorkersPercent = uneducatedWorkerPercent + educated1WorkerPercent + educated2WorkerPercent + educated3WorkerPercent;
+            int currentWorkersPercent = uneducatedWorkerPercent + educated1WorkerPercent + educated2WorkerPercent + educated3WorkerPercent;
 
             // The unoccupied slice takes whatever the floored worker shares leave, so it also
             // absorbs rounding loss. Example: 7 workers in 10 places gives 70 and 30.
-            unoccupiedWorkerPercent = 100 - urrentWorkersPercent;
+            unoccupiedWorkerPercent = 100 - currentWorkersPercent;
             m_WorkersEducationChart.SetValues(uneducatedWorkerPercent, educated1WorkerPercent, educated2WorkerPercent, educated3WorkerPercent, unoccupiedWorkerPercent);
 
             m_workersInfoLabel.text = StringUtils.SafeFormat(Locale.Get("ZONEDBUILDING_WORKERS"), new object[] { workers, buildingWorkPlaces });
