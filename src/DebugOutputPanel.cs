@@ -18,7 +18,7 @@ public class DebugOutputPanel : UICustomControl
 	/// </summary>
 	static List<Message> sPendingMessages = new List<Message>();
 
-	SavedInputKey m_DebugOuput = new SavedInputKey(Settings.debugOuput, Settings.inputSettingsFile, DefaultSettings.debugOuput, true);
+	SavedInputKey m_DebugOutput = new SavedInputKey(Settings.debugOuput, Settings.inputSettingsFile, DefaultSettings.debugOuput, true);
 
 	private static readonly string kDebugEntryTemplate = "DebugEntryTemplate";
 
@@ -59,7 +59,7 @@ public class DebugOutputPanel : UICustomControl
 
 	void Update()
 	{
-		if (m_DebugOuput.IsKeyUp())
+		if (m_DebugOutput.IsKeyUp())
 		{
 			if (component.isVisible)
 			{

@@ -171,9 +171,9 @@ public class TutorialUITag : MonoTutorialTag
 			UIComponent target = this.target;
 			if (target == null)
 			{
-				return this.m_LastKnowPosition;
+				return this.m_LastKnownPosition;
 			}
-			return this.m_LastKnowPosition = target.transform.position;
+			return this.m_LastKnownPosition = target.transform.position;
 		}
 	}
 
@@ -181,7 +181,7 @@ public class TutorialUITag : MonoTutorialTag
 
 	private UIComponent m_Target;
 
-	private Vector3 m_LastKnowPosition;
+	private Vector3 m_LastKnownPosition;
 
 	private const float kEpsilon = 0.001f;
 
