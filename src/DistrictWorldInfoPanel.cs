@@ -834,22 +834,22 @@ public class DistrictWorldInfoPanel : WorldInfoPanel
 
 
             // Demographics bar chart
-            int childs = GetValue(childPopulation, curPopulation);
+            int children = GetValue(childPopulation, curPopulation);
             int teens = GetValue(teenPopulation, curPopulation);
             int youngs = GetValue(youngPopulation, curPopulation);
             int adults = GetValue(adultPopulation, curPopulation);
             int seniors = GetValue(seniorPopulation, curPopulation);
 
-            int total = childs + teens + youngs + adults + seniors;
+            int total = children + teens + youngs + adults + seniors;
             // Each share is floored, so the five can sum below 100. Adults take the remainder. For
             // example, with 3 people split 1 child, 1 teen, 1 young, the shares are 33, 33, 33, 0,
             // 0, and adults becomes 1 so the chart totals 100. A total of 0 is left alone.
             if (total != 0 && total != 100)
             {
-                adults = 100 - (childs + teens + youngs + seniors);
+                adults = 100 - (children + teens + youngs + seniors);
             }
 
-            m_ageChart.SetValues(new int[] {childs, teens, youngs, adults, seniors});
+            m_ageChart.SetValues(new int[] {children, teens, youngs, adults, seniors});
 
             // Zone chart
             int residentialBuildings = (int) Singleton<DistrictManager>.instance.m_districts.m_buffer[districtID].m_residentialData.m_finalHomeOrWorkCount;

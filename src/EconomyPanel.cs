@@ -1098,10 +1098,10 @@ public class EconomyPanel : ToolsModifierControl
             label.Hide();
         }
 
-        UIPanel commecialPanel = Find<UIPanel>("CommercialBarChartPanel");
+        UIPanel commercialPanel = Find<UIPanel>("CommercialBarChartPanel");
         // Fewer specialisation bars move the chart down 12 per missing bar. Example: 1 bar gives y
         // = 30 + 2 * 12 = 54, and the height is 30 * 1 + 1 = 31.
-        commecialPanel.relativePosition = new Vector2(18f, (float)(30 + (3 - commercialSpecializationsBarVector.Count) * 12));
+        commercialPanel.relativePosition = new Vector2(18f, (float)(30 + (3 - commercialSpecializationsBarVector.Count) * 12));
         commercialSpecializations.height = (float)(30 * commercialSpecializationsBarVector.Count + 1);
         // With no specialisation bars, the area and its lower labels are hidden entirely.
         if (commercialSpecializationsBarVector.Count == 0)

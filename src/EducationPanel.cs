@@ -41,8 +41,8 @@ public sealed class EducationPanel : GeneratedScrollPanel
         if (!valid)
         {
             var netInfo = info as NetInfo;
-            var buildinginInfo = info as BuildingInfo;
-            valid = (info.GetService() == ItemClass.Service.Monument && buildinginInfo != null && buildinginInfo.m_buildingAI is MuseumAI)
+            var buildingInfo = info as BuildingInfo;
+            valid = (info.GetService() == ItemClass.Service.Monument && buildingInfo != null && buildingInfo.m_buildingAI is MuseumAI)
                  || (info.GetService() == ItemClass.Service.Beautification && netInfo != null && netInfo.m_netAI is PedestrianWayAI);
         }
 

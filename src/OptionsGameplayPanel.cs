@@ -484,7 +484,7 @@ public class OptionsGameplayPanel : UICustomControl {
         // The temperature handler is attached before the saved index is applied, so the initial
         // assignment may write the same value back. That is harmless because the value is the
         // same.
-        m_TemperaturesDropdown.eventSelectedIndexChanged += ((camp, i) => {
+        m_TemperaturesDropdown.eventSelectedIndexChanged += ((component, i) => {
             m_Temperature.value = i;
         });
 
