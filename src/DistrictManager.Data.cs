@@ -460,14 +460,14 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 						s.WriteInt16(Park[j].m_staticVarsityAttractivenessModifier);
 						s.WriteInt16(Park[j].m_dynamicVarsityAttractivenessModifier);
 						s.WriteUInt16((uint)Park[j].m_sports);
-						EncodedArray.Bool bolean2 = EncodedArray.Bool.BeginWrite(s);
+						EncodedArray.Bool awayMatches = EncodedArray.Bool.BeginWrite(s);
 						// The away-match array is forced to exactly 5 entries. An array of any
 						// other length is discarded and replaced with all-false values.
 						if (Park[j].m_awayMatchesDone == null || Park[j].m_awayMatchesDone.Length != 5)
 							Park[j].m_awayMatchesDone = new bool[5];
 						for (var i17 = 0; i17 < Park[j].m_awayMatchesDone.Length; i17++)
-							bolean2.Write(Park[j].m_awayMatchesDone[i17]);
-						bolean2.EndWrite();
+							awayMatches.Write(Park[j].m_awayMatchesDone[i17]);
+						awayMatches.EndWrite();
 						s.WriteInt16(Park[j].m_campusBuildingCount);
 					}
 					if (Park[j].IsAirport)
