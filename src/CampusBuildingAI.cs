@@ -34,8 +34,8 @@ public class CampusBuildingAI : SchoolAI
 			var bm = Singleton<BuildingManager>.instance;
 			var info = Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int)buildingID].Info;
 
-			var cbai = info.m_buildingAI as CampusBuildingAI;
-			if (cbai != null)
+			var campusBuildingAI = info.m_buildingAI as CampusBuildingAI;
+			if (campusBuildingAI != null)
 			{
 				float active = (data.m_flags & Building.Flags.Active) != Building.Flags.None ? 1f : 0f;
 				byte park = GetArea(buildingID, ref data);
@@ -54,12 +54,12 @@ public class CampusBuildingAI : SchoolAI
 
 	public override ImmaterialResourceManager.ResourceData[] GetImmaterialResourceRadius(ushort buildingID, ref Building data)
 	{
-		ImmaterialResourceManager.ResourceData[] ird = new ImmaterialResourceManager.ResourceData[1];
+		ImmaterialResourceManager.ResourceData[] resourceData = new ImmaterialResourceManager.ResourceData[1];
 
-		ird[0].m_resource = ImmaterialResourceManager.Resource.HealthCare;
-		ird[0].m_radius = (m_bonusEffect & BonusEffects.Health) != BonusEffects.None ? m_bonusEffectRadius : 0f;
+		resourceData[0].m_resource = ImmaterialResourceManager.Resource.HealthCare;
+		resourceData[0].m_radius = (m_bonusEffect & BonusEffects.Health) != BonusEffects.None ? m_bonusEffectRadius : 0f;
 
-		return ird;
+		return resourceData;
 	}
 
 	public override Color GetColor(ushort buildingID, ref Building data, InfoManager.InfoMode infoMode, InfoManager.SubInfoMode subInfoMode)

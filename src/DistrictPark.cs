@@ -4248,9 +4248,9 @@ public struct DistrictPark
     }
 
     public Int32 CalculateCheerleadingAttractivenessBonus() {
-        float per100Hundred = 5f / 100f;
+        float bonusPerBudgetUnit = 5f / 100f;
         // Five per hundred of budget, rounded. Example: a budget of 100 gives 5.
-        float calculatedBonus = this.m_cheerleadingBudget * per100Hundred;
+        float calculatedBonus = this.m_cheerleadingBudget * bonusPerBudgetUnit;
         return Mathf.RoundToInt(calculatedBonus);
     }
 
