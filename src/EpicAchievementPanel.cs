@@ -41,9 +41,9 @@ public class EpicAchievementPanel : UICustomControl
     /// </summary>
     public static void TryShowPopup(string achievementId)
     {
-        EpicAchievementPanel eap = UIView.library.Get<EpicAchievementPanel>("EpicAchievementPanel");
-        if (eap != null)
-            eap.ShowPopup(achievementId);
+        EpicAchievementPanel achievementPanel = UIView.library.Get<EpicAchievementPanel>("EpicAchievementPanel");
+        if (achievementPanel != null)
+            achievementPanel.ShowPopup(achievementId);
         else
             Debug.LogErrorFormat("Could not show achievement popup for {0}", achievementId);
 

@@ -571,11 +571,11 @@ public class RenmezaAccountPanel : UICustomControl
 			m_RememberMeBox.isChecked = m_RememberMe.value;
 			if (r == 1)
 			{
-				var pacp = c.GetComponent<RenmezaAccountCreate>();
+				var createPanel = c.GetComponent<RenmezaAccountCreate>();
 
 				// Login with newly created account
-				m_UsernameField.text = pacp.m_Email.text;
-				m_PasswordField.text = pacp.m_Password.text;
+				m_UsernameField.text = createPanel.m_Email.text;
+				m_PasswordField.text = createPanel.m_Password.text;
 				
 				// Set before OnLogin so OnLoginEnded skips its own thank-you prompt; the create
 				// panel shows its own below.

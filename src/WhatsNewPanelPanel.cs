@@ -207,11 +207,11 @@ public class WhatsNewPanelPanel: UICustomControl {
 			m_tabContainer.selectedIndex = 0;
 		}
 
-		foreach(UIComponent wnp in m_tabContainer.components)
+		foreach(UIComponent tab in m_tabContainer.components)
 		{
-			if(wnp.isVisible)
+			if(tab.isVisible)
 			{
-				WhatsNewPanel panel = wnp.GetComponent<WhatsNewPanel>();
+				WhatsNewPanel panel = tab.GetComponent<WhatsNewPanel>();
 				if(panel == null)
 				{
 					Debug.LogError("Something went wrong with finding the What's New Panel.");
