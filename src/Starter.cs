@@ -207,7 +207,7 @@ public class Starter : MonoBehaviour
 				// -1 means no frame cap; only a positive limitfps value overrides vsync and the
 				// target frame rate below.
 				int targetfps = -1;
-				OptionSet operande = new OptionSet
+				OptionSet options = new OptionSet
 				{
 					{
 						"v|verboseLog",
@@ -362,7 +362,7 @@ public class Starter : MonoBehaviour
 						}
 					}
 				};
-				operande.Add("noWorkshop", "Disable Steam workshop", delegate(string v)
+				options.Add("noWorkshop", "Disable Steam workshop", delegate(string v)
 				{
 					if (v != null)
 					{
@@ -376,7 +376,7 @@ public class Starter : MonoBehaviour
 				{
 					// A bad argument is logged and shown, not rethrown, so parsing stops but boot
 					// goes on with whatever options were read before the failure.
-					operande.Parse(CommandLine.arguments);
+					options.Parse(CommandLine.arguments);
 				}
 				catch (Exception ex2)
 				{
