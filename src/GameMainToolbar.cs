@@ -475,6 +475,4 @@ public class GameMainToolbar : MainToolbar
             return m_instance;
         }
     }
-
-	private static Dictionary<string, int> bix = null;
 }

@@ -15,8 +15,6 @@ public class ModWarningPanel : MenuPanel
 
     private BindPropertyByKey m_Binding;
 
-    private static UIView.ModalPoppedReturnCallback bov;
-
     /// <summary>
     /// Stored as a string in the game settings file. An empty Version acts as "never seen", which
     /// compares lower than any real game version.

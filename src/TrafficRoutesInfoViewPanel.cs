@@ -22,8 +22,6 @@ public class TrafficRoutesInfoViewPanel : InfoViewPanel
 
 	private static TrafficRoutesInfoViewPanel m_instance;
 
-	private static PropertyChangedEventHandler<int> boo;
-
 
     /// <summary>
     /// These properties read and write the shared path visualizer on NetManager, so the panel keeps
