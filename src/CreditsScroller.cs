@@ -344,7 +344,7 @@ public class CreditsScroller : UICustomControl
         LoadScrollText();
     }
 
-    #region Evento
+    #region Events
     void OnEnable()
     {
         UIFontManager.callbackRequestCharacterInfo += RequestCharacterInfo;
