@@ -60,7 +60,7 @@ public class AirportBuildingAI : PlayerBuildingAI {
 				else if (subInfoMode == InfoManager.SubInfoMode.WaterPower)
 				{
                     if (m_attractivenessAccumulation != 0)
-                        return GetAttractivenessColor((int)m_attractivenessAccumulation * 100);
+                        return GetAttractivenessColor(m_attractivenessAccumulation * 100);
                     else
                         return Singleton<InfoManager>.instance.m_properties.m_neutralColor;
 				}

@@ -75,7 +75,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     }
                     else
                     {
-                        num13 = Mathf.Max((int)num9, 0);
+                        num13 = Mathf.Max(num9, 0);
                     }
                     if (((num9 == num) && (num5 < 0)) || ((num9 == num3) && (num5 > 0)))
                     {
@@ -83,7 +83,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     }
                     else
                     {
-                        num14 = Mathf.Min((int)num9, 0x10d);
+                        num14 = Mathf.Min(num9, 0x10d);
                     }
                     // The cross-axis range covers the stretch between the previous and next step
                     // points, widened by the same 72-unit margin and clamped to 0..269.
@@ -98,7 +98,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     }
                     else
                     {
-                        num11 = Mathf.Max((int)num10, 0);
+                        num11 = Mathf.Max(num10, 0);
                     }
                     if (((num10 == num2) && (num6 < 0)) || ((num10 == num4) && (num6 > 0)))
                     {
@@ -106,7 +106,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     }
                     else
                     {
-                        num12 = Mathf.Min((int)num10, 0x10d);
+                        num12 = Mathf.Min(num10, 0x10d);
                     }
                     num13 = Mathf.Max((int)(((Mathf.Min(zero.x, vector3.x) - 72f) / 64f) + 135f), 0);
                     num14 = Mathf.Min((int)(((Mathf.Max(zero.x, vector3.x) + 72f) / 64f) + 135f), 0x10d);
@@ -437,7 +437,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     int length = this.m_buildings.m_buffer[num12].Length;
                     // Building reach is (width + length) * 4, capped at 72. For example, a 4 x 4
                     // building gives 32 and a 10 x 10 building would be capped at 72.
-                    float num17 = Mathf.Min((float) 72f, (float) ((width + length) * 4));
+                    float num17 = Mathf.Min(72f, (float) ((width + length) * 4));
                     // True when the building position lies strictly inside the changed rectangle
                     // grown by its reach on every side.
                     if (Mathf.Max(Mathf.Max((float) ((num - num17) - position.x), (float) ((num2 - num17) - position.z)), Mathf.Max((float) ((position.x - num3) - num17), (float) ((position.z - num4) - num17))) < 0f)
@@ -479,7 +479,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                         Vector3 position = this.m_buildings.m_buffer[num12].m_position;
                         int width = this.m_buildings.m_buffer[num12].Width;
                         int length = this.m_buildings.m_buffer[num12].Length;
-                        float num17 = Mathf.Min((float) 72f, (float) ((width + length) * 4));
+                        float num17 = Mathf.Min(72f, (float) ((width + length) * 4));
                         if (Mathf.Max(Mathf.Max((float) ((minX - num17) - position.x), (float) ((minZ - num17) - position.z)), Mathf.Max((float) ((position.x - maxX) - num17), (float) ((position.z - maxZ) - num17))) < 0f)
                         {
                             this.m_buildings.m_buffer[num12].AfterTerrainUpdated(num12, minX, minZ, maxX, maxZ);
@@ -513,7 +513,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                     Vector3 position = this.m_buildings.m_buffer[num8].m_position;
                     int width = this.m_buildings.m_buffer[num8].Width;
                     int length = this.m_buildings.m_buffer[num8].Length;
-                    float num13 = Mathf.Min((float) 72f, (float) ((width + length) * 4));
+                    float num13 = Mathf.Min(72f, (float) ((width + length) * 4));
                     if (Mathf.Max(Mathf.Max((float) ((minX - num13) - position.x), (float) ((minZ - num13) - position.z)), Mathf.Max((float) ((position.x - maxX) - num13), (float) ((position.z - maxZ) - num13))) < 0f)
                     {
                         // Only marks the building here. The work is done when the flag is handled

@@ -282,14 +282,14 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
             BuildingTool tool = ToolsModifierControl.GetCurrentTool<BuildingTool>();
             // While the relocation tool is active and the target is valid, the moving panel is
             // kept shown. This returns early, so the checkbox sync is skipped for that frame.
-            if ((UnityEngine.Object)tool != (UnityEngine.Object)null && this.IsValidTarget() && ((int)tool.m_relocate != 0 && !this.movingPanel.isVisible))
+            if ((UnityEngine.Object)tool != (UnityEngine.Object)null && this.IsValidTarget() && (tool.m_relocate != 0 && !this.movingPanel.isVisible))
             {
                 this.movingPanel.Show();
                 return;
             }
             // Relocation is over when the target has gone or the tool no longer holds a building
             // to move. The toolbar is reset and the moving panel is hidden.
-            if (!this.IsValidTarget() || (UnityEngine.Object)tool != (UnityEngine.Object)null && (int)tool.m_relocate == 0)
+            if (!this.IsValidTarget() || (UnityEngine.Object)tool != (UnityEngine.Object)null && tool.m_relocate == 0)
             {
                 ToolsModifierControl.mainToolbar.ResetLastTool();
                 this.movingPanel.Hide();

@@ -195,7 +195,7 @@ public class EconomyPanel : ToolsModifierControl
                 {
                     // The offer's amount and interest are multiplied by 100 before being passed
                     // on, matching the hundredths used by stored loans.
-                    StartCoroutine(TakeLoanSim(id, loanInfos[0].m_amount * (int)100,  loanInfos[0].m_interest * (int)100, loanInfos[0].m_length));                    
+                    StartCoroutine(TakeLoanSim(id, loanInfos[0].m_amount * 100,  loanInfos[0].m_interest * 100, loanInfos[0].m_length));                    
                 }
             }
         }
@@ -563,7 +563,7 @@ public class EconomyPanel : ToolsModifierControl
             case "Post":              budgetItem.Init(ItemClass.Service.PublicTransport,    ItemClass.SubService.PublicTransportPost,                  22);  break;
         }
 
-        string localeToolTip = localizedName + "\n" + Locale.Get(tooltipLocaleID, (string)name);
+        string localeToolTip = localizedName + "\n" + Locale.Get(tooltipLocaleID, name);
 
         if (SteamHelper.IsDLCOwned(SteamHelper.DLC.AirportDLC) && name == "Plane")
         {

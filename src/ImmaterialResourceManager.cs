@@ -591,7 +591,7 @@ public class ImmaterialResourceManager : SimulationManagerBase<ImmaterialResourc
 
 	private void AddResource(ref int buffer, int rate)
 	{
-		buffer = Mathf.Min((int)buffer + rate, 2147483647);
+		buffer = Mathf.Min(buffer + rate, 2147483647);
 	}
 
 	/// <summary>

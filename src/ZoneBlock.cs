@@ -421,7 +421,7 @@ public struct ZoneBlock
 					}
 					// The loop stops at the first invalid column. Cells past that column are
 					// dropped later by the left-to-right closure anyway.
-					for (int columnIndex = 0; columnIndex < COLUMN_COUNT && ((ulong)valid & (ulong)1 << (rowIndex << 3 | columnIndex)) != 0; columnIndex++)
+					for (int columnIndex = 0; columnIndex < COLUMN_COUNT && (valid & (ulong)1 << (rowIndex << 3 | columnIndex)) != 0; columnIndex++)
 					{
 						Vector2 columnStart = (columnIndex - 3.99f) * xDir;
 						Vector2 columnEnd = (columnIndex - 3.01f) * xDir;
@@ -1074,7 +1074,7 @@ public struct ZoneBlock
 			Vector2 rowOffset = (rowIndex - 3.5f) * otherZDir;
 			for (int columnIndex = 0; columnIndex < COLUMN_COUNT; columnIndex++)
 			{
-				if (((ulong)free & (ulong)1 << (rowIndex << 3 | columnIndex)) == 0)
+				if ((free & (ulong)1 << (rowIndex << 3 | columnIndex)) == 0)
 				{
 					continue;
 				}
@@ -1204,7 +1204,7 @@ public struct ZoneBlock
 		for (int i = 0; i < 4 && zone == ItemClass.Zone.Unzoned; i++)
 		{
 			row = Singleton<SimulationManager>.instance.m_randomizer.Int32((uint)rowCount);
-			if (((ulong)free & (ulong)1 << (row << 3)) != 0)
+			if ((free & (ulong)1 << (row << 3)) != 0)
 			{
 				zone = GetZone(0, row);
 			}
