@@ -32,7 +32,7 @@ public class AirportAreaRunwayAI : RunwayAI
 			return;
 		}
 		NetTool netTool = ToolsModifierControl.toolController.CurrentTool as NetTool;
-		if ((Object)netTool != (Object)null && (Object)netTool.Prefab != (Object)null && netTool.Prefab.m_netAI is TaxiwayAI)
+		if (netTool != null && netTool.Prefab != null && netTool.Prefab.m_netAI is TaxiwayAI)
 		{
 			NetManager instance = Singleton<NetManager>.instance;
 			int segmentCount = nodeData.CountSegments();

@@ -145,7 +145,7 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
         {
             // The moving panel is looked up once on first use and then cached, so its close
             // handler is attached only a single time.
-            if ((Object)m_MovingPanel == (Object)null)
+            if (m_MovingPanel == null)
             {
                 m_MovingPanel = UIView.Find("MovingPanel");
                 UIButton uiButton = (UIButton)m_MovingPanel.Find<UIButton>("Close");
@@ -1051,7 +1051,7 @@ public sealed class CityServiceWorldInfoPanel : BuildingWorldInfoPanel
 
             m_Thumbnail.atlas = info.m_Atlas;
             m_Thumbnail.spriteName = info.m_Thumbnail;
-            if ((Object)m_Thumbnail.atlas != (Object)null && !string.IsNullOrEmpty(m_Thumbnail.spriteName))
+            if (m_Thumbnail.atlas != null && !string.IsNullOrEmpty(m_Thumbnail.spriteName))
             {
                 UITextureAtlas.SpriteInfo spriteInfo = m_Thumbnail.atlas[m_Thumbnail.spriteName];
                 if (spriteInfo != null)

@@ -225,7 +225,7 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
         if ((int)building != 0 && (int)Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int)building].m_levelUpProgress == (int)byte.MaxValue)
         {
             BuildingInfo info = Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int)building].Info;
-            if ((UnityEngine.Object)info != (UnityEngine.Object)null)
+            if (info != null)
             {
                 int relocationCost = info.m_buildingAI.GetRelocationCost();
                 // PeekResource returns how much could be taken. Rebuilding is allowed only when
@@ -242,7 +242,7 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
     {
         // The completion callback is registered before SetTool, so finishing the move reopens this
         // panel with the new id.
-        if ((UnityEngine.Object)ToolsModifierControl.GetTool<BuildingTool>() != (UnityEngine.Object)null)
+        if (ToolsModifierControl.GetTool<BuildingTool>() != null)
             ToolsModifierControl.GetTool<BuildingTool>().m_relocateCompleted += new BuildingTool.RelocateCompleted(this.RelocateCompleted);
         // This keeps the panel from being closed while the tool changes, so TempHide can fade it
         // out instead.

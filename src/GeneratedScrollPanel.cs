@@ -1754,10 +1754,10 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   private void ResetTools()
   {
     BuildingTool tool1 = ToolsModifierControl.GetTool<BuildingTool>();
-    if ((UnityEngine.Object) tool1 != (UnityEngine.Object) null)
+    if (tool1 != null)
       tool1.m_prefab = (BuildingInfo) null;
     NetTool tool2 = ToolsModifierControl.GetTool<NetTool>();
-    if (!((UnityEngine.Object) tool2 != (UnityEngine.Object) null))
+    if (!(tool2 != null))
       return;
     tool2.Prefab = (NetInfo) null;
   }
@@ -1773,7 +1773,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     for (int index = 0; index < this.childComponents.Count; ++index)
     {
       UIButton uiButton = this.childComponents[index] as UIButton;
-      if (!((UnityEngine.Object) uiButton == (UnityEngine.Object) null))
+      if (!(uiButton == null))
       {
         if (index == value)
           uiButton.state = UIButton.ButtonState.Focused;
@@ -1961,7 +1961,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected virtual UIButton SpawnEntry(string name, string tooltip, string thumbnail, UITextureAtlas atlas, UIComponent tooltipBox, bool enabled, UITextureAtlas badgeAtlas = null, string badgeSpriteName = "")
   {
-    if ((UnityEngine.Object) atlas == (UnityEngine.Object) null)
+    if (atlas == null)
       atlas = this.m_ScrollablePanel.atlas;
     // Uses the default thumbnail when the name is empty or missing from the atlas.
     if (string.IsNullOrEmpty(thumbnail) || atlas[thumbnail] == (UITextureAtlas.SpriteInfo) null)

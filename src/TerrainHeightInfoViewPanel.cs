@@ -54,7 +54,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
     if (!value)
       return;
     DistrictTool tool = ToolsModifierControl.GetTool<DistrictTool>();
-    if ((UnityEngine.Object) tool == (UnityEngine.Object) ToolsModifierControl.GetCurrentTool<DistrictTool>())
+    if (tool == ToolsModifierControl.GetCurrentTool<DistrictTool>())
     {
       ((UIComponent) this.m_DirtMeter).isVisible = true;
       ((UIComponent) this.m_DirtMeterLabel).isVisible = true;

@@ -9,7 +9,7 @@ public class VehicleInfoSub : VehicleInfoBase
 	{
 		base.InitializePrefab();
 		MeshFilter filter = GetComponent<MeshFilter>();
-		if ((Object)filter != (Object)null && (Object)filter.sharedMesh != (Object)null)
+		if (filter != null && filter.sharedMesh != null)
 		{
 			m_mesh = filter.sharedMesh;
 			m_material = GetComponent<Renderer>().sharedMaterial;
@@ -29,7 +29,7 @@ public class VehicleInfoSub : VehicleInfoBase
 
 	public override void RefreshLevelOfDetail()
 	{
-		if ((Object)m_mesh != (Object)null)
+		if (m_mesh != null)
 		{
 			RefreshLevelOfDetail(MeshSize(m_mesh));
 		}
