@@ -248,7 +248,7 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
         // out instead.
         ToolsModifierControl.keepThisWorldInfoPanel = true;
         BuildingTool buildingTool = ToolsModifierControl.SetTool<BuildingTool>();
-        buildingTool.m_prefab = (BuildingInfo)null;
+        buildingTool.m_prefab = null;
         buildingTool.m_relocate = this.m_InstanceID.Building;
         this.m_IsRelocating = true;
         this.TempHide();

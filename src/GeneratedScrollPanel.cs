@@ -1755,11 +1755,11 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   {
     BuildingTool tool1 = ToolsModifierControl.GetTool<BuildingTool>();
     if (tool1 != null)
-      tool1.m_prefab = (BuildingInfo) null;
+      tool1.m_prefab = null;
     NetTool tool2 = ToolsModifierControl.GetTool<NetTool>();
     if (!(tool2 != null))
       return;
-    tool2.Prefab = (NetInfo) null;
+    tool2.Prefab = null;
   }
 
   private void SelectByIndex(int value)
@@ -2467,7 +2467,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       info = objectUserData;
       return true;
     }
-    info = (PrefabInfo) null;
+    info = null;
     return false;
   }
 }

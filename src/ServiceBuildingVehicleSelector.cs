@@ -29,10 +29,10 @@ public class ServiceBuildingVehicleSelector : VehicleSelector
   {
     BuildingInfo info = Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int) this.buildingId].Info;
     if ((Object) info == (Object) null)
-      return (VehicleInfo) null;
+      return null;
     PlayerBuildingAI playerBuildingAi = info.m_buildingAI as PlayerBuildingAI;
     if ((Object) playerBuildingAi == (Object) null)
-      return (VehicleInfo) null;
+      return null;
     return playerBuildingAi.GetSelectedVehicle(this.buildingId);
   }
 
@@ -41,7 +41,7 @@ public class ServiceBuildingVehicleSelector : VehicleSelector
     // Unlike GetVehicleInfo, Info is not null-checked here.
     PlayerBuildingAI playerBuildingAi = Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int) this.buildingId].Info.m_buildingAI as PlayerBuildingAI;
     if ((Object) playerBuildingAi == (Object) null)
-      return (FastList<VehicleSelector.Item>) null;
+      return null;
     return playerBuildingAi.GetCompatibleVehiclesList();
   }
 
