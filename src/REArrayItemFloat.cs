@@ -44,7 +44,7 @@ public class REArrayItemFloat : REArrayItemSet
         component.Disable();
         if (m_Input != null)
         {
-            ((UITextComponent)m_Input).text = value.ToString();
+            m_Input.text = value.ToString();
         }
         component.Enable();
     }

@@ -42,7 +42,7 @@ public class REArrayItemInt : REArrayItemSet
         component.Disable();
         if (m_Input != null)
         {
-            ((UITextComponent)m_Input).text = value.ToString();
+            m_Input.text = value.ToString();
         }
         component.Enable();
     }

@@ -41,11 +41,11 @@ public class REArrayItemString : REArrayItemSet
             // A null element fails the type test and is shown as empty text.
             if (value is string)
             {
-                ((UITextComponent)m_Input).text = (string)value;
+                m_Input.text = (string)value;
             }
             else
             {
-                ((UITextComponent)m_Input).text = (value != null) ? value.ToString() : string.Empty;
+                m_Input.text = (value != null) ? value.ToString() : string.Empty;
             }
         }
         component.Enable();

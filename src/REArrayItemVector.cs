@@ -68,15 +68,15 @@ public class REArrayItemVector : REArrayItemSet
         Vector3 vector = (value is Vector3) ? (Vector3)value : new Vector3();
         if (m_X != null)
         {
-            ((UITextComponent)m_X).text = vector.x.ToString();
+            m_X.text = vector.x.ToString();
         }
         if (m_Y != null)
         {
-            ((UITextComponent)m_Y).text = vector.y.ToString();
+            m_Y.text = vector.y.ToString();
         }
         if (m_Z != null)
         {
-            ((UITextComponent)m_Z).text = vector.z.ToString();
+            m_Z.text = vector.z.ToString();
         }
         component.Enable();
     }
