@@ -536,7 +536,7 @@ public class AirportWorldInfoPanel : WorldInfoPanel
                 // The rename runs on the simulation thread. The coroutine waits for it to finish
                 // so the field shows the name that was actually stored.
                 AsyncTask<bool> task = Singleton<SimulationManager>.instance.AddAction<bool>(DistrictManager.instance.SetParkName(this.m_InstanceID.Park, newName));
-                yield return (object)task.WaitTaskCompleted((MonoBehaviour)this);
+                yield return (object)task.WaitTaskCompleted(this);
             }
             // This re-reads the name even when no rename was queued, which puts the field back to
             // the current name.

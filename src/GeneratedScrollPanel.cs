@@ -1945,7 +1945,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     // childComponents.
     int zOrder = uiButton.zOrder;
     this.m_LastSelectedIndex = zOrder;
-    this.OnButtonClicked((UIComponent) uiButton);
+    this.OnButtonClicked(uiButton);
     this.SelectByIndex(zOrder);
   }
 
@@ -2297,7 +2297,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         NetInfo loaded = PrefabCollection<NetInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2308,7 +2308,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         BuildingInfo loaded = PrefabCollection<BuildingInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.FilterWonders(filter, loaded) && (this.IsServiceValid(loaded) && this.IsCategoryValid(loaded, ignoreCategories)) && this.IsPlacementRelevant(loaded))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2319,7 +2319,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         TransportInfo loaded = PrefabCollection<TransportInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2330,7 +2330,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         TreeInfo loaded = PrefabCollection<TreeInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2341,7 +2341,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         PropInfo loaded = PrefabCollection<PropInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2352,7 +2352,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         DisasterInfo loaded = PrefabCollection<DisasterInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }

@@ -14,7 +14,7 @@ public class RoadSnowInfoViewPanel : InfoViewPanel
   protected override void Start()
   {
     base.Start();
-    ((UIComponent) this.m_Tabstrip).eventSelectedIndexChanged += (PropertyChangedEventHandler<int>) ((sender, id) =>
+    this.m_Tabstrip.eventSelectedIndexChanged += (sender, id) =>
     {
       if (Singleton<InfoManager>.exists)
       {
@@ -22,7 +22,7 @@ public class RoadSnowInfoViewPanel : InfoViewPanel
           ToolBase.OverrideInfoMode = true;
         Singleton<InfoManager>.instance.SetCurrentMode(Singleton<InfoManager>.instance.NextMode, (InfoManager.SubInfoMode) id);
       }
-    });
+    };
   }
 
   protected override void UpdatePanel()
@@ -48,8 +48,8 @@ public class RoadSnowInfoViewPanel : InfoViewPanel
           }
           UISprite uiSprite1 = this.Find<UISprite>("ColorActive");
           UISprite uiSprite2 = this.Find<UISprite>("ColorInactive");
-          ((UIComponent) uiSprite1).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_activeColor;
-          ((UIComponent) uiSprite2).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_inactiveColor;
+          uiSprite1.color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_activeColor;
+          uiSprite2.color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_inactiveColor;
         }
         else
           return;

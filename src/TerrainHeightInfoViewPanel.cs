@@ -34,15 +34,15 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
     this.m_Gradient = this.Find<UITextureSprite>("Gradient");
     this.m_DirtMeter = this.Find<UIProgressBar>("DirtMeter");
     this.m_DirtMeterLabel = this.Find<UILabel>("DirtAvailability");
-    ((UIComponent) this.component).eventVisibilityChanged += new PropertyChangedEventHandler<bool>(this.OnVisChanged);
+    this.component.eventVisibilityChanged += new PropertyChangedEventHandler<bool>(this.OnVisChanged);
     // With the unlimited soil mod loaded, the buy and dispose buttons and their spinners stay
     // hidden.
     if (!LandscapingInfoPanel.IsUnlimitedSoilModLoaded())
       return;
-    ((UIComponent) this.m_buyDirt).isVisible = false;
-    ((UIComponent) this.m_disposeDirt).isVisible = false;
-    ((UIComponent) this.m_loadingBuy).isVisible = false;
-    ((UIComponent) this.m_loadingDispose).isVisible = false;
+    this.m_buyDirt.isVisible = false;
+    this.m_disposeDirt.isVisible = false;
+    this.m_loadingBuy.isVisible = false;
+    this.m_loadingDispose.isVisible = false;
   }
 
   /// <summary>
@@ -56,14 +56,14 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
     DistrictTool tool = ToolsModifierControl.GetTool<DistrictTool>();
     if (tool == ToolsModifierControl.GetCurrentTool<DistrictTool>())
     {
-      ((UIComponent) this.m_DirtMeter).isVisible = true;
-      ((UIComponent) this.m_DirtMeterLabel).isVisible = true;
+      this.m_DirtMeter.isVisible = true;
+      this.m_DirtMeterLabel.isVisible = true;
       component.height = (float) this.kHeightWithSoilMeter;
     }
     else
     {
-      ((UIComponent) this.m_DirtMeter).isVisible = false;
-      ((UIComponent) this.m_DirtMeterLabel).isVisible = false;
+      this.m_DirtMeter.isVisible = false;
+      this.m_DirtMeterLabel.isVisible = false;
       component.height = (float) this.kHeightWithoutSoilMeter;
     }
   }
@@ -110,22 +110,22 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
       int disposePrice;
       int buyPrice;
       int disposeTargetLevel;
-      ((UIComponent) this.m_disposeDirt).isEnabled = Singleton<TerrainManager>.instance.GetDisposeSoilPrice(out disposePrice, out disposeTargetLevel);
+      this.m_disposeDirt.isEnabled = Singleton<TerrainManager>.instance.GetDisposeSoilPrice(out disposePrice, out disposeTargetLevel);
       int buyTargetLevel;
-      ((UIComponent) this.m_buyDirt).isEnabled = Singleton<TerrainManager>.instance.GetBuySoilPrice(out buyPrice, out buyTargetLevel);
+      this.m_buyDirt.isEnabled = Singleton<TerrainManager>.instance.GetBuySoilPrice(out buyPrice, out buyTargetLevel);
       string cost = LocaleFormatter.FormatCost(disposePrice, false);
       // Soil amounts in the tooltips are the buffer difference divided by 10000, truncated; a
       // difference of 25000 shows as 2.
       int amount = (Singleton<TerrainManager>.instance.DirtBuffer - disposeTargetLevel) / 10000;
-      ((UIComponent) this.m_disposeDirt).tooltip = ((UIComponent) this.m_disposeDirt).isEnabled ? LocaleFormatter.FormatGeneric("SOIL_DISPOSE", (object) amount) + Environment.NewLine + cost : string.Empty;
+      this.m_disposeDirt.tooltip = this.m_disposeDirt.isEnabled ? LocaleFormatter.FormatGeneric("SOIL_DISPOSE", (object) amount) + Environment.NewLine + cost : string.Empty;
       cost = LocaleFormatter.FormatCost(buyPrice, false);
       amount = (buyTargetLevel - Singleton<TerrainManager>.instance.DirtBuffer) / 10000;
-      ((UIComponent) this.m_buyDirt).tooltip = ((UIComponent) this.m_buyDirt).isEnabled ? LocaleFormatter.FormatGeneric("SOIL_BUY", (object) amount) + Environment.NewLine + cost : string.Empty;
+      this.m_buyDirt.tooltip = this.m_buyDirt.isEnabled ? LocaleFormatter.FormatGeneric("SOIL_BUY", (object) amount) + Environment.NewLine + cost : string.Empty;
     }
     else
     {
-      ((UIComponent) this.m_disposeDirt).isEnabled = false;
-      ((UIComponent) this.m_buyDirt).isEnabled = false;
+      this.m_disposeDirt.isEnabled = false;
+      this.m_buyDirt.isEnabled = false;
     }
   }
 
@@ -143,7 +143,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
         Singleton<TerrainManager>.instance.DirtBuffer = targetSoilLevel;
       }));
     }
-    ((UIComponent) this.m_disposeDirt).tooltipBox.Hide();
+    this.m_disposeDirt.tooltipBox.Hide();
     // The animation runs even when the price check fails, toward whatever target level was
     // returned.
     this.StartProgressAnimation(this.m_disposeDirt, this.m_loadingDispose, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / 1048576f, (float) targetSoilLevel / 1048576f);
@@ -161,7 +161,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
         Singleton<TerrainManager>.instance.DirtBuffer = targetSoilLevel;
       }));
     }
-    ((UIComponent) this.m_buyDirt).tooltipBox.Hide();
+    this.m_buyDirt.tooltipBox.Hide();
     this.StartProgressAnimation(this.m_buyDirt, this.m_loadingBuy, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / 1048576f, (float) targetSoilLevel / 1048576f);
   }
 
@@ -173,17 +173,17 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
   {
     float num = Mathf.Abs(targetValue - startValue) * 1.1f;
     int turnFactor = (double) targetValue < (double) startValue ? 1 : -1;
-    ((UIComponent) button).isVisible = false;
+    button.isVisible = false;
     // Suppresses meter refresh and button enabling in Update until the completion callback clears
     // it.
     this.m_AnimatingDirtMeter = true;
     ValueAnimator.Animate("DirtMeterAnimation", (Action<float>) (val =>
     {
       progressBar.value = val;
-      ((Component) progressSprite).transform.rotation = Quaternion.Euler(0.0f, 0.0f, val * 400f * (float) turnFactor);
+      progressSprite.transform.rotation = Quaternion.Euler(0.0f, 0.0f, val * 400f * (float) turnFactor);
     }), new AnimatedFloat(startValue, targetValue, num, EasingType.QuadEaseOut), (Action) (() =>
     {
-      ((UIComponent) button).isVisible = true;
+      button.isVisible = true;
       this.m_AnimatingDirtMeter = false;
     }));
   }

@@ -90,7 +90,7 @@ public class TourismInfoViewPanel : InfoViewPanel
       return;
     int num1 = Singleton<ImmaterialResourceManager>.instance.CheckActualTourismResource();
     this.m_attractivitySlider.value = (float) num1;
-    ((UITextComponent) this.m_attractivityLabel).text = LocaleFormatter.FormatPercentage(num1);
+    this.m_attractivityLabel.text = LocaleFormatter.FormatPercentage(num1);
     // Without the campus DLC the exchange-student chart is not updated.
     if (!SteamHelper.IsDLCOwned(SteamHelper.DLC.CampusDLC))
       return;
