@@ -22,8 +22,7 @@ public class ElectricityGroupPanel : GeneratedGroupPanel
     {
         get
         {
-            GroupFilter num = GroupFilter.Building;
-            return num;
+            return GroupFilter.Building;
         }
     }
 

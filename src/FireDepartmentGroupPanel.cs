@@ -30,8 +30,7 @@ public class FireDepartmentGroupPanel : GeneratedGroupPanel
     {
         get
         {
-            GroupFilter groupFilterBuilding = GroupFilter.Building;
-            return groupFilterBuilding;
+            return GroupFilter.Building;
         }
     }
 

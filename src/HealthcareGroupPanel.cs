@@ -22,8 +22,7 @@ public class HealthcareGroupPanel : GeneratedGroupPanel
     {
         get
         {
-            GroupFilter num = GroupFilter.Building;
-            return num;
+            return GroupFilter.Building;
         }
     }
 

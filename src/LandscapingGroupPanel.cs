@@ -23,8 +23,7 @@ public class LandscapingGroupPanel : GeneratedGroupPanel
     {
         get
         {
-            GroupFilter num = GroupFilter.Net | GroupFilter.Building | GroupFilter.Transport | GroupFilter.Tree | GroupFilter.Prop | GroupFilter.Disaster;
-            return num;
+            return GroupFilter.Net | GroupFilter.Building | GroupFilter.Transport | GroupFilter.Tree | GroupFilter.Prop | GroupFilter.Disaster;
         }
     }
 

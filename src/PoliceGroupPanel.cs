@@ -22,8 +22,7 @@ public sealed class PoliceGroupPanel : GeneratedGroupPanel
     {
         get
         {
-            GroupFilter num = GroupFilter.Building;
-            return num;
+            return GroupFilter.Building;
         }
     }
 
