@@ -19,7 +19,6 @@ public class AirplaneInvestmentAI : InvestmentAI
         uint passengers = TransportManager.instance.m_passengers[(int)TransportInfo.TransportType.Airplane].m_residentPassengers.m_averageCount + TransportManager.instance.m_passengers[(int)TransportInfo.TransportType.Airplane].m_touristPassengers.m_averageCount;
 
         float x = passengers * kLogFunctionMultiplierX + 1;
-        float value = Mathf.Log10(x) * kLogFunctionMultiplierY;
-        return value;
+        return Mathf.Log10(x) * kLogFunctionMultiplierY;
     }
 }

@@ -1448,8 +1448,7 @@ public struct District
 
     public int GetWorkerCount()
     {
-        int result = (int)(m_commercialData.m_finalAliveCount + m_industrialData.m_finalAliveCount + m_officeData.m_finalAliveCount + m_playerData.m_finalAliveCount);
-        return result;
+        return (int)(m_commercialData.m_finalAliveCount + m_industrialData.m_finalAliveCount + m_officeData.m_finalAliveCount + m_playerData.m_finalAliveCount);
     }
 
     public int GetWorkplaceCount()

@@ -1028,8 +1028,7 @@ public struct DistrictPark
         // event belongs to AcademicYearAI.
         UInt16 eventIndex = bm.m_buildings.m_buffer[m_mainGate].m_eventIndex;
         AcademicYearAI academicAI = (AcademicYearAI)EventManager.instance.m_events.m_buffer[eventIndex].Info.m_eventAI;
-        float currentYearProgress = academicAI.GetYearProgress(eventIndex, ref EventManager.instance.m_events.m_buffer[eventIndex]);
-        return currentYearProgress;
+        return academicAI.GetYearProgress(eventIndex, ref EventManager.instance.m_events.m_buffer[eventIndex]);
     }
 
     public Boolean GraduationInProgress() {

@@ -98,8 +98,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
       if (optionPanelTemplate != null)
       {
-        OptionPanelBase optionPanel = optionPanelTemplate.GetComponent<OptionPanelBase>();
-        return optionPanel;
+        return optionPanelTemplate.GetComponent<OptionPanelBase>();
       }
     }
     return null;
@@ -2155,10 +2154,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     bool flag = true;
     if (Singleton<ToolManager>.exists)
       flag &= ((int) info.m_availableIn & (int) Singleton<ToolManager>.instance.m_properties.m_mode) != 0;
-    bool  flag2 = (flag & (info.m_placementStyle == ItemClass.Placement.Manual));
-
-
-    return flag2;
+    return flag & (info.m_placementStyle == ItemClass.Placement.Manual);
   }
 
   protected virtual bool IsPlacementRelevant(BuildingInfo info)

@@ -194,8 +194,7 @@ public abstract class InvestmentAI : PrefabAI
 		if (num2 > 0.05f)
 		{
 			float normalizedPercentage = 0.15f * num2;
-			float num3 = AddRandomVariance(num, normalizedPercentage, investmentID);
-			return num3;
+			return AddRandomVariance(num, normalizedPercentage, investmentID);
 		}
 		return num;
 	}
@@ -367,8 +366,7 @@ public abstract class InvestmentAI : PrefabAI
 		}
 		int num2 = Mathf.RoundToInt((float)data.m_playerSpentMoney * ((float)shareCount / (float)num));
 		int num3 = Mathf.RoundToInt(CalculatePrice(ref data, shareCount));
-		int result = num3 - num2;
-		return result;
+		return num3 - num2;
 	}
 
 	public uint OwnedCount(ref Investment data)

@@ -732,8 +732,7 @@ public class PopsManager : Singleton<PopsManager>
 		// The agreement key is "legal." + type + "." + title. A document whose title changes gets
 		// a new key and is asked for again. The key must match the one written in
 		// OnLegalDocumentAgreed.
-		SavedBool savedBool = new SavedBool("legal." + document.Type + "." + document.Title, Settings.colossal, false);
-		return savedBool;
+		return new SavedBool("legal." + document.Type + "." + document.Title, Settings.colossal, false);
 	}
 
 	public void OnLegalDocumentAgreed(LegalDocument document)

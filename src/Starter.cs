@@ -62,8 +62,7 @@ public class Starter : MonoBehaviour
 
 	private string ReportSystemInfo()
 	{
-		string result = StringUtils.SafeFormat(format, SystemInfo.deviceUniqueIdentifier, SystemInfo.deviceModel, SystemInfo.graphicsDeviceName, SystemInfo.graphicsDeviceVersion, SystemInfo.graphicsMemorySize, SystemInfo.graphicsShaderLevel, SystemInfo.operatingSystem, Application.systemLanguage, SystemInfo.processorType, SystemInfo.processorCount, SystemInfo.systemMemorySize, BuildConfig.applicationVersionFull);
-		return result;
+		return StringUtils.SafeFormat(format, SystemInfo.deviceUniqueIdentifier, SystemInfo.deviceModel, SystemInfo.graphicsDeviceName, SystemInfo.graphicsDeviceVersion, SystemInfo.graphicsMemorySize, SystemInfo.graphicsShaderLevel, SystemInfo.operatingSystem, Application.systemLanguage, SystemInfo.processorType, SystemInfo.processorCount, SystemInfo.systemMemorySize, BuildConfig.applicationVersionFull);
 	}
 
 	/// <summary>
