@@ -225,7 +225,7 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
         if ((int)building != 0 && (int)Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int)building].m_levelUpProgress == (int)byte.MaxValue)
         {
             BuildingInfo info = Singleton<BuildingManager>.instance.m_buildings.m_buffer[(int)building].Info;
-            if ((UnityEngine.Object)info != (UnityEngine.Object)null)
+            if (info != null)
             {
                 int relocationCost = info.m_buildingAI.GetRelocationCost();
                 // PeekResource returns how much could be taken. Rebuilding is allowed only when
@@ -242,13 +242,13 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
     {
         // The completion callback is registered before SetTool, so finishing the move reopens this
         // panel with the new id.
-        if ((UnityEngine.Object)ToolsModifierControl.GetTool<BuildingTool>() != (UnityEngine.Object)null)
+        if (ToolsModifierControl.GetTool<BuildingTool>() != null)
             ToolsModifierControl.GetTool<BuildingTool>().m_relocateCompleted += new BuildingTool.RelocateCompleted(this.RelocateCompleted);
         // This keeps the panel from being closed while the tool changes, so TempHide can fade it
         // out instead.
         ToolsModifierControl.keepThisWorldInfoPanel = true;
         BuildingTool buildingTool = ToolsModifierControl.SetTool<BuildingTool>();
-        buildingTool.m_prefab = (BuildingInfo)null;
+        buildingTool.m_prefab = null;
         buildingTool.m_relocate = this.m_InstanceID.Building;
         this.m_IsRelocating = true;
         this.TempHide();
@@ -282,14 +282,14 @@ public partial class CustomServiceBuildingWorldInfoPanel : BuildingWorldInfoPane
             BuildingTool tool = ToolsModifierControl.GetCurrentTool<BuildingTool>();
             // While the relocation tool is active and the target is valid, the moving panel is
             // kept shown. This returns early, so the checkbox sync is skipped for that frame.
-            if ((UnityEngine.Object)tool != (UnityEngine.Object)null && this.IsValidTarget() && ((int)tool.m_relocate != 0 && !this.movingPanel.isVisible))
+            if ((UnityEngine.Object)tool != (UnityEngine.Object)null && this.IsValidTarget() && (tool.m_relocate != 0 && !this.movingPanel.isVisible))
             {
                 this.movingPanel.Show();
                 return;
             }
             // Relocation is over when the target has gone or the tool no longer holds a building
             // to move. The toolbar is reset and the moving panel is hidden.
-            if (!this.IsValidTarget() || (UnityEngine.Object)tool != (UnityEngine.Object)null && (int)tool.m_relocate == 0)
+            if (!this.IsValidTarget() || (UnityEngine.Object)tool != (UnityEngine.Object)null && tool.m_relocate == 0)
             {
                 ToolsModifierControl.mainToolbar.ResetLastTool();
                 this.movingPanel.Hide();

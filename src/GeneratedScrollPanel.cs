@@ -98,8 +98,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
       if (optionPanelTemplate != null)
       {
-        OptionPanelBase optionPanel = optionPanelTemplate.GetComponent<OptionPanelBase>();
-        return optionPanel;
+        return optionPanelTemplate.GetComponent<OptionPanelBase>();
       }
     }
     return null;
@@ -1754,12 +1753,12 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
   private void ResetTools()
   {
     BuildingTool tool1 = ToolsModifierControl.GetTool<BuildingTool>();
-    if ((UnityEngine.Object) tool1 != (UnityEngine.Object) null)
-      tool1.m_prefab = (BuildingInfo) null;
+    if (tool1 != null)
+      tool1.m_prefab = null;
     NetTool tool2 = ToolsModifierControl.GetTool<NetTool>();
-    if (!((UnityEngine.Object) tool2 != (UnityEngine.Object) null))
+    if (!(tool2 != null))
       return;
-    tool2.Prefab = (NetInfo) null;
+    tool2.Prefab = null;
   }
 
   private void SelectByIndex(int value)
@@ -1773,7 +1772,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     for (int index = 0; index < this.childComponents.Count; ++index)
     {
       UIButton uiButton = this.childComponents[index] as UIButton;
-      if (!((UnityEngine.Object) uiButton == (UnityEngine.Object) null))
+      if (!(uiButton == null))
       {
         if (index == value)
           uiButton.state = UIButton.ButtonState.Focused;
@@ -1945,7 +1944,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     // childComponents.
     int zOrder = uiButton.zOrder;
     this.m_LastSelectedIndex = zOrder;
-    this.OnButtonClicked((UIComponent) uiButton);
+    this.OnButtonClicked(uiButton);
     this.SelectByIndex(zOrder);
   }
 
@@ -1961,7 +1960,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
 
   protected virtual UIButton SpawnEntry(string name, string tooltip, string thumbnail, UITextureAtlas atlas, UIComponent tooltipBox, bool enabled, UITextureAtlas badgeAtlas = null, string badgeSpriteName = "")
   {
-    if ((UnityEngine.Object) atlas == (UnityEngine.Object) null)
+    if (atlas == null)
       atlas = this.m_ScrollablePanel.atlas;
     // Uses the default thumbnail when the name is empty or missing from the atlas.
     if (string.IsNullOrEmpty(thumbnail) || atlas[thumbnail] == (UITextureAtlas.SpriteInfo) null)
@@ -2155,10 +2154,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
     bool flag = true;
     if (Singleton<ToolManager>.exists)
       flag &= ((int) info.m_availableIn & (int) Singleton<ToolManager>.instance.m_properties.m_mode) != 0;
-    bool  flag2 = (flag & (info.m_placementStyle == ItemClass.Placement.Manual));
-
-
-    return flag2;
+    return flag & (info.m_placementStyle == ItemClass.Placement.Manual);
   }
 
   protected virtual bool IsPlacementRelevant(BuildingInfo info)
@@ -2297,7 +2293,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         NetInfo loaded = PrefabCollection<NetInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2308,7 +2304,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         BuildingInfo loaded = PrefabCollection<BuildingInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.FilterWonders(filter, loaded) && (this.IsServiceValid(loaded) && this.IsCategoryValid(loaded, ignoreCategories)) && this.IsPlacementRelevant(loaded))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2319,7 +2315,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         TransportInfo loaded = PrefabCollection<TransportInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2330,7 +2326,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         TreeInfo loaded = PrefabCollection<TreeInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2341,7 +2337,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         PropInfo loaded = PrefabCollection<PropInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2352,7 +2348,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       {
         DisasterInfo loaded = PrefabCollection<DisasterInfo>.GetLoaded(index1);
         if ((UnityEngine.Object) loaded != (UnityEngine.Object) null && this.IsServiceValid(loaded) && (this.IsCategoryValid(loaded, ignoreCategories) && this.IsPlacementRelevant(loaded)))
-          assetList.Add((PrefabInfo) loaded);
+          assetList.Add(loaded);
         ++index1;
       }
     }
@@ -2467,7 +2463,7 @@ public abstract class GeneratedScrollPanel : GeneratedPanel
       info = objectUserData;
       return true;
     }
-    info = (PrefabInfo) null;
+    info = null;
     return false;
   }
 }
