@@ -243,21 +243,21 @@ public class TutorialsLogPanel : UICustomControl
 	}
 
 	/// <summary>
-	/// The three tables are indexed by a guide's metadata index and need at least 153 slots.
+	/// The three tables are indexed by a guide's metadata index and need at least GuideController.GUIDE_COUNT slots.
 	/// </summary>
 	private void Awake()
 	{
-		if (this.m_guideTriggerEntries == null || this.m_guideTriggerEntries.Length < 153)
+		if (this.m_guideTriggerEntries == null || this.m_guideTriggerEntries.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_guideTriggerEntries = new GuideTriggerBase[153];
+			this.m_guideTriggerEntries = new GuideTriggerBase[GuideController.GUIDE_COUNT];
 		}
-		if (this.m_logEntryTemplates == null || this.m_logEntryTemplates.Length < 153)
+		if (this.m_logEntryTemplates == null || this.m_logEntryTemplates.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_logEntryTemplates = new TutorialLogEntryTemplate[153];
+			this.m_logEntryTemplates = new TutorialLogEntryTemplate[GuideController.GUIDE_COUNT];
 		}
-		if (this.m_guideInfoEntries == null || this.m_guideInfoEntries.Length < 153)
+		if (this.m_guideInfoEntries == null || this.m_guideInfoEntries.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_guideInfoEntries = new TutorialsLogPanel.GuideInfoEntry[153];
+			this.m_guideInfoEntries = new TutorialsLogPanel.GuideInfoEntry[GuideController.GUIDE_COUNT];
 		}
 	}
 
@@ -329,9 +329,9 @@ public class TutorialsLogPanel : UICustomControl
 	/// </summary>
 	private void CreateGuideInfoEntries()
 	{
-		if (this.m_guideInfoEntries == null || this.m_guideInfoEntries.Length < 153)
+		if (this.m_guideInfoEntries == null || this.m_guideInfoEntries.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_guideInfoEntries = new TutorialsLogPanel.GuideInfoEntry[153];
+			this.m_guideInfoEntries = new TutorialsLogPanel.GuideInfoEntry[GuideController.GUIDE_COUNT];
 		}
 		const BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public;
 		foreach (FieldInfo fieldInfo in typeof(GuideController).GetFields(bindingAttr))
@@ -400,9 +400,9 @@ public class TutorialsLogPanel : UICustomControl
 	/// </summary>
 	private void CreateGuideTriggerEntries(object obj)
 	{
-		if (this.m_guideTriggerEntries == null || this.m_guideTriggerEntries.Length < 153)
+		if (this.m_guideTriggerEntries == null || this.m_guideTriggerEntries.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_guideTriggerEntries = new GuideTriggerBase[153];
+			this.m_guideTriggerEntries = new GuideTriggerBase[GuideController.GUIDE_COUNT];
 		}
 		const BindingFlags bindingAttr = BindingFlags.Instance | BindingFlags.Public;
 		foreach (FieldInfo fieldInfo in obj.GetType().GetFields(bindingAttr))
@@ -443,9 +443,9 @@ public class TutorialsLogPanel : UICustomControl
 	{
 		UITemplateManager.ClearInstances("TutorialLogEntry", true);
 		this.UpdateTriggerEntries();
-		if (this.m_logEntryTemplates == null || this.m_logEntryTemplates.Length < 153)
+		if (this.m_logEntryTemplates == null || this.m_logEntryTemplates.Length < GuideController.GUIDE_COUNT)
 		{
-			this.m_logEntryTemplates = new TutorialLogEntryTemplate[153];
+			this.m_logEntryTemplates = new TutorialLogEntryTemplate[GuideController.GUIDE_COUNT];
 		}
 		int createdCount = 0;
 		for (int i = 0; i < this.m_guideInfoEntries.Length; i++)
