@@ -928,7 +928,7 @@ public class DistrictTool : ToolBase
 		int dirtRemoved = 0;
 		int cost = m_currentCost;
 		int dirtBuffer = terrainManager.DirtBuffer;
-		int maxDirt = 1048576;
+		int maxDirt = TerrainManager.DIRT_CAPACITY;
 		int dirtPrice = 0;
 		if (useDirt)
 		{
@@ -1046,7 +1046,7 @@ public class DistrictTool : ToolBase
 		if (useDirt)
 		{
 			// Net dirt added can't exceed the stored buffer plus what this step removes; net
-			// removed can't push the buffer over 1048576. The excess is scaled down below.
+			// removed can't push the buffer over maxDirt. The excess is scaled down below.
 			if (dirtAdded > dirtRemoved)
 			{
 				allowedAdded = Mathf.Min(dirtAdded, dirtBuffer + dirtRemoved);

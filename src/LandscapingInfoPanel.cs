@@ -102,9 +102,9 @@ public class LandscapingInfoPanel : ToolsModifierControl
         {
             if (!m_AnimatingDirtMeter)
             {
-                // The gauge is the dirt buffer divided by 1048576 (2^20), so a buffer of 524288
+                // The gauge is the dirt buffer divided by TerrainManager.DIRT_CAPACITY (2^20), so a buffer of 524288
                 // shows as 0.5.
-                m_DirtMeter.value = (float)Singleton<TerrainManager>.instance.DirtBuffer / 1048576.0f;
+                m_DirtMeter.value = (float)Singleton<TerrainManager>.instance.DirtBuffer / (float)TerrainManager.DIRT_CAPACITY;
             }
             // While the gauge is animating, both buttons are disabled so a second purchase cannot
             // start from a stale level.
@@ -156,7 +156,7 @@ public class LandscapingInfoPanel : ToolsModifierControl
 		this.m_disposeDirt.tooltipBox.Hide();
         // Animates even when the price check failed; disposedSoilLevel then holds whatever the
         // price call wrote to it.
-        StartProgressAnimation(m_disposeDirt, m_loadingDispose, m_DirtMeter, (float)Singleton<TerrainManager>.instance.DirtBuffer / 1048576.0f, (float)disposedSoilLevel/1048576.0f);
+        StartProgressAnimation(m_disposeDirt, m_loadingDispose, m_DirtMeter, (float)Singleton<TerrainManager>.instance.DirtBuffer / (float)TerrainManager.DIRT_CAPACITY, (float)disposedSoilLevel/(float)TerrainManager.DIRT_CAPACITY);
 	}
 
 	public void OnBuyDirt()
@@ -172,7 +172,7 @@ public class LandscapingInfoPanel : ToolsModifierControl
 			});
 		}
 		this.m_buyDirt.tooltipBox.Hide();
-        StartProgressAnimation(m_buyDirt, m_loadingBuy, m_DirtMeter, (float)Singleton<TerrainManager>.instance.DirtBuffer / 1048576.0f, (float)boughtSoilLevel/1048576.0f);
+        StartProgressAnimation(m_buyDirt, m_loadingBuy, m_DirtMeter, (float)Singleton<TerrainManager>.instance.DirtBuffer / (float)TerrainManager.DIRT_CAPACITY, (float)boughtSoilLevel/(float)TerrainManager.DIRT_CAPACITY);
 	}
 
     public void StartProgressAnimation(UIButton button, UISprite progressSprite, UIProgressBar progressBar, float startValue, float targetValue)

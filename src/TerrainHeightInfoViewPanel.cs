@@ -101,10 +101,10 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
     // Runs only while the panel is initialized, visible and enabled.
     if (!this.m_initialized || !this.component.isVisible || !this.component.isEnabled)
       return;
-    // The meter shows DirtBuffer as a fraction of 1048576, so a buffer of 524288 reads 0.5. During
+    // The meter shows DirtBuffer as a fraction of TerrainManager.DIRT_CAPACITY, so a buffer of 524288 reads 0.5. During
     // an animation the meter is left to the animator.
     if (!this.m_AnimatingDirtMeter)
-      this.m_DirtMeter.value = (float) Singleton<TerrainManager>.instance.DirtBuffer / 1048576f;
+      this.m_DirtMeter.value = (float) Singleton<TerrainManager>.instance.DirtBuffer / (float) TerrainManager.DIRT_CAPACITY;
     if (Singleton<TerrainManager>.exists && !this.m_AnimatingDirtMeter)
     {
       int disposePrice;
@@ -146,7 +146,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
     ((UIComponent) this.m_disposeDirt).tooltipBox.Hide();
     // The animation runs even when the price check fails, toward whatever target level was
     // returned.
-    this.StartProgressAnimation(this.m_disposeDirt, this.m_loadingDispose, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / 1048576f, (float) targetSoilLevel / 1048576f);
+    this.StartProgressAnimation(this.m_disposeDirt, this.m_loadingDispose, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / (float) TerrainManager.DIRT_CAPACITY, (float) targetSoilLevel / (float) TerrainManager.DIRT_CAPACITY);
   }
 
   public void OnBuyDirt()
@@ -162,7 +162,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
       }));
     }
     ((UIComponent) this.m_buyDirt).tooltipBox.Hide();
-    this.StartProgressAnimation(this.m_buyDirt, this.m_loadingBuy, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / 1048576f, (float) targetSoilLevel / 1048576f);
+    this.StartProgressAnimation(this.m_buyDirt, this.m_loadingBuy, this.m_DirtMeter, (float) Singleton<TerrainManager>.instance.DirtBuffer / (float) TerrainManager.DIRT_CAPACITY, (float) targetSoilLevel / (float) TerrainManager.DIRT_CAPACITY);
   }
 
   /// <summary>
