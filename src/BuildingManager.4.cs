@@ -137,7 +137,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 	}
 
 	/// <summary>
-	/// Building caps depend on the editor mode: 8192 in the map editor, 1024 in the asset editor,
+	/// Building caps depend on the editor mode: MAX_MAP_BUILDINGS (8192) in the map editor, MAX_ASSET_BUILDINGS (1024) in the asset editor,
 	/// 48640 in the game.
 	/// </summary>
 	public bool CheckLimits()
@@ -145,14 +145,14 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		ItemClass.Availability mode = Singleton<ToolManager>.instance.m_properties.m_mode;
 		if ((mode & ItemClass.Availability.MapEditor) != ItemClass.Availability.None)
 		{
-			if (m_buildingCount >= 8192)
+			if (m_buildingCount >= MAX_MAP_BUILDINGS)
 			{
 				return false;
 			}
 		}
 		else if ((mode & ItemClass.Availability.AssetEditor) != 0)
 		{
-			if (m_buildingCount >= 1024)
+			if (m_buildingCount >= MAX_ASSET_BUILDINGS)
 			{
 				return false;
 			}
