@@ -8,7 +8,7 @@ public struct Notification
 {
 	/// <summary>
 	/// Problem1Count stops at 62 because bits 62 and 63 hold the MajorProblem and FatalProblem
-	/// flags. ProblemCount = 62 + 6, and the loops in this file use the literal 68 in its place.
+	/// flags. ProblemCount = 62 + 6.
 	/// </summary>
 	public const int Problem1Count = 62;
 	public const int Problem2Count = 6;
@@ -38,7 +38,7 @@ public struct Notification
 			}
 			else if ((problems & ProblemStruct.Major).IsNotNone)
 			{
-				num2 = 68;
+				num2 = ProblemCount;
 				v.x = 0.2f;
 				v.z = 6f;
 			}
@@ -57,7 +57,7 @@ public struct Notification
 			// Walk all 68 problem positions in bit order, counting set bits down until the chosen
 			// one is reached. Positions 62 to 67 are bits 0 to 5 of the second word; the Major and
 			// Fatal flags are neither counted nor picked.
-			for (int i = 0; i < 68; i++)
+			for (int i = 0; i < ProblemCount; i++)
 			{
 				if (problems[i].IsNotNone)
 				{
@@ -110,8 +110,8 @@ public struct Notification
 		{
 			// Each cell owns 68 consecutive slots in m_groupData, one for each problem index. For
 			// example, cell (x 2, z 1) starts at (1 * 25 + 2) * 68 = 1836.
-			int num3 = (groupZ * num + groupX) * 68;
-			for (int i = 0; i < 68; i++)
+			int num3 = (groupZ * num + groupX) * ProblemCount;
+			for (int i = 0; i < ProblemCount; i++)
 			{
 				ProblemStruct problem = problems[i];
 				if (problem.IsNotNone)
@@ -287,7 +287,7 @@ public struct Notification
 		{
 			get
 			{
-				if (index < 0 || index >= 68)
+				if (index < 0 || index >= ProblemCount)
 				{
 					return None;
 				}
@@ -794,7 +794,7 @@ public struct Notification
 
 	/// <summary>
 	/// Only bits 0 to 5 are problems here, which map to indices 62 to 67. A new value needs
-	/// Problem2Count, ProblemCount and the literal 68 raised together.
+	/// Problem2Count and ProblemCount raised together.
 	/// </summary>
 	[Flags]
 	public enum Problem2 : ulong
