@@ -710,11 +710,11 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		minZ = 10000;
 		maxX = -10000;
 		maxZ = -10000;
-		for (int i = 0; i < 512; i++)
+		for (int i = 0; i < DISTRICTGRID_RESOLUTION; i++)
 		{
-			for (int j = 0; j < 512; j++)
+			for (int j = 0; j < DISTRICTGRID_RESOLUTION; j++)
 			{
-				int index = i * 512 + j;
+				int index = i * DISTRICTGRID_RESOLUTION + j;
 				Cell cell = m_districtGrid[index];
 				if (cell.m_alpha1 != 0 && cell.m_district1 == district)
 				{
@@ -802,11 +802,11 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		minZ = 10000;
 		maxX = -10000;
 		maxZ = -10000;
-		for (int i = 0; i < 512; i++)
+		for (int i = 0; i < DISTRICTGRID_RESOLUTION; i++)
 		{
-			for (int j = 0; j < 512; j++)
+			for (int j = 0; j < DISTRICTGRID_RESOLUTION; j++)
 			{
-				int index = i * 512 + j;
+				int index = i * DISTRICTGRID_RESOLUTION + j;
 				Cell cell = m_parkGrid[index];
 				if (cell.m_alpha1 != 0 && cell.m_district1 == park)
 				{

@@ -1236,8 +1236,8 @@ public class DistrictTool : ToolBase
 			}
 			cells = Singleton<DistrictManager>.instance.m_parkGrid;
 		}
-		float cellSize = 19.2f;
-		int resolution = 512;
+		float cellSize = DistrictManager.DISTRICTGRID_CELL_SIZE;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		// A start x below -50000 is the sentinel (-100000) meaning no previous paint point, so the
 		// stroke degenerates to a single dab at endPosition.
 		if (startPosition.x < -50000f)
@@ -1447,7 +1447,7 @@ public class DistrictTool : ToolBase
 	/// </summary>
 	private static bool ForceDistrictAlpha(int x, int z, Layer layer, byte districtOrPark, int min, int max)
 	{
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
@@ -1493,7 +1493,7 @@ public class DistrictTool : ToolBase
 	/// </summary>
 	private static bool SetDistrictAlpha(int x, int z, Layer layer, byte districtOrPark, int min, int max, bool notOverride)
 	{
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
@@ -1771,7 +1771,7 @@ public class DistrictTool : ToolBase
 	{
 		min = 255;
 		max = 0;
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
