@@ -323,7 +323,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		park = 0;
 		hit = Vector3.zero;
 		float bestT = 1f;
-		for (int i = 1; i < 128; i++)
+		for (int i = 1; i < MAX_DISTRICT_COUNT; i++)
 		{
 			if (m_districts.m_buffer[i].m_flags != 0)
 			{
@@ -361,7 +361,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		}
 		// Uses the same bestT as the district loop, so a park wins only if it is strictly nearer.
 		// A park hit clears district.
-		for (int j = 1; j < 128; j++)
+		for (int j = 1; j < MAX_DISTRICT_COUNT; j++)
 		{
 			if (m_parks.m_buffer[j].m_flags == 0)
 			{
@@ -402,7 +402,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	public void NamesModified()
 	{
 		NamesModified(m_districtGrid);
-		for (int i = 0; i < 128; i++)
+		for (int i = 0; i < MAX_DISTRICT_COUNT; i++)
 		{
 			ushort bestLocation = m_tempData[i].m_bestLocation;
 			Vector3 nameLocation = default(Vector3);
@@ -421,7 +421,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	public void ParkNamesModified()
 	{
 		NamesModified(m_parkGrid);
-		for (int i = 0; i < 128; i++)
+		for (int i = 0; i < MAX_DISTRICT_COUNT; i++)
 		{
 			ushort bestLocation = m_tempData[i].m_bestLocation;
 			Vector3 nameLocation = default(Vector3);
@@ -446,7 +446,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		{
 			m_distanceBuffer[i] = 0;
 		}
-		for (int j = 0; j < 128; j++)
+		for (int j = 0; j < MAX_DISTRICT_COUNT; j++)
 		{
 			m_tempData[j] = default(TempDistrictData);
 		}
@@ -479,7 +479,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 				m_tempData[district].m_divider++;
 			}
 		}
-		for (int m = 0; m < 128; m++)
+		for (int m = 0; m < MAX_DISTRICT_COUNT; m++)
 		{
 			int divider = m_tempData[m].m_divider;
 			if (divider != 0)
@@ -562,7 +562,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	{
 		if ((int)policy >> 5 == 6)
 		{
-			for (int i = 0; i < 128; i++)
+			for (int i = 0; i < MAX_DISTRICT_COUNT; i++)
 			{
 				m_parks.m_buffer[i].SetPolicy(policy);
 			}
@@ -571,7 +571,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		}
 		else
 		{
-			for (int j = 0; j < 128; j++)
+			for (int j = 0; j < MAX_DISTRICT_COUNT; j++)
 			{
 				m_districts.m_buffer[j].SetPolicy(policy);
 			}
@@ -593,7 +593,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 	{
 		if ((int)policy >> 5 == 6)
 		{
-			for (int i = 0; i < 128; i++)
+			for (int i = 0; i < MAX_DISTRICT_COUNT; i++)
 			{
 				m_parks.m_buffer[i].UnsetPolicy(policy);
 			}
@@ -602,7 +602,7 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		}
 		else
 		{
-			for (int j = 0; j < 128; j++)
+			for (int j = 0; j < MAX_DISTRICT_COUNT; j++)
 			{
 				m_districts.m_buffer[j].UnsetPolicy(policy);
 			}

@@ -345,8 +345,8 @@ public partial class DistrictManager : SimulationManagerBase<DistrictManager, Di
 		// This subscription has no matching removal in OnDestroy. RequestCharacterInfo returns
 		// early while m_properties is null, so it is harmless before properties exist.
 		UIFontManager.callbackRequestCharacterInfo += RequestCharacterInfo;
-		m_districts = new Array8<District>(128u);
-		m_parks = new Array8<DistrictPark>(128u);
+		m_districts = new Array8<District>(MAX_DISTRICT_COUNT);
+		m_parks = new Array8<DistrictPark>(MAX_DISTRICT_COUNT);
 		// Both grids hold 512 × 512 = 262144 cells, one per grid position, matching
 		// DISTRICTGRID_RESOLUTION squared.
 		m_districtGrid = new DistrictManager.Cell[262144];
