@@ -436,7 +436,7 @@ for (int index1 = num2; index1 <= num4; ++index1)
 {
 for (int index2 = num1; index2 <= num3; ++index2)
 {
-uint num5 = treeGrid[index1 * 540 + index2];
+uint num5 = treeGrid[index1 * TreeManager.TREEGRID_RESOLUTION + index2];
 int num6 = 0;
 while (num5 != 0U)
 {

@@ -1192,8 +1192,8 @@ public class DistrictTool : ToolBase
 	private void ApplyAntiTreeBrush()
 	{
 		float radius = m_brushSize * 0.25f;
-		float cellSize = 32f;
-		int resolution = 540;
+		float cellSize = TreeManager.TREEGRID_CELL_SIZE;
+		int resolution = TreeManager.TREEGRID_RESOLUTION;
 		uint[] treeGrid = Singleton<TreeManager>.instance.m_treeGrid;
 		Vector3 mousePosition = m_mousePosition;
 		int minX = Mathf.Max((int)((mousePosition.x - radius) / cellSize + (float)(resolution / 2)), 0);

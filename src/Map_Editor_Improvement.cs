@@ -683,8 +683,8 @@ public class TreeTool : ToolBase
         // the grid centre. The cell range covered by the brush square is clamped to 0..539. For
         // example, x = 0 maps to cell 270.
         float num = m_brushSize * 0.5f;
-        float num2 = 32f;
-        int num3 = 540;
+        float num2 = TreeManager.TREEGRID_CELL_SIZE;
+        int num3 = TreeManager.TREEGRID_RESOLUTION;
         TreeInstance[] buffer = Singleton<TreeManager>.instance.m_trees.m_buffer;
         uint[] treeGrid = Singleton<TreeManager>.instance.m_treeGrid;
         float num4 = this.m_strength;
