@@ -598,7 +598,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				{
 					for (int j = minX; j <= maxX; j++)
 					{
-						int cellIndex = i * 270 + j;
+						int cellIndex = i * BUILDINGGRID_RESOLUTION + j;
 						ushort buildingID = this.m_buildingGrid[cellIndex];
 						int count = 0;
 						// Buildings in a cell form a list linked through m_nextGridBuilding and
@@ -665,7 +665,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 					// Weight falls from 1 at the centre to 0 at the radius as 1 - (d/r)². For
 					// example, a cell halfway out gets 0.75.
 					float weight = 1f - (dz + dx) / radius;
-					int cellIndex = k * 270 + l;
+					int cellIndex = k * BUILDINGGRID_RESOLUTION + l;
 					ushort buildingID = this.m_buildingGrid[cellIndex];
 					int count = 0;
 					while (buildingID != 0)

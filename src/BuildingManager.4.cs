@@ -25,7 +25,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		{
 			for (int j = minX; j <= maxX; j++)
 			{
-				ushort buildingID = m_buildingGrid[i * 270 + j];
+				ushort buildingID = m_buildingGrid[i * BUILDINGGRID_RESOLUTION + j];
 				int count = 0;
 				while (buildingID != 0)
 				{
@@ -469,7 +469,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		// 64 unit cells centred on the origin.
 		int gridX = Mathf.Clamp((int)(data.m_position.x / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
 		int gridZ = Mathf.Clamp((int)(data.m_position.z / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
-		int gridIndex = gridZ * 270 + gridX;
+		int gridIndex = gridZ * BUILDINGGRID_RESOLUTION + gridX;
 		while (!Monitor.TryEnter(m_buildingGrid, SimulationManager.SYNCHRONIZE_TIMEOUT))
 		{
 		}
@@ -529,7 +529,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		// change between the two calls.
 		int gridX = Mathf.Clamp((int)(data.m_position.x / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
 		int gridZ = Mathf.Clamp((int)(data.m_position.z / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
-		int gridIndex = gridZ * 270 + gridX;
+		int gridIndex = gridZ * BUILDINGGRID_RESOLUTION + gridX;
 		while (!Monitor.TryEnter(m_buildingGrid, SimulationManager.SYNCHRONIZE_TIMEOUT))
 		{
 		}
@@ -571,7 +571,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		{
 			// Maps the 270 cell index onto the 45 cell render groups, e.g. cell 135 becomes group
 			// 22.
-			Singleton<RenderManager>.instance.UpdateGroup(gridX * 45 / 270, gridZ * 45 / 270, info.m_prefabDataLayer);
+			Singleton<RenderManager>.instance.UpdateGroup(gridX * 45 / BUILDINGGRID_RESOLUTION, gridZ * 45 / BUILDINGGRID_RESOLUTION, info.m_prefabDataLayer);
 		}
 	}
 

@@ -115,7 +115,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                 {
                     for (int j = num13; j <= num14; j++)
                     {
-                        ushort num15 = this.m_buildingGrid[(i * 270) + j];
+                        ushort num15 = this.m_buildingGrid[(i * BUILDINGGRID_RESOLUTION) + j];
                         int num16 = 0;
                         while (num15 != 0)
                         {
@@ -428,7 +428,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
         {
             for (int j = num5; j <= num7; j++)
             {
-                ushort num12 = this.m_buildingGrid[(i * 270) + j];
+                ushort num12 = this.m_buildingGrid[(i * BUILDINGGRID_RESOLUTION) + j];
                 int num13 = 0;
                 while (num12 != 0)
                 {
@@ -472,7 +472,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
             {
                 for (int j = num5; j <= num7; j++)
                 {
-                    ushort num12 = this.m_buildingGrid[(i * 270) + j];
+                    ushort num12 = this.m_buildingGrid[(i * BUILDINGGRID_RESOLUTION) + j];
                     int num13 = 0;
                     while (num12 != 0)
                     {
@@ -506,7 +506,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
         {
             for (int j = num; j <= num3; j++)
             {
-                ushort num8 = this.m_buildingGrid[(i * 270) + j];
+                ushort num8 = this.m_buildingGrid[(i * BUILDINGGRID_RESOLUTION) + j];
                 int num9 = 0;
                 while (num8 != 0)
                 {

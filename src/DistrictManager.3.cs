@@ -282,7 +282,7 @@ for (int index1 = num2; index1 <= num4; ++index1)
 {
 for (int index2 = num1; index2 <= num3; ++index2)
 {
-ushort num5 = buildingGrid[index1 * 270 + index2];
+ushort num5 = buildingGrid[index1 * BuildingManager.BUILDINGGRID_RESOLUTION + index2];
 int num6 = 0;
 while ((int) num5 != 0)
 {
@@ -321,7 +321,7 @@ for (int index1 = num2; index1 <= num4; ++index1)
 {
 for (int index2 = num1; index2 <= num3; ++index2)
 {
-ushort num5 = segmentGrid[index1 * 270 + index2];
+ushort num5 = segmentGrid[index1 * NetManager.NODEGRID_RESOLUTION + index2];
 int num6 = 0;
 while ((int) num5 != 0)
 {
@@ -361,7 +361,7 @@ for (int index1 = num2; index1 <= num4; ++index1)
 {
 for (int index2 = num1; index2 <= num3; ++index2)
 {
-ushort num5 = nodeGrid[index1 * 270 + index2];
+ushort num5 = nodeGrid[index1 * NetManager.NODEGRID_RESOLUTION + index2];
 int num6 = 0;
 while ((int) num5 != 0)
 {

@@ -549,7 +549,7 @@ public partial struct NetNode
         {
             for (int j = minX; j <= maxX; j++)
             {
-                ushort buildingID = buildingManager.m_buildingGrid[i * 270 + j];
+                ushort buildingID = buildingManager.m_buildingGrid[i * BuildingManager.BUILDINGGRID_RESOLUTION + j];
                 int count = 0;
                 while (buildingID != 0)
                 {

@@ -166,7 +166,7 @@ public partial class NetTool : ToolBase
 		{
 			for (int j = num6; j <= num8; j++)
 			{
-				ushort num10 = instance.m_nodeGrid[i * 270 + j];
+				ushort num10 = instance.m_nodeGrid[i * NetManager.NODEGRID_RESOLUTION + j];
 				int num11 = 0;
 				while (num10 != 0)
 				{
