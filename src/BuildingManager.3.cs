@@ -609,7 +609,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 							buildingID = this.m_buildings.m_buffer[(int)buildingID].m_nextGridBuilding;
 							// This bounds the walk so that a corrupted, cyclic list cannot hang
 							// the frame.
-							if (++count >= 49152)
+							if (++count >= MAX_BUILDING_COUNT)
 							{
 								CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 								break;
@@ -682,7 +682,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 							subServiceProximity[(int)info.m_class.m_subService] += amount;
 						}
 						buildingID = this.m_buildings.m_buffer[(int)buildingID].m_nextGridBuilding;
-						if (++count >= 49152)
+						if (++count >= MAX_BUILDING_COUNT)
 						{
 							CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 							break;

@@ -94,7 +94,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 					buildingID = m_buildings.m_buffer[buildingID].m_nextGridBuilding;
 					// Guards against a corrupted or cyclic grid list; the walk stops and logs
 					// instead of looping forever.
-					if (++count >= 49152)
+					if (++count >= MAX_BUILDING_COUNT)
 					{
 						CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 						break;
@@ -507,7 +507,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 					return;
 				}
 				current = m_buildings.m_buffer[current].m_nextGridBuilding2;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -554,7 +554,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				}
 				previous = current;
 				current = m_buildings.m_buffer[current].m_nextGridBuilding;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -605,7 +605,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				}
 				previous = current;
 				current = m_buildings.m_buffer[current].m_nextGridBuilding2;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -858,7 +858,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 			m_buildings.m_buffer[current].m_parentBuilding = 0;
 			ReleaseBuilding(current);
 			current = next;
-			if (++count > 49152)
+			if (++count > MAX_BUILDING_COUNT)
 			{
 				CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 				break;

@@ -137,7 +137,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                             // A chain longer than the 0xc000 (49152) building slots can only come
                             // from a loop in m_nextGridBuilding. The walk logs and abandons that
                             // cell instead of hanging.
-                            if (++num16 > 0xc000)
+                            if (++num16 > MAX_BUILDING_COUNT)
                             {
                                 CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
                                 break;
@@ -445,7 +445,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                         this.m_buildings.m_buffer[num12].TerrainUpdated(num12, num, num2, num3, num4);
                     }
                     num12 = this.m_buildings.m_buffer[num12].m_nextGridBuilding;
-                    if (++num13 >= 0xc000)
+                    if (++num13 >= MAX_BUILDING_COUNT)
                     {
                         CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
                         break;
@@ -485,7 +485,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                             this.m_buildings.m_buffer[num12].AfterTerrainUpdated(num12, minX, minZ, maxX, maxZ);
                         }
                         num12 = this.m_buildings.m_buffer[num12].m_nextGridBuilding;
-                        if (++num13 >= 0xc000)
+                        if (++num13 >= MAX_BUILDING_COUNT)
                         {
                             CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
                             break;
@@ -521,7 +521,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
                         this.m_buildings.m_buffer[num8].m_flags |= Building.Flags.ZonesUpdated;
                     }
                     num8 = this.m_buildings.m_buffer[num8].m_nextGridBuilding;
-                    if (++num9 >= 0xc000)
+                    if (++num9 >= MAX_BUILDING_COUNT)
                     {
                         CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
                         break;

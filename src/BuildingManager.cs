@@ -751,7 +751,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 							num7 = m_buildings.m_buffer[num7].m_nextGridBuilding;
 							// This caps the walk at the building count. A corrupted or cyclic list
 							// is logged and cut short instead of hanging the frame.
-							if (++num8 >= 49152)
+							if (++num8 >= MAX_BUILDING_COUNT)
 							{
 								CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 								break;
@@ -771,7 +771,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				{
 					m_buildings.m_buffer[num10].RenderInstance(cameraInfo, num10, num);
 					num10 = m_buildings.m_buffer[num10].m_nextGridBuilding2;
-					if (++num11 >= 49152)
+					if (++num11 >= MAX_BUILDING_COUNT)
 					{
 						CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 						break;
