@@ -36,15 +36,15 @@ public class FinancialInfoViewPanel : InfoViewPanel
 		if (!this.m_initialized && Singleton<LoadingManager>.exists && Singleton<LoadingManager>.instance.m_loadingComplete)
 		{
 			UITextureSprite uITextureSprite = base.Find<UITextureSprite>("StockExchangeGradient");
-			uITextureSprite.renderMaterial.SetColor("_ColorA", Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_negativeColor);
-			uITextureSprite.renderMaterial.SetColor("_ColorB", Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_targetColor);
+			uITextureSprite.renderMaterial.SetColor("_ColorA", Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_negativeColor);
+			uITextureSprite.renderMaterial.SetColor("_ColorB", Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_targetColor);
 			UITextureSprite uITextureSprite2 = base.Find<UITextureSprite>("BankGradient");
-			uITextureSprite2.renderMaterial.SetColor("_ColorA", Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_negativeColorB);
-			uITextureSprite2.renderMaterial.SetColor("_ColorB", Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_targetColor);
-			base.Find<UISprite>("ColorStockExchangeActive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_activeColor;
-			base.Find<UISprite>("ColorStockExchangeInactive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_inactiveColor;
-			base.Find<UISprite>("ColorBankActive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_activeColor;
-			base.Find<UISprite>("ColorBankInactive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[39].m_inactiveColor;
+			uITextureSprite2.renderMaterial.SetColor("_ColorA", Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_negativeColorB);
+			uITextureSprite2.renderMaterial.SetColor("_ColorB", Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_targetColor);
+			base.Find<UISprite>("ColorStockExchangeActive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_activeColor;
+			base.Find<UISprite>("ColorStockExchangeInactive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_inactiveColor;
+			base.Find<UISprite>("ColorBankActive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_activeColor;
+			base.Find<UISprite>("ColorBankInactive").color = Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int)InfoManager.InfoMode.Financial].m_inactiveColor;
 			// Set only inside this branch, so the colours are never applied twice.
 			this.m_initialized = true;
 		}

@@ -43,13 +43,13 @@ public class RoadSnowInfoViewPanel : InfoViewPanel
           {
             uiTextureSprite1.renderMaterial.SetColor("_ColorA", (Color) Singleton<CoverageManager>.instance.m_properties.m_badCoverage);
             uiTextureSprite1.renderMaterial.SetColor("_ColorB", (Color) Singleton<CoverageManager>.instance.m_properties.m_goodCoverage);
-            uiTextureSprite2.renderMaterial.SetColor("_ColorA", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_negativeColor);
-            uiTextureSprite2.renderMaterial.SetColor("_ColorB", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_targetColor);
+            uiTextureSprite2.renderMaterial.SetColor("_ColorA", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int) InfoManager.InfoMode.Snow].m_negativeColor);
+            uiTextureSprite2.renderMaterial.SetColor("_ColorB", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int) InfoManager.InfoMode.Snow].m_targetColor);
           }
           UISprite uiSprite1 = this.Find<UISprite>("ColorActive");
           UISprite uiSprite2 = this.Find<UISprite>("ColorInactive");
-          ((UIComponent) uiSprite1).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_activeColor;
-          ((UIComponent) uiSprite2).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[24].m_inactiveColor;
+          ((UIComponent) uiSprite1).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int) InfoManager.InfoMode.Snow].m_activeColor;
+          ((UIComponent) uiSprite2).color = (Color32) Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int) InfoManager.InfoMode.Snow].m_inactiveColor;
         }
         else
           return;

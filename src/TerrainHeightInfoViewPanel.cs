@@ -79,7 +79,7 @@ public class TerrainHeightInfoViewPanel : InfoViewPanel
           if (Singleton<InfoManager>.exists)
           {
             this.m_Gradient.renderMaterial.SetColor("_ColorA", (Color) Singleton<InfoManager>.instance.m_properties.m_neutralColor);
-            this.m_Gradient.renderMaterial.SetColor("_ColorB", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[21].m_inactiveColor);
+            this.m_Gradient.renderMaterial.SetColor("_ColorB", (Color) Singleton<InfoManager>.instance.m_properties.m_modeProperties[(int) InfoManager.InfoMode.TerrainHeight].m_inactiveColor);
             // Gradient shader settings: step, scale and offset of the height bands.
             this.m_Gradient.renderMaterial.SetFloat("_Step", 0.1666667f);
             this.m_Gradient.renderMaterial.SetFloat("_Scalar", 1.2f);
