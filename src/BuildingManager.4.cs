@@ -25,7 +25,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		{
 			for (int j = minX; j <= maxX; j++)
 			{
-				ushort buildingID = m_buildingGrid[i * 270 + j];
+				ushort buildingID = m_buildingGrid[i * BUILDINGGRID_RESOLUTION + j];
 				int count = 0;
 				while (buildingID != 0)
 				{
@@ -94,7 +94,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 					buildingID = m_buildings.m_buffer[buildingID].m_nextGridBuilding;
 					// Guards against a corrupted or cyclic grid list; the walk stops and logs
 					// instead of looping forever.
-					if (++count >= 49152)
+					if (++count >= MAX_BUILDING_COUNT)
 					{
 						CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 						break;
@@ -137,7 +137,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 	}
 
 	/// <summary>
-	/// Building caps depend on the editor mode: 8192 in the map editor, 1024 in the asset editor,
+	/// Building caps depend on the editor mode: MAX_MAP_BUILDINGS (8192) in the map editor, MAX_ASSET_BUILDINGS (1024) in the asset editor,
 	/// 48640 in the game.
 	/// </summary>
 	public bool CheckLimits()
@@ -145,14 +145,14 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		ItemClass.Availability mode = Singleton<ToolManager>.instance.m_properties.m_mode;
 		if ((mode & ItemClass.Availability.MapEditor) != ItemClass.Availability.None)
 		{
-			if (m_buildingCount >= 8192)
+			if (m_buildingCount >= MAX_MAP_BUILDINGS)
 			{
 				return false;
 			}
 		}
 		else if ((mode & ItemClass.Availability.AssetEditor) != 0)
 		{
-			if (m_buildingCount >= 1024)
+			if (m_buildingCount >= MAX_ASSET_BUILDINGS)
 			{
 				return false;
 			}
@@ -469,7 +469,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		// 64 unit cells centred on the origin.
 		int gridX = Mathf.Clamp((int)(data.m_position.x / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
 		int gridZ = Mathf.Clamp((int)(data.m_position.z / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
-		int gridIndex = gridZ * 270 + gridX;
+		int gridIndex = gridZ * BUILDINGGRID_RESOLUTION + gridX;
 		while (!Monitor.TryEnter(m_buildingGrid, SimulationManager.SYNCHRONIZE_TIMEOUT))
 		{
 		}
@@ -507,7 +507,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 					return;
 				}
 				current = m_buildings.m_buffer[current].m_nextGridBuilding2;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -529,7 +529,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		// change between the two calls.
 		int gridX = Mathf.Clamp((int)(data.m_position.x / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
 		int gridZ = Mathf.Clamp((int)(data.m_position.z / 64f + (float)(BUILDINGGRID_RESOLUTION / 2)), 0, 269);
-		int gridIndex = gridZ * 270 + gridX;
+		int gridIndex = gridZ * BUILDINGGRID_RESOLUTION + gridX;
 		while (!Monitor.TryEnter(m_buildingGrid, SimulationManager.SYNCHRONIZE_TIMEOUT))
 		{
 		}
@@ -554,7 +554,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				}
 				previous = current;
 				current = m_buildings.m_buffer[current].m_nextGridBuilding;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -571,7 +571,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 		{
 			// Maps the 270 cell index onto the 45 cell render groups, e.g. cell 135 becomes group
 			// 22.
-			Singleton<RenderManager>.instance.UpdateGroup(gridX * 45 / 270, gridZ * 45 / 270, info.m_prefabDataLayer);
+			Singleton<RenderManager>.instance.UpdateGroup(gridX * 45 / BUILDINGGRID_RESOLUTION, gridZ * 45 / BUILDINGGRID_RESOLUTION, info.m_prefabDataLayer);
 		}
 	}
 
@@ -605,7 +605,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 				}
 				previous = current;
 				current = m_buildings.m_buffer[current].m_nextGridBuilding2;
-				if (++count > 49152)
+				if (++count > MAX_BUILDING_COUNT)
 				{
 					CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 					break;
@@ -858,7 +858,7 @@ public partial class BuildingManager : SimulationManagerBase<BuildingManager, Bu
 			m_buildings.m_buffer[current].m_parentBuilding = 0;
 			ReleaseBuilding(current);
 			current = next;
-			if (++count > 49152)
+			if (++count > MAX_BUILDING_COUNT)
 			{
 				CODebugBase<LogChannel>.Error(LogChannel.Core, "Invalid list detected!\n" + Environment.StackTrace);
 				break;

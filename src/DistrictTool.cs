@@ -928,7 +928,7 @@ public class DistrictTool : ToolBase
 		int dirtRemoved = 0;
 		int cost = m_currentCost;
 		int dirtBuffer = terrainManager.DirtBuffer;
-		int maxDirt = 1048576;
+		int maxDirt = TerrainManager.DIRT_CAPACITY;
 		int dirtPrice = 0;
 		if (useDirt)
 		{
@@ -1046,7 +1046,7 @@ public class DistrictTool : ToolBase
 		if (useDirt)
 		{
 			// Net dirt added can't exceed the stored buffer plus what this step removes; net
-			// removed can't push the buffer over 1048576. The excess is scaled down below.
+			// removed can't push the buffer over maxDirt. The excess is scaled down below.
 			if (dirtAdded > dirtRemoved)
 			{
 				allowedAdded = Mathf.Min(dirtAdded, dirtBuffer + dirtRemoved);
@@ -1192,8 +1192,8 @@ public class DistrictTool : ToolBase
 	private void ApplyAntiTreeBrush()
 	{
 		float radius = m_brushSize * 0.25f;
-		float cellSize = 32f;
-		int resolution = 540;
+		float cellSize = TreeManager.TREEGRID_CELL_SIZE;
+		int resolution = TreeManager.TREEGRID_RESOLUTION;
 		uint[] treeGrid = Singleton<TreeManager>.instance.m_treeGrid;
 		Vector3 mousePosition = m_mousePosition;
 		int minX = Mathf.Max((int)((mousePosition.x - radius) / cellSize + (float)(resolution / 2)), 0);
@@ -1236,8 +1236,8 @@ public class DistrictTool : ToolBase
 			}
 			cells = Singleton<DistrictManager>.instance.m_parkGrid;
 		}
-		float cellSize = 19.2f;
-		int resolution = 512;
+		float cellSize = DistrictManager.DISTRICTGRID_CELL_SIZE;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		// A start x below -50000 is the sentinel (-100000) meaning no previous paint point, so the
 		// stroke degenerates to a single dab at endPosition.
 		if (startPosition.x < -50000f)
@@ -1447,7 +1447,7 @@ public class DistrictTool : ToolBase
 	/// </summary>
 	private static bool ForceDistrictAlpha(int x, int z, Layer layer, byte districtOrPark, int min, int max)
 	{
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
@@ -1493,7 +1493,7 @@ public class DistrictTool : ToolBase
 	/// </summary>
 	private static bool SetDistrictAlpha(int x, int z, Layer layer, byte districtOrPark, int min, int max, bool notOverride)
 	{
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
@@ -1771,7 +1771,7 @@ public class DistrictTool : ToolBase
 	{
 		min = 255;
 		max = 0;
-		int resolution = 512;
+		int resolution = DistrictManager.DISTRICTGRID_RESOLUTION;
 		DistrictManager.Cell[] cells;
 		if ((layer & Layer.Districts) != 0)
 		{
