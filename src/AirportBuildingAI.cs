@@ -257,7 +257,7 @@ public class AirportBuildingAI : PlayerBuildingAI {
 		base.ProduceGoods(buildingID, ref buildingData, ref frameData, productionRate, finalProductionRate, ref behaviour, aliveWorkerCount, totalWorkerCount, workPlaceCount, aliveVisitorCount, totalVisitorCount, visitPlaceCount);
 		DistrictManager instance = Singleton<DistrictManager>.instance;
 		byte park = instance.GetPark(buildingData.m_position);
-		byte area = instance.GetDistrict(buildingData.m_position);
+		byte district = instance.GetDistrict(buildingData.m_position);
 		if (park != 0 && !instance.m_parks.m_buffer[(int) park].IsAirport)
 			park = 0;
         // Attractiveness scales with productionRate and rounds up, so any nonzero rate with
@@ -292,7 +292,7 @@ public class AirportBuildingAI : PlayerBuildingAI {
 		buildingData.m_customBuffer1 = (ushort) Mathf.Clamp(aliveVisitorCount, (int) buildingData.m_customBuffer1, (int) ushort.MaxValue);
 		if (buildingData.m_finalExport != (byte) 0)
 		{
-			instance.m_districts.m_buffer[(int) area].m_playerConsumption.m_tempExportAmount += buildingData.m_finalExport;
+			instance.m_districts.m_buffer[(int) district].m_playerConsumption.m_tempExportAmount += buildingData.m_finalExport;
 		}
 		HandleDead(buildingID, ref buildingData, ref behaviour, totalVisitorCount);
 		// Each wealth level's visit places scale with finalProductionRate, rounding up. They are
