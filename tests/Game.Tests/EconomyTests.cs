@@ -481,13 +481,11 @@ public class EconomyTests : IDisposable
 
 		// Loans: the first bank's offer pays its amount into the cash; the same button pays it back.
 		panel.TakeLoan1();
-		RunUntil(() => economy.CountLoans() == 1);
-		Assert.Equal(startCash + 10000, EconomyManager.playerMoney);
+		RunUntil(() => economy.CountLoans() == 1 && EconomyManager.playerMoney == startCash + 10000);
 		Assert.True(economy.GetLoan(0, out EconomyManager.Loan loan));
 		Assert.Equal(500, loan.m_interestRate);
 		panel.TakeLoan1();
-		RunUntil(() => economy.CountLoans() == 0);
-		Assert.Equal(startCash, EconomyManager.playerMoney);
+		RunUntil(() => economy.CountLoans() == 0 && EconomyManager.playerMoney == startCash);
 
 		// Income and expenses: the week's books close, and the shown panel's pie gives commercial
 		// income's share of all income.
