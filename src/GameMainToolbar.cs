@@ -346,8 +346,8 @@ public class GameMainToolbar : MainToolbar
             {
                 SpawnSubEntry(tabStrip, kServices[i].enumName, "MAIN_TOOL_PU", GetUnlockText(kServices[i].enumValue), "ToolbarIcon", available);
             }
-            // The service point entry is left out when the plazas expansion is owned.
-            else if (kServices[i].enumValue != ItemClass.Service.ServicePoint || !hasPlazaDLC)
+            // The service point entry is shown only when the plazas expansion is owned.
+            else if (kServices[i].enumValue != ItemClass.Service.ServicePoint || hasPlazaDLC)
             {
                 SpawnSubEntry(tabStrip, kServices[i].enumName, "MAIN_TOOL", GetUnlockText(kServices[i].enumValue), "ToolbarIcon", available);
             }

@@ -279,6 +279,59 @@ public class BuildMenuTests
 			Assert.Same(clinic, scene.tools.GetComponent<BuildingTool>().m_prefab);
 		}
 	}
+
+	[Fact]
+	public void TheMainToolbarShowsTheServicePointTabOnlyWithThePlazasExpansion()
+	{
+		using (PanelScene scene = new PanelScene())
+		{
+			scene.Template<UIButton>("MainToolbarButtonTemplate");
+			scene.Template<UIButton>("MainToolbarSeparatorTemplate");
+			scene.Template<UIButton>("MainToolbarSmallSeparatorTemplate");
+			UIPanel page = scene.Template<UIPanel>("MainToolbarPageTemplate");
+			PanelScene.Child<UITabstrip>(page.transform, "GroupToolstrip").tabPages = PanelScene.Child<UITabContainer>(page.transform, "GTSContainer");
+			PanelScene.Child<UIScrollablePanel>(page.transform, "ScrollablePanel");
+			UIPanel economy = PanelScene.Child<UIPanel>(scene.view.transform, "EconomyPanel");
+			UIPanel policies = PanelScene.Child<UIPanel>(scene.view.transform, "PoliciesPanel");
+			foreach (string name in new[] { "Taxes", "Loans", "Budget" })
+			{
+				PanelScene.Child<UIButton>(economy.transform, name).gameObject.AddComponent<TutorialUITag>();
+			}
+			economy.gameObject.SetActive(false);
+			economy.gameObject.AddComponent<EconomyPanel>();
+			policies.gameObject.AddComponent<PoliciesPanel>();
+			// The level's unlocks, set as its loading sets them; nothing is locked.
+			GameObject level = scene.Make("Properties");
+			level.SetActive(false);
+			UnlockController unlocks = level.AddComponent<UnlockController>();
+			unlocks.m_FeatureMilestones = new MilestoneInfo[Enum.GetValues(typeof(UnlockManager.Feature)).Length];
+			unlocks.m_ServiceMilestones = new MilestoneInfo[(int)ItemClass.Service.ServicePoint + 1];
+			Singleton<UnlockManager>.instance.InitializeProperties(unlocks);
+			scene.OnDispose(() => Singleton<UnlockManager>.instance.DestroyProperties(unlocks));
+			UITabstrip strip = PanelScene.Child<UITabstrip>(scene.view.transform, "MainToolstrip");
+			strip.tabPages = PanelScene.Child<UITabContainer>(scene.view.transform, "TSContainer");
+			scene.OnDispose(() => Object.DestroyImmediate(economy.gameObject));
+			scene.OnDispose(() => Object.DestroyImmediate(policies.gameObject));
+			scene.OnDispose(() => Object.DestroyImmediate(strip.gameObject));
+			strip.gameObject.SetActive(false);
+			GameMainToolbar toolbar = strip.gameObject.AddComponent<GameMainToolbar>();
+			toolbar.m_BulldozerButton = PanelScene.Child<UIButton>(scene.view.transform, "Bulldozer");
+			strip.gameObject.SetActive(true);
+			// The service point tab comes with the plazas expansion.
+			Assert.NotNull(strip.Find("Roads"));
+			Assert.Null(strip.Find("ServicePoint"));
+			SteamHelper.SetDLCOwned(SteamHelper.DLC.PlazasAndPromenadesDLC, true);
+			try
+			{
+				toolbar.RefreshPanel();
+				Assert.NotNull(strip.Find("ServicePoint"));
+			}
+			finally
+			{
+				SteamHelper.SetDLCOwned(SteamHelper.DLC.PlazasAndPromenadesDLC, false);
+			}
+		}
+	}
 }
 
 [Collection("Leaves")]
