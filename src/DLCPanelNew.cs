@@ -277,9 +277,8 @@ public class DLCPanelNew : UICustomControl
 					endPixelPosOfDots += characters[j] / num;
 					if (endPixelPosOfDots > descriptionLabel.width)
 					{
-						// The cut is j - 3, so if the label overflows within the first three
-						// characters, Substring receives a negative length.
-						originalDescription = originalDescription.Substring(0, j - 3) + "...";
+						// An overflow within the first three characters leaves only the "...".
+						originalDescription = originalDescription.Substring(0, Mathf.Max(0, j - 3)) + "...";
 						break;
 					}
 				}

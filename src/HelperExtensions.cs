@@ -225,9 +225,8 @@ public static class HelperExtensions
                     }
 
                     // Cuts two characters before the one that overflowed to make room for the
-                    // ellipsis. If the overflow happens at index 0 or 1, i - 2 is negative and
-                    // Substring throws.
-                    label.text = label.text.Substring(0, i - 2) + "...";
+                    // ellipsis; an overflow at index 0 or 1 leaves only the ellipsis.
+                    label.text = label.text.Substring(0, Mathf.Max(0, i - 2)) + "...";
                     break;
                 }
             }

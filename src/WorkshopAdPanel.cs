@@ -156,15 +156,14 @@ public class WorkshopAdPanel : UICustomControl {
 
 					float[] widths = renderer.GetCharacterWidths(title);
 					float lineSize = 0;
-					// Truncates to fit the label width with "..." appended. i - 3 is negative if
-					// the width is exceeded in the first three characters, which makes Substring
-					// throw; the catch below only logs it.
+					// Truncates to fit the label width with "..." appended; an overflow within the
+					// first three characters leaves only the "...".
 					for (int i = 0; i < widths.Length; i++)
 					{
 						lineSize += widths[i] / pixelRatio;
 						if (lineSize > titleLabel.width)
 						{
-							title = title.Substring(0, i - 3) + "...";
+							title = title.Substring(0, Mathf.Max(0, i - 3)) + "...";
 							break;
 						}
 					}
@@ -176,7 +175,7 @@ public class WorkshopAdPanel : UICustomControl {
 						lineSize += widths[i] / pixelRatio;
 						if (lineSize > titleLabel.width)
 						{
-							tags = tags.Substring(0, i - 3) + "...";
+							tags = tags.Substring(0, Mathf.Max(0, i - 3)) + "...";
 							break;
 						}
 					}

@@ -561,6 +561,10 @@ public class InfoViewTests : IDisposable
 			// The interface tab shows, the tabs of unused categories don't.
 			Assert.True(UIView.Find("Interface").isVisible);
 			Assert.False(UIView.Find("Transport").isVisible);
+			// A title label narrower than its first characters shows only the ellipsis.
+			UIView.Find<UILabel>("LabelTitle").width = 1f;
+			list.components[0].Find<UIButton>("ButtonClickableArea").SimulateClick();
+			Assert.Equal("...", UIView.Find<UILabel>("LabelTitle").text);
 		}
 		finally
 		{
